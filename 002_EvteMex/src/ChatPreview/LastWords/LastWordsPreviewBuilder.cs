@@ -1,0 +1,133 @@
+using System;
+using EvteMex.Flat.Linux;
+using EvteMex.Flat.Linux.Controls;
+using TalkBase;
+using EvteMex.Flat.Linux.MDialog;
+
+namespace ChatPreview.LastWords
+{
+    /// <summary>
+    /// Turns a unit's last message into list text: null for a null unit, empty when there is no
+    /// record or on failure, and "speaker: label" for groups.
+    /// </summary>
+    internal class LastWordsPreviewBuilder<UU, GG, OO> : UnitNaming.IUnitNameFormatter where UU : class, IUser, new() where GG : IGroup, new() where OO : IOrgItem, new()
+    {
+        private Directories.ChatContext<UU, GG, OO> m_Client;
+
+        public LastWordsPreviewBuilder(Directories.ChatContext<UU, GG, OO> client)
+        {
+            this.m_Client = client;
+        }
+
+        public string FormatUnitName(TalkBase.IUnit item)
+        {
+            try
+            {
+                if (item == null)
+                {
+                    return null;
+                }
+                if (item.LastWordsRecord == null)
+                {
+                    return "";
+                }
+                string re = string.Empty;
+                // Types not listed here leave the label empty but still pass the speaker check, so
+                // a group shows only the speaker prefix.
+                if (item.LastWordsRecord.ChatMessageType == 0L)
+                {
+                    re = item.LastWordsRecord.IsSnapchat ? ResouceManager.GetString("Label_ChatMessage_SnapChat") : item.LastWordsRecord.ChatContentString;
+                    // Carriage returns are turned into a visible escape so a multi-line text
+                    // message stays on one line of the list.
+                    if (re.Contains("\r"))
+                    {
+                        re = re.Replace("\r", "\\\\r");
+                    }
+                }
+                else if (item.LastWordsRecord.ChatMessageType == 3L)
+                {
+                    re = ResouceManager.GetString("Label_ChatMessage_SendPhoto");
+                    ChatInfo.Views.ChatInfoPanel kmgr = new ChatInfo.Views.ChatInfoPanel();
+                    ChatRecords2.ChatSummary jsr = kmgr.ToListItem(item);
+                    if (item.IsUser)
+                    {
+                        Login.LoginWindow.Current.UpdateUserChatSummary(jsr, false);
+                        // When the contact has no open chat session the preview is empty, although
+                        // the summary above has already been refreshed.
+                        bool flag = ChatRegistry.ChatSessionCache.HasChatSession(item.ID);
+                        if (!flag)
+                        {
+                            return "";
+                        }
+                        ChatSessions.ChatSession f = ChatRegistry.ChatSessionCache.FindChatSession(item.ID);
+                        if (f != null && f.GetFilePanel() != null)
+                        {
+                            FileTransferChat.ChatFileTransferViewer sd = f.GetFilePanel().TransferPanel.GetViewer();
+                            AppendNoticeOnce(sd);
+                        }
+                    }
+                    else
+                    {
+                        Login.LoginWindow.Current.UpdateGroupChatSummary(jsr, false);
+                        EvteMex.Flat.Linux.Controls.FlatChatGroupBox cg = ChatRegistry.ChatSessionCache.FindGroupBox(item.ID);
+                        if (cg != null && cg.filePanel != null)
+                        {
+                            FileTransferChat.ChatFileTransferViewer sd = cg.filePanel.TransferPanel.GetViewer();
+                            AppendNoticeOnce(sd);
+                        }
+                    }
+                }
+                else if (item.LastWordsRecord.ChatMessageType == 1L)
+                {
+                    re = ResouceManager.GetString("Label_ChatMessage_SendAudio");
+                }
+                else if (item.LastWordsRecord.ChatMessageType == 2L)
+                {
+                    re = ResouceManager.GetString("Label_ChatMessage_SendVideo");
+                }
+                else if (item.LastWordsRecord.ChatMessageType == 4L)
+                {
+                    re = ResouceManager.GetString("Label_ChatMessage_SendRich");
+                }
+
+                // A speaker missing from the data manager blanks the whole preview, even for a
+                // direct contact whose label is already built.
+                IUnit u = m_Client.GetDataManager().GetUnit(item.LastWordsRecord.SpeakerID);
+                if (u == null)
+                {
+                    return "";
+                }
+                if (item.IsUser)
+                {
+                    return re;
+                }
+                EvteMex.CydebexUser user = Client2.AppServices.GetDefault().GetDataManager().GetUser(u.ID);
+                return (string.Format(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), u.ID == m_Client.GetUserID() ? ResouceManager.GetString("Label_ctInfo_ChatMessage_SelfName") : ((UserBase)user).DisplayName, re));
+            }
+            catch (Exception ero)
+            {
+                Assets.AvatarCache.LogCaller(ero);
+                return string.Empty;
+            }
+        }
+
+        private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e)
+        {
+            ChatItems.TextItem se = null;
+
+            // Only the last item is checked: the notice is added again whenever anything else was
+            // appended after it, so "once" holds only while it stays at the end.
+            if (e.GetItems().Count > 0)
+            {
+                se = e.GetItems()[e.GetItems().Count - 1] as ChatItems.TextItem;
+            }
+
+            // The comparison uses the raw format string, which is also the text added below, so a
+            // repeat photo message leaves the panel unchanged.
+            if (se == null || se.Text != ResouceManager.GetString("Label_ctInfo_LastwordsFormat"))
+            {
+                e.AddSystemMessage(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), false);
+            }
+        }
+    }
+}

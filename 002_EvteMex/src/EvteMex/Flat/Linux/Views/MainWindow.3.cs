@@ -1,0 +1,579 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using CPF;
+using CPF.Controls;
+using CPF.Drawing;
+using CPF.Input;
+using EvteMex.Core;
+using EvteMex.Flat.Linux.Controls;
+using TalkBase;
+using ChatRegistry;
+using ChatSessions;
+using Client2;
+using ContactDisplay;
+using Imaging;
+using Resources;
+using TextUtilities;
+using UserModels2;
+using Button = CPF.Controls.Button;
+using Font = CPF.Drawing.Font;
+
+namespace EvteMex.Flat.Linux.Views
+{
+    public partial class MainWindow : Window, IContactDisplayProvider
+    {
+        #region Compat
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void SetElementVisible(string sessionID, bool show)
+        {
+            var form = ChatSessionCache.FindChatSession(sessionID);
+            // The session whose ID matches the current one from AppServices is never changed here.
+            if (form != null && sessionID != AppServices.jAXtVwOHfY().nwryLfPVIc)
+            {
+                if (form.zkF9G3vYrI() != null)
+                    form.zkF9G3vYrI().Visibility = ControlExtensions.ToVisibility(show);
+            }
+        }
+
+        #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void OnKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Keys.Enter)
+                RefreshSearchResults(true);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void OnWindowLoaded(object sender, EventArgs e)
+        {
+            StartLoadingAsync();
+        }
+
+        //OK: 程序退出
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnClosing(object sender, ClosingEventArgs e)
+        {
+            // Closing only hides the window when the setting says not to exit, and the close is
+            // cancelled. While loading is still in progress the window is allowed to close for
+            // real.
+            if (!SystemSettings.Singleton.ExitWhenCloseMainForm && !IsLoading)
+            {
+                Visibility = CPF.Visibility.Hidden;
+                e.Cancel = true;
+                return;
+            }
+
+            // The tray icon is hidden before the kill so it does not linger in the tray after the
+            // process is gone.
+            TrayIcon.Visible = false;
+
+            // Saves the top 20 item IDs from the message history together with the name index
+            // before shutdown, so this has to run before the services are closed below.
+            AppServices.jAXtVwOHfY().dTTyeCpl0H().BgrYrnHdjy(MessageHistory.GetTopItemIds(20), NameIndex);
+
+            pCWG4orffy()?.v3R6MLnAUWK();
+
+            AppServices.MAEttNHWMR().Close();
+            // Killing the process ends the client at once, so nothing after this line runs and no
+            // later handler gets a chance to clean up.
+            Process.GetCurrentProcess().Kill();
+        }
+
+        //OK: 有新的聊天记录进来,告诉相关会话窗口
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void AddChatMessage(string sessionID, ChatMessageRecord record)
+        {
+            #region IF_UseNewRecordShareFeature
+            // The holder keeps the record so its GUID-matching predicates can be passed to Find
+            // below.
+            var internalUnwapper = new ChatMessageHolder();
+            internalUnwapper.TargetRecord = record;
+            // The cached session item may be a one-to-one chat session or a group box. Each branch
+            // below handles one of the two shapes, and an unknown session ID adds nothing.
+            object _currFormTabBarOrForm = ChatSessionCache.FindSessionItem(sessionID);
+            if (_currFormTabBarOrForm != null)
+            {
+                ChatSession form_SSO = _currFormTabBarOrForm as ChatSession;
+                FlatChatGroupBox cmmScFrm = _currFormTabBarOrForm as FlatChatGroupBox;
+                if (form_SSO != null && form_SSO.gn79g3kiqh() != null)
+                {
+                    // A record whose GUID is already in the list is dropped, so delivering the
+                    // same record twice never adds it twice.
+                    ChatMessageRecord matchResult_form_SSO = form_SSO.gn79g3kiqh().j2SEYRS5uK.Find(internalUnwapper.MatchesRecordGuid);
+                    if (matchResult_form_SSO != null)
+                    {
+                        // This returns from the whole method, so the group branch below is skipped
+                        // as well.
+                        return;
+                    }
+                    form_SSO.gn79g3kiqh().j2SEYRS5uK.Add(internalUnwapper.TargetRecord);
+                }
+
+                if (cmmScFrm != null && cmmScFrm.filePanel != null)
+                {
+                    // The group box matches with its own predicate and keeps the same rule, at
+                    // most one entry per GUID.
+                    ChatMessageRecord matchResult_cmmScFrm = cmmScFrm.filePanel.j2SEYRS5uK.Find(internalUnwapper.MatchesRecordGuidAlt);
+                    if (matchResult_cmmScFrm != null)
+                    {
+                        return;
+                    }
+                    cmmScFrm.filePanel.j2SEYRS5uK.Add(internalUnwapper.TargetRecord);
+                }
+            }
+            #endregion
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnApplicationExit(object sender, EventArgs e)
+        {
+            if (TrayIcon != null)
+            {
+                TrayIcon.Dispose();
+                TrayIcon = null;
+            }
+
+            Environment.Exit(0);
+        }
+
+        //OK: 切换左侧Tab页
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void OnTabButtonClick(object sender, MouseEventArgs e)
+        {
+            Button btn = (Button)sender;
+            string newButtonName = btn.Name;
+
+            // The side panel is collapsed before the page switch so the width and column span are
+            // restored first.
+            CollapseSidebar();
+
+            if (newButtonName == StringDecryptor.GetStringAt(15080))
+            {
+                BackgroundPicture.Source = StringDecryptor.GetStringAt(15158);
+                ProfilePicture.Source = StringDecryptor.GetStringAt(15382);
+                EmojiPicture.Source = StringDecryptor.GetStringAt(15728);
+                FacePicture.Source = StringDecryptor.GetStringAt(15562);
+
+                // The grid named by CurrentViewState is hidden before the new page is shown, so
+                // only one page grid is visible at a time.
+                FindPresenterByName<Grid>(CurrentViewState).Visibility = CPF.Visibility.Collapsed;
+
+                // CurrentPageIndex records the active tab, 1 to 4. The hover handlers use it to
+                // leave the active tab's icon alone.
+                CurrentPageIndex = 1;
+                DropTargetGrid.Visibility = CPF.Visibility.Visible;
+                // Only the first tab keeps the chat container visible; every other tab collapses
+                // it.
+                ChatContainer.Visibility = CPF.Visibility.Visible;
+                // The name stored here is what the next switch looks up to hide this page.
+                CurrentViewState = DropTargetGrid.Name;
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15320))
+            {
+                ProfilePicture.Source = StringDecryptor.GetStringAt(17828);
+                BackgroundPicture.Source = StringDecryptor.GetStringAt(17954);
+                EmojiPicture.Source = StringDecryptor.GetStringAt(15728);
+                FacePicture.Source = StringDecryptor.GetStringAt(15562);
+
+                FindPresenterByName<Grid>(CurrentViewState).Visibility = CPF.Visibility.Collapsed;
+                ChatContainer.Visibility = CPF.Visibility.Collapsed;
+
+                CurrentPageIndex = 2;
+                SearchGrid.Visibility = CPF.Visibility.Visible;
+                CurrentViewState = SearchGrid.Name;
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15514))
+            {
+                FacePicture.Source = StringDecryptor.GetStringAt(18080);
+                EmojiPicture.Source = StringDecryptor.GetStringAt(15728);
+                BackgroundPicture.Source = StringDecryptor.GetStringAt(17954);
+                ProfilePicture.Source = StringDecryptor.GetStringAt(15382);
+
+                FindPresenterByName<Grid>(CurrentViewState).Visibility = CPF.Visibility.Collapsed;
+                ChatContainer.Visibility = CPF.Visibility.Collapsed;
+
+                CurrentPageIndex = 3;
+                RightColumnGrid.Visibility = CPF.Visibility.Visible;
+                CurrentViewState = RightColumnGrid.Name;
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(14778))
+            {
+                EmojiPicture.Source = StringDecryptor.GetStringAt(18200);
+                BackgroundPicture.Source = StringDecryptor.GetStringAt(17954);
+                ProfilePicture.Source = StringDecryptor.GetStringAt(15382);
+                FacePicture.Source = StringDecryptor.GetStringAt(15562);
+
+                FindPresenterByName<Grid>(CurrentViewState).Visibility = CPF.Visibility.Collapsed;
+                ChatContainer.Visibility = CPF.Visibility.Collapsed;
+
+                CurrentPageIndex = 4;
+                LeftColumnGrid.Visibility = CPF.Visibility.Visible;
+                CurrentViewState = LeftColumnGrid.Name;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void RefreshUserDisplay(string myID)
+        {
+            CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(myID);
+            CydebexGroup group = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(myID, true);
+
+            bool isUserObject = user != null;
+            // An empty MemberItem is the fallback when no user is found. In that case the
+            // group-box branch looks up the ID of this empty item, not myID.
+            MemberItem loginTime = new MemberItem();
+
+            if (isUserObject)
+            {
+                loginTime = new MemberItem(user);
+
+                ChatSession findResult = ChatSessionCache.FindChatSession(((UserBase)loginTime).ID);
+
+                if (findResult != null && findResult.IsInitialized)
+                {
+                    findResult.RoR9mdhlNy.Text = ((UserBase)loginTime).DisplayName;
+                    string orgName = AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(((UserBase)loginTime).OrgID);
+
+                    // Position is trimmed before the check, so a position made only of whitespace
+                    // adds no separator. Position must not be null here.
+                    if (!string.IsNullOrEmpty(((UserBase)loginTime).Position.Trim()))
+                        orgName += StringDecryptor.GetStringAt(18334) + ((UserBase)loginTime).Position;
+
+                    findResult.pov9rwhSpQ.Text = orgName;
+                    // The label is sized to the measured width of the display name at size 18, so
+                    // long names are not clipped.
+                    findResult.RoR9mdhlNy.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
+                }
+            }
+            else
+            {
+                FlatChatGroupBox findResult = ChatSessionCache.FindGroupBox(((UserBase)loginTime).ID);
+
+                if (findResult != null && findResult.IsInitialized)
+                {
+                    // This sets Name as the text but measures DisplayName for the width.
+                    findResult.nameBlock.Text = ((UserBase)loginTime).Name;
+                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
+                }
+            }
+
+            // Each panel is refreshed only when it is currently showing this ID.
+            if (ConversationListView.CreateTimeLabel.Text == myID)
+            {
+                ConversationListView.ShowUser(loginTime);
+            }
+
+            if (ReceivedNotices.CreateTimeLabel.Text == myID)
+            {
+                ReceivedNotices.ShowUser(loginTime);
+            }
+
+            // This panel compares its Tag instead of its Text, and Tag must not be null. It is
+            // refreshed only when the group was found.
+            if (SentNotices.CreateTimeLabel.Tag.ToString() == myID)
+            {
+                if (group != null)
+                {
+                    SentNotices.ShowGroup(group);
+                }
+            }
+        }
+
+        #region 设置SideMenu
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void CollapseSidebar()
+        {
+            // The guard makes this safe to call repeatedly. The 250 is taken off only when the
+            // panel was actually visible, so the width is never shrunk twice.
+            if (SidePanel.Visibility == CPF.Visibility.Visible)
+            {
+                SidePanel.Visibility = CPF.Visibility.Collapsed;
+                // 250 is the width the side panel takes up. The chat panel then spans both columns
+                // to fill the freed space.
+                Width -= 250;
+                Grid.ColumnSpan.Invoke(ChatPanel, 2);
+            }
+        }
+
+        /// <summary>
+        /// Restores a tab's icon when the pointer leaves it. The active tab keeps its selected
+        /// icon.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ResetTabIcon(object sender, MouseEventArgs e)
+        {
+            Button btn = (Button)sender;
+            string newButtonName = btn.Name;
+
+            if (newButtonName == StringDecryptor.GetStringAt(15080))
+            {
+                if (CurrentPageIndex != 1)
+                    BackgroundPicture.Source = StringDecryptor.GetStringAt(17954);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15320))
+            {
+                if (CurrentPageIndex != 2)
+                    ProfilePicture.Source = StringDecryptor.GetStringAt(18344);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15514))
+            {
+                if (CurrentPageIndex != 3)
+                    FacePicture.Source = StringDecryptor.GetStringAt(18470);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(14778))
+            {
+                if (CurrentPageIndex != 4)
+                    EmojiPicture.Source = StringDecryptor.GetStringAt(18590);
+            }
+        }
+
+        /// <summary>
+        /// Sets a tab's icon when the pointer enters it, skipping the active tab.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ResetTopTabIcon(object sender, MouseEventArgs e)
+        {
+            Button btn = (Button)sender;
+            string newButtonName = btn.Name;
+
+            if (newButtonName == StringDecryptor.GetStringAt(15080))
+            {
+                if (CurrentPageIndex != 1)
+                    BackgroundPicture.Source = StringDecryptor.GetStringAt(18724);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15320))
+            {
+                if (CurrentPageIndex != 2)
+                    ProfilePicture.Source = StringDecryptor.GetStringAt(15382);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(15514))
+            {
+                if (CurrentPageIndex != 3)
+                    FacePicture.Source = StringDecryptor.GetStringAt(15562);
+            }
+            else if (newButtonName == StringDecryptor.GetStringAt(14778))
+            {
+                if (CurrentPageIndex != 4)
+                    EmojiPicture.Source = StringDecryptor.GetStringAt(15728);
+            }
+        }
+
+        #endregion
+
+        #region 搜索框交互
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ElTextBoxGotFocus()
+        {
+            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(3522);
+            UcoxMTfeSi.BorderFill = StringDecryptor.GetStringAt(5566);
+            AttachButton.Visibility = CPF.Visibility.Visible;
+            ContactGrid.Visibility = CPF.Visibility.Visible;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ElTextBoxLoseFocus()
+        {
+            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(5566);
+            UcoxMTfeSi.BorderFill = null;
+            AttachButton.Visibility = CPF.Visibility.Collapsed;
+            // Leaving the box clears the search text as well as collapsing the result grid.
+            Ftex9SBX2T.Text = "";
+            ContactGrid.Visibility = CPF.Visibility.Collapsed;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ButtonCloseEL()
+        {
+            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(5566);
+            UcoxMTfeSi.BorderFill = null;
+            AttachButton.Visibility = CPF.Visibility.Collapsed;
+            Ftex9SBX2T.Text = "";
+            ContactGrid.Visibility = CPF.Visibility.Collapsed;
+
+            // The result list is replaced only when it already exists, so a null list stays null.
+            if (AvatarLoaderService.gfTLUYnOAG().SearchUserList != null)
+                AvatarLoaderService.gfTLUYnOAG().SearchUserList = new CPF.Collection<MemberItem>();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// 按下
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ButtonDownPlus()
+        {
+            AttachIcon.Source = StringDecryptor.GetStringAt(18848);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ButtonLeverPlus()
+        {
+            AttachIcon.Source = StringDecryptor.GetStringAt(17064);
+        }
+
+
+        #region 右侧导航条
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnRestoreClick(object sender, MouseEventArgs e)
+        {
+            Grid.ColumnSpan.Invoke(ChatPanel, 2);
+            WindowState = WindowState.Normal;
+            UpdateWindowStateButtons();
+        }
+
+        //OK: 右上角最小化按钮单击
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnHideClick(object sender, MouseEventArgs e)
+        {
+            Hide();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void btn_close_Click(object sender, MouseEventArgs e)
+        {
+            // When the setting says not to exit, the close button only minimises the window.
+            if (SystemSettings.Singleton.ExitWhenCloseMainForm)
+                Close();
+            else
+                WindowState = WindowState.Minimized;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnMaximizeClick(object sender, MouseEventArgs e)
+        {
+            // The 250 is removed only while the side panel is shown, matching CollapseSidebar. The
+            // panel is collapsed after the check either way.
+            if (SidePanel.Visibility == CPF.Visibility.Visible)
+            {
+                Width -= 250;
+            }
+
+            SidePanel.Visibility = CPF.Visibility.Collapsed;
+            Grid.ColumnSpan.Invoke(ChatPanel, 2);
+
+            WindowState = WindowState.Maximized;
+            UpdateWindowStateButtons();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UpdateWindowStateButtons()
+        {
+            // Normal and Maximized swap which of the two buttons is visible. Minimized leaves both
+            // as they are.
+            switch (WindowState)
+            {
+                //正常显示
+                case WindowState.Normal:
+                {
+                    VoiceButton.Visibility = CPF.Visibility.Collapsed;
+                    FileButton.Visibility = CPF.Visibility.Visible;
+                    break;
+                }
+                //窗体最小化
+                case WindowState.Minimized:
+                {
+                    break;
+                }
+                //窗体已经最大化
+                case WindowState.Maximized:
+                {
+                    FileButton.Visibility = CPF.Visibility.Collapsed;
+                    VoiceButton.Visibility = CPF.Visibility.Visible;
+                    break;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void TopButtonEnter(object sender, MouseEventArgs e)
+        {
+            Button btn = (Button)sender;
+            string buttonName = btn.Name;
+
+            if (buttonName == StringDecryptor.GetStringAt(16366))
+            {
+                VoiceIcon.Source = StringDecryptor.GetStringAt(18966);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(16544))
+            {
+                FileIcon.Source = StringDecryptor.GetStringAt(19090);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(16172))
+            {
+                // Hovering this button hides the status border. The leave handler shows it again
+                // only while the window is topmost.
+                ScreenshotIcon.Source = StringDecryptor.GetStringAt(19216);
+                StatusBorder.Visibility = CPF.Visibility.Collapsed;
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(8304))
+            {
+                EmojiIcon.Source = StringDecryptor.GetStringAt(9284);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(3184))
+            {
+                VideoIcon.Source = StringDecryptor.GetStringAt(5584);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void TopButtonLeave(object sender, MouseEventArgs e)
+        {
+            Button btn = (Button)sender;
+            string buttonName = btn.Name;
+
+            if (buttonName == StringDecryptor.GetStringAt(16366))
+            {
+                VoiceIcon.Source = StringDecryptor.GetStringAt(16422);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(16544))
+            {
+                FileIcon.Source = StringDecryptor.GetStringAt(16584);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(16172))
+            {
+                ScreenshotIcon.Source = StringDecryptor.GetStringAt(16252);
+                if (TopMost == true)
+                {
+                    StatusBorder.Visibility = CPF.Visibility.Visible;
+                }
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(8304))
+            {
+                EmojiIcon.Source = StringDecryptor.GetStringAt(8370);
+            }
+            else if (buttonName == StringDecryptor.GetStringAt(3184))
+            {
+                VideoIcon.Source = StringDecryptor.GetStringAt(5704);
+            }
+        }
+        #endregion
+
+        #region 窗口状态变更
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnRoutedEvent(object sender, RoutedEventArgs e)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnWindowStateChanged(object sender, EventArgs e)
+        {
+            // Any state other than maximised shows the normal-state button set. This matches the
+            // Normal case in UpdateWindowStateButtons.
+            if (WindowState != WindowState.Maximized)
+            {
+                VoiceButton.Visibility = CPF.Visibility.Collapsed;
+                FileButton.Visibility = CPF.Visibility.Visible;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Runtime.CompilerServices;
+using Assets;
+using CPF.Threading;
+using ESBasic.Loggers;
+
+namespace FourArgDispatch
+{
+	/// <summary>
+	/// All four arguments are captured at construction and passed when the main thread runs the
+	/// callback.
+	/// </summary>
+	internal class FourArgDispatcher<T1, T2, T3, T4>
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public FourArgDispatcher(Action<T1, T2, T3, T4> action, T1 arg1, T2 arg2, T3 arg3, T4 arg4)
+		{
+			this.arg1 = arg1;
+			this.arg2 = arg2;
+			this.arg3 = arg3;
+			this.arg4 = arg4;
+			this.action = action;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Post()
+		{
+			// Queues Run on the main thread and returns without waiting.
+			Dispatcher.MainThread.BeginInvoke(new Action(this.Run));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void Run()
+		{
+			try
+			{
+				this.action(this.arg1, this.arg2, this.arg3, this.arg4);
+			}
+			catch (Exception ex)
+			{
+				// Callback failures are logged, not rethrown, so they never reach the dispatcher
+				// loop.
+				AvatarCache.GetLogger().Log(ex, ex.Message, ErrorLevel.High);
+			}
+		}
+
+		private T1 arg1;
+
+		private T2 arg2;
+
+		private T3 arg3;
+
+		private T4 arg4;
+
+		private Action<T1, T2, T3, T4> action;
+	}
+}
