@@ -1,0 +1,302 @@
+// Stand-in for CPF's controls (CPF is a UI framework and renderer served by no registry): each
+// control keeps its values and children; InitializeComponent and OnInitialized run once, when
+// the control's window is shown. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using CPF.Drawing;
+using CPF.Input;
+
+namespace CPF.Controls
+{
+    public enum BorderType
+    {
+        BorderThickness,
+        BorderStroke,
+    }
+
+    public enum Stretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill,
+    }
+
+    public enum StretchDirection
+    {
+        Both,
+        UpOnly,
+        DownOnly,
+    }
+
+    public enum ScrollBarVisibility
+    {
+        Auto,
+        Visible,
+        Hidden,
+        Disabled,
+    }
+
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical,
+    }
+
+    public enum VerticalAlignment
+    {
+        Top,
+        Center,
+        Bottom,
+        Stretch,
+    }
+
+    public class Control : UIElement
+    {
+        public event EventHandler Initialized;
+
+        public bool IsInitialized { get; internal set; }
+
+        public ViewFill Background { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public ViewFill BorderFill { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public ViewFill Foreground { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public Thickness BorderThickness { get { return GetValue<Thickness>(); } set { SetValue(value); } }
+        public BorderType BorderType { get { return GetValue<BorderType>(); } set { SetValue(value); } }
+        public Stroke BorderStroke { get { return GetValue<Stroke>(); } set { SetValue(value); } }
+        public CornerRadius CornerRadius { get { return GetValue<CornerRadius>(); } set { SetValue(value); } }
+        [PropertyMetadata(12f)]
+        public float FontSize { get { return GetValue<float>(); } set { SetValue(value); } }
+        public string FontFamily { get { return GetValue<string>(); } set { SetValue(value); } }
+        public FontStyles FontStyle { get { return GetValue<FontStyles>(); } set { SetValue(value); } }
+        public TextDecoration TextDecoration { get { return GetValue<TextDecoration>(); } set { SetValue(value); } }
+        public Thickness Padding { get { return GetValue<Thickness>(); } set { SetValue(value); } }
+
+        /// <summary>Builds the control's own parts. Called once, when the control's window is shown.</summary>
+        protected virtual void InitializeComponent() { }
+
+        protected virtual void OnInitialized()
+        {
+            EventHandler h = Initialized;
+            if (h != null) h(this, EventArgs.Empty);
+        }
+
+        protected virtual void OnRender(DrawingContext dc) { }
+
+        internal override void InitializeTree()
+        {
+            if (!IsInitialized)
+            {
+                IsInitialized = true;
+                InitializeComponent();
+                base.InitializeTree();
+                OnInitialized();
+                return;
+            }
+            base.InitializeTree();
+        }
+    }
+
+    public class ContentControl : Control
+    {
+        public object Content
+        {
+            get { return GetValue<object>(); }
+            set
+            {
+                UIElement old = GetValue<object>() as UIElement;
+                if (old != null) Children.Remove(old);
+                SetValue(value);
+                UIElement e = value as UIElement;
+                if (e != null) Children.Add(e);
+            }
+        }
+    }
+
+    public abstract class ButtonBase : ContentControl
+    {
+        public event EventHandler<RoutedEventArgs> Click { add { AddHandler(nameof(Click), value); } remove { RemoveHandler(nameof(Click), value); } }
+
+        /// <summary>A click: the mouse pressed and released on the button.</summary>
+        public void PerformClick()
+        {
+            if (!IsEnabled) return;
+            OnMouseDown(new MouseButtonEventArgs(MouseButton.Left));
+            OnMouseUp(new MouseButtonEventArgs(MouseButton.Left));
+            RaiseEvent(new RoutedEventArgs(this), nameof(Click));
+        }
+    }
+
+    public class Button : ButtonBase
+    {
+    }
+
+    public class ToggleButton : ButtonBase
+    {
+        public event EventHandler Checked { add { AddHandler(nameof(Checked), value); } remove { RemoveHandler(nameof(Checked), value); } }
+        public event EventHandler Unchecked { add { AddHandler(nameof(Unchecked), value); } remove { RemoveHandler(nameof(Unchecked), value); } }
+
+        [PropertyMetadata(false)]
+        public bool? IsChecked
+        {
+            get { return GetValue<bool?>(); }
+            set
+            {
+                bool? old = IsChecked;
+                SetValue(value);
+                if (old == value) return;
+                if (value == true) RaiseEvent(EventArgs.Empty, nameof(Checked));
+                else RaiseEvent(EventArgs.Empty, nameof(Unchecked));
+            }
+        }
+    }
+
+    public class CheckBox : ToggleButton
+    {
+    }
+
+    public class RadioButton : ToggleButton
+    {
+        public string GroupName { get { return GetValue<string>(); } set { SetValue(value); } }
+    }
+
+    public class TextBlock : UIElement
+    {
+        public string Text { get { return GetValue<string>(); } set { SetValue(value); } }
+        [PropertyMetadata(12f)]
+        public float FontSize { get { return GetValue<float>(); } set { SetValue(value); } }
+        public ViewFill Foreground { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public ViewFill Background { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public TextTrimming TextTrimming { get { return GetValue<TextTrimming>(); } set { SetValue(value); } }
+        public string FontFamily { get { return GetValue<string>(); } set { SetValue(value); } }
+        public FontStyles FontStyle { get { return GetValue<FontStyles>(); } set { SetValue(value); } }
+        public VerticalAlignment VerticalAlignment { get { return GetValue<VerticalAlignment>(); } set { SetValue(value); } }
+        public TextAlignment TextAlignment { get { return GetValue<TextAlignment>(); } set { SetValue(value); } }
+    }
+
+    /// <summary>Shows its Source: an image path, an Image or a Bitmap. A missing file shows nothing.</summary>
+    public class Picture : UIElement
+    {
+        public object Source { get { return GetValue<object>(); } set { SetValue(value); } }
+        public Stretch Stretch { get { return GetValue<Stretch>(); } set { SetValue(value); } }
+        public StretchDirection StretchDirection { get { return GetValue<StretchDirection>(); } set { SetValue(value); } }
+    }
+
+    public class Panel : UIElement
+    {
+        public ViewFill Background { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public ViewFill BorderFill { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public Thickness BorderThickness { get { return GetValue<Thickness>(); } set { SetValue(value); } }
+        public BorderType BorderType { get { return GetValue<BorderType>(); } set { SetValue(value); } }
+        public CornerRadius CornerRadius { get { return GetValue<CornerRadius>(); } set { SetValue(value); } }
+    }
+
+    public class WrapPanel : Panel
+    {
+        public Orientation Orientation { get { return GetValue<Orientation>(); } set { SetValue(value); } }
+    }
+
+    public class StackPanel : Panel
+    {
+        [PropertyMetadata(Orientation.Vertical)]
+        public Orientation Orientation { get { return GetValue<Orientation>(); } set { SetValue(value); } }
+    }
+
+    public class Border : UIElement
+    {
+        public UIElement Child
+        {
+            get { return GetValue<UIElement>(); }
+            set
+            {
+                UIElement old = Child;
+                if (old != null) Children.Remove(old);
+                SetValue(value);
+                if (value != null) Children.Add(value);
+            }
+        }
+
+        public ViewFill Background { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public ViewFill BorderFill { get { return GetValue<ViewFill>(); } set { SetValue(value); } }
+        public Thickness BorderThickness { get { return GetValue<Thickness>(); } set { SetValue(value); } }
+        public BorderType BorderType { get { return GetValue<BorderType>(); } set { SetValue(value); } }
+        public Stroke BorderStroke { get { return GetValue<Stroke>(); } set { SetValue(value); } }
+        public CornerRadius CornerRadius { get { return GetValue<CornerRadius>(); } set { SetValue(value); } }
+        public byte ShadowBlur { get { return GetValue<byte>(); } set { SetValue(value); } }
+        public Color ShadowColor { get { return GetValue<Color>(); } set { SetValue(value); } }
+        public Thickness Padding { get { return GetValue<Thickness>(); } set { SetValue(value); } }
+    }
+
+    public class ScrollViewer : ContentControl
+    {
+        public ScrollBarVisibility VerticalScrollBarVisibility { get { return GetValue<ScrollBarVisibility>(); } set { SetValue(value); } }
+        public ScrollBarVisibility HorizontalScrollBarVisibility { get { return GetValue<ScrollBarVisibility>(); } set { SetValue(value); } }
+        public float VerticalScrollBarValue { get { return GetValue<float>(); } set { SetValue(value); } }
+        public float HorizontalScrollBarValue { get { return GetValue<float>(); } set { SetValue(value); } }
+        public float VerticalOffset { get { return GetValue<float>(); } set { SetValue(value); } }
+        public float HorizontalOffset { get { return GetValue<float>(); } set { SetValue(value); } }
+
+        public void ScrollToEnd() { }
+
+        public void ScrollToTop() { }
+    }
+
+    /// <summary>The part of a text box that shows its text.</summary>
+    public class TextBoxView : UIElement
+    {
+    }
+
+    public class TextBox : Control
+    {
+        private TextBoxView view;
+
+        public event EventHandler TextChanged { add { AddHandler(nameof(TextChanged), value); } remove { RemoveHandler(nameof(TextChanged), value); } }
+
+        public string Text
+        {
+            get { return GetValue<string>() ?? ""; }
+            set
+            {
+                string old = Text;
+                SetValue(value);
+                if (old != (value ?? "")) RaiseEvent(EventArgs.Empty, nameof(TextChanged));
+            }
+        }
+
+        protected TextBoxView TextBoxView { get { return view ?? (view = new TextBoxView()); } }
+
+        public bool AcceptsReturn { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public uint MaxLength { get { return GetValue<uint>(); } set { SetValue(value); } }
+        public bool WordWarp { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public bool IsReadOnly { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public char PasswordChar { get { return GetValue<char>(); } set { SetValue(value); } }
+        public bool IsInputMethodEnabled { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public bool IsAllowPasteImage { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public ScrollBarVisibility VScrollBarVisibility { get { return GetValue<ScrollBarVisibility>(); } set { SetValue(value); } }
+        public ScrollBarVisibility HScrollBarVisibility { get { return GetValue<ScrollBarVisibility>(); } set { SetValue(value); } }
+        public float VerticalScrollBarValue { get { return GetValue<float>(); } set { SetValue(value); } }
+        public float HorizontalScrollBarValue { get { return GetValue<float>(); } set { SetValue(value); } }
+
+        /// <summary>Typed text: the TextInput handlers run first and may refuse it by setting Handled.</summary>
+        public override void OnTextInput(TextInputEventArgs e)
+        {
+            base.OnTextInput(e);
+            if (!e.Handled && !IsReadOnly) InsertText(e.Text);
+        }
+
+        public void InsertText(string text, int index = -1, short styleId = -1)
+        {
+            string t = Text;
+            if (index < 0 || index > t.Length) index = t.Length;
+            Text = t.Insert(index, text ?? "");
+        }
+
+        public void ScrollToEnd() { }
+
+        public void ScrollToCaret() { }
+
+        protected override void InitializeComponent()
+        {
+            Children.Add(TextBoxView);
+        }
+    }
+}
