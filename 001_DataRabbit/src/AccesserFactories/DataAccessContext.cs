@@ -3,7 +3,7 @@ using System;
 namespace AccesserFactories
 {
     /// <summary>
-    /// Entry point for one database; every Create method takes an IDbTransaction so that accessers
+    /// Entry point for one database; every Get method takes an IDbTransaction so that accessers
     /// can run in a shared transaction.
     /// </summary>
     interface DataAccessContext
@@ -12,17 +12,17 @@ namespace AccesserFactories
         /// sourceTable names the table; isolationLevel is what the accesser reports through its
         /// IsolationLevel property.
         /// </summary>
-        DataRabbit.DBAccessing.ORM.IOrmAccesser<TEntity> CreateOrmAccesser<TEntity>(System.Data.IDbTransaction tran, System.Data.IsolationLevel isolationLevel, string sourceTable);
+        DataRabbit.DBAccessing.ORM.IOrmAccesser<TEntity> GetOrmAccesser<TEntity>(System.Data.IDbTransaction tran, System.Data.IsolationLevel isolationLevel, string sourceTable);
 
-        DataRabbit.DBAccessing.Relation.IRelationAccesser CreateRelationAccesser(System.Data.IDbTransaction tran);
-        DataRabbit.DBAccessing.Relation.ISPAccesser CreateSPAccesser(System.Data.IDbTransaction tran);
+        DataRabbit.DBAccessing.Relation.IRelationAccesser GetRelationAccesser(System.Data.IDbTransaction tran);
+        DataRabbit.DBAccessing.Relation.ISPAccesser GetStoredProcedureAccesser(System.Data.IDbTransaction tran);
         
-        DataRabbit.DBAccessing.Relation.ITableAccesser CreateTableAccesser(string tableName, System.Data.IDbTransaction tran);
-        DataRabbit.DBAccessing.Relation.ITableAccesser CreateTableAccesser(System.Type type, System.Data.IDbTransaction tran);
-        DataRabbit.DBAccessing.IDataSchemaAccesser CreateSchemaAccesser(System.Data.IDbTransaction tran);
+        DataRabbit.DBAccessing.Relation.ITableAccesser GetTableAccesser(string tableName, System.Data.IDbTransaction tran);
+        DataRabbit.DBAccessing.Relation.ITableAccesser GetTableAccesser(System.Type type, System.Data.IDbTransaction tran);
+        DataRabbit.DBAccessing.IDataSchemaAccesser GetSchemaAccesser(System.Data.IDbTransaction tran);
         
        
-        string GetProviderName();
+        string GetDatabaseName();
         
         
         DataRabbit.DBAccessing.DataBaseType DataBaseType { get; }
@@ -32,7 +32,7 @@ namespace AccesserFactories
         /// Provider, command creator and mapping source here are the parts the accessers above are
         /// built from.
         /// </summary>
-        ProviderAccess.DbCommandFactory GetProvider();
+        ProviderAccess.DbCommandFactory GetConnectionFactory();
         DataRabbit.DBAccessing.ORM.ICommandCreator GetCommandCreator();
         MappingFactories.MappingSource GetMappingSource();
     }

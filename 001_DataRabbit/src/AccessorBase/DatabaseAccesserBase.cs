@@ -39,6 +39,20 @@ namespace AccessorBase
         private ISPAccesser spAccess;
         private IDictionary<string, ITableAccesser> tableAccessPool;
 
+        protected DatabaseAccesserBase(DataConfiguration config, bool ormUseEmit, bool dataSchemaCacheEnabled, IDBOperationLogger operationLogger, IDBExceptionLogger exceptionLogger, DataBaseSchema dataBaseSchema)
+        {
+            this.schema = dataBaseSchema;
+            this.isEnabled = dataSchemaCacheEnabled;
+            this.schemaID = config.DataBaseName;
+            this.typeIRWMapping = new Dictionary<Type, IDictionary<IsolationLevel, object>>();
+            this.tableAccessPool = new Dictionary<string, ITableAccesser>();
+            this.connectionString = this.BuildConnectionString(config);
+            this.dbClient = this.CreateConnectionFactory(config.CommandTimeoutInSecs, operationLogger ?? new EmptyDBOperationLogger(), exceptionLogger ?? new EmptyDBExceptionLogger());
+            this.schemaAccess = this.CreateSchemaAccesser(null);
+            this.mappingSource = new SchemaMapping.SchemaMappingRepository(this.schemaAccess as DataRabbit.DBAccessing.Mapping.IDataSchemaGetter ?? new DataRabbit.DBAccessing.Mapping.EntitySchemaGetter());
+            this.commandCreator = new DataRabbit.DBAccessing.SqlCreating.CommandCreator(this.dbClient);
+        }
+
         protected abstract IDataSchemaAccesser CreateSchemaAccesser(IDbTransaction trans);
         protected abstract DbCommandFactory CreateConnectionFactory(int timeoutSecond, IDBOperationLogger operationLogger, IDBExceptionLogger exceptionLogger);
         protected abstract string BuildConnectionString(DataConfiguration config);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using ESBasic.ObjectManagement.Managers;
 using DataRabbit.DBAccessing;
-using DataRabbit.DBAccessing.Transaction;
 using DataRabbit.DBAccessing.Mapping;
-using DataRabbit.DBAccessing.Schema;
 using DataRabbit.DBAccessing.Relation;
 
 

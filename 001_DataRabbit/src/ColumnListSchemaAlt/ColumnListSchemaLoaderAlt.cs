@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using ESBasic.ObjectManagement.Managers;
 using DataRabbit.DBAccessing;
-using DataRabbit.DBAccessing.Transaction;
 using DataRabbit.DBAccessing.Mapping;
-using DataRabbit.DBAccessing.Schema;
 using DataRabbit.DBAccessing.Relation;
 
 
@@ -18,6 +16,12 @@ namespace ColumnListSchemaAlt
     {
         ObjectManager<Type, DataSchema> dataSchemaManager;
         IRelationAccesser relationAccesser ;
+
+        public ColumnListSchemaLoaderAlt(DbCommandFactory factory, IDbTransaction trans)
+        {
+            this.dataSchemaManager = new ObjectManager<Type, DataSchema>();
+            this.relationAccesser = new DataRabbit.TransactionAccess.DelegatingTransactionAccesser(factory, trans);
+        }
         public DataSchema GetDataSchema(string entityname)
         {
             return null;

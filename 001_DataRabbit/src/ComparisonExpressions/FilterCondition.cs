@@ -13,6 +13,13 @@ namespace ComparisonExpressions
                       private object _columnValue;
                       private ComparisonOperators _operator;
 
+        public FilterCondition(string columnName, object columnValue, ComparisonOperators oper)
+        {
+            this._columnName = columnName;
+            this._columnValue = columnValue;
+            this._operator = oper;
+        }
+
 
         /// <summary>
         /// 字段名。

@@ -8,6 +8,12 @@ namespace DataRabbit
     [Serializable]
     public class AggregateQuery
     {
+        public AggregateQuery(AggregateQueryType queryType, string columnName)
+        {
+            this.QueryType = queryType;
+            this.ColumnName = columnName;
+        }
+
         /// <summary>
         /// 获取或设置聚合查询类型
         /// </summary>

@@ -12,7 +12,7 @@ namespace DataRabbit
     /// <typeparam name="TEntity"></typeparam>
     public class Comparison4OrderbyCreator<TEntity>
     {
-                      private IDictionary<string, Comparison<TEntity>> _comparisonDictionary;
+                      private IDictionary<string, Comparison<TEntity>> _comparisonDictionary = new Dictionary<string, Comparison<TEntity>>();
 
         /// <summary>
         /// 生成Comparison<TEntity>对象。

@@ -20,6 +20,13 @@ namespace DataRabbit
         private LogicType logicType;
         private IFilterTree leftChild;
         private IFilterTree rightChild;
+
+        public ComplexFilterTree(LogicType logicType, IFilterTree leftChild, IFilterTree rightChild)
+        {
+            this.logicType = logicType;
+            this.leftChild = leftChild;
+            this.rightChild = rightChild;
+        }
         /// <summary>
         /// 逻辑运算符
         /// </summary>

@@ -67,7 +67,7 @@ namespace DataRabbit
             bool isValid;
             bool isValid1;
             StringBuilder stringBuilder = new StringBuilder("");
-            if (isValid = !(this.leftTree is SingleFilterTree))
+            if (isValid = !(this.leftTree is SingleGroupFilterTree))
             {
                 stringBuilder.Append("(");
             }
@@ -77,7 +77,7 @@ namespace DataRabbit
                 stringBuilder.Append(")");
             }
             stringBuilder.Append(this.eLogicType == LogicType.And ? " AND " : " OR ");
-            if (isValid1 = !(this.rightTree is SingleFilterTree))
+            if (isValid1 = !(this.rightTree is SingleGroupFilterTree))
             {
                 stringBuilder.Append("(");
             }
@@ -106,6 +106,13 @@ namespace DataRabbit
         private IGroupFilterTree leftTree;
         private IGroupFilterTree rightTree;
         private LogicType eLogicType;
+
+        public ComplexGroupFilterTree(LogicType logicType, IGroupFilterTree leftTree, IGroupFilterTree rightTree)
+        {
+            this.eLogicType = logicType;
+            this.leftTree = leftTree;
+            this.rightTree = rightTree;
+        }
 
         public LogicType LogicType
         {

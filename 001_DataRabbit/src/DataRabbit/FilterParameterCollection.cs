@@ -20,6 +20,16 @@ namespace DataRabbit
         private IList<FilterParameter> parameterList;
 
         /// <summary>
+        /// owner is the Filter, GroupFilter or ColumnUpdating whose condition made the parameters.
+        /// </summary>
+        public FilterParameterCollection(object owner, params FilterParameter[] parameters)
+        {
+            this.filter = owner as Filter;
+            this.groupFilter = owner as GroupFilter;
+            this.parameterList = new List<FilterParameter>(parameters);
+        }
+
+        /// <summary>
         /// 产生这些参数的Filter
         /// </summary> 
         public Filter Filter

@@ -61,11 +61,9 @@ namespace DataRabbit
             }
 
             string aggregateExpression;
-            // CountDistinct yields "Distinct col" with no function name around it, unlike the
-            // other aggregates.
             if (this.aggregateQuery.QueryType == AggregateQueryType.CountDistinct)
             {
-                aggregateExpression = string.Format("Distinct {0}", formatedColumnName);
+                aggregateExpression = string.Format("count(distinct {0})", formatedColumnName);
             }
             else
             {

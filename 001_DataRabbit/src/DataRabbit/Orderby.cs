@@ -11,6 +11,14 @@ namespace DataRabbit
                       private string _column;
                       private bool _ascend;
 
+        public Orderby() { }
+
+        public Orderby(string column, bool ascend)
+        {
+            this._column = column;
+            this._ascend = ascend;
+        }
+
 
         /// <summary>
         /// 排序字段。

@@ -14,8 +14,6 @@ using ESBasic.Emit.ForEntity;
 using ESBasic.Helpers;
 
 using EntityAccess;
-using GuOkNV9WMwj126FGwLi;
-using U28PYVp4MSmj0GII7Q;
 
 namespace EntityDataAccess
 {
@@ -59,11 +57,16 @@ namespace EntityDataAccess
             get { return this.isolationLevel; }
         }
 
+        public EntityRepository(IDataSchemaAccesser dataSchemaAccesser, DbCommandFactory dbCommandFactory, IDbTransaction dbTransaction, IsolationLevel level, ICommandCreator creator, MappingSource mappingSource, string destTableName)
+        {
+            this.Initialize(dataSchemaAccesser, dbCommandFactory, dbTransaction, level, creator, mappingSource, destTableName);
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Initialize(TransactionScopeFactory transactionScopeFactory, IDbTransaction dbTransaction, IsolationLevel level)
         {
             IDataSchemaAccesser dataSchemaAccesser = transactionScopeFactory.NewTransactionScope(false).NewDataSchemaAccesser();
-            this.Initialize(dataSchemaAccesser, transactionScopeFactory.GetContext().GetDbCommandFactory(), dbTransaction, level, transactionScopeFactory.GetContext().GetCommandCreator(), transactionScopeFactory.GetContext().GetMappingSource(), null);
+            this.Initialize(dataSchemaAccesser, transactionScopeFactory.GetContext().GetConnectionFactory(), dbTransaction, level, transactionScopeFactory.GetContext().GetCommandCreator(), transactionScopeFactory.GetContext().GetMappingSource(), null);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -16,6 +16,16 @@ namespace EntityMappingCache
         private IDictionary<Type, object> mappingCache;
         private IDataSchemaGetter dataSchemaGetter;
 
+        protected MappingRepositoryBase()
+        {
+            this.mappingCache = new Dictionary<Type, object>();
+        }
+
+        protected MappingRepositoryBase(IDataSchemaGetter dataSchemaGetter) : this()
+        {
+            this.dataSchemaGetter = dataSchemaGetter;
+        }
+
         protected abstract IORMapping<TEntity> CreateMapping<TEntity>(DataSchema dataSchema);
 
         public IORMapping<TEntity> GetMapping<TEntity>()

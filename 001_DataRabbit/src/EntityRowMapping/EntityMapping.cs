@@ -17,6 +17,11 @@ namespace EntityRowMapping
         private string tableName;
         private IList<string> blobColumnList;
 
+        public EntityMapping(DataSchema dataSchema)
+        {
+            this.blobColumnList = dataSchema.BlobColumnList;
+        }
+
         #region IORMapping<TEntity> 成员
 
         /// <summary>

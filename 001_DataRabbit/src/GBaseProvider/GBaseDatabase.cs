@@ -23,7 +23,7 @@ namespace GBaseProvider
 
         protected override IDataSchemaAccesser CreateSchemaAccesser(IDbTransaction trans)
         {
-            return new ColumnListSchemaLoader(this.GetConnectionFactory(), trans);
+            return new ColumnListSchemaAlt.ColumnListSchemaLoaderAlt(this.GetConnectionFactory(), trans);
         }
 
         protected override DbCommandFactory CreateConnectionFactory(int timeoutSecond, IDBOperationLogger operationLogger, IDBExceptionLogger exceptionLogger)

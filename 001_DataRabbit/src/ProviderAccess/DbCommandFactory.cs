@@ -9,6 +9,7 @@ namespace ProviderAccess
     interface DbCommandFactory : DataRabbit.IParameterFormatter
     {
         string GetParameterPrefix();
+        string GetName();
         DataRabbit.DBAccessing.DataBaseType DataBaseType { get; }
         System.Data.IDbCommand CreateCommand();
         System.Data.IDbConnection CreateConnection();

@@ -15,6 +15,14 @@ namespace SqlCommandExecution
         private IDBExceptionLogger exceptionLogger;
         private IDBOperationLogger operationLogger;
 
+        public CommandExecutor(DbCommandFactory factory, IDbTransaction trans)
+        {
+            this.dbClient = factory;
+            this.trans = trans;
+            this.operationLogger = factory.GetOperationLogger();
+            this.exceptionLogger = factory.GetExceptionLogger();
+        }
+
         public bool InTransaction
         {
             get

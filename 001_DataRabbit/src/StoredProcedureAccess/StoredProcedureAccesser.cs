@@ -3,7 +3,6 @@ using System.Data;
 using DataRabbit.DBAccessing;
 using DataRabbit.DBAccessing.Relation;
 using ESBasic;
-using U28PYVp4MSmj0GII7Q;
 
 namespace StoredProcedureAccess
 {
@@ -12,6 +11,12 @@ namespace StoredProcedureAccess
         private ICommandExcuter commandExcuter;
 
         private DbCommandFactory commandFactory;
+
+        public StoredProcedureAccesser(DbCommandFactory factory, IDbTransaction trans) : base(trans)
+        {
+            this.commandFactory = factory;
+            this.commandExcuter = new SqlCommandExecution.CommandExecutor(factory, trans);
+        }
 
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

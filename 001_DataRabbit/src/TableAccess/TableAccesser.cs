@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using ESBasic;
 using DataRabbit.DBAccessing;
 using DataRabbit.DBAccessing.Relation;
-using U28PYVp4MSmj0GII7Q;
 
 namespace TableAccess
 
@@ -18,6 +17,13 @@ namespace TableAccess
         private ICommandExcuter commandExcuter;
 
         private string tableName;
+
+        public TableAccesser(DbCommandFactory factory, string tableName, IDbTransaction trans) : base(trans)
+        {
+            this.commandFactory = factory;
+            this.tableName = tableName;
+            this.commandExcuter = new SqlCommandExecution.CommandExecutor(factory, trans);
+        }
 
         public string TableName
         {

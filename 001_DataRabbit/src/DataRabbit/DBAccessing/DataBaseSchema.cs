@@ -12,7 +12,7 @@ namespace DataRabbit.DBAccessing
     [Serializable]
     public class DataBaseSchema 
     {
-        private IDictionary<string, DataSchema> schemaDictionary;
+        private IDictionary<string, DataSchema> schemaDictionary = new Dictionary<string, DataSchema>();
         public void Add(string table, DataSchema schema)
         {
             IDictionary<string, DataSchema> obj = this.schemaDictionary;

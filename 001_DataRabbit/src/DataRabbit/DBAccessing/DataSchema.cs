@@ -10,9 +10,15 @@ namespace DataRabbit.DBAccessing
     [Serializable]
     public class DataSchema
     {
-        /// <summary>
-        /// Read-only here; nothing in this class ever sets it.
-        /// </summary>
+        public DataSchema() : this(false) { }
+
+        public DataSchema(bool isPartial)
+        {
+            this.isPartial = isPartial;
+            this.columnSchemaList = new List<ColumnSchema>();
+            this.foreignKeyList = new List<ForeignKey>();
+        }
+
         private bool isPartial;
         public bool IsPartial
         {

@@ -18,6 +18,12 @@ namespace DataRabbit.TransactionAccess
         private DbCommandFactory commandFactory;
         private ICommandExcuter commandExcuter;
 
+        public DelegatingTransactionAccesser(DbCommandFactory factory, IDbTransaction trans) : base(trans)
+        {
+            this.commandFactory = factory;
+            this.commandExcuter = new SqlCommandExecution.CommandExecutor(factory, trans);
+        }
+
         #region IRelationAccesser 成员
 
 

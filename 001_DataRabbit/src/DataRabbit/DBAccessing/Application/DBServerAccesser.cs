@@ -10,6 +10,11 @@ namespace DataRabbit.DBAccessing.Application
     {
         private string connectionString;
 
+        public DBServerAccesser(string connectionString)
+        {
+            this.connectionString = connectionString;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DoCommand(string commandText)
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ESBasic;
-using ESBasic.ObjectManagement.Enumerating;
 using DataRabbit.DBAccessing;
 using DataRabbit.DBAccessing.ORM;
 using System.Runtime.CompilerServices;
@@ -17,6 +16,11 @@ namespace DataRabbit.DBAccessing.Application
         /// between calls.
         /// </summary>
         private TransactionScope transactionScope;        
+
+        public GenericBEM(TransactionScope transactionScope)
+        {
+            this.transactionScope = transactionScope;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IList<TEntity> GetAll()

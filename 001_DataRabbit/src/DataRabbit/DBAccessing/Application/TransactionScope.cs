@@ -23,6 +23,19 @@ namespace DataRabbit.DBAccessing.Application
         /// </summary>
         private System.Collections.Generic.IList<string> overrallSourceTables;
         private IDBOperationLogger dboLogger;
+
+        internal TransactionScope(DataAccessContext context, bool enableTrans, IDBOperationLogger logger)
+        {
+            this.sqlAccessFactory = context;
+            this.dboLogger = logger ?? new EmptyDBOperationLogger();
+            this.overrallSourceTables = new List<string>();
+            if (enableTrans)
+            {
+                this.connection = context.GetConnectionFactory().CreateConnection();
+                this.connection.Open();
+                this.transaction = this.connection.BeginTransaction();
+            }
+        }
         /// <summary>
         /// Commits and closes the connection only when a transaction exists; without one this is a
         /// no-op, so the session's connection is left as the context opened it.
@@ -69,7 +82,7 @@ namespace DataRabbit.DBAccessing.Application
 
         public DataRabbit.DBAccessing.Relation.IRelationAccesser NewRelationAccesser()
         {
-            return this.sqlAccessFactory.NewRelationAccesser(this.transaction);
+            return this.sqlAccessFactory.GetRelationAccesser(this.transaction);
         }
 
         public DataRabbit.DBAccessing.ORM.IOrmAccesser<TEntity> NewOrmAccesser<TEntity>()
@@ -84,7 +97,7 @@ namespace DataRabbit.DBAccessing.Application
             // Records the entity's simple class name as the touched table, so it can be logged on
             // Dispose.
             this.overrallSourceTables.Add(ESBasic.Helpers.TypeHelper.GetClassSimpleName(typeof(TEntity)));
-            return this.sqlAccessFactory.NewOrmAccesser<TEntity>(this.transaction, isoLevel, null);
+            return this.sqlAccessFactory.GetOrmAccesser<TEntity>(this.transaction, isoLevel, null);
         }
 
         public DataRabbit.DBAccessing.ORM.IOrmAccesser<TEntity> NewOrmAccesser<TEntity>(string sourceTableName, System.Data.IsolationLevel isoLevel)
@@ -96,7 +109,7 @@ namespace DataRabbit.DBAccessing.Application
                 return this.NewOrmAccesser<TEntity>(isoLevel);
             }
             this.overrallSourceTables.Add(sourceTableName);
-            return this.sqlAccessFactory.NewOrmAccesser<TEntity>(this.transaction, isoLevel, sourceTableName);
+            return this.sqlAccessFactory.GetOrmAccesser<TEntity>(this.transaction, isoLevel, sourceTableName);
         }
 
         public DataRabbit.DBAccessing.ORM.IOrmAccesser<TEntity> NewOrmAccesser<TEntity>(string sourceTableName)
@@ -106,18 +119,18 @@ namespace DataRabbit.DBAccessing.Application
 
         public DataRabbit.DBAccessing.Relation.ISPAccesser NewSPAccesser()
         {
-            return this.sqlAccessFactory.NewSPAccesser(this.transaction);
+            return this.sqlAccessFactory.GetStoredProcedureAccesser(this.transaction);
         }
 
         public DataRabbit.DBAccessing.Relation.ITableAccesser NewTableAccesser(string table)
         {
             this.overrallSourceTables.Add(table);
-            return this.sqlAccessFactory.NewTableAccesser(table, this.transaction);
+            return this.sqlAccessFactory.GetTableAccesser(table, this.transaction);
         }
 
         public IDataSchemaAccesser NewDataSchemaAccesser()
         {
-            return this.sqlAccessFactory.NewDataSchemaAccesser(this.transaction);
+            return this.sqlAccessFactory.GetSchemaAccesser(this.transaction);
         }
     }
 }

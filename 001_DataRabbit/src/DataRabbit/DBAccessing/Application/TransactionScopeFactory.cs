@@ -1,11 +1,7 @@
 using DataRabbit.DBAccessing.ORM;
-using DataRabbit.DBAccessing.ORM.Emit;
-using DataRabbit.DBAccessing.ORM.Provider;
-using DataRabbit.DBAccessing.SqlCreating;
 using ESBasic.Helpers;
 using System;
 using System.IO;
-using DataRabbit.DBAccessing.ORM.Config;
 using DataRabbit.DBAccessing.Mapping;
 
 namespace DataRabbit.DBAccessing.Application
@@ -92,7 +88,7 @@ namespace DataRabbit.DBAccessing.Application
             {
                 return null;
             }
-            return this.sqlAccessFactory.GetDBProvider().GetORMapping<T>();
+            return this.sqlAccessFactory.GetMappingSource().GetMapping<T>();
         }
 
         internal IORMapping<T> GetMappingForSchema<T>(DataSchema schema)
@@ -101,7 +97,7 @@ namespace DataRabbit.DBAccessing.Application
             {
                 return null;
             }
-            return this.sqlAccessFactory.GetDBProvider().GetORMapping<T>(schema);
+            return this.sqlAccessFactory.GetMappingSource().GetMapping<T>(schema);
         }
 
         public DataRabbit.DBAccessing.Application.TransactionScope NewTransactionScope()
@@ -120,7 +116,7 @@ namespace DataRabbit.DBAccessing.Application
         {
             // Unlike GetMapping, this does not check for null and throws when Initialize has not
             // run.
-            return sqlAccessFactory.GetDBProvider();
+            return sqlAccessFactory.GetMappingSource();
         }
 
         public bool Equals(TransactionScopeFactory other)

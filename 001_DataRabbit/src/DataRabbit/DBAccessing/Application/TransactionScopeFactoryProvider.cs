@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ESBasic.Helpers;
 using DataRabbit.DBAccessing.ORM;
-using DataRabbit.DBAccessing.ORM.Config;
 using DataRabbit.DBAccessing.Relation;
 using DataRabbit.DBAccessing.Mapping;
 
@@ -18,7 +17,7 @@ namespace DataRabbit.DBAccessing.Application
         /******************************
          * master suit的factory dictionary
          * *******************************/
-        private IDictionary<TSourceKey, TransactionScopeFactory> masterFactoryDictionary;
+        private IDictionary<TSourceKey, TransactionScopeFactory> masterFactoryDictionary = new Dictionary<TSourceKey, TransactionScopeFactory>();
         public IDictionary<TSourceKey, DataConfiguration> MasterDataConfigurationDictionary
         {
             set { this.configurationDictionary = value; }
@@ -27,7 +26,7 @@ namespace DataRabbit.DBAccessing.Application
         /*******************************
          * 所有slave suit的factory dictionary
          * ******************************/
-        private IDictionary<TSlaveSuitKey, IDictionary<TSourceKey, TransactionScopeFactory>> slaveSuitFactoryDictionary;
+        private IDictionary<TSlaveSuitKey, IDictionary<TSourceKey, TransactionScopeFactory>> slaveSuitFactoryDictionary = new Dictionary<TSlaveSuitKey, IDictionary<TSourceKey, TransactionScopeFactory>>();
         public IDictionary<TSlaveSuitKey, IDictionary<TSourceKey, DataConfiguration>> SlaveSuitDictionary
         {
             set { this.slaveSuitDictionary = value; }
@@ -36,19 +35,19 @@ namespace DataRabbit.DBAccessing.Application
         /*******************************
          * master suit的所有factory
          * ******************************/
-        private IList<TransactionScopeFactory> allMasterFactories;
+        private IList<TransactionScopeFactory> allMasterFactories = new List<TransactionScopeFactory>();
 
         /****************************
          * 所有slave suit的所有factory
          * ************************/
-        private IDictionary<TSlaveSuitKey, IList<TransactionScopeFactory>> allSlaveFactoriess;
+        private IDictionary<TSlaveSuitKey, IList<TransactionScopeFactory>> allSlaveFactoriess = new Dictionary<TSlaveSuitKey, IList<TransactionScopeFactory>>();
 
         /***************************
          * 所有的slaveSuitKey
          * **************************/
         private IList<TSlaveSuitKey> slaveSuitKeys;
 
-        private System.Random random;
+        private System.Random random = new System.Random();
 
         private IDictionary<TSourceKey, DataConfiguration> configurationDictionary;
 

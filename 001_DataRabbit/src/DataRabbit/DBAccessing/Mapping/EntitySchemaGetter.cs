@@ -12,7 +12,7 @@ namespace DataRabbit.DBAccessing.Mapping
     /// </summary>
     public class EntitySchemaGetter : IDataSchemaGetter
     {
-        private Dictionary<Type, DataSchema> schemaCache;
+        private Dictionary<Type, DataSchema> schemaCache = new Dictionary<Type, DataSchema>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual DataSchema GetDataSchema<TEntity>(string sourceTable)
