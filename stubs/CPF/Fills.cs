@@ -64,6 +64,8 @@ namespace CPF.Drawing
         }
 
         public float Width { get; set; }
+        public DashStyles DashStyle { get; set; }
+        public LineJoins LineJoin { get; set; }
 
         public static implicit operator Stroke(string s)
         {

@@ -162,6 +162,12 @@ namespace CPF
         public bool IsHitTestVisible { get { return GetValue<bool>(); } set { SetValue(value); } }
         public object Tag { get { return GetValue<object>(); } set { SetValue(value); } }
         public int ZIndex { get { return GetValue<int>(); } set { SetValue(value); } }
+        public Controls.ContextMenu ContextMenu { get { return GetValue<Controls.ContextMenu>(); } set { SetValue(value); } }
+        public PointField RenderTransformOrigin { get { return GetValue<PointField>(); } set { SetValue(value); } }
+        public Transform RenderTransform { get { return GetValue<Transform>(); } set { SetValue(value); } }
+        public Rect RenderBounds { get { return new Rect(new Point(), ActualSize); } }
+        private Triggers triggers;
+        public Triggers Triggers { get { return triggers ?? (triggers = new Triggers()); } }
         public bool AllowDrop { get { return GetValue<bool>(); } set { SetValue(value); } }
         public bool IsFocused { get { return GetValue<bool>(); } private set { SetValue(value); } }
         public bool IsMouseOver { get { return GetValue<bool>(); } private set { SetValue(value); } }
@@ -186,6 +192,12 @@ namespace CPF
         }
 
         public void Invalidate() { }
+
+        /// <summary>Queues the action onto the UI loop.</summary>
+        public void BeginInvoke(Action action)
+        {
+            CPF.Threading.Dispatcher.MainThread.BeginInvoke(action);
+        }
 
         public void InvalidateArrange() { }
 

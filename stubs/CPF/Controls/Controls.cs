@@ -235,6 +235,9 @@ namespace CPF.Controls
         public float VerticalOffset { get { return GetValue<float>(); } set { SetValue(value); } }
         public float HorizontalOffset { get { return GetValue<float>(); } set { SetValue(value); } }
 
+        public float ExtentHeight { get { return GetValue<float>(); } set { SetValue(value); } }
+        public float ViewportHeight { get { return GetValue<float>(); } set { SetValue(value); } }
+
         public void ScrollToEnd() { }
 
         public void ScrollToTop() { }
@@ -263,6 +266,16 @@ namespace CPF.Controls
         }
 
         protected TextBoxView TextBoxView { get { return view ?? (view = new TextBoxView()); } }
+
+        public CPF.Documents.Document Document { get; } = new CPF.Documents.Document();
+
+        /// <summary>The caret position, as indexes into the document.</summary>
+        public IList<uint> CaretIndex { get; } = new List<uint>();
+
+        public void InsertImage(object img, int index = -1)
+        {
+            Document.Add(new CPF.Documents.InlineUIContainer { UIElement = new Picture { Source = img } });
+        }
 
         public bool AcceptsReturn { get { return GetValue<bool>(); } set { SetValue(value); } }
         public uint MaxLength { get { return GetValue<uint>(); } set { SetValue(value); } }
