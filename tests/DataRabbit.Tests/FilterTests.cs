@@ -5,13 +5,6 @@ using Xunit;
 
 namespace DataRabbit.Tests
 {
-    public class Person
-    {
-        public int Id { get; set; }
-        public string Name { get; set; }
-        public int Age { get; set; }
-    }
-
     public class FilterTests
     {
         private static readonly IPropertyQuicker<Person> Quicker = PropertyQuickerFactory.CreatePropertyQuicker<Person>();

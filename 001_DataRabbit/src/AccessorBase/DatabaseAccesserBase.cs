@@ -145,17 +145,17 @@ namespace AccessorBase
             {
                 return new TableAccesser(this.dbClient, tableName, trans);
             }
-            // Names are upper-cased before caching, so "Orders" and "ORDERS" share one accessor;
-            // the transactional path keeps the caller's casing.
-            tableName = tableName.ToUpper();
+            // Names are upper-cased as the cache key, so "Orders" and "ORDERS" share one accessor;
+            // the accessor itself keeps the caller's casing.
+            string key = tableName.ToUpper();
             // No lock here, so concurrent first calls for the same name can make Add throw on a
             // duplicate key.
-            if (!this.tableAccessPool.ContainsKey(tableName))
+            if (!this.tableAccessPool.ContainsKey(key))
             {
                 ITableAccesser value = new TableAccesser(this.dbClient, tableName, trans);
-                this.tableAccessPool.Add(tableName, value);
+                this.tableAccessPool.Add(key, value);
             }
-            return this.tableAccessPool[tableName];
+            return this.tableAccessPool[key];
         }
 
         public ITableAccesser GetTableAccesser(Type oType, IDbTransaction trans)

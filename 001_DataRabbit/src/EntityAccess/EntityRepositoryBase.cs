@@ -125,9 +125,8 @@ namespace EntityAccess
             // An In filter with an empty list is avoided; no groups means no records.
             if (listGroup.Count == 0) return new List<TEntity>();
             Filter f = new Filter(groupby.ColumnName, listGroup, ComparisonOperators.In);
-            // The original filterTree is not passed on, so records outside it whose group key is
-            // among the collected keys are also returned.
-            return GetMuch(new SingleFilterTree(f), topCount, orderbyAry);
+            IFilterTree groupTree = new SingleFilterTree(f);
+            return GetMuch(filterTree == null ? groupTree : new ComplexFilterTree(LogicType.And, filterTree, groupTree), topCount, orderbyAry);
         }
 
         public TResult GetAggregateValue<TResult>(AggregateQueryType queryType, string columnName, params Filter[] conditions)
@@ -260,32 +259,32 @@ namespace EntityAccess
         /// <summary>   
         /// 分页查询，若页码大于总页码，则会返回总页码对应的数据
         /// </summary>   
-        public TEntity[] GetPage(int pageIndex, int pageSize, string orderColumn, bool orderbyAsc, out int totalCount, params Filter[] conditions)
+        public TEntity[] GetPage(int pageSize, int pageIndex, string orderColumn, bool orderbyAsc, out int totalCount, params Filter[] conditions)
         {
             IFilterTree htreeCondition = null;
             if (conditions != null && conditions.Length > 0)
             {
                 htreeCondition = new SimpleFilterTree(conditions);
             }
-            return GetPage(htreeCondition, pageIndex, pageSize, orderColumn, orderbyAsc, out totalCount); ;
+            return GetPage(htreeCondition, pageSize, pageIndex, orderColumn, orderbyAsc, out totalCount); ;
         }
 
         /// <summary>   
         /// 分页查询，若页码大于总页码，则会返回总页码对应的数据
         /// </summary>   
-        public TEntity[] GetPage(int pageIndex, int pageSize, string orderColumn, bool orderbyAsc, out int totalCount)
+        public TEntity[] GetPage(int pageSize, int pageIndex, string orderColumn, bool orderbyAsc, out int totalCount)
         {
-            return GetPage(null as IFilterTree, pageIndex, pageSize, orderColumn, orderbyAsc, out totalCount);
+            return GetPage(null as IFilterTree, pageSize, pageIndex, orderColumn, orderbyAsc, out totalCount);
         }
 
         /// <summary>   
         /// 分页查询，若页码大于总页码，则会返回总页码对应的数据. 因为有条件参数的重载方法，调用此方法时请事先指定参数名
         /// </summary>   
-        public TEntity[] GetPage(IFilterTree filterTree, int pageIndex, int pageSize, string orderColumn, bool orderbyAsc, out int totalCount)
+        public TEntity[] GetPage(IFilterTree filterTree, int pageSize, int pageIndex, string orderColumn, bool orderbyAsc, out int totalCount)
         {
             // A page beyond the last returns the last page's data, per the summary above; that
             // clamping is left to the subclass GetPage.
-            PageQuery pageQuery = new PageQuery(pageIndex, pageSize, filterTree);
+            PageQuery pageQuery = new PageQuery(pageSize, pageIndex, filterTree);
             if (orderColumn != null)
             {
                 pageQuery.AddOrderby(orderColumn, orderbyAsc);

@@ -244,6 +244,7 @@ namespace EntityDataAccess
 
             if (!hasCount)
             {
+                aggregateQueries = new Dictionary<string, AggregateQuery>(aggregateQueries);
                 aggregateQueries.Add(countKey, new AggregateQuery(AggregateQueryType.Count, null));
             }
 

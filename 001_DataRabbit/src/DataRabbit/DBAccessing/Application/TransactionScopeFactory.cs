@@ -61,9 +61,8 @@ namespace DataRabbit.DBAccessing.Application
             // leaves dbs null and the accesser is created without a schema.
             if (this.dataConfiguration.DataBaseSchemaFileName != null && this.dataConfiguration.DataBaseSchemaFileName.Trim() != "")
             {
-                // The file name is taken relative to the application base directory and joined
-                // with a backslash separator.
-                string path = AppDomain.CurrentDomain.BaseDirectory + @"\" + this.dataConfiguration.DataBaseSchemaFileName;
+                // The file name is taken relative to the application base directory.
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.dataConfiguration.DataBaseSchemaFileName);
                 if (File.Exists(path))
                 {
                     byte[] buf = ESBasic.Helpers.FileHelper.ReadFileReturnBytes(path);

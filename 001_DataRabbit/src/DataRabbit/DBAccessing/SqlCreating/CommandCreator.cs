@@ -45,7 +45,7 @@ namespace DataRabbit.DBAccessing.SqlCreating
 
         public IDbCommand CreateDeleteCommand<TEntity>(TEntity entity, DataSchema schema, string tableName)
         {
-            return this.CreateDeleteCommand(new SimpleFilterTree(this.GetPkeyFiltersByEntity<TEntity>(entity, schema)), schema, tableName);
+            return this.CreateDeleteCommand((IFilterTree)new SimpleFilterTree(this.GetPkeyFiltersByEntity<TEntity>(entity, schema)), schema, tableName);
         }
 
         public IDbCommand CreateQueryCommand(IFilterTree tree, DataSchema schema, string tableName, IsolationLevel isoLevel, int? topN, IList<Orderby> orderbyList, params string[] columns)
