@@ -12,6 +12,7 @@ namespace CPF.Controls
     {
         BorderThickness,
         BorderStroke,
+        BoxShadow,
     }
 
     public enum Stretch

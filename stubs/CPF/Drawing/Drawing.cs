@@ -74,6 +74,15 @@ namespace CPF.Drawing
         }
     }
 
+    public static class ColorExtensions
+    {
+        /// <summary>The colour a string such as "#ffffff" names.</summary>
+        public static Color ToColor(this string s)
+        {
+            return Color.Parse(s);
+        }
+    }
+
     public struct Size
     {
         public Size(float width, float height)

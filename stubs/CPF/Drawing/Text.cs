@@ -43,6 +43,7 @@ namespace CPF.Drawing
         public string FontFamily { get; private set; }
         public float FontSize { get; private set; }
         public FontStyles FontStyle { get; private set; }
+        public float DefaultLineHeight { get { return FontSize * 1.2f; } }
     }
 
     /// <summary>Draws nothing: there is no surface.</summary>

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using ESFramework.Boost.DynamicGroup.Passive;
+using ESFramework.Boost.NetworkDisk.Passive;
+using ESPlus.Application.CustomizeInfo;
+using ESPlus.Rapid;
+using EvteMex.Flat.Linux;
+
+namespace EvteMex
+{
+    internal static class Program
+    {
+        /// <summary>
+        /// Sets CPF up, creates the settings directory, the Rapid passive engine and the handlers
+        /// the login window takes, shows the login window and turns CPF's loop until the program
+        /// ends.
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            CPF.Platform.Application.Initialize();
+            Directory.CreateDirectory(SystemSettings.SystemSettingsDir);
+            Assets.AvatarCache.Initialize();
+            IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
+            ICustomizeHandler customizeHandler = new CustomizeHandling.CustomizeHandler();
+            NDiskPassiveHandler nDiskPassiveHandler = new NDiskPassiveHandler();
+            DynamicGroupOutter dynamicGroupOutter = new DynamicGroupOutter();
+            Client2.AppServices.Initialize(engine, customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
+            Login.LoginWindow loginWindow = new Login.LoginWindow(customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
+            loginWindow.Show();
+            CPF.Platform.Application.Run();
+        }
+    }
+}
