@@ -17,6 +17,12 @@ namespace DefinitionParsingSchema
 
         ObjectManager<Type, DataSchema> dataSchemaManager;
         IRelationAccesser relationAccesser ;
+
+        public DefinitionParsingSchemaLoader(DbCommandFactory factory, IDbTransaction trans)
+        {
+            this.dataSchemaManager = new ObjectManager<Type, DataSchema>();
+            this.relationAccesser = new DataRabbit.TransactionAccess.DelegatingTransactionAccesser(factory, trans);
+        }
         public DataSchema GetDataSchema(string entityName)
         {
             return null;
@@ -34,17 +40,12 @@ namespace DefinitionParsingSchema
                 return dataSchemaManager.Get(typeof(TEntityType));
             }
 
-            // Single quotes are doubled before the name goes into the string literals; a null
-            // entityName falls back to the class's simple name.
-            string cmdText = string.Format(@"
-select  column_name  from  INFORMATION_SCHEMA.COLUMNS WHERE Table_Name = '{0}'
-SELECT  column_name  FROM  INFORMATION_SCHEMA.KEY_COLUMN_USAGE  WHERE  OBJECTPROPERTY(OBJECT_ID(constraint_name), 'IsPrimaryKey') = 1  AND  table_name='{0}'
-SELECT COLUMNPROPERTY(OBJECT_ID('{0}'),name,'IsIdentity') FROM SYSCOLUMNS WHERE OBJECT_ID('{0}') = ID AND COLUMNPROPERTY(OBJECT_ID('{0}'),name,'IsIdentity') = 1
-",(entityName == null ? ESBasic.Helpers.TypeHelper.GetClassSimpleName( typeof(TEntityType) ): entityName).Replace("'", "''") );
-
-            DataSet ds = this.relationAccesser.DoQuery( cmdText);
-            // Only the first row of the first result table is read, and its fifth field is taken
-            // as the table definition text; an empty result throws.
+            // A null entityName falls back to the class's simple name.
+            IDictionary<string, object> paras = new Dictionary<string, object>();
+            paras.Add("name", entityName == null ? ESBasic.Helpers.TypeHelper.GetClassSimpleName(typeof(TEntityType)) : entityName);
+            DataSet ds = this.relationAccesser.ExcuteRegularQuery("select * from sqlite_master where type = 'table' and name = @name", "@", paras);
+            // Only the first row is read, and its fifth field (sql) is taken as the table
+            // definition text; an unknown table throws.
             string tableDefinition = ds.Tables[0].Rows[0][4].ToString();
             int columnsStart = tableDefinition.IndexOf('(');
             // Everything after the first opening parenthesis is read as the column list, and the

@@ -14,7 +14,7 @@ namespace GBaseProvider
         }
 
         /// <summary>
-        /// LoadProviders reads this value to register the class under GBase.
+        /// ProviderRegistry holds this class under GBase.
         /// </summary>
         public override DataBaseType DataBaseType
         {

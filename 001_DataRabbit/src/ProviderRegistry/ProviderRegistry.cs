@@ -15,8 +15,8 @@ namespace ProviderRegistry
     {
         static ProviderRegistry()
         {
-            // SqlServer and MySql are always present at start; other types need RegisterProvider
-            // or LoadProviders.
+            // SqlServer, MySql, GBase and Sqlite are present at start; other types need
+            // RegisterProvider.
             ProviderRegistry.typeMapping = ProviderRegistry.CreateDefaultProviders();
         }
        private static IDictionary<DataBaseType,Type> typeMapping ;
@@ -26,6 +26,8 @@ namespace ProviderRegistry
 			IDictionary<DataBaseType,Type> dic = new Dictionary<DataBaseType,Type>();
 			dic.Add(DataBaseType.SqlServer, typeof(SqlServerDatabase));
             dic.Add(DataBaseType.MySql, typeof(MySqlDatabase));
+            dic.Add(DataBaseType.GBase, typeof(GBaseProvider.GBaseDatabase));
+            dic.Add(DataBaseType.Sqlite, typeof(DataRabbit.SqliteProvider.SqliteDatabase));
 			return dic;
 		}
 

@@ -60,7 +60,7 @@ public  partial class GBaseDataConfiguration:DataConfiguration
 
 		public override string ToString()
 		{
-			return string.Format("{0}:{1};Database:{2}:User:{3}:Pwd:{4}:ChaSet:{5}", IP, Port, DataBaseName,User,Password, Charset);
+			return string.Format("IP:{0} | Port:{1} | Database:{2} | User:{3} | Pwd:{4} | ChaSet:{5}", IP, Port, DataBaseName,User,Password, Charset);
 
 		}
 

@@ -244,6 +244,11 @@ namespace DataRabbit.DBAccessing
     [System.Serializable]
     public class SqliteDataConfiguration : DataConfiguration
     {
+        public SqliteDataConfiguration()
+        {
+            this.dataBaseType = DataBaseType.Sqlite;
+        }
+
         private string password = "YOUR_SQLITE_PASSWORD";
         public string Password
         {

@@ -29,10 +29,8 @@ namespace DataRabbit.SqlServerProvider
                 {
                     ipOptional = (sqlDataConfiguration.IP);
                 }
-                // The trailing space and the lack of a semicolon after Initial Catalog mean each
-                // appended option must start on its own. Example without options: "Data
-                // Source=x;User ID=u;Password=p;Initial Catalog=db ".
-                string constrStr = string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog={3} ", ipOptional,
+                // Example without options: "Data Source=x;User ID=u;Password=p;Initial Catalog=db; ".
+                string constrStr = string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog={3}; ", ipOptional,
                                 sqlDataConfiguration.User, sqlDataConfiguration.Password, sqlDataConfiguration.DataBaseName);
                 // Pool and lifetime options are written only when they differ from the defaults of
                 // this class (0, 100, 0), which keeps the string short for default settings.

@@ -51,7 +51,7 @@ namespace DataRabbit.SqlServerProvider
 select COLUMN_NAME, DATA_TYPE, isnull(CHARACTER_MAXIMUM_LENGTH, 0), IS_NULLABLE, COLUMNPROPERTY(OBJECT_ID(TABLE_NAME), COLUMN_NAME, 'IsIdentity') from INFORMATION_SCHEMA.COLUMNS where TABLE_NAME = @table order by ORDINAL_POSITION
 select COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where OBJECTPROPERTY(OBJECT_ID(CONSTRAINT_NAME), 'IsPrimaryKey') = 1 and TABLE_NAME = @table
 select COL_NAME(fc.parent_object_id, fc.parent_column_id), OBJECT_NAME(fc.referenced_object_id), COL_NAME(fc.referenced_object_id, fc.referenced_column_id) from sys.foreign_key_columns fc where fc.parent_object_id = OBJECT_ID(@table)
-select cast(SERVERPROPERTY('ProductMajorVersion') as int)", tableOrView);
+select cast(parsename(cast(SERVERPROPERTY('ProductVersion') as varchar(20)), 4) as int)", tableOrView);
             if (ds.Tables[0].Rows.Count == 0)
             {
                 return null;

@@ -90,8 +90,8 @@ namespace DataRabbit.DBAccessing.SqlCreating
                 {
                     // Before 2005: the rows of the first pages are left out by their keys.
                     string key = this.factory.FormatFiledSafely(schema.PKeyList[0]);
-                    sql = string.Format("select top {0} {1} from {2}{3}{4} {5} not in (select top {6} {5} from {2}{3}{7}){7}",
-                        query.PageSize, this.GetColumns(columns), table, where, where.Length == 0 ? " where" : " and", key, offset, this.GetOrderby(orderbyList));
+                    sql = string.Format("select top {0} {1} from {2}{3} {5} not in (select top {6} {5} from {2}{4}{7}){7}",
+                        query.PageSize, this.GetColumns(columns), table, where.Length == 0 ? " where" : " where (" + where.Substring(7) + ") and", where, key, offset, this.GetOrderby(orderbyList));
                 }
             }
 

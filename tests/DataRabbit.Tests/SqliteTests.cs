@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DataRabbit.DBAccessing;
+using DataRabbit.DBAccessing.Application;
+using DataRabbit.DBAccessing.ORM;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace DataRabbit.Tests
+{
+    public class SqliteTests
+    {
+        [Fact]
+        public void EntitiesAreWrittenReadAndRolledBackInAFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "rabbit_" + Guid.NewGuid().ToString("N") + ".db");
+            TransactionScopeFactory factory = new TransactionScopeFactory();
+            factory.DataConfiguration = new SqliteDataConfiguration { DataBaseName = file };
+            factory.Initialize();
+            try
+            {
+                factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatRecord (Id integer primary key autoincrement, Speaker text, Content text)");
+                using (TransactionScope scope = factory.NewTransactionScope(true))
+                {
+                    IOrmAccesser<ChatRecord> records = scope.NewOrmAccesser<ChatRecord>();
+                    records.Insert(new ChatRecord { Id = 1, Speaker = "anna", Content = "it's 'quoted'" });
+                    records.Insert(new List<ChatRecord> { new ChatRecord { Id = 2, Speaker = "bob", Content = "b" }, new ChatRecord { Id = 3, Speaker = "anna", Content = "c\\d" } });
+                    scope.Commit();
+                }
+                using (TransactionScope scope = factory.NewTransactionScope(true))
+                {
+                    scope.NewOrmAccesser<ChatRecord>().Delete(2);
+                }
+
+                IOrmAccesser<ChatRecord> reader = factory.NewTransactionScope().NewOrmAccesser<ChatRecord>();
+                Assert.Equal(3, reader.GetCount());
+                Assert.Equal("it's 'quoted'", reader.GetOne(1).Content);
+                Assert.Equal("c\\d", reader.GetMuch(new SimpleFilterTree(new Filter("Speaker", "anna")), 1, new Orderby("Id", false))[0].Content);
+                int count;
+                ChatRecord[] page = reader.GetPage(2, 1, "Id", true, out count);
+                Assert.Equal(3, count);
+                Assert.Equal(3, Assert.Single(page).Id);
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(file);
+            }
+        }
+    }
+
+    public class ChatRecord
+    {
+        public int Id { get; set; }
+        public string Speaker { get; set; }
+        public string Content { get; set; }
+    }
+}
