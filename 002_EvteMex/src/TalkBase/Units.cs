@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+
+namespace TalkBase
+{
+    /// <summary>A contact of any kind: a user, a group or an organisation item.</summary>
+    public interface IUnit
+    {
+        string ID { get; }
+        string Name { get; }
+        string DisplayName { get; }
+        string CommentName { get; set; }
+        UnitType UnitType { get; }
+        bool IsUser { get; }
+        LastWordsRecord LastWordsRecord { get; set; }
+    }
+
+    public interface IUser : IUnit
+    {
+        string OrgID { get; }
+        UserStatus UserStatus { get; set; }
+    }
+
+    public interface IGroup : IUnit
+    {
+        string CreatorID { get; }
+        List<string> MemberList { get; }
+    }
+
+    /// <summary>A department of the organisation tree; OrgID is the dotted path of its ancestors' IDs.</summary>
+    public interface IOrgItem
+    {
+        string ID { get; }
+        string Name { get; }
+        string ParentID { get; }
+        string OrgID { get; set; }
+        int OrgLevel { get; }
+        string OrgFullPath { get; }
+    }
+
+    /// <summary>A user and what the server keeps about them: profile, friends in catalogs, presence.</summary>
+    public class UserBase : IUser
+    {
+        public UserBase()
+        {
+            this.Friends = new Dictionary<string, List<string>>();
+            this.NotDisturbList = new List<string>();
+            this.TopChatList = new List<string>();
+            this.GroupList = new List<string>();
+            this.HeadImageIndex = 0;
+        }
+
+        public string UserID { get; set; }
+        public string Name { get; set; }
+        public string PasswordMD5 { get; set; }
+        public string Phone { get; set; }
+        public string Signature { get; set; }
+        public string OrgID { get; set; }
+        public string Position { get; set; }
+        public int HeadImageIndex { get; set; }
+        public byte[] HeadImageData { get; set; }
+        public UserStatus UserStatus { get; set; }
+        public UserState UserState { get; set; }
+        public string CommentName { get; set; }
+        public string Tag { get; set; }
+        public int Version { get; set; }
+        public DateTime CreateTime { get; set; }
+
+        /// <summary>Friend IDs by catalog name.</summary>
+        public Dictionary<string, List<string>> Friends { get; set; }
+        public List<string> GroupList { get; set; }
+        public List<string> NotDisturbList { get; set; }
+        public List<string> TopChatList { get; set; }
+
+        public LastWordsRecord LastWordsRecord { get; set; }
+
+        public string ID { get { return this.UserID; } }
+        public UnitType UnitType { get { return UnitType.User; } }
+        public bool IsUser { get { return true; } }
+
+        /// <summary>The comment name when one is set, else the name.</summary>
+        public string DisplayName
+        {
+            get { return string.IsNullOrEmpty(this.CommentName) ? this.Name : this.CommentName; }
+        }
+
+        public List<string> GetFriendCatalogList()
+        {
+            return new List<string>(this.Friends.Keys);
+        }
+
+        public List<string> GetAllFriendList()
+        {
+            List<string> all = new List<string>();
+            foreach (List<string> ids in this.Friends.Values)
+            {
+                all.AddRange(ids);
+            }
+            return all;
+        }
+
+        /// <summary>The catalog the friend is in; null when the user is no friend.</summary>
+        public string GetFriendCatalog(string friendID)
+        {
+            foreach (KeyValuePair<string, List<string>> pair in this.Friends)
+            {
+                if (pair.Value.Contains(friendID))
+                {
+                    return pair.Key;
+                }
+            }
+            return null;
+        }
+
+        public bool IsFriend(string userID)
+        {
+            return this.GetFriendCatalog(userID) != null;
+        }
+
+        public void SetNotDisturb(bool add, string unitID)
+        {
+            SetMember(this.NotDisturbList, add, unitID);
+        }
+
+        public void SetTopChat(bool add, string unitID)
+        {
+            SetMember(this.TopChatList, add, unitID);
+        }
+
+        private static void SetMember(List<string> list, bool add, string id)
+        {
+            list.Remove(id);
+            if (add)
+            {
+                list.Add(id);
+            }
+        }
+
+        public override string ToString()
+        {
+            return this.DisplayName;
+        }
+    }
+
+    /// <summary>A chat group: its creator, members and announcement.</summary>
+    public class GroupBase : IGroup
+    {
+        public GroupBase()
+        {
+            this.MemberList = new List<string>();
+        }
+
+        public string GroupID { get; set; }
+        public string Name { get; set; }
+        public string CreatorID { get; set; }
+        public string Announce { get; set; }
+        public bool IsPrivate { get; set; }
+        public DateTime CreateTime { get; set; }
+        public List<string> MemberList { get; set; }
+        public string CommentName { get; set; }
+        public int Version { get; set; }
+        public LastWordsRecord LastWordsRecord { get; set; }
+
+        public string ID { get { return this.GroupID; } }
+        public UnitType UnitType { get { return UnitType.Group; } }
+        public bool IsUser { get { return false; } }
+        public int MemberCount { get { return this.MemberList.Count; } }
+
+        public string DisplayName
+        {
+            get { return string.IsNullOrEmpty(this.CommentName) ? this.Name : this.CommentName; }
+        }
+
+        public void AddMember(string userID)
+        {
+            if (!this.MemberList.Contains(userID))
+            {
+                this.MemberList.Add(userID);
+            }
+        }
+
+        public void RemoveMember(string userID)
+        {
+            this.MemberList.Remove(userID);
+        }
+
+        public override string ToString()
+        {
+            return this.DisplayName;
+        }
+    }
+
+    /// <summary>The options the server sends with a successful login.</summary>
+    public class InitialOptions
+    {
+        public bool IsAdmin { get; set; }
+        public bool OrgEnabled { get; set; }
+    }
+}
