@@ -1,7 +1,6 @@
 // Stand-in for the client side of ESFramework/ESPlus (served by no registry): the Rapid passive
-// engine that logs on to the chat server, and the types of its logon. The connection itself
-// comes with the server stand-in (stubs/ChatServer); until then Initialize reports that no
-// server answered.
+// engine's interface and factory, and the types of its logon. The engine itself is in
+// RapidPassiveEngine.cs, over TCP to the server stand-in (stubs/ChatServer).
 using System;
 
 namespace ESFramework
@@ -70,7 +69,7 @@ namespace ESPlus.Rapid
     using ESPlus.Application.Basic;
     using ESPlus.Application.CustomizeInfo;
 
-    public interface IRapidPassiveEngine
+    public partial interface IRapidPassiveEngine
     {
         string CurrentUserID { get; }
         ClientType CurrentClientType { get; }
@@ -88,26 +87,6 @@ namespace ESPlus.Rapid
         public static IRapidPassiveEngine CreatePassiveEngine()
         {
             return new RapidPassiveEngine();
-        }
-    }
-
-    internal class RapidPassiveEngine : IRapidPassiveEngine
-    {
-        public string CurrentUserID { get; private set; }
-        public ClientType CurrentClientType { get { return ClientType.Linux; } }
-        public bool Connected { get; private set; }
-        public bool IsClosed { get; private set; }
-        public bool SecurityLogEnabled { get; set; }
-
-        public LogonResponse Initialize(string userID, string logonPassword, string serverIPAddress, int serverPort, ICustomizeHandler customizeHandler)
-        {
-            throw new NotSupportedException("No chat server is reachable at " + serverIPAddress + ":" + serverPort + ".");
-        }
-
-        public void Close()
-        {
-            Connected = false;
-            IsClosed = true;
         }
     }
 }

@@ -1,0 +1,84 @@
+// Part of the chat server stand-in (stubs/ChatServer): the users with their passwords, friends
+// in catalogs, groups and the organisation tree, loaded from a plain JSON data file.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ESBasic.Security;
+using Newtonsoft.Json;
+
+namespace ChatServer
+{
+    public class UserRecord
+    {
+        public string UserID { get; set; }
+        public string Name { get; set; }
+        public string Password { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool OrgEnabled { get; set; }
+        public string OrgID { get; set; }
+
+        /// <summary>Friend IDs by catalog name.</summary>
+        public Dictionary<string, List<string>> Friends { get; set; } = new Dictionary<string, List<string>>();
+    }
+
+    public class GroupRecord
+    {
+        public string GroupID { get; set; }
+        public string Name { get; set; }
+        public string CreatorID { get; set; }
+        public string Announce { get; set; }
+        public List<string> Members { get; set; } = new List<string>();
+    }
+
+    public class OrgRecord
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string ParentID { get; set; }
+    }
+
+    public class ChatStore
+    {
+        public List<UserRecord> Users { get; set; } = new List<UserRecord>();
+        public List<GroupRecord> Groups { get; set; } = new List<GroupRecord>();
+        public List<OrgRecord> Organization { get; set; } = new List<OrgRecord>();
+
+        public static ChatStore Load(string path)
+        {
+            return JsonConvert.DeserializeObject<ChatStore>(File.ReadAllText(path));
+        }
+
+        public UserRecord GetUser(string userID)
+        {
+            return this.Users.FirstOrDefault(u => u.UserID == userID);
+        }
+
+        public GroupRecord GetGroup(string groupID)
+        {
+            return this.Groups.FirstOrDefault(g => g.GroupID == groupID);
+        }
+
+        /// <summary>Whether the hash is the client's hash (SecurityHelper.MD5String2) of the user's stored password.</summary>
+        public bool CheckPassword(UserRecord user, string passwordHash)
+        {
+            return user != null && SecurityHelper.MD5String2(user.Password) == passwordHash;
+        }
+
+        /// <summary>The user's friends and the members of the user's groups, the user left out.</summary>
+        public List<string> GetContacts(string userID)
+        {
+            HashSet<string> contacts = new HashSet<string>();
+            UserRecord user = this.GetUser(userID);
+            if (user != null)
+            {
+                contacts.UnionWith(user.Friends.Values.SelectMany(ids => ids));
+            }
+            foreach (GroupRecord group in this.Groups.Where(g => g.Members.Contains(userID)))
+            {
+                contacts.UnionWith(group.Members);
+            }
+            contacts.Remove(userID);
+            return contacts.ToList();
+        }
+    }
+}
