@@ -116,7 +116,7 @@ namespace CPF.Drawing
 
     public class ColorConverter : System.ComponentModel.TypeConverter
     {
-        public static object ConvertFromString(string value) { return Color.Parse(value); }
+        public static new object ConvertFromString(string value) { return Color.Parse(value); }
     }
 
     public enum DashStyles
