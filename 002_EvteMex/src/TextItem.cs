@@ -3,6 +3,8 @@ using CPF.Drawing;
 using CPF;
 using System.Runtime.CompilerServices;
 using TextUtilities;
+using DrawableSurface;
+using RenderSurfaceHost;
 
 /// <summary>
 /// A grey single-line notice centred across the host's width at a set vertical offset.
@@ -34,13 +36,13 @@ class TextItem : ChatControlBase
     #endregion
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public string GetHint()
+    public string Title()
     {
         return _toolTipText;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Rect GetContentRect()
+    public Rect Bounds()
     {
         return _contentRect;
     }
@@ -50,17 +52,17 @@ class TextItem : ChatControlBase
         _contentRect = value;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public string GetCaption()
+    public string Caption()
     {
         return _caption;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SetCaption(string value)
+    public void ApplyCaption(string value)
     {
         _caption = value;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SetTopOffset(int top)
+    public void OnMouseWheel(int top)
     {
         this.top = top;
     }
@@ -91,7 +93,7 @@ class TextItem : ChatControlBase
         dc.DrawString(new Point(size.X, size.Y), brush, Text, font, default);
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Reset()
+    public void OnMouseUp()
     {
 
     }

@@ -40,6 +40,10 @@ namespace CPF
         public static implicit operator FloatField(int value) { return new FloatField(value); }
         public static implicit operator FloatField(string value) { return Parse(value); }
 
+        /// <summary>Adds to the number; the unit stays the left one's.</summary>
+        public static FloatField operator +(FloatField a, FloatField b) { return new FloatField(a.Value + b.Value, a.Unit); }
+        public static FloatField operator -(FloatField a, FloatField b) { return new FloatField(a.Value - b.Value, a.Unit); }
+
         public override string ToString()
         {
             if (Unit == Unit.Auto) return "Auto";
@@ -126,6 +130,25 @@ namespace CPF
         public static implicit operator ThicknessField(float f) { return new Thickness(f); }
     }
 
+    internal static class Numbers
+    {
+        /// <summary>The comma-separated numbers of a string; none when any part is not a number.</summary>
+        public static float[] Parse(string s)
+        {
+            if (string.IsNullOrWhiteSpace(s)) return new float[0];
+            string[] parts = s.Split(',');
+            float[] v = new float[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!float.TryParse(parts[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return new float[0];
+            }
+            return v;
+        }
+    }
+}
+
+namespace CPF.Controls
+{
     public struct CornerRadius
     {
         public CornerRadius(float uniform) : this(uniform, uniform, uniform, uniform) { }
@@ -152,21 +175,5 @@ namespace CPF
         }
 
         public static implicit operator CornerRadius(float f) { return new CornerRadius(f); }
-    }
-
-    internal static class Numbers
-    {
-        /// <summary>The comma-separated numbers of a string; none when any part is not a number.</summary>
-        public static float[] Parse(string s)
-        {
-            if (string.IsNullOrWhiteSpace(s)) return new float[0];
-            string[] parts = s.Split(',');
-            float[] v = new float[parts.Length];
-            for (int i = 0; i < parts.Length; i++)
-            {
-                if (!float.TryParse(parts[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return new float[0];
-            }
-            return v;
-        }
     }
 }

@@ -5,14 +5,32 @@ using CPF.Drawing;
 
 namespace CPF
 {
-    public abstract class ViewFill : CpfObject
+    public class ViewFill : CpfObject
     {
+        private readonly Color? color;
+
+        protected ViewFill() { }
+
+        /// <summary>A solid fill of the colour.</summary>
+        public ViewFill(Color color)
+        {
+            this.color = color;
+        }
+
+        /// <summary>A solid fill of the colour string; a string that is no colour fills nothing.</summary>
+        public ViewFill(string s)
+        {
+            Color c;
+            if (s != null && Color.TryParse(s, out c)) color = c;
+        }
+
         public virtual Brush CreateBrush(in Rect rect, in float renderScaling)
         {
-            return null;
+            return color.HasValue ? new SolidColorBrush(color.Value) : null;
         }
 
         public static implicit operator ViewFill(Color color) { return new SolidColorFill(color); }
+        public static implicit operator ViewFill(SolidColorBrush brush) { return brush == null ? null : new SolidColorFill(brush.Color); }
 
         /// <summary>A colour string; anything else (such as an image path) is an image fill.</summary>
         public static implicit operator ViewFill(string s)
@@ -55,6 +73,22 @@ namespace CPF
 
 namespace CPF.Drawing
 {
+    /// <summary>Brushes by name.</summary>
+    public static class KnownBrushes
+    {
+        public static SolidColorBrush Gray { get { return new SolidColorBrush(Color.Gray); } }
+    }
+
+    public static class Colors
+    {
+        public static Color Black { get { return Color.Black; } }
+    }
+
+    public static class Brushes
+    {
+        public static SolidColorBrush LightGray { get { return new SolidColorBrush(Color.LightGray); } }
+    }
+
     /// <summary>A border line: its width, from a number or a string.</summary>
     public struct Stroke
     {

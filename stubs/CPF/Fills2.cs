@@ -51,6 +51,34 @@ namespace CPF
         {
             PropertyAccess.Set(obj, propertyName, value);
         }
+
+        /// <summary>Runs the action on the object; returns the object.</summary>
+        public static T Tee<T>(this T obj, Action<T> action) where T : CpfObject
+        {
+            action(obj);
+            return obj;
+        }
+    }
+}
+
+namespace CPF.Controls
+{
+    /// <summary>Bindings and commands added to an element inside an initializer.</summary>
+    public static class ElementExtensions
+    {
+        /// <summary>Binds the property to the DataContext's sourcePropertyName; returns the object.</summary>
+        public static T Bind<T>(this T obj, string propertyName, string sourcePropertyName) where T : CpfObject
+        {
+            obj.Bindings.Add(propertyName, sourcePropertyName);
+            return obj;
+        }
+
+        /// <summary>Adds the command for the event name; returns the object.</summary>
+        public static T AddCommand<T>(this T obj, string eventName, Action<CpfObject, object> action) where T : CpfObject
+        {
+            obj.Commands.Add(eventName, action);
+            return obj;
+        }
     }
 }
 

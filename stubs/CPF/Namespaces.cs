@@ -7,3 +7,35 @@ namespace CPF.Charts
     {
     }
 }
+
+namespace CPF.Linux
+{
+    /// <summary>The client only imports this namespace (the Linux platform); there is no display to open.</summary>
+    internal class LinuxPlatform
+    {
+    }
+}
+
+namespace CPF.Behaviors
+{
+    /// <summary>The client only imports this namespace (behaviours attached to elements).</summary>
+    internal class Behavior
+    {
+    }
+}
+
+namespace CPF.Data
+{
+    /// <summary>The client only imports this namespace.</summary>
+    internal class DataNamespace
+    {
+    }
+}
+
+namespace CPF.Reactive
+{
+    /// <summary>The client only imports this namespace.</summary>
+    internal class ReactiveNamespace
+    {
+    }
+}

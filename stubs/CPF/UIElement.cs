@@ -171,6 +171,7 @@ namespace CPF
         public bool AllowDrop { get { return GetValue<bool>(); } set { SetValue(value); } }
         public bool IsFocused { get { return GetValue<bool>(); } private set { SetValue(value); } }
         public bool IsMouseOver { get { return GetValue<bool>(); } private set { SetValue(value); } }
+        public const string IsMouseOverProperty = nameof(IsMouseOver);
 
         /// <summary>The size the element has: its set width and height, 0 where they are not numbers.</summary>
         public Size ActualSize
@@ -247,16 +248,16 @@ namespace CPF
             Commands.Invoke(eventName, e);
         }
 
-        public virtual void OnMouseDown(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseDown)); }
-        public virtual void OnMouseUp(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseUp)); }
-        public virtual void OnPreviewMouseUp(MouseButtonEventArgs e) { }
-        public virtual void OnMouseMove(MouseEventArgs e) { RaiseEvent(e, "MouseMove"); }
-        public virtual void OnMouseEnter(MouseEventArgs e) { IsMouseOver = true; RaiseEvent(e, nameof(MouseEnter)); }
-        public virtual void OnMouseLeave(MouseEventArgs e) { IsMouseOver = false; RaiseEvent(e, nameof(MouseLeave)); }
-        public virtual void OnDoubleClick(RoutedEventArgs e) { RaiseEvent(e, "DoubleClick"); }
-        public virtual void OnKeyUp(KeyEventArgs e) { RaiseEvent(e, nameof(KeyUp)); }
-        public virtual void OnKeyDown(KeyEventArgs e) { RaiseEvent(e, nameof(KeyDown)); }
-        public virtual void OnTextInput(TextInputEventArgs e) { RaiseEvent(e, nameof(TextInput)); }
+        protected internal virtual void OnMouseDown(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseDown)); }
+        protected internal virtual void OnMouseUp(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseUp)); }
+        protected internal virtual void OnPreviewMouseUp(MouseButtonEventArgs e) { }
+        protected internal virtual void OnMouseMove(MouseEventArgs e) { RaiseEvent(e, "MouseMove"); }
+        protected internal virtual void OnMouseEnter(MouseEventArgs e) { IsMouseOver = true; RaiseEvent(e, nameof(MouseEnter)); }
+        protected internal virtual void OnMouseLeave(MouseEventArgs e) { IsMouseOver = false; RaiseEvent(e, nameof(MouseLeave)); }
+        protected internal virtual void OnDoubleClick(RoutedEventArgs e) { RaiseEvent(e, "DoubleClick"); }
+        protected internal virtual void OnKeyUp(KeyEventArgs e) { RaiseEvent(e, nameof(KeyUp)); }
+        protected internal virtual void OnKeyDown(KeyEventArgs e) { RaiseEvent(e, nameof(KeyDown)); }
+        protected internal virtual void OnTextInput(TextInputEventArgs e) { RaiseEvent(e, nameof(TextInput)); }
 
         /// <summary>Called when the element enters a tree; controls build themselves there once the tree is shown.</summary>
         internal virtual void OnAttached()
@@ -396,6 +397,7 @@ namespace CPF
         Cross,
         RightSide,
         LeftSide,
+        Default,
     }
 
     public class Cursor

@@ -261,6 +261,18 @@ namespace ChatServer
                 case FrameKind.Broadcast:
                     this.Broadcast(frame.TargetID, session.UserID, session.ClientType, frame.InfoType, frame.Body, frame.Tag);
                     break;
+                case FrameKind.FileOffer:
+                case FrameKind.FileResponse:
+                case FrameKind.FileData:
+                case FrameKind.FileCancel:
+                    // A transfer between two users goes through as it is; offline files (no target) are not kept yet.
+                    if (frame.TargetID != null)
+                    {
+                        frame.SourceUserID = session.UserID;
+                        frame.ClientType = session.ClientType;
+                        this.SendTo(frame.TargetID, null, frame);
+                    }
+                    break;
             }
         }
 

@@ -90,19 +90,3 @@ namespace ESPlus.Rapid
         }
     }
 }
-
-namespace ESFramework.Boost.NetworkDisk.Passive
-{
-    /// <summary>Receives the network-disk files the server sends; set up once logged on.</summary>
-    public class NDiskPassiveHandler
-    {
-    }
-}
-
-namespace ESFramework.Boost.DynamicGroup.Passive
-{
-    /// <summary>The client's side of the server's dynamic groups; set up once logged on.</summary>
-    public class DynamicGroupOutter
-    {
-    }
-}

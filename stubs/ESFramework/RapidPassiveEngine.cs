@@ -13,6 +13,7 @@ using ESFramework.Wire;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Contacts;
 using ESPlus.Application.CustomizeInfo;
+using ESPlus.Application.FileTransfering.Passive;
 
 namespace ESPlus.Rapid
 {
@@ -21,6 +22,7 @@ namespace ESPlus.Rapid
         ICustomizeOutter CustomizeOutter { get; }
         IBasicOutter BasicOutter { get; }
         IContactsOutter ContactsOutter { get; }
+        IFileOutter FileOutter { get; }
 
         /// <summary>A message relayed to me: source user, its client type, information type, body, tag.</summary>
         event CbGeneric<string, ClientType, int, byte[], string> MessageReceived;
@@ -53,12 +55,14 @@ namespace ESPlus.Rapid
         private readonly RapidCustomizeOutter customizeOutter;
         private readonly RapidBasicOutter basicOutter;
         private readonly RapidContactsOutter contactsOutter;
+        private readonly RapidFileOutter fileOutter;
 
         public RapidPassiveEngine()
         {
             this.customizeOutter = new RapidCustomizeOutter(this);
             this.basicOutter = new RapidBasicOutter(this);
             this.contactsOutter = new RapidContactsOutter(this);
+            this.fileOutter = new RapidFileOutter(this);
         }
 
         public string CurrentUserID { get; private set; }
@@ -69,6 +73,7 @@ namespace ESPlus.Rapid
         public ICustomizeOutter CustomizeOutter { get { return this.customizeOutter; } }
         public IBasicOutter BasicOutter { get { return this.basicOutter; } }
         public IContactsOutter ContactsOutter { get { return this.contactsOutter; } }
+        public IFileOutter FileOutter { get { return this.fileOutter; } }
 
         /// <summary>How long a query waits for its reply.</summary>
         public int QueryTimeoutSeconds { get; set; } = 30;
@@ -161,6 +166,7 @@ namespace ESPlus.Rapid
             }
             this.Connected = false;
             this.FailPendingQueries();
+            this.fileOutter.OnDisconnected();
             if (this.IsClosed)
             {
                 return;
@@ -216,6 +222,12 @@ namespace ESPlus.Rapid
                     break;
                 case FrameKind.Broadcast:
                     this.contactsOutter.OnBroadcastReceived(frame);
+                    break;
+                case FrameKind.FileOffer:
+                case FrameKind.FileResponse:
+                case FrameKind.FileData:
+                case FrameKind.FileCancel:
+                    this.fileOutter.OnFrame(frame);
                     break;
                 case FrameKind.Notice:
                     if (frame.InfoType == (int)NoticeType.ContactsOffline)
@@ -304,6 +316,7 @@ namespace ESPlus.Rapid
         {
             this.IsClosed = true;
             this.Disconnect();
+            this.fileOutter.OnDisconnected();
         }
 
         private void Disconnect()

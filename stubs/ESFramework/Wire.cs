@@ -28,6 +28,24 @@ namespace ESFramework.Wire
         Notice,
         /// <summary>Client to server: which devices of mine are online; the QueryReply body holds one byte each.</summary>
         GetMyDevices,
+        /// <summary>A file offered to TargetID (null: to the server); Tag is the project ID, Body a FileHead.</summary>
+        FileOffer,
+        /// <summary>The receiver's answer to a FileOffer, to the sender; Flag tells whether it agreed.</summary>
+        FileResponse,
+        /// <summary>A piece of the file, in order; Flag marks the last.</summary>
+        FileData,
+        /// <summary>The other side stopped the transfer; InfoType is the FileTransDisrupttedType it reports.</summary>
+        FileCancel,
+    }
+
+    /// <summary>What a FileOffer tells of the file.</summary>
+    public class FileHead
+    {
+        public string ProjectName { get; set; }
+        public ulong TotalSize { get; set; }
+        public string Comment { get; set; }
+        /// <summary>The data is a zip of the folder ProjectName.</summary>
+        public bool IsFolder { get; set; }
     }
 
     public enum NoticeType

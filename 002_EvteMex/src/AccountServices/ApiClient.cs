@@ -6,7 +6,6 @@ namespace AccountServices
     using EvteMex;
     using ESPlus.Serialization;
     using OMCS.Passive;
-    using CydebexBase;
     using ESFramework;
     using ESPlus.Rapid;
     /// <summary>

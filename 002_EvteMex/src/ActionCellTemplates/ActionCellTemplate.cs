@@ -47,7 +47,7 @@ namespace ActionCellTemplates
             UIElementCollection panelChildren = wrapPanel.Children;
             Button detailButton;
             detailButton = new Button();
-            BindingCollection detailBindings;
+            Bindings detailBindings;
             detailBindings = detailButton.Bindings;
             detailBindings.Add("Content", this.Cell.Column.Binding.SourcePropertyName, null, (BindingMode)BindingMode.OneWay);
             detailButton.MarginTop = 12;
@@ -62,7 +62,7 @@ namespace ActionCellTemplates
             panelChildren.Add(new TextBlock() { MarginLeft = 0, Text = StringDecryptor.GetStringAt(47774), MarginTop = 12, FontSize = 14 });
             Button dialogButton;
             dialogButton = new Button();
-            BindingCollection dialogBindings;
+            Bindings dialogBindings;
             dialogBindings = dialogButton.Bindings;
             dialogBindings.Add("Content", this.Cell.Column.Binding.SourcePropertyName, null, (BindingMode)BindingMode.OneWay);
             dialogButton.MarginTop = 12;
@@ -76,7 +76,7 @@ namespace ActionCellTemplates
             panelChildren.Add(new TextBlock() { MarginLeft = 0, Text = StringDecryptor.GetStringAt(47774), MarginTop = 12, FontSize = 14 });
             Button leaveButton;
             leaveButton = new Button();
-            BindingCollection leaveBindings;
+            Bindings leaveBindings;
             leaveBindings = leaveButton.Bindings;
             leaveBindings.Add("Content", this.Cell.Column.Binding.SourcePropertyName, null, (BindingMode)BindingMode.OneWay);
             leaveButton.MarginTop = 12;

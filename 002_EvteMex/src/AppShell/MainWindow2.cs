@@ -52,7 +52,7 @@ namespace AppShell
 		/// <summary>
 		/// Created once in the static constructor and shared by every instance as its DataContext.
 		/// </summary>
-		public static uwOPI6JmZaaRo8HxYe9.OrgTreeViewModel ViewModel;
+		public static App.Organizations.OrgTreeViewModel ViewModel;
 
 		private string currentGridName;
 
@@ -458,7 +458,7 @@ namespace AppShell
 
 		static MainWindow2()
 		{
-			ViewModel = new uwOPI6JmZaaRo8HxYe9.OrgTreeViewModel();
+			ViewModel = new App.Organizations.OrgTreeViewModel();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

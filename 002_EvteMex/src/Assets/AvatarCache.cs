@@ -151,7 +151,7 @@ namespace Assets
                 // If the failure happens before the logger is assigned, for example when the
                 // settings directory cannot be read, _logger is still null here.
                 _logger.Log(ee, "初始化系统参数", ErrorLevel.High);
-                Notifier.ShowWarn("Error:" + ee.Message);
+                Notifier.ShowMessage("Error:" + ee.Message);
             }
         }
 
@@ -453,7 +453,7 @@ namespace Assets
                     return _customHeadImages1[0];
                 }
             }
-            return ByteConvertHelper.BytesToImage(user.HeadImageData);
+            return e2KfFTeZx89GM2qPQ4b.ImageHelper.BytesToImage(user.HeadImageData);
         }
         private static Image[] _customHeadImages1;
         /// <summary>
@@ -475,7 +475,7 @@ namespace Assets
             }
             else
             {
-                return ByteConvertHelper.BytesToImage(user.HeadImageData);
+                return e2KfFTeZx89GM2qPQ4b.ImageHelper.BytesToImage(user.HeadImageData);
             }                   
         }
 

@@ -67,19 +67,19 @@ namespace StatusNotifications
 {
     internal interface IChatItem
     {
-        void OnFriendsLoaded();
+        void OnContextMenuClosed();
 
-        void OnUserListUpdated();
+        void ExecutePrimaryAction();
 
-        void OnLoginSucceeded();
+        void ExecuteFirstAction();
 
-        void OnLogoutCompleted();
+        void ExecuteSecondAction();
 
-        void OnConnectionLost();
+        void ExecuteThirdAction();
 
-        void OnReconnected();
+        void ExecuteFourthAction();
 
-        void OnServerMaintenance();
+        void ExecuteFifthAction();
     }
 }
 
@@ -741,6 +741,6 @@ namespace RenderSurfaceHost
         /// </summary>
         int TotalHeight { set; }
 
-        z3nEo7S9kLFxQY2TaeV.CursorKind Cursor { get; set; }
+        CursorTypes.CursorKind Cursor { get; set; }
     }
 }

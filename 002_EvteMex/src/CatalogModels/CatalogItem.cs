@@ -36,12 +36,12 @@ namespace CatalogModels
 		/// Getter casts the stored object, so an unset value comes back as null rather than an
 		/// empty collection.
 		/// </summary>
-		public Collection<UserModels2.MemberItem> UserList
+		public Collection<Contacts.MemberItem> UserList
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			get => (Collection<UserModels2.MemberItem>)this.GetValue(Resources.StringDecryptor.GetStringAt(10814));
+			get => (Collection<Contacts.MemberItem>)this.GetValue(Resources.StringDecryptor.GetStringAt(10814));
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			set => this.SetValue<Collection<UserModels2.MemberItem>>(value, Resources.StringDecryptor.GetStringAt(10814));
+			set => this.SetValue<Collection<Contacts.MemberItem>>(value, Resources.StringDecryptor.GetStringAt(10814));
 		}
     }
 }

@@ -10,7 +10,7 @@ using TalkBase;
 
 namespace ChatClient
 {
-    class TalkService<TUser, TGroup, TOrgItem> : WcRw9BtubDjVkrnI51.ClientBase, bO2LVcAoFlGSPT6oXZ.ClientSession where TUser : class, TalkBase.IUser, new()
+    class TalkService<TUser, TGroup, TOrgItem> : Clients.ClientBase where TUser : class, TalkBase.IUser, new()
         where TGroup : TalkBase.IGroup, new()
         where TOrgItem : TalkBase.IOrgItem, new()
     {
@@ -48,6 +48,7 @@ namespace ChatClient
         private event CbGeneric<string, string> GroupNotified;
         private event CbGeneric<string> GroupDissolved;
         private event CbGeneric<string, bool> GroupBanChanged;
+        private event CbGeneric<string, string, bool> OfflineFileResultReceived;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public TalkService(ESPlus.Rapid.IRapidPassiveEngine engine, TalkClient.Contacts.ContactStoreBase<TUser, TGroup, TOrgItem> store, TalkBase.ISqliteChatRecordPersister persister, TalkBase.TalkBaseInfoTypes types, TalkBase.ITalkBaseHelper<TGroup> helper, ESBasic.Security.DesEncryption encryption)
@@ -74,7 +75,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseSystemMessageInOrg(TalkBase.SystemMessageInOrgContract contract, DateTime? occurTime)
+        public override void RaiseSystemMessageInOrg(TalkBase.SystemMessageInOrgContract contract, DateTime? occurTime)
         {
             if ((object)SystemMessageInOrgReceived != null) {
                 SystemMessageInOrgReceived(contract, occurTime);
@@ -94,7 +95,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseSystemMessage(TalkBase.SystemMessageContract contract, DateTime? occurTime)
+        public override void RaiseSystemMessage(TalkBase.SystemMessageContract contract, DateTime? occurTime)
         {
             if ((object)SystemMessageReceived != null) {
                 SystemMessageReceived(contract, occurTime);
@@ -126,7 +127,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseUserIdNotified(string userId)
+        public override void RaiseUserIdNotified(string userId)
         {
             if ((object)UserIdNotified != null) {
                 UserIdNotified(userId);
@@ -146,7 +147,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseGroupIdNotified(string groupId)
+        public override void RaiseGroupIdNotified(string groupId)
         {
             if ((object)GroupIdNotified != null) {
                 GroupIdNotified(groupId);
@@ -166,7 +167,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseMediaCommunicateRequested(string sourceId, ESFramework.ClientType clientType, TalkBase.CommunicateMediaType mediaType, TalkBase.CommunicateType commType, string tag)
+        public override void RaiseMediaCommunicateRequested(string sourceId, ESFramework.ClientType clientType, TalkBase.CommunicateMediaType mediaType, TalkBase.CommunicateType commType, string tag)
         {
             if ((object)MultiMediaCommunicateRequestReceived != null) {
                 MultiMediaCommunicateRequestReceived(sourceId, clientType, mediaType, commType, tag);
@@ -186,7 +187,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseChatIdNotified(string chatId)
+        public override void RaiseChatIdNotified(string chatId)
         {
             if ((object)ChatIdNotified != null) {
                 ChatIdNotified(chatId);
@@ -206,7 +207,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ReceiveTextMessage(string userid, string groupid, byte[] buff, DateTime? occurreTime, string guid, bool notifyMsg = true)
+        public override void ReceiveTextMessage(string userid, string groupid, byte[] buff, DateTime? occurreTime, string guid, bool notifyMsg = true)
         {
             TalkBase.ChatMessageRecord chatrecord = OnChatRecordReceived(userid, buff);
             chatRecordPersister.InsertChatMessageRecord(chatrecord);
@@ -236,7 +237,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ReceiveChatMessage(string userid, string groupid, byte[] buff, string guid, bool notifyMsg = true)
+        public override void ReceiveChatMessage(string userid, string groupid, byte[] buff, string guid, bool notifyMsg = true)
         {
             TalkBase.ChatMessageRecord record = OnChatRecordReceived(userid, buff);
             if ((object)ChatRecordReceived != null) {
@@ -303,7 +304,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ReceiveTransferedMultiMedia(TalkBase.MultiMediaChatMessageTransferedContract chatRequest)
+        public override void ReceiveTransferedMultiMedia(TalkBase.MultiMediaChatMessageTransferedContract chatRequest)
         {
             TalkBase.ChatMessageRecord record = chatRecordPersister.GetChatMessageRecord4GUID(chatRequest.TransferedGuid);
             TalkBase.IUnit unit = contactStore.FindUnitAndLoad(chatRequest.AccepterID);
@@ -335,7 +336,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ReceiveSingleChatMessage(string userid, ESFramework.ClientType ct, byte[] buff, bool notifyMsg = true)
+        public override void ReceiveSingleChatMessage(string userid, ESFramework.ClientType ct, byte[] buff, bool notifyMsg = true)
         {
             TalkBase.ChatMessageRecord record = OnChatRecordReceived(userid, buff);
             if ((object)SingleChatRecordReceived != null) {
@@ -347,7 +348,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public TalkBase.ChatMessageRecord OnChatRecordReceived(string myid, byte[] record)
+        public override TalkBase.ChatMessageRecord OnChatRecordReceived(string myid, byte[] record)
         {
             if ((object)desEncryption != null)
             {
@@ -363,7 +364,7 @@ namespace ChatClient
             if (chatrecord.ChatMessageType == 1 && !string.IsNullOrEmpty(chatrecord.ThumbnailUrl) && !System.IO.File.Exists(chatrecord.ThumbnailUrl))
             {
                 string picName = string.Format("{0}image{1}.jpeg", myid, DateTime.Now.Ticks);
-                dk1QtAewE8XFWOClxG3.HttpFileDownloader downloader = new dk1QtAewE8XFWOClxG3.HttpFileDownloader(chatrecord.ThumbnailUrl, EvteMex.Flat.Linux.SystemSettings.PersonalImageStoragePath + picName);
+                HttpDownload.HttpFileDownloader downloader = new HttpDownload.HttpFileDownloader(chatrecord.ThumbnailUrl, EvteMex.Flat.Linux.SystemSettings.PersonalImageStoragePath + picName);
                 string thumbPic = downloader.DownloadFile();
                 if (!string.IsNullOrEmpty(thumbPic))
                 {
@@ -375,7 +376,7 @@ namespace ChatClient
             {
                 string fileName = string.Format("{0}audio{1}.wav", myid, DateTime.Now.Ticks);
                 string path = EvteMex.Flat.Linux.SystemSettings.PersonalAudioStoragePath + fileName;
-                dk1QtAewE8XFWOClxG3.HttpFileDownloader filedownloader = new dk1QtAewE8XFWOClxG3.HttpFileDownloader(chatrecord.ThumbnailUrl, path);
+                HttpDownload.HttpFileDownloader filedownloader = new HttpDownload.HttpFileDownloader(chatrecord.ThumbnailUrl, path);
                 filedownloader.DownloadFile();
                 if (!string.IsNullOrEmpty(path))
                 {
@@ -469,7 +470,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ReadSnapchatMessage(string accepterId, TalkBase.SnapchatMessageRead record)
+        public override void ReadSnapchatMessage(string accepterId, TalkBase.SnapchatMessageRead record)
         {
             chatRecordPersister.DeleteChatRecord4GUID(record.GUID);
             if ((object)SnapchatMessageReadReceived != null)
@@ -491,7 +492,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseChatRecallNotified(string sourceId, string recordGuid, bool flag)
+        public override void RaiseChatRecallNotified(string sourceId, string recordGuid, bool flag)
         {
             if ((object)ChatRecallNotified != null)
             {
@@ -512,7 +513,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseAtMemberNotified(string first, string second, string third)
+        public override void RaiseAtMemberNotified(string first, string second, string third)
         {
             if ((object)AtMemberNotified != null)
             {
@@ -533,7 +534,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnMediaCommunicateAnswerOnOtherDevice(string myid, ESFramework.ClientType ct, TalkBase.CommunicateMediaType mt, bool waitAccept)
+        public override void OnMediaCommunicateAnswerOnOtherDevice(string myid, ESFramework.ClientType ct, TalkBase.CommunicateMediaType mt, bool waitAccept)
         {
             if ((object)MediaCommunicateAnswerOnOtherDeviceReceived != null) {
                 MediaCommunicateAnswerOnOtherDeviceReceived(myid, ct, mt, waitAccept);
@@ -553,7 +554,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseMissedMediaCall(string source, ESFramework.ClientType ct, string dest, TalkBase.CommunicateMediaType mt, DateTime occurrTime)
+        public override void RaiseMissedMediaCall(string source, ESFramework.ClientType ct, string dest, TalkBase.CommunicateMediaType mt, DateTime occurrTime)
         {
             if ((object)MissMediaCallReceived != null) {
                 MissMediaCallReceived(source, ct, dest, mt, occurrTime);
@@ -597,7 +598,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnAddFriendRequestReceived(string myid, string requesterId)
+        public override void OnAddFriendRequestReceived(string myid, string requesterId)
         {
             if ((object)AddFriendRequestReceived != null) {
                 AddFriendRequestReceived(myid, requesterId);
@@ -605,7 +606,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnHandleAddFriendRequestReceived(TalkBase.HandleAddFriendRequestContract e)
+        public override void OnHandleAddFriendRequestReceived(TalkBase.HandleAddFriendRequestContract e)
         {
             bool agreed = e.IsAgreed;
             bool isHandler = e.RequesterID == contactStore.GetSelf().ID;
@@ -623,7 +624,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnAddFriendRequestPageReceived(EvteMex.AddFriendRequestPage e)
+        public override void OnAddFriendRequestPageReceived(EvteMex.AddFriendRequestPage e)
         {
             if ((object)AddFriendRequestPageUpdated != null)
             {
@@ -668,7 +669,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnAddGroupRequestReceived(string requesterId, string groupId, string hints)
+        public override void OnAddGroupRequestReceived(string requesterId, string groupId, string hints)
         {
             if ((object)AddGroupRequestReceived != null)
             {
@@ -677,11 +678,11 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnHandleAddGroupRequestReceived(string requesterId, string groupId, bool agreed)
+        public override void OnHandleAddGroupRequestReceived(string requesterId, string groupId, bool agreed)
         {
             if (agreed)
             {
-                contactStore.GetGroup(groupId, false).AddMember(requesterId);
+                contactStore.GetOrLoadGroup(groupId, false).AddMember(requesterId);
             }
             if ((object)HandleGroupRequestReceived != null)
             {
@@ -690,7 +691,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void OnAddGroupRequestPageReceived(EvteMex.AddGroupRequestPage e)
+        public override void OnAddGroupRequestPageReceived(EvteMex.AddGroupRequestPage e)
         {
             if ((object)AddGroupRequestPageUpdated != null) {
                 AddGroupRequestPageUpdated(e);
@@ -710,7 +711,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseFileTransferProgressed(string first, string second, double third)
+        public override void RaiseFileTransferProgressed(string first, string second, double third)
         {
             if ((object)FileTransferProgressed != null)
             {
@@ -752,7 +753,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseGroupNotified(string sourceId, string groupId)
+        public override void RaiseGroupNotified(string sourceId, string groupId)
         {
             if (contactStore.GetSelf().ID == sourceId) {
                 return;
@@ -775,7 +776,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RaiseGroupDissolved(string groupId)
+        public override void RaiseGroupDissolved(string groupId)
         {
             if ((object)GroupDissolved != null)
             {
@@ -846,7 +847,7 @@ namespace ChatClient
                 }
 
                 if (record.OccureTime.AddDays(7) < DateTime.Now) {
-                    zK5bUT3oylqDB1hmuC2.Notifier.ShowMessage("已超过7天的消息无法转发", "温馨提示");
+                    Dialogs3.Notifier.ShowMessage("已超过7天的消息无法转发", "温馨提示");
                     return;
                 }
                 if (targetIds == null || targetIds.Count == 0) {
@@ -858,7 +859,7 @@ namespace ChatClient
             }
             catch (Exception ex)
             {
-                zK5bUT3oylqDB1hmuC2.Notifier.ShowError("转发消息失败：" + ex.Message);
+                Dialogs3.Notifier.ShowMessage("转发消息失败：" + ex.Message);
             }
         }
 
@@ -1000,7 +1001,7 @@ namespace ChatClient
             rapidPassiveEngine.SendMessage(null, infoTypes.GroupChat, outPutBuffRec, groupID, false, null);
             chatRecordPersister.InsertChatMessageRecord(cmr);
             TalkBase.LastWordsRecord lw = new TalkBase.LastWordsRecord(rapidPassiveEngine.CurrentUserID, groupID, true, cmr.GetTextWithPicPlaceholder("[图片]"));
-            TGroup group = contactStore.GetGroup(groupID, false);
+            TGroup group = contactStore.GetOrLoadGroup(groupID, false);
             if ((object)group != null)
             {
                 group.LastWordsRecord = lw;
@@ -1021,8 +1022,8 @@ namespace ChatClient
             }
             filepath = BackupPicture(filepath);
             byte[] imageBuff = System.IO.File.ReadAllBytes(filepath);
-            System.Drawing.Image img = System.Drawing.Image.FromFile(filepath);
-            System.Drawing.Size s = img.Size;
+            Image img = Image.FromFile(filepath);
+            System.Drawing.Size s = new System.Drawing.Size(img.Width, img.Height);
             img.Dispose();
 
             return sendPicture(groupID, filepath, imageBuff, s.Width, s.Height, true, false, guid);
@@ -1395,7 +1396,7 @@ namespace ChatClient
             TalkBase.JoinGroupResult result = (TalkBase.JoinGroupResult)BitConverter.ToInt32(resultBuff, 0);
             if (result == TalkBase.JoinGroupResult.Success) {
                 contactStore.GetSelf().JoinGroup(groupId);
-                contactStore.GetGroup(groupId, false);
+                contactStore.GetOrLoadGroup(groupId, false);
             }
             return result;
         }
@@ -1444,7 +1445,7 @@ namespace ChatClient
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ChangeGroupInfo(string groupId, string groupName, string groupAnn)
         {
-            TGroup group = contactStore.GetGroup(groupId, false);
+            TGroup group = contactStore.GetOrLoadGroup(groupId, false);
             if ((object)group == null) {
                 return;
             }
@@ -1458,7 +1459,7 @@ namespace ChatClient
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ChangeGroupMembers(string groupId, List<string> curMemberList)
         {
-            TGroup group = contactStore.GetGroup(groupId, false);
+            TGroup group = contactStore.GetOrLoadGroup(groupId, false);
             if ((object)group == null) {
                 return;
             }
@@ -1586,8 +1587,8 @@ namespace ChatClient
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void RequestOfflineMessages()
         {
-            string lastRecordGUID = TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetChatRecordPersister().GetLastGUID4ChatRecord(false) ?? "";
-            string lastGroupGUID = TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetChatRecordPersister().GetLastGUID4ChatRecord(true) ?? "";
+            string lastRecordGUID = Client2.AppServices.GetChatContext().ChatRecordPersister().GetLastGUID4ChatRecord(false) ?? "";
+            string lastGroupGUID = Client2.AppServices.GetChatContext().ChatRecordPersister().GetLastGUID4ChatRecord(true) ?? "";
             rapidPassiveEngine.CustomizeOutter.Send(infoTypes.GetOfflineMessage, Encoding.UTF8.GetBytes(lastRecordGUID));
             rapidPassiveEngine.CustomizeOutter.Send(infoTypes.GetGroupOfflineMessage, Encoding.UTF8.GetBytes(lastGroupGUID));
         }
@@ -1601,7 +1602,7 @@ namespace ChatClient
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<TalkBase.ChatMessageRecord> LoadOfflineMessages()
         {
-            string lastRecordGUID = TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetChatRecordPersister().GetLastGUID4ChatRecord(false) ?? "";
+            string lastRecordGUID = Client2.AppServices.GetChatContext().ChatRecordPersister().GetLastGUID4ChatRecord(false) ?? "";
             byte[] buff = rapidPassiveEngine.CustomizeOutter.Query(infoTypes.GetOfflineMessage, Encoding.UTF8.GetBytes(lastRecordGUID));
             List<TalkBase.OfflineMessage> records = CompactPropertySerializer.Default.Deserialize<List<TalkBase.OfflineMessage>>(buff, 0);
             List<TalkBase.ChatMessageRecord> records2 = new List<TalkBase.ChatMessageRecord>();
@@ -1618,7 +1619,7 @@ namespace ChatClient
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<TalkBase.ChatMessageRecord> LoadGroupOfflineMessages()
         {
-            string lastGroupID = TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetChatRecordPersister().GetLastGUID4ChatRecord(true) ?? "";
+            string lastGroupID = Client2.AppServices.GetChatContext().ChatRecordPersister().GetLastGUID4ChatRecord(true) ?? "";
             byte[] buff = rapidPassiveEngine.CustomizeOutter.Query(infoTypes.GetGroupOfflineMessage, Encoding.UTF8.GetBytes(lastGroupID));
             List<TalkBase.GroupOfflineMessage> groups = CompactPropertySerializer.Default.Deserialize<List<TalkBase.GroupOfflineMessage>>(buff, 0);
             List<TalkBase.ChatMessageRecord> records = new List<TalkBase.ChatMessageRecord>();
@@ -1755,7 +1756,7 @@ namespace ChatClient
             var contract = new TalkBase.SetNotDisturbOrTopChatContract(open, friendId);
             rapidPassiveEngine.SendMessage(null, infoTypes.NotDisturb,
                 CompactPropertySerializer.Default.Serialize(contract), null, true, null);
-            ((TalkBase.UserBase)TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetContactStore().GetSelf()).SetNotDisturb(open, friendId);
+            ((TalkBase.UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).SetNotDisturb(open, friendId);
         }
 
 
@@ -1777,7 +1778,7 @@ namespace ChatClient
             var contract = new TalkBase.SetNotDisturbOrTopChatContract(open, friendId);
             rapidPassiveEngine.SendMessage(null, infoTypes.TopChat,
                 CompactPropertySerializer.Default.Serialize(contract), null, true, null);
-            ((TalkBase.UserBase)TcRCLu3N2kcZm5nwg9n.AppServices.GetCurrent().GetContactStore().GetSelf()).SetTopChat(open, friendId);
+            ((TalkBase.UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).SetTopChat(open, friendId);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -1790,6 +1791,13 @@ namespace ChatClient
         public void UnsubscribeGroupBanChanged(CbGeneric<string, bool> handler)
         {
             GroupBanChanged -= handler;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override void OnOfflineFileResultReceived(string accepterID, string fileName, bool accept)
+        {
+            if ((object)OfflineFileResultReceived != null)
+                OfflineFileResultReceived(accepterID, fileName, accept);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -17,16 +17,14 @@ using ESBasic.Helpers;
 using EvteMex;
 using TalkBase;
 using CPF.Documents;
-using LE1f59O4pW4l2yoIMpn;
 using Utilities;
 using AppResources;
-using ListItems;
+using ChatItems;
 using FileItems;
-using Lists;
+using ChatMessageItems;
 using Assets;
-using NvMjOG4uGVsJCEYjHFk;
-using zK5bUT3oylqDB1hmuC2;
-using TcRCLu3N2kcZm5nwg9n;
+using Dialogs3;
+using Client2;
 using System.IO;
 #endregion
 
@@ -105,7 +103,7 @@ namespace ChatHistoryWindows
         /// <summary>
         /// 聊天记录数据模型
         /// </summary>
-        McdknNeKbs8pg9gtee2.FileItemGroups itemGroups;
+        FileLists.FileItemGroups itemGroups;
         /// <summary>
         /// 全部消息界面
         /// </summary>
@@ -191,7 +189,7 @@ namespace ChatHistoryWindows
         /// <summary>
         /// 查找聊天记录的对象
         /// </summary>
-        TalkBase.ISqliteChatRecordPersister GetChatRecordPersister() { return AppServices.jAXtVwOHfY().jbe6kROfnAI(); }
+        TalkBase.ISqliteChatRecordPersister GetChatRecordPersister() { return AppServices.GetChatContext().ChatRecordPersister(); }
 
         /// <summary>
         /// 搜索框中的文本
@@ -208,7 +206,7 @@ namespace ChatHistoryWindows
             pageSize = 10;
             lastLoadedGuid = "";
             noMoreMessages = false;
-            itemGroups = new McdknNeKbs8pg9gtee2.FileItemGroups();
+            itemGroups = new FileLists.FileItemGroups();
             messagesLoaded = false;
             picturesLoaded = false;
             filesLoaded = false;
@@ -228,7 +226,7 @@ namespace ChatHistoryWindows
             pageSize = 10;
             lastLoadedGuid = "";
             noMoreMessages = false;
-            itemGroups = new McdknNeKbs8pg9gtee2.FileItemGroups();
+            itemGroups = new FileLists.FileItemGroups();
             messagesLoaded = false;
             picturesLoaded = false;
             filesLoaded = false;
@@ -243,16 +241,16 @@ namespace ChatHistoryWindows
             // flatAllLists through the DataContext binding rather than through allListBox.
             LoadModelMessageByPage(firstPageIndex, null);
 
-            currentUserId = AppServices.MAEttNHWMR().CurrentUserID;
+            currentUserId = AppServices.GetRapidPassiveEngine().CurrentUserID;
 
             if (isPrivate)
             {
-                CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(chatId);
+                CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(chatId);
                 chatName = user.DisplayName;
             }
             else
             {
-                CydebexGroup group = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(chatId, false);
+                CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(chatId, false);
                 chatName = group.DisplayName;
             }
         }
@@ -267,7 +265,7 @@ namespace ChatHistoryWindows
             TalkBase.ChatRecordPage page = null;
             if (isPrivateChat)
             {
-                page = GetChatRecordPersister().GetChatRecordPage4Type(100, AppServices.jAXtVwOHfY().VRW6kGsbSAK(), chatId, pageSize, pageIndex, "");
+                page = GetChatRecordPersister().GetChatRecordPage4Type(100, AppServices.GetChatContext().AccountId(), chatId, pageSize, pageIndex, "");
             }
             else
             {
@@ -292,7 +290,7 @@ namespace ChatHistoryWindows
             {
                 if (itemGroups == null)
                 {
-                    itemGroups = new McdknNeKbs8pg9gtee2.FileItemGroups();
+                    itemGroups = new FileLists.FileItemGroups();
                     itemGroups.flatAllLists = new List<FileItems.FileItem>();
                 }
                 base.Cursor = Cursors.Wait;
@@ -300,13 +298,13 @@ namespace ChatHistoryWindows
                 // When the persister page is empty, records are pulled with a fallback load
                 // starting from the last loaded GUID and passed on to Kw86FywnImr before being
                 // shown. An empty result marks the history as exhausted.
-                List<TalkBase.ChatMessageRecord> dc = AppServices.jAXtVwOHfY().Avd6kCUc4bX().GetChatRecordList4Load(chatId, lastLoadedGuid);
+                List<TalkBase.ChatMessageRecord> dc = AppServices.GetChatContext().Session().GetChatRecordList4Load(chatId, lastLoadedGuid);
 
                 if (dc.Count > 0)
                 {
                     foreach (TalkBase.ChatMessageRecord record in dc)
                     {
-                        AppServices.jAXtVwOHfY().Avd6kCUc4bX().Kw86FywnImr(record.SpeakerID, record);
+                        AppServices.GetChatContext().Session().Kw86FywnImr(record.SpeakerID, record);
                     }
                     lastLoadedGuid = dc[0].GUID;
                     ConvertAndAdd(dc);
@@ -370,7 +368,7 @@ namespace ChatHistoryWindows
                 // fails on the line above instead.
                 if (t == null)
                 {
-                    Notifier.JVe1jrqd5r("没有聊天记录！");
+                    Notifier.ShowMessage("没有聊天记录！");
                     return;
                 }
 
@@ -803,7 +801,7 @@ namespace ChatHistoryWindows
                 FileItem fileItem = new FileItems.FileItem();
                 if (item.ChatMessageType == (int)ChatContentType.Image)
                 {
-                    CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
 
                     fileItem.SortOrder = 1;
                     fileItem.Picture = AvatarCache.GetHeadImage(user);
@@ -819,7 +817,7 @@ namespace ChatHistoryWindows
                 }
                 else if (item.ChatMessageType == (int)ChatContentType.File)
                 {
-                    CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
                     string fileName = item.ContentString;
 
                     fileItem.SortOrder = 2;
@@ -861,7 +859,7 @@ namespace ChatHistoryWindows
 
                     List<Block> blocks = BuildTextBlocks(text, nonTextItems);
 
-                    CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
                     fileItem.SortOrder = 0L;
                     fileItem.mainStr = user.DisplayName;
                     fileItem.Picture = AvatarCache.GetHeadImage(user);
@@ -910,7 +908,7 @@ namespace ChatHistoryWindows
             {
                 foreach (var item in dataList)
                 {
-                    CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
                     string fileName = item.ContentString;
                     FileItem fileItem = new FileItems.FileItem();
                     fileItem.SortOrder = 2;

@@ -9,11 +9,11 @@ namespace ChatInputPanels
 	using ChatRecords;
 	using Utilities;
 	using Resources;
-	using OWPQoXSHWXcCvtco7OW;
-	using dnpdxCSInRh6p7AH9hB;
-	using UBaB1dX06UfAJjYccPb;
+	using DrawableSurface;
+	using RenderSurfaceHost;
+	using ChatTextItems;
 	using YQFRheXpu5DIC9CUZAl;
-	using z3nEo7S9kLFxQY2TaeV;
+	using CursorTypes;
 
 	internal class ChatInputRowPanel : ChatControlBase
 	{
@@ -27,7 +27,7 @@ namespace ChatInputPanels
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void ChangeTopOffset(int offset)
+		public void OnMouseWheel(int offset)
 		{
 			this.SetTopOffset(offset);
 		}
@@ -39,11 +39,11 @@ namespace ChatInputPanels
 			this.sourceName = string.Empty;
 			this.layoutState = new ChatLayoutState();
 			// The record GUID replaces the empty default and identifies the row through
-			// GetSourceName.
+			// Title.
 			this.sourceName = record.GetRecordGuid();
 			this.SetIsOwnMessage(isOwnMessage);
 			this.SetHost(host);
-			this.SetSenderName(record.GetUserName());
+			this.ApplyCaption(record.GetUserName());
 			this.drawBackground = drawBackground;
 			this.items = new List<ICydebexChatInputItem>();
 			foreach (ICydebexChatInputItem inputItem in inputItems)
@@ -234,7 +234,7 @@ namespace ChatInputPanels
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Rect GetHitBounds()
+		public Rect Bounds()
 		{
 			return this.hitBounds;
 		}
@@ -246,19 +246,19 @@ namespace ChatInputPanels
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public string GetSenderName()
+		public string Caption()
 		{
 			return this.senderName;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetSenderName(string name)
+		public void ApplyCaption(string name)
 		{
 			this.senderName = name;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void ResetCursor()
+		public void OnMouseUp()
 		{
 			this.GetHost().Cursor = CursorKind.Arrow;
 		}
@@ -266,7 +266,7 @@ namespace ChatInputPanels
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnMouseMove(Point e)
 		{
-			if (this.GetHitBounds().Contains(e))
+			if (this.Bounds().Contains(e))
 			{
 				this.GetHost().Cursor = CursorKind.Hand;
 				return;
@@ -381,7 +381,7 @@ namespace ChatInputPanels
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		public string GetSourceName()
+		public string Title()
 		{
 			return this.sourceName;
 		}

@@ -215,7 +215,7 @@ namespace ChatMentionInput {
 			float y = caretLine.EndPoint.Y - scrollViewer.VerticalOffset;
 			return new Point(x, y);
 		}
-		internal void InsertMention(UserModels2.MemberItem member) {
+		internal void InsertMention(Contacts.MemberItem member) {
 			string text = "";
 			// A null member means everyone. It replaces all individual mentions with the "-1" key.
 			if (member == null) {

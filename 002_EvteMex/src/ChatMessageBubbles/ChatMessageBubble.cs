@@ -6,7 +6,7 @@ using CPF.Drawing;
 namespace ChatMessageBubbles
 {
     class ChatMessageBubble :
-        OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6B2TSQQuaP.IChatItem
+        DrawableSurface.ChatControlBase, StatusNotifications.IChatItem
     {
         internal CPF.Drawing.SolidColorBrush GetBubbleBrush()
         {
@@ -29,7 +29,7 @@ namespace ChatMessageBubbles
         YQFRheXpu5DIC9CUZAl.ChatLayoutState layoutState;
         public int YOffset;
         DateTime messageTime;
-        dnpdxCSInRh6p7AH9hB.ChatContentHost contentHost;
+        RenderSurfaceHost.ChatContentHost contentHost;
 
         CPF.Drawing.Rect bubbleRect;
         CPF.Drawing.Point avatarLocation;
@@ -69,7 +69,7 @@ namespace ChatMessageBubbles
         public CPF.Drawing.Point SenderNamePosition;
 
         CPF.Drawing.Bitmap balloonTail;
-        public CPF.Drawing.Rect GetBounds()
+        public CPF.Drawing.Rect Bounds()
         {
             return bounds;
         }
@@ -81,16 +81,16 @@ namespace ChatMessageBubbles
         CPF.Drawing.Rect bounds;
         string messageGuid;
 
-        public string GetMessageGuid()
+        public string Title()
         {
             return messageGuid;
         }
-        public string GetConversationId()
+        public string Caption()
         {
             return conversationId;
         }
 
-        public void SetConversationId(string e)
+        public void ApplyCaption(string e)
         {
             conversationId = e;
         }
@@ -105,7 +105,7 @@ namespace ChatMessageBubbles
             speakerId = e;
         }
         string speakerId;
-        public ChatMessageBubble(string guid, System.Collections.Generic.List<EvteMex.Flat.Linux.Controls.ICydebexChatInputItem> items, dnpdxCSInRh6p7AH9hB.ChatContentHost host, UserModels.ChatUser user, string chatId)
+        public ChatMessageBubble(string guid, System.Collections.Generic.List<EvteMex.Flat.Linux.Controls.ICydebexChatInputItem> items, RenderSurfaceHost.ChatContentHost host, UserModels.ChatUser user, string chatId)
         {
             IsInteractive = true;
             layoutState = new YQFRheXpu5DIC9CUZAl.ChatLayoutState();
@@ -113,15 +113,15 @@ namespace ChatMessageBubbles
             messageGuid = string.Empty;
             isHighlighted =false;
             // The sender name is shown only when the user's presence kind is Group.
-            ShowSenderName = user.GetPresence() == ContactKind.ChatNoticeKind.Group;
+            ShowSenderName = user.GetPresence() == ContactKind.ChatNoticeKind.GroupChat;
             MeasureContent(items, user.GetIsOnline(), user.GetLastSeen(), host);
             messageGuid = guid;
             highlightBrush = new SolidColorBrush(Color.FromRgb(239, 239, 239));
-            TalkBase.ChatMessageRecord record= ((TalkBase.IChatRecordPersister)Client2.AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(guid);
+            TalkBase.ChatMessageRecord record= ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(guid);
                 YOffset = 100;
             headImage = user.HeadImg;
             SenderName = user.DisplayName;
-            SetConversationId(chatId);
+            ApplyCaption(chatId);
             char separator = ESBasic.Helpers.FileHelper.GetFilePathSeparatorChar();
             // The speaker is the current user when there is no guid or the user is online.
             // Otherwise it comes from the stored record.
@@ -144,60 +144,60 @@ namespace ChatMessageBubbles
             }
         }
 
-        public void ClearHighlight()
+        public void OnContextMenuClosed()
         {
             isHighlighted = false;
             contentHost.Invalidate();
         }
 
-        public void NoOp()
+        public void ExecuteFifthAction()
         {
 
         }
-        public void ForwardMessage()
+        public void ExecuteThirdAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
             TalkBase.ChatBoxContent2 chatBoxContent = new TalkBase.ChatBoxContent2(tcRecord.ContentString, tcRecord.GetEmotionDic());
-            EvteMex.Flat.Linux.Views.ForwardMsg forwardWindow = new EvteMex.Flat.Linux.Views.ForwardMsg(chatBoxContent, GetConversationId(), messageGuid);
+            EvteMex.Flat.Linux.Views.ForwardMsg forwardWindow = new EvteMex.Flat.Linux.Views.ForwardMsg(chatBoxContent, Caption(), messageGuid);
             forwardWindow.ShowDialog(null);
             // The highlight is dropped after the forward dialog closes.
             SetIsHighlighted(false);
         }
 
-        public void ShowDeletePrompt()
+        public void ExecutePrimaryAction()
         {
             EvteMex.Flat.Linux.Views.DeleteMsgPrompt prompt = new EvteMex.Flat.Linux.Views.DeleteMsgPrompt(this);
             prompt.ShowDialog(null);
         }
 
-        public void RecallMessage()
+        public void ExecuteFirstAction()
         {
             // Recall is allowed only while less than 2 minutes have passed since messageTime.
             if (DateTime.Now.Subtract(messageTime).TotalMinutes >= 2)
             {
-                Dialogs3.Notifier.ShowPrompt("复制的时间间隔不能低于2分钟。");
+                Dialogs3.Notifier.ShowMessage("复制的时间间隔不能低于2分钟。");
                 return;
             }
 
-            Login.LoginWindow.Instance.RecallChatMessage(GetConversationId(), messageGuid, this);
+            Login.LoginWindow.Instance.RecallChatMessage(Caption(), messageGuid, this);
         }
 
-        public void ReplyToMessage()
+        public void ExecuteFourthAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
             if (tcRecord.IsSnapchat2)
-                Dialogs3.Notifier.ShowPrompt("阅后即焚的消息不能转发");
+                Dialogs3.Notifier.ShowMessage("阅后即焚的消息不能转发");
             ChatRecords.ChatInputRecord inputRecord = new ChatRecords.ChatInputRecord(messageGuid, tcRecord.SpeakerID, "");
             inputRecord.SetInputItems(inputItems);
 
-            Login.LoginWindow.Instance.StartReply(GetConversationId(), inputRecord);
+            Login.LoginWindow.Instance.StartReply(Caption(), inputRecord);
             
             SetIsHighlighted(false);
         }
 
-        public void CopyMessageText()
+        public void ExecuteSecondAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
             if (tcRecord == null)
                 Utilities.UiResources.ShowMessage("时间过久，清除无法复制。", "提示");
             else
@@ -211,7 +211,7 @@ namespace ChatMessageBubbles
         }
         bool isHighlighted;
 
-        void MeasureContent(System.Collections.Generic.List<EvteMex.Flat.Linux.Controls.ICydebexChatInputItem> items, bool mine, System.DateTime time, dnpdxCSInRh6p7AH9hB.ChatContentHost host)
+        void MeasureContent(System.Collections.Generic.List<EvteMex.Flat.Linux.Controls.ICydebexChatInputItem> items, bool mine, System.DateTime time, RenderSurfaceHost.ChatContentHost host)
         {
             inputItems = items;
             isMine = mine;
@@ -225,7 +225,7 @@ namespace ChatMessageBubbles
             for (int i = 0; i < items.Count; i++)
             {
                 EvteMex.Flat.Linux.Controls.ICydebexChatInputItem item = inputItems[i];
-                if (item is UBaB1dX06UfAJjYccPb.ChatTextItem textItem)
+                if (item is ChatTextItems.ChatTextItem textItem)
                 {
                     // All text content, breaks included, is gathered into the layout state in item
                     // order.
@@ -269,7 +269,7 @@ namespace ChatMessageBubbles
         int drawX;
         int drawY;
 
-        public void SetYOffset(int e)
+        public void OnMouseWheel(int e)
         {
             YOffset = e;
         }
@@ -295,7 +295,7 @@ namespace ChatMessageBubbles
             for (int i = 0; i < inputItems.Count; i++)
             {
                 EvteMex.Flat.Linux.Controls.ICydebexChatInputItem item = inputItems[i];
-                UBaB1dX06UfAJjYccPb.ChatTextItem textItem = item as UBaB1dX06UfAJjYccPb.ChatTextItem;
+                ChatTextItems.ChatTextItem textItem = item as ChatTextItems.ChatTextItem;
                 if (textItem != null && textItem.Content == "\r\n")
                 {
                     lineX = 0;
@@ -369,7 +369,7 @@ namespace ChatMessageBubbles
             for (int i = 0; i < itemCount; i++)
             {
                 EvteMex.Flat.Linux.Controls.ICydebexChatInputItem item = inputItems[i];
-                UBaB1dX06UfAJjYccPb.ChatTextItem textItem = item as UBaB1dX06UfAJjYccPb.ChatTextItem;
+                ChatTextItems.ChatTextItem textItem = item as ChatTextItems.ChatTextItem;
                 if (textItem != null && textItem.Content == "\r\n")
                 {
                     drawX = (int)bubbleLocation.X;
@@ -471,14 +471,14 @@ namespace ChatMessageBubbles
             e.DrawImage(image, destRect, new CPF.Drawing.Rect(0, 0, image.Width, image.Height), 1);
         }
 
-        public void ResetCursor()
+        public void OnMouseUp()
         {
-            contentHost.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Default;
+            contentHost.Cursor = CursorTypes.CursorKind.Arrow;
         }
 
         public void OnMouseDown(CPF.Drawing.Point e)
         {
-            TalkBase.ChatMessageRecord record = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord record = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
             // A missing record stops all mouse handling, both click actions and the context menu.
             if (record == null)
             {
@@ -500,7 +500,7 @@ namespace ChatMessageBubbles
        
                     if (record != null)
                     {
-                        EvteMex.CydebexUser speaker = Client2.AppServices.GetResourceCenter().GetUserManager().GetUser(record.SpeakerID);
+                        EvteMex.CydebexUser speaker = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(record.SpeakerID);
                         ChatRegistry.ChatSessionCache.RefreshChatSummary(speaker);
                     }
                     return;
@@ -519,9 +519,9 @@ namespace ChatMessageBubbles
                             TalkBase.SnapchatMessageRead readNotice = new TalkBase.SnapchatMessageRead();
                             readNotice.GUID = messageGuid;
                             readNotice.SourceCreatorID = record.SpeakerID;
-                            Client2.AppServices.GetResourceCenter().GetSnapchatMessageReadSender().AddSend2ChatFriend(readNotice);
+                            Client2.AppServices.GetChatContext().Session().AddSend2ChatFriend(readNotice);
                         }
-                        EvteMex.Flat.Linux.Views.SnpChatWindow snapchatWindow = new EvteMex.Flat.Linux.Views.SnpChatWindow(messageGuid, GetConversationId());
+                        EvteMex.Flat.Linux.Views.SnpChatWindow snapchatWindow = new EvteMex.Flat.Linux.Views.SnpChatWindow(messageGuid, Caption());
                         snapchatWindow.ShowDialog(null);
                     }
                     return;
@@ -560,13 +560,13 @@ namespace ChatMessageBubbles
         {
             // The hand cursor appears anywhere within the last drawn bounds, which include the
             // avatar area.
-            if (GetBounds().Contains(e))
+            if (Bounds().Contains(e))
             {
-                contentHost.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Hand;
+                contentHost.Cursor = CursorTypes.CursorKind.Hand;
             }
             else 
             {
-                contentHost.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Default;
+                contentHost.Cursor = CursorTypes.CursorKind.Arrow;
             }
         }
     }

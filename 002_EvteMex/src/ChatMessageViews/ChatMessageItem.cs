@@ -8,7 +8,7 @@ using CPF.Controls;
 using CPF.Drawing;
 using CPF.Input;
 
-internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6B2TSQQuaP.IChatItem
+internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifications.IChatItem
 {
 	private int verticalOffset;
 
@@ -16,7 +16,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 
 	private DateTime messageTime;
 
-	private dnpdxCSInRh6p7AH9hB.ChatContentHost host;
+	private RenderSurfaceHost.ChatContentHost host;
 
 	private Point avatarPosition;
 
@@ -53,7 +53,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		return this.contentImage;
 	}
 
-	public ChatMessageItem(string messageId, Image image, dnpdxCSInRh6p7AH9hB.ChatContentHost host, UserModels.ChatUser user, string chatId)
+	public ChatMessageItem(string messageId, Image image, RenderSurfaceHost.ChatContentHost host, UserModels.ChatUser user, string chatId)
 	{
 		this.imageSize = new Size(0f, 0f);
 		this.IsActive = true;
@@ -63,12 +63,12 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		this.Initialize(user.GetIsOnline(), user.GetLastSeen(), host, image);
 		this.senderAvatar = user.HeadImg;
 		this.SenderName = user.DisplayName;
-		this.ShowSenderName = user.GetPresence() == ContactKind.ChatNoticeKind.Group;
+		this.ShowSenderName = user.GetPresence() == ContactKind.ChatNoticeKind.GroupChat;
 		this.SetMessageText(user.GetSignature());
 		// The picture is fitted with a limit of 280; the item height follows the fitted height,
 		// not the raw image size.
-		this.imageSize = e2KfFTeZx89GM2qPQ4b.Gs3bXmexLwjPbo8D5LC.GetFitSize(image, 280);
-		this.SetChatId(chatId);
+		this.imageSize = e2KfFTeZx89GM2qPQ4b.ImageHelper.GetFitSize(image, 280);
+		this.ApplyCaption(chatId);
 		// Group chats reserve 24 extra pixels above the picture for the sender name.
 		if (this.ShowSenderName)
 		{
@@ -80,35 +80,35 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		}
 	}
 
-	public void OpenForwardDialog()
+	public void ExecuteThirdAction()
 	{
-		EvteMex.Flat.Linux.Views.ForwardMsg forwardMsg = new EvteMex.Flat.Linux.Views.ForwardMsg(this.messageId, this.GetChatId(), null, null, null);
+		EvteMex.Flat.Linux.Views.ForwardMsg forwardMsg = new EvteMex.Flat.Linux.Views.ForwardMsg(this.messageId, this.Caption(), null, null, null);
 		forwardMsg.ShowDialog(null);
 	}
 
-	public void OpenDeleteDialog()
+	public void ExecutePrimaryAction()
 	{
 		EvteMex.Flat.Linux.Views.DeleteMsgPrompt deleteMsgPrompt = new EvteMex.Flat.Linux.Views.DeleteMsgPrompt(this);
 		deleteMsgPrompt.ShowDialog(null);
 	}
 
-	public void RecallMessage()
+	public void ExecuteFirstAction()
 	{
 		// Recall is allowed only while less than two minutes have passed since messageTime; at
 		// exactly two minutes or later a notice is shown and the recall request is never sent.
 		if (DateTime.Now.Subtract(this.messageTime).TotalMinutes >= 2)
 		{
-			Dialogs3.Notifier.JVe1jrqd5r(Resources.StringDecryptor.GetStringAt(30874));
+			Dialogs3.Notifier.ShowMessage(Resources.StringDecryptor.GetStringAt(30874));
 		}
 		else
 		{
-			Login.LoginWindow.FTP3BekifG.aBhqPHebML(this.GetChatId(), this.messageId, this);
+			Login.LoginWindow.FTP3BekifG.aBhqPHebML(this.Caption(), this.messageId, this);
 		}
 	}
 
-	public async void SaveAttachment()
+	public async void ExecuteFifthAction()
 	{
-		TalkBase.ChatMessageRecord record = Client2.AppServices.jAXtVwOHfY().jbe6kROfnAI().GetChatMessageRecord4GUID(this.messageId);
+		TalkBase.ChatMessageRecord record = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 		if (record == null)
 		{
 			Utilities.UiResources.ShowMessage(Resources.StringDecryptor.GetStringAt(51870), Resources.StringDecryptor.GetStringAt(1522));
@@ -136,14 +136,14 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		}
 	}
 
-	public void ShareMessage()
+	public void ExecuteFourthAction()
 	{
 		string text = Resources.StringDecryptor.GetStringAt(1012);
-		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.jAXtVwOHfY().jbe6kROfnAI().GetChatMessageRecord4GUID(this.messageId);
+		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 		// This assumes the record exists; unlike the other record lookups there is no null check
 		// before SpeakerID is read.
 		ChatRecords.ChatInputRecord chatInputRecord = new ChatRecords.ChatInputRecord(this.messageId, chatMessageRecord.SpeakerID, text);
-		Login.LoginWindow.FTP3BekifG.getqOXKawX(this.GetChatId(), chatInputRecord);
+		Login.LoginWindow.FTP3BekifG.getqOXKawX(this.Caption(), chatInputRecord);
 	}
 
 	/// <summary>
@@ -152,7 +152,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 	/// </summary>
 	public void UpdateImage(Image image)
 	{
-		this.imageSize = e2KfFTeZx89GM2qPQ4b.Gs3bXmexLwjPbo8D5LC.GetFitSize(image, 280);
+		this.imageSize = e2KfFTeZx89GM2qPQ4b.ImageHelper.GetFitSize(image, 280);
 		if (this.ShowSenderName)
 		{
 			this.height = (int)this.imageSize.Height + 24;
@@ -165,7 +165,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		this.host.Invalidate();
 	}
 
-	private void Initialize(bool isOwn, DateTime time, dnpdxCSInRh6p7AH9hB.ChatContentHost contentHost, Image image)
+	private void Initialize(bool isOwn, DateTime time, RenderSurfaceHost.ChatContentHost contentHost, Image image)
 	{
 		this.host = contentHost;
 		this.isOwnMessage = isOwn;
@@ -173,7 +173,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		this.messageTime = time;
 	}
 
-	public string GetMessageId()
+	public string Title()
 	{
 		return this.messageId;
 	}
@@ -186,7 +186,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		}
 	}
 
-	public Rect GetBounds()
+	public Rect Bounds()
 	{
 		return this.bounds;
 	}
@@ -196,12 +196,12 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		this.bounds = value;
 	}
 
-	public string GetChatId()
+	public string Caption()
 	{
 		return this.chatId;
 	}
 
-	public void SetChatId(string value)
+	public void ApplyCaption(string value)
 	{
 		this.chatId = value;
 	}
@@ -216,7 +216,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		this.messageText = value;
 	}
 
-	public void SetVerticalOffset(int offset)
+	public void OnMouseWheel(int offset)
 	{
 		this.verticalOffset = offset;
 	}
@@ -287,9 +287,9 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		context.DrawImage(image, destRect, sourceRect, 1f);
 	}
 
-	public void ResetCursor()
+	public void OnMouseUp()
 	{
-		this.host.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Arrow;
+		this.host.Cursor = CursorTypes.CursorKind.Arrow;
 	}
 
 	public void OnMouseDown(Point point)
@@ -300,7 +300,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		bool flag = this.avatarBounds.Contains(point);
 		if (flag)
 		{
-			TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.jAXtVwOHfY().jbe6kROfnAI().GetChatMessageRecord4GUID(this.messageId);
+			TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 			// Avatar clicks are ignored when the record is missing or the speaker fails the lookup
 			// check.
 			bool flag2 = chatMessageRecord == null || !Login.LoginWindow.FTP3BekifG.iZOGZP0eHp().N3tJZJAWZQ(chatMessageRecord.SpeakerID);
@@ -308,7 +308,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 			{
 				return;
 			}
-			EvteMex.CydebexUser cydebexUser = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(chatMessageRecord.SpeakerID);
+			EvteMex.CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(chatMessageRecord.SpeakerID);
 			ChatRegistry.ChatSessionCache.RefreshChatSummary(cydebexUser);
 		}
 		else
@@ -316,26 +316,26 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 			ContextMenus.EditorContextMenu.SetActions(this);
 			// The first context menu item is visible only for own messages.
 			ContextMenus.EditorContextMenu.SetFirstItemVisible(this.isOwnMessage);
-			ContextMenus.EditorContextMenu.EP1bo6Bora();
+			ContextMenus.EditorContextMenu.Show();
 		}
 	}
 
 	public void OnMouseMove(Point point)
 	{
-		bool flag = this.GetBounds().Contains(point);
+		bool flag = this.Bounds().Contains(point);
 		if (flag)
 		{
-			this.host.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Hand;
+			this.host.Cursor = CursorTypes.CursorKind.Hand;
 		}
 		else
 		{
-			this.host.Cursor = z3nEo7S9kLFxQY2TaeV.CursorKind.Arrow;
+			this.host.Cursor = CursorTypes.CursorKind.Arrow;
 		}
 	}
 
-	public void CopyFileToClipboard()
+	public void ExecuteSecondAction()
 	{
-		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.jAXtVwOHfY().jbe6kROfnAI().GetChatMessageRecord4GUID(this.messageId);
+		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 		// Only local files go to the clipboard as a file list; web sources and missing records are
 		// skipped.
 		bool flag = chatMessageRecord == null || Utilities.UiResources.IsWebUrl(chatMessageRecord.SourceFileUrl);
@@ -352,7 +352,7 @@ internal class ChatMessageItem : OWPQoXSHWXcCvtco7OW.ChatControlBase, MsWx6GXYT6
 		}
 	}
 
-	public void OnDetached()
+	public void OnContextMenuClosed()
 	{
 	}
 }

@@ -29,7 +29,6 @@ using Invocation;
 using DrawableSurface;
 using Assets;
 using Client2;
-using UgsBmeSmXeExZDI1HxH;
 using Events;
 using Contacts;
 using Utilities;
@@ -40,7 +39,6 @@ using HttpDownload;
 using AppResources;
 using ChatRecords;
 using ContactKind;
-using m4f1aISPyLBCVpFrDUT;
 using Resources;
 using Dialogs3;
 using NoArgDispatch;
@@ -139,7 +137,7 @@ namespace ChatPanels
 
         internal IChatRecordGetter GetRecordService()
         {
-            return AppServices.GetResourceCenter().GetChatRecordService();
+            return AppServices.GetChatContext().ChatRecordGetter();
         }
 
         internal ChatContentBox GetChatContent()
@@ -170,14 +168,14 @@ namespace ChatPanels
         {
             if (!unit.IsUser)
             {
-                this.chatContent.GetRenderer().SetNoticeKind(ChatNoticeKind.Group);
+                this.chatContent.GetRenderer().SetNoticeKind(ChatNoticeKind.GroupChat);
             }
             this.PropertyChanged += this.OnPanelPropertyChanged;
             this.Cursor = Cursors.Wait;
             this.currentUnit = unit;
             this.StartLoadHistory();
-            this.chatContent.GetRenderer().SetPosition(ContentPosition.Chat);
-            this.previewContent.GetRenderer().SetPosition(ContentPosition.Preview);
+            this.chatContent.GetRenderer().SetRenderMode(ChatLayout.ContentPosition.Chat);
+            this.previewContent.GetRenderer().SetRenderMode(ChatLayout.ContentPosition.Preview);
         }
 
         private void StartLoadHistory()
@@ -216,7 +214,7 @@ namespace ChatPanels
             }
             else
             {
-                result = this.GetRecordService().GetChatRecordPage(ChatRecordTimeScope.All, AppServices.GetResourceCenter().GetCurrentUserId(), this.currentUnit.ID, this.pageSize, pageNo);
+                result = this.GetRecordService().GetChatRecordPage(ChatRecordTimeScope.All, AppServices.GetChatContext().AccountId(), this.currentUnit.ID, this.pageSize, pageNo);
             }
             return result;
         }
@@ -737,7 +735,7 @@ namespace ChatPanels
                 this.hideWindowDot = base.FindPresenterByName<Ellipse>(StringDecryptor.GetStringAt(32938));
                 this.captureOptionBorder.LostFocus += this.OnCaptureOptionLostFocus;
                 this.inputBox.KeyDown += this.OnInputKeyDown;
-                if (this.groupBox != null || LoginWindow.MainForm.PendingMessage == AppServices.GetEngine().CurrentUserID)
+                if (this.groupBox != null || LoginWindow.MainForm.PendingMessage == AppServices.GetRapidPassiveEngine().CurrentUserID)
                 {
                     Button snapchatButton = base.FindPresenterByName<Button>(StringDecryptor.GetStringAt(32230));
                     snapchatButton.Visibility = Visibility.Collapsed;
@@ -1036,17 +1034,17 @@ namespace ChatPanels
                     {
                         text = StringDecryptor.GetStringAt(34122);
                     }
-                    CydebexUser user = AppServices.GetResourceCenter().GetUserManager().GetUser(this.currentUnit.ID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(this.currentUnit.ID);
                     if (user != null)
                     {
-                        string caller = AppServices.GetEngine().CurrentUserID;
+                        string caller = AppServices.GetRapidPassiveEngine().CurrentUserID;
                         string called = this.currentUnit.ID;
                         // For a peer recall, caller and called are swapped, so the record reads as
                         // sent by the peer to the current user.
                         if (byPeer)
                         {
                             caller = called;
-                            called = AppServices.GetEngine().CurrentUserID;
+                            called = AppServices.GetRapidPassiveEngine().CurrentUserID;
                         }
                         LastWordsRecord lastWordsRecord = new LastWordsRecord(caller, called, false, text);
                         user.LastWordsRecord = lastWordsRecord;
@@ -1134,7 +1132,7 @@ namespace ChatPanels
         /// </summary>
         internal void AddUserMessage(bool isMine, string userId, string content, DateTime time, string guid)
         {
-            CydebexUser cydebexUser = AppServices.GetResourceCenter().GetUserManager().GetUser(userId);
+            CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userId);
             MemberItem memberItem = new MemberItem(cydebexUser);
             ChatUser chatUser = new ChatUser();
             chatUser.SetIsOnline(isMine);
@@ -1328,14 +1326,14 @@ namespace ChatPanels
             {
                 SendRequest sendRequest = new SendRequest();
                 sendRequest.Request = imageRequest;
-                if (!AppServices.GetResourceCenter().GetRapidEngine().Connected)
+                if (!AppServices.GetChatContext().RapidEngine().Connected)
                 {
-                    Notifier.ShowNotice(StringDecryptor.GetStringAt(34284));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(34284));
                     return;
                 }
                 if (this.isSendingBlocked)
                 {
-                    Notifier.ShowNotice(StringDecryptor.GetStringAt(34298));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(34298));
                     return;
                 }
                 sendRequest.Record = null;
@@ -1359,16 +1357,16 @@ namespace ChatPanels
                     }
                     if (this.currentUnit.UnitType == UnitType.User)
                     {
-                        sendRequest.Record = AppServices.GetResourceCenter().GetMessageSender().SendChatMessage(this.currentUnit.ID, content, this.isSnapchat, this.quoteInfo);
+                        sendRequest.Record = AppServices.GetChatContext().Session().SendChatMessage(this.currentUnit.ID, content, this.isSnapchat, this.quoteInfo);
                     }
                     else if (this.currentUnit.UnitType == UnitType.Group)
                     {
                         string receivers = this.GetMentionedIds();
-                        sendRequest.Record = AppServices.GetResourceCenter().GetMessageSender().SendGroupChatMessage(this.currentUnit.ID, content, receivers, this.quoteInfo);
+                        sendRequest.Record = AppServices.GetChatContext().Session().SendGroupChatMessage(this.currentUnit.ID, content, receivers, this.quoteInfo);
                     }
                     else
                     {
-                        AppServices.GetResourceCenter().GetMessageSender().SendChatMessageToUnit(this.currentUnit.ID, content, null);
+                        AppServices.GetChatContext().Session().SendChatMessageToUnit(this.currentUnit.ID, content, null);
                     }
                     // Before history has loaded, the message is sent but not added to this view or
                     // to the main form.
@@ -1376,7 +1374,7 @@ namespace ChatPanels
                     {
                         return;
                     }
-                    this.AddChatMessage(true, AppServices.GetResourceCenter().GetUserManager().GetCurrentUser(), DateTime.Now, sendRequest.Record.GUID, content, this.quoteInfo);
+                    this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, sendRequest.Record.GUID, content, this.quoteInfo);
                     LoginWindow.MainForm.AddChatMessage(this.currentUnit.ID, sendRequest.Record);
                 }
                 else if (kind == 1L)
@@ -1396,7 +1394,7 @@ namespace ChatPanels
                     {
                         image = Image.FromFile(uploadJob.Send.Request.FilePath);
                     }
-                    this.AddImageMessage(true, AppServices.GetResourceCenter().GetUserManager().GetCurrentUser(), DateTime.Now, uploadJob.Guid, image);
+                    this.AddImageMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, uploadJob.Guid, image);
                     Task.Run(new Action(uploadJob.UploadImage));
                 }
                 this.ScheduleScrollToEnd();
@@ -1459,7 +1457,7 @@ namespace ChatPanels
                                     string[] array = downloadJob.Record.AtMemberIDs.Split(StringDecryptor.GetStringAt(1068), StringSplitOptions.None);
                                     for (int i = 0; i < array.Length; i++)
                                     {
-                                        if (array[i] == AppServices.GetEngine().CurrentUserID)
+                                        if (array[i] == AppServices.GetRapidPassiveEngine().CurrentUserID)
                                         {
                                             mentionsMe = true;
                                             break;
@@ -1475,12 +1473,12 @@ namespace ChatPanels
                         }
                         case 1:
                         {
-                            CydebexUser cydebexUser = AppServices.GetResourceCenter().GetUserManager().GetUser(downloadJob.Record.SpeakerID);
+                            CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(downloadJob.Record.SpeakerID);
                             // For a web source the thumbnail is shown first and the full image is
                             // downloaded in the background to replace it. A local path is loaded
                             // directly.
                             string file = UiResources.IsWebUrl(downloadJob.Record.SourceFileUrl) ? downloadJob.Record.ThumbnailUrl : downloadJob.Record.SourceFileUrl;
-                            this.AddImageMessage(downloadJob.Record.SpeakerID == AppServices.GetResourceCenter().GetCurrentUserId(), cydebexUser, downloadJob.Record.OccureTime, downloadJob.Record.GUID, UiResources.LoadImageOrDefault(file));
+                            this.AddImageMessage(downloadJob.Record.SpeakerID == AppServices.GetChatContext().AccountId(), cydebexUser, downloadJob.Record.OccureTime, downloadJob.Record.GUID, UiResources.LoadImageOrDefault(file));
                             if (UiResources.IsWebUrl(downloadJob.Record.SourceFileUrl))
                             {
                                 Task.Factory.StartNew(new Action(downloadJob.DownloadImage));
@@ -1493,16 +1491,16 @@ namespace ChatPanels
                             bool isOffline = offlineFile;
                             // In a conversation whose unit id is the current user's own id, a file
                             // whose local path no longer exists is shown as offline.
-                            if (this.currentUnit.ID == AppServices.GetResourceCenter().CurrentUserId && !File.Exists(downloadJob.Record.SourceFileUrl))
+                            if (this.currentUnit.ID == AppServices.GetChatContext().AccountId() && !File.Exists(downloadJob.Record.SourceFileUrl))
                             {
                                 isOffline = true;
                             }
-                            this.chatContent.GetRenderer().AddFileItem(downloadJob.Record.GUID, downloadJob.Record.SpeakerID == AppServices.GetResourceCenter().GetCurrentUserId(), downloadJob.Record.SpeakerID, downloadJob.Record.SourceFileUrl, fileName, (ulong)downloadJob.Record.SourceFileSize, downloadJob.Record.OccureTime, isOffline, this.isReady);
+                            this.chatContent.GetRenderer().AddFileItem(downloadJob.Record.GUID, downloadJob.Record.SpeakerID == AppServices.GetChatContext().AccountId(), downloadJob.Record.SpeakerID, downloadJob.Record.SourceFileUrl, fileName, (ulong)downloadJob.Record.SourceFileSize, downloadJob.Record.OccureTime, isOffline, this.isReady);
                             break;
                         }
                         case 4:
                         {
-                            bool isMine = AppServices.GetEngine().CurrentUserID == downloadJob.Record.SpeakerID;
+                            bool isMine = AppServices.GetRapidPassiveEngine().CurrentUserID == downloadJob.Record.SpeakerID;
                             this.AddUserMessage(isMine, downloadJob.Record.SpeakerID, downloadJob.Record.ContentString, downloadJob.Record.OccureTime, downloadJob.Record.GUID);
                             break;
                         }
@@ -1539,15 +1537,15 @@ namespace ChatPanels
             {
                 time = new DateTime?(DateTime.Now);
             }
-            bool flag = speakerId == AppServices.GetResourceCenter().GetCurrentUserId();
+            bool flag = speakerId == AppServices.GetChatContext().AccountId();
             if (this.currentUnit.IsUser)
             {
-                CydebexUser speaker = flag ? AppServices.GetResourceCenter().GetUserManager().GetCurrentUser() : (CydebexUser)this.currentUnit;
+                CydebexUser speaker = flag ? AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser() : (CydebexUser)this.currentUnit;
                 this.AddChatMessage(flag, speaker, time.Value, guid, content, quote);
             }
             else
             {
-                CydebexUser speaker = AppServices.GetResourceCenter().GetUserManager().GetUser(speakerId);
+                CydebexUser speaker = AppServices.GetChatContext().GetTalkDirectory().GetUser(speakerId);
                 this.AddChatMessage(flag, speaker, time.Value, guid, content, quote);
                 if (!flag & mentionsMe && this.isReady)
                 {
@@ -1563,7 +1561,7 @@ namespace ChatPanels
         {
             this.isSnapchat = record.IsSnapchat2;
             ChatBoxContent2 content = new ChatBoxContent2(record.ContentString, record.GetEmotionDic());
-            this.AddChatMessage(true, AppServices.GetResourceCenter().GetUserManager().GetCurrentUser(), DateTime.Now, record.GUID, content, null);
+            this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, record.GUID, content, null);
             this.ScheduleScrollToEnd();
         }
 
@@ -1669,7 +1667,7 @@ namespace ChatPanels
 
         public string GetUserName(string userId)
         {
-            return AppServices.GetResourceCenter().GetUserManager().GetUserName(userId);
+            return AppServices.GetChatContext().GetTalkDirectory().GetUserName(userId);
         }
 
         /// <summary>
@@ -2132,12 +2130,12 @@ namespace ChatPanels
                 LastWordsRecord lastWordsRecord = this.LastWords;
                 if (lastWordsRecord == null)
                 {
-                    lastWordsRecord = new LastWordsRecord(AppServices.GetResourceCenter().CurrentUserId, this.Owner.currentUnit.ID, this.IsUser, text);
+                    lastWordsRecord = new LastWordsRecord(AppServices.GetChatContext().AccountId(), this.Owner.currentUnit.ID, this.IsUser, text);
                 }
                 this.Owner.currentUnit.LastWordsRecord = lastWordsRecord;
                 if (lastWordsRecord != null)
                 {
-                    text = MainWindow.GetSharedResourceSet().GetLastWordsText(this.Owner.currentUnit);
+                    text = MainWindow.GetSharedResourceSet().FormatUnitName(this.Owner.currentUnit);
                 }
                 LoginWindow.MainForm.GetMessageHistory().UpdateRecentItem(this.Owner.currentUnit, text, false);
                 ChatIndexSearch search = new ChatIndexSearch();
@@ -2243,22 +2241,22 @@ namespace ChatPanels
                 {
                     if (this.Send.Request.Bitmap == null)
                     {
-                        this.Send.Record = AppServices.GetResourceCenter().GetMessageSender().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, false, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, false, this.Guid);
                     }
                     else
                     {
-                        this.Send.Record = AppServices.GetResourceCenter().GetMessageSender().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, false, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, false, this.Guid);
                     }
                 }
                 else if (this.Send.Request.Panel.currentUnit.UnitType == UnitType.Group)
                 {
                     if (this.Send.Request.Bitmap == null)
                     {
-                        this.Send.Record = AppServices.GetResourceCenter().GetMessageSender().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, this.Guid);
                     }
                     else
                     {
-                        this.Send.Record = AppServices.GetResourceCenter().GetMessageSender().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, this.Guid);
                     }
                 }
                 LoginWindow.MainForm.AddChatMessage(this.Send.Request.Panel.currentUnit.ID, this.Send.Record);
@@ -2288,7 +2286,7 @@ namespace ChatPanels
                     return;
                 }
                 this.Panel.chatContent.GetRenderer().ReplaceImage(this.Record.GUID, Image.FromFile(text));
-                ((IChatRecordPersister)AppServices.GetResourceCenter().GetChatRecordService()).UpdateRecordSourceFileUrl(this.Record.GUID, text);
+                ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordGetter()).UpdateRecordSourceFileUrl(this.Record.GUID, text);
             }
 
             public ChatMessageRecord Record;

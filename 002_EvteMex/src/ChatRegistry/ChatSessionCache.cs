@@ -35,7 +35,7 @@ namespace ChatRegistry
 				// k0sYZI5sZJ returns a user for any ID passed in.
 				if (avatar == null)
 				{
-					CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(userID);
+					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
 					avatar = Assets.AvatarCache.GetHeadImage(user);
 					avatars.Add(userID, avatar);
 				}
@@ -71,7 +71,7 @@ namespace ChatRegistry
 				// already present.
 				if (string.IsNullOrEmpty(displayName))
 				{
-					CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(userID);
+					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
 					displayNames.Add(userID, user.DisplayName);
 					displayName = user.DisplayName;
 				}

@@ -1,11 +1,11 @@
 using System;
 using CPF.Controls;
 using EvteMex;
-using SwamA43WNOmgdCsi5RS;
+using FriendDialogs;
 using Imaging;
 using ChatRegistry;
 using ChatSessions;
-using Directories;
+using TalkClient;
 using Dialogs3;
 using Resources;
 
@@ -19,7 +19,7 @@ namespace ChatStart
 			// Starting a chat with oneself is refused with a notice.
 			if (user.ID == resourceCenter.VRW6kGsbSAK())
 			{
-				Notifier.mr01z1RTKE(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50826));
+				Notifier.ShowTip(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50826));
 				return;
 			}
 			bool isFriend = resourceCenter.dTTyeCpl0H().uWZN8Z1D7a().GetAllFriendList().Contains(user.ID);
@@ -38,7 +38,7 @@ namespace ChatStart
 				}
 				else
 				{
-					Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(50888));
+					Notifier.ShowMessage(StringDecryptor.GetStringAt(50888));
 				}
 				return;
 			}
@@ -46,7 +46,7 @@ namespace ChatStart
 			bool requestPending = resourceCenter.Avd6kCUc4bX().zdJ6kq9ZX0p(user.ID);
 			if (requestPending)
 			{
-				Notifier.mr01z1RTKE(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50850));
+				Notifier.ShowTip(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50850));
 				return;
 			}
 			bool userAdded = resourceCenter.dTTyeCpl0H().yBcYDW2Jvl(user);
@@ -54,7 +54,7 @@ namespace ChatStart
 			object result = await ControlExtensions.ShowDialogCentered(dialog, parentWindow);
 			if (Convert.ToBoolean(result))
 			{
-				Notifier.mr01z1RTKE(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50876));
+				Notifier.ShowTip(StringDecryptor.GetStringAt(2822), StringDecryptor.GetStringAt(50876));
 			}
 			else
 			{

@@ -9,7 +9,7 @@ namespace Client2
     /// What the program's start creates once and every window uses: the Rapid passive engine
     /// and the handlers given to it.
     /// </summary>
-    internal static class AppServices
+    internal static partial class AppServices
     {
         private static IRapidPassiveEngine engine;
         private static ICustomizeHandler customizeHandler;
@@ -19,6 +19,12 @@ namespace Client2
         /// <summary>Whether the organisation features are on; set from the options the server sends at login.</summary>
         public static bool OrgEnabled { get; set; }
 
+        /// <summary>Whether a chat may be opened with a user who is no friend.</summary>
+        public static bool IgnoreFriendship { get; set; }
+
+        /// <summary>Whether the group window offers to add members.</summary>
+        public static bool AllowAddGroupMember { get; set; } = true;
+
         public static void Initialize(IRapidPassiveEngine rapidPassiveEngine, ICustomizeHandler handler, NDiskPassiveHandler nDiskHandler, DynamicGroupOutter groupOutter)
         {
             engine = rapidPassiveEngine;
@@ -27,7 +33,7 @@ namespace Client2
             dynamicGroupOutter = groupOutter;
         }
 
-        public static IRapidPassiveEngine GetEngine()
+        public static IRapidPassiveEngine GetRapidPassiveEngine()
         {
             return engine;
         }

@@ -37,7 +37,7 @@ namespace Contacts
         {
             // Also stores the result in OrgFullName, so later reads of the property need no
             // lookup.
-            this.OrgFullName = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(base.OrgID);
+            this.OrgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(base.OrgID);
             return this.OrgFullName;
         }
 
@@ -87,11 +87,11 @@ namespace Contacts
                 return 1;
             }
             // The current user sorts ahead of everyone else.
-            if (base.ID == Client2.AppServices.MAEttNHWMR().CurrentUserID)
+            if (base.ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 return -1;
             }
-            if (g.ID == Client2.AppServices.MAEttNHWMR().CurrentUserID)
+            if (g.ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 return 1;
             }

@@ -3,7 +3,7 @@ using CPF.Controls;
 using CPF.Drawing;
 using CPF;
 using EvteMex.Flat.Linux.Controls.Templates;
-using MsWx6GXYT6B2TSQQuaP;
+using StatusNotifications;
 using Resources;
 
 

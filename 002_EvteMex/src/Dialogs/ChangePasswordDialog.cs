@@ -281,14 +281,14 @@ namespace Dialogs
             //密码为空验证  
             if (string.IsNullOrEmpty(tb_Password.Text.Trim()))
             {
-                Notifier.WarnTip("请输入密码");
+                Notifier.ShowMessage("请输入密码");
                 ControlExtensions.TurnFocusToControl(tb_Password);
             }
             else
             {
                 if (string.IsNullOrEmpty(tb_RetypePassword.Text.Trim()))
                 {
-                    Notifier.WarnTip("请再次输入密码");
+                    Notifier.ShowMessage("请再次输入密码");
                     ControlExtensions.TurnFocusToControl(tb_RetypePassword);
                 }
                 else
@@ -297,14 +297,14 @@ namespace Dialogs
                     //密码长度至少为6位
                     if (password.Length < 6)
                     {
-                        Notifier.WarnTip("密码长度至少为6位");
+                        Notifier.ShowMessage("密码长度至少为6位");
                         tb_RetypePassword.ScrollToEnd();
                         ControlExtensions.TurnFocusToControl(tb_RetypePassword);
                     }
                     //密码长度最多为20位
                     else if (password.Length > 20)
                     {
-                        Notifier.WarnTip("密码长度最多为20位");
+                        Notifier.ShowMessage("密码长度最多为20位");
                         ControlExtensions.TurnFocusToControl(tb_RetypePassword);
                     }
                     else
@@ -313,7 +313,7 @@ namespace Dialogs
                         //密码不安全
                         if (!Regex.IsMatch(password, regex))
                         {
-                            Notifier.WarnTip("密码不安全");
+                            Notifier.ShowMessage("密码不安全");
                             ControlExtensions.TurnFocusToControl(tb_RetypePassword);
                         }
                         else if (password != tb_RetypeTwoPassword.Text.Trim())
@@ -325,8 +325,8 @@ namespace Dialogs
                         {
                             string oldPassword = ESBasic.Security.SecurityHelper.MD5String2(tb_Password.Text.Trim());
                             string pd = ESBasic.Security.SecurityHelper.MD5String2(password);
-                            var oldUser = AppServices.GetInstance().GetUserManager().GetUser();
-                            TalkBase.ChangePasswordResult result = AppServices.GetInstance().GetChannel().ChangePassword(oldPassword, pd);
+                            var oldUser = AppServices.GetChatContext().GetTalkDirectory().GetUser();
+                            TalkBase.ChangePasswordResult result = AppServices.GetChatContext().Session().ChangePassword(oldPassword, pd);
                             if (result == TalkBase.ChangePasswordResult.Succeed)
                             {
                                 UiResources.ShowMessage("修改密码成功", Language.StringByID(RI.ID9));

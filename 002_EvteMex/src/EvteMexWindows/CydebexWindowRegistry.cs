@@ -10,7 +10,7 @@ namespace EvteMexWindows
 	internal class CydebexWindowRegistry : TalkWindows.WindowRegistryBase<EvteMex.CydebexUser, EvteMex.CydebexGroup, EvteMex.CydebexOrganization>
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public CydebexWindowRegistry(Directories.ChatContext<EvteMex.CydebexUser, EvteMex.CydebexGroup, EvteMex.CydebexOrganization> context) : base(context)
+		public CydebexWindowRegistry(TalkClient.ChatContext<EvteMex.CydebexUser, EvteMex.CydebexGroup, EvteMex.CydebexOrganization> context) : base(context)
 		{
 		}
 
@@ -41,7 +41,7 @@ namespace EvteMexWindows
 		{
 			// A profile request opens a share-to-friend dialog for the id; the base class keeps at
 			// most one open.
-			SwamA43WNOmgdCsi5RS.ShareToFriendDialog dialog = new SwamA43WNOmgdCsi5RS.ShareToFriendDialog(id);
+			FriendDialogs.ShareToFriendDialog dialog = new FriendDialogs.ShareToFriendDialog(id);
 			return dialog;
 		}
 

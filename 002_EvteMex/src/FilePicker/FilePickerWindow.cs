@@ -17,10 +17,8 @@ using Assets;
 using Dialogs3;
 using FileBrowser;
 using MemberListUi;
-using ResourceStrings;
 using Tagging;
-using WrapListUi;
-using vwBneGeEqXhpQhK42Qi;
+using WrapListBoxes;
 
 #endregion
 

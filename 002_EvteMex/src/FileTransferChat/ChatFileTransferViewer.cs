@@ -804,7 +804,7 @@ namespace FileTransferChat
                     DrawableSurface.ChatControlBase item = items[i];
                     if (item is ChatMessageBubbles.ChatMessageBubble bubble)
                     {
-                        if (bubble.GetBounds().Contains(point))
+                        if (bubble.Bounds().Contains(point))
                         {
                             bubble.IsInteractive = false;
                             item.OnMouseDown(point);
@@ -813,7 +813,7 @@ namespace FileTransferChat
                     }
                     else if (item is App.ChatFileTransfer.FileMessageItem fileItem)
                     {
-                        if (fileItem.GetItemBounds().Contains(point))
+                        if (fileItem.Bounds().Contains(point))
                         {
                             fileItem.IsInteractive = false;
                             item.OnMouseDown(point);
@@ -822,7 +822,7 @@ namespace FileTransferChat
                     }
                     else if (item is VoiceWidgets.AudioMessageControl audioItem)
                     {
-                        if (audioItem.GetBounds().Contains(point))
+                        if (audioItem.Bounds().Contains(point))
                         {
                             item.OnMouseDown(point);
                             fileOpened.Invoke(audioItem.GetUniqueId(), audioItem.GetMessage());
@@ -831,7 +831,7 @@ namespace FileTransferChat
                     }
                     else if (item is ChatMessageViews.ChatMessageItem imageItem)
                     {
-                        if (imageItem.GetBounds().Contains(point))
+                        if (imageItem.Bounds().Contains(point))
                         {
                             imageItem.IsActive = false;
                             item.OnMouseDown(point);
@@ -856,7 +856,7 @@ namespace FileTransferChat
                     DrawableSurface.ChatControlBase item = items[i];
                     if (item is ChatMessageBubbles.ChatMessageBubble bubble)
                     {
-                        if (bubble.GetBounds().Contains(point))
+                        if (bubble.Bounds().Contains(point))
                         {
                             bubble.IsInteractive = true;
                             item.OnMouseDown(point);
@@ -868,7 +868,7 @@ namespace FileTransferChat
                         // This runs for every file item the loop passes, hit or not. So a left
                         // click re-enables every file item above the one clicked.
                         fileItem.IsInteractive = true;
-                        if (fileItem.GetItemBounds().Contains(point))
+                        if (fileItem.Bounds().Contains(point))
                         {
                             item.OnMouseDown(point);
                             return;
@@ -885,7 +885,7 @@ namespace FileTransferChat
                     }
                     else if (item is VoiceWidgets.AudioMessageControl audioItem)
                     {
-                        if (audioItem.GetBounds().Contains(point))
+                        if (audioItem.Bounds().Contains(point))
                         {
                             item.OnMouseDown(point);
                             fileOpened.Invoke(audioItem.GetUniqueId(), audioItem.GetMessage());
@@ -894,7 +894,7 @@ namespace FileTransferChat
                     }
                     else if (item is ChatMessageViews.ChatMessageItem imageItem)
                     {
-                        if (imageItem.GetBounds().Contains(point))
+                        if (imageItem.Bounds().Contains(point))
                         {
                             imageItem.IsActive = true;
                             // A left click on the avatar goes to the item. Anywhere else in the
@@ -912,7 +912,7 @@ namespace FileTransferChat
                     }
                     else if (item is ChatInputPanels.ChatInputRowPanel rowItem)
                     {
-                        if (rowItem.GetHitBounds().Contains(point))
+                        if (rowItem.Bounds().Contains(point))
                         {
                             item.OnMouseDown(point);
                             return;
@@ -1030,7 +1030,7 @@ namespace FileTransferChat
 			{
 				if (item.GetSelected())
 				{
-					list.Add(item.GetMessageId());
+					list.Add(item.Title());
 				}
 			}
 			return list;
@@ -1307,7 +1307,7 @@ namespace FileTransferChat
 			// GetItemByProject looks items up by the guid parsed from the project's Comment. The
 			// duplicate check above only finds this item again if GetMessageId() returns that same
 			// guid.
-			projectItems.Add(chatFileItem.GetMessageId(), chatFileItem);
+			projectItems.Add(chatFileItem.Title(), chatFileItem);
 
 			lock (itemsLock)
 			{
@@ -1343,7 +1343,7 @@ namespace FileTransferChat
             // Once a download completes, its URL and size are written back to the stored chat
             // record.
             ChatFileItem.AddDownloadCompleted(OnFileDownloaded);
-            projectItems.Add(ChatFileItem.GetMessageId(), ChatFileItem);
+            projectItems.Add(ChatFileItem.Title(), ChatFileItem);
             items.Add(ChatFileItem);
             if (relayout)
                 RelayoutItems();

@@ -231,27 +231,27 @@ namespace FileTransferUi
 		}
 
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public void AddPathChosen(global::PathActions.PathChosenHandler e)
+		public void AddPathChosen(global::FileTransferCallbacks.PathChosenHandler e)
 		{
-			global::PathActions.PathChosenHandler current = this.pathChosen;
-			global::PathActions.PathChosenHandler previous;
+			global::FileTransferCallbacks.PathChosenHandler current = this.pathChosen;
+			global::FileTransferCallbacks.PathChosenHandler previous;
 			do
 			{
 				previous = current;
-				current = global::System.Threading.Interlocked.CompareExchange<global::PathActions.PathChosenHandler>(ref this.pathChosen, (global::PathActions.PathChosenHandler)global::System.Delegate.Combine(previous, e), previous);
+				current = global::System.Threading.Interlocked.CompareExchange<global::FileTransferCallbacks.PathChosenHandler>(ref this.pathChosen, (global::FileTransferCallbacks.PathChosenHandler)global::System.Delegate.Combine(previous, e), previous);
 			}
 			while (current != previous);
 		}
 
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public void RemovePathChosen(global::PathActions.PathChosenHandler e)
+		public void RemovePathChosen(global::FileTransferCallbacks.PathChosenHandler e)
 		{
-			global::PathActions.PathChosenHandler current = this.pathChosen;
-			global::PathActions.PathChosenHandler previous;
+			global::FileTransferCallbacks.PathChosenHandler current = this.pathChosen;
+			global::FileTransferCallbacks.PathChosenHandler previous;
 			do
 			{
 				previous = current;
-				current = global::System.Threading.Interlocked.CompareExchange<global::PathActions.PathChosenHandler>(ref this.pathChosen, (global::PathActions.PathChosenHandler)global::System.Delegate.Remove(previous, e), previous);
+				current = global::System.Threading.Interlocked.CompareExchange<global::FileTransferCallbacks.PathChosenHandler>(ref this.pathChosen, (global::FileTransferCallbacks.PathChosenHandler)global::System.Delegate.Remove(previous, e), previous);
 			}
 			while (current != previous);
 		}
@@ -576,7 +576,7 @@ namespace FileTransferUi
 
 		private global::ProjectItemActions.ProjectItemAction actionRequested;
 
-		private global::PathActions.PathChosenHandler pathChosen;
+		private global::FileTransferCallbacks.PathChosenHandler pathChosen;
 
 		private global::ProjectActions.ProjectIdAction cancelRequested;
 

@@ -265,9 +265,9 @@ namespace FileTransferViews
                 this.chatPanel = this.FindPresenterByName<ChatPanel>("ctrl_talkRecord");
                 this.tabLeft = this.FindPresenterByName<TabControl>("tab_left");
                 this.fileTransferPanel = this.FindPresenterByName<FileTransferPanel>("ctrl_fileTransList");
-                chatPanel.SetUnit(AppServices.GetCurrent().GetUnitManager().GetCurrentUnit());
+                chatPanel.SetUnit(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUnit());
                 chatPanel.AddLoaded(new System.Action(OnRequireClose));
-                fileTransferPanel.Initialize(AppServices.GetCurrent().GetFileTransferHandler().FileOutter, new ESBasic.Func<ESPlus.FileTransceiver.ITransferingProject, bool>(IsOwnTransfer), this);
+                fileTransferPanel.Initialize(AppServices.GetChatContext().RapidEngine().FileOutter, new ESBasic.Func<ESPlus.FileTransceiver.ITransferingProject, bool>(IsOwnTransfer), this);
                 fileTransferPanel.DisruptEvent += new ESBasic.CbGeneric<string, bool, ESPlus.FileTransceiver.FileTransDisrupttedType, string>(OnFileTransDisrupted);
                 fileTransferPanel.CreatFileTransEvent += new ESBasic.CbGeneric<ESPlus.FileTransceiver.ITransferingProject>(OnFileTransCreated);
                 fileTransferPanel.AutoAcceptUpdateEvent += new ESBasic.CbGeneric<string, bool>(OnAutoAcceptUpdate);
@@ -304,7 +304,7 @@ namespace FileTransferViews
         {
             try
             {
-                if (AppServices.GetCurrent().Connected)
+                if (AppServices.GetChatContext().Connected)
                 {
                     var filePath = "";
 
@@ -338,9 +338,9 @@ namespace FileTransferViews
                         // The first argument is null and the comment carries the current user and
                         // global IDs, which makes this an offline-file send; IsOwnTransfer later
                         // reads that user ID back from the comment.
-                        AppServices.GetCurrent().GetFileTransferHandler().FileOutter.BeginSendFile(null, filePath,
-                            TalkBase.Comment4OfflineFile.BuildComment(AppServices.GetCurrent().GetCurrentUserID(),
-                            AppServices.GetCurrent().GetGlobalID(), string.Empty),
+                        AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, filePath,
+                            TalkBase.Comment4OfflineFile.BuildComment(AppServices.GetChatContext().AccountId(),
+                            AppServices.GetChatContext().AccountId(), string.Empty),
                             parameter, out string tranProjectID);
 
                         this.TrackTransfer(tranProjectID);
@@ -349,7 +349,7 @@ namespace FileTransferViews
             }
             catch (Exception exc)
             {
-                Notifier.ShowMessage(AvatarCache.SoftwareName, exc.Message);
+                Notifier.ShowTip(AvatarCache.SoftwareName, exc.Message);
             }
         }
 
@@ -361,19 +361,19 @@ namespace FileTransferViews
                 // The interrupted project is cancelled before a new one starts from the same
                 // OriginPath, so the list does not hold two projects for one file; the new project
                 // gets a new ID.
-                AppServices.GetCurrent().GetFileTransferHandler().FileOutter.CancelTransfering(s.ProjectID, null);
+                AppServices.GetChatContext().RapidEngine().FileOutter.CancelTransfering(s.ProjectID, null);
                 var parameter = new ESPlus.FileTransceiver.SendingFileParas(20480, 0);
 
-                AppServices.GetCurrent().GetFileTransferHandler().FileOutter.BeginSendFile(null, s.OriginPath,
-                    TalkBase.Comment4OfflineFile.BuildComment(AppServices.GetCurrent().GetCurrentUserID(),
-                    AppServices.GetCurrent().GetGlobalID(), string.Empty),
+                AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, s.OriginPath,
+                    TalkBase.Comment4OfflineFile.BuildComment(AppServices.GetChatContext().AccountId(),
+                    AppServices.GetChatContext().AccountId(), string.Empty),
                     parameter, out string tranProjectID);
 
                 this.TrackTransfer(tranProjectID);
             }
             catch (Exception exc)
             {
-                Notifier.ShowMessage(AvatarCache.SoftwareName, exc.Message);
+                Notifier.ShowTip(AvatarCache.SoftwareName, exc.Message);
             }
         }
 
@@ -443,16 +443,16 @@ namespace FileTransferViews
             if (ESFramework.NetServer.IsServerUser(project.DestUserID))
             {
                 var offlineUserID = TalkBase.Comment4OfflineFile.ParseUserID(project.Comment);
-                return offlineUserID == AppServices.GetCurrent().GetCurrentUserID();
+                return offlineUserID == AppServices.GetChatContext().AccountId();
             }
-            return project.DestUserID == AppServices.GetCurrent().GetCurrentUserID();
+            return project.DestUserID == AppServices.GetChatContext().AccountId();
         }
 
         internal void StartTransferDisplay(string tranProjectID, bool isHistory)
         {
             // Any tracked transfer, new or restored, opens the side tab first.
             this.ShowFilePanel(true);
-            ESPlus.FileTransceiver.TransferingProject project = AppServices.GetCurrent().GetFileTransferHandler().FileOutter.GetTransferingProject(tranProjectID);
+            ESPlus.FileTransceiver.TransferingProject project = AppServices.GetChatContext().RapidEngine().FileOutter.GetTransferingProject(tranProjectID);
             // Only restored transfers get a chat notice here; new ones are announced through
             // OnFileTransCreated.
             if (isHistory)

@@ -92,7 +92,7 @@ namespace FriendDialogs
                 tb_me.Text = friend;
                 tb_name = FindPresenterByName<TextBox>("tb_name");
                 cb_fre = FindPresenterByName<ComboBox>("cb_fre");
-                List<string> catalogList = ((UserBase)Client2.AppServices.GetInstance().GetGlobalCache().GetCurrentUser()).GetFriendCatalogList();
+                List<string> catalogList = ((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()).GetFriendCatalogList();
                 catalogList.Remove("黑名单");
                 cb_fre.Items = catalogList;
                 cb_fre.SelectedIndex = 0;
@@ -129,22 +129,22 @@ namespace FriendDialogs
             // An empty name is refused before any friend list is read.
             if (friend.Length == 0 )
             {
-                Dialogs3.Notifier.Show("请输入正确的用户名！"); return;
+                Dialogs3.Notifier.ShowMessage("请输入正确的用户名！"); return;
             }
             try
             {
                 // Someone already on any friend list gets a notice, no request is sent and the
                 // dialog stays open.
-                if (((UserBase)Client2.AppServices.GetInstance().GetGlobalCache().GetCurrentUser()).GetAllFriendList().Contains(friend))
+                if (((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()).GetAllFriendList().Contains(friend))
                 {
-                    Dialogs3.Notifier.Show("他是你的好友！"); return;
+                    Dialogs3.Notifier.ShowMessage("他是你的好友！"); return;
                 }
                 catalogName = cb_fre.SelectedValue.ToString();
                 // A null note is sent as an empty string.
                 string desc = tb_name.Text ?? "";
                
 
-                Client2.AppServices.GetInstance().GetUserOperation().AddFriend(friend, desc, CatalogName);
+                Client2.AppServices.GetChatContext().Session().AddFriend(friend, desc, CatalogName);
              
                 // This is reached only if AddFriend returned without throwing. On an exception the
                 // dialog stays open with the error text.
@@ -153,7 +153,7 @@ namespace FriendDialogs
             }
             catch (Exception ex)
             {
-                Dialogs3.Notifier.Show("发送操作过程中有错误：" + ex.Message);
+                Dialogs3.Notifier.ShowMessage("发送操作过程中有错误：" + ex.Message);
             }
         }
         #endregion

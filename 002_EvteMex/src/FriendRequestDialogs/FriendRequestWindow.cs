@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using PasswordPrompt;
 using ChatInfo.Views;
 using TalkBase;
-using UserModels2;
+using Contacts;
 using Resources;
 using ChatRecords2;
 using EvteMex;
@@ -47,7 +47,7 @@ namespace FriendRequestDialogs
             this.user = new MemberItem(e);
             // editComment is true only when the current user already has this contact as a friend.
             // It picks the label of btn_im and which branch its click takes.
-            editComment = AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().IsFriend(e.ID);
+            editComment = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(e.ID);
 
             // The DataContext is set before InitializeComponent so the one-way bindings built
             // there resolve against the MemberItem.
@@ -416,7 +416,7 @@ namespace FriendRequestDialogs
             {
 
 
-                FriendChatLauncher.StartChat(this, AppServices.GetResourceCenter(), user.ID);
+                FriendChatLauncher.StartChat(this, AppServices.GetChatContext(), user.ID);
 
             }
         }
@@ -467,7 +467,7 @@ namespace FriendRequestDialogs
             if (Convert.ToBoolean(await vr.ConfigureAwait(true)))
             {
 
-                AppServices.GetResourceCenter().GetContactsOutter().ChangeCommentName(this.user.ID, v.CurrentPassword());
+                AppServices.GetChatContext().Session().ChangeCommentName(this.user.ID, v.CurrentPassword());
                 SetCommentName(v.CurrentPassword());
             }
 

@@ -17,13 +17,13 @@ using Login;
 using EvteMex;
 using EvteMex.Flat.Linux.Controls;
 using EvteMex.Flat.Linux.Views;
-using QgYB7jJUgcSXAH5DD3f;
+using DialogResults;
 using Resources;
 using System;
 using System.Collections.Generic;
 using TalkBase;
-using UserModels2;
-using UserTreeItems;
+using Contacts;
+using TreeViewItems;
 using Utilities;
 
 namespace FriendTree
@@ -106,7 +106,7 @@ namespace FriendTree
                 // AddCatalog sorts with selectComparison after each insert.
                 selectComparison = new Comparison<CatalogItem>(CompareCatalogs);
                 userComparison = new Comparison<MemberItem>(CompareUsers);
-                CydebexUser currentUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a();
+                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
                 List<string> catalogs = currentUser.GetFriendCatalogList();
                 // "默认分组" is added first because GetListByUser sends users with no catalog there.
                 // CompareCatalogs keeps it first whatever the insert order.
@@ -131,7 +131,7 @@ namespace FriendTree
                     // lookup. AddUserToCatalog would drop the duplicate anyway.
                     if (friendId == currentUser.UserID)
                         continue;
-                    CydebexUser friend = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(friendId);
+                    CydebexUser friend = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(friendId);
                     // IDs with no user object are skipped, not shown.
                     if (friend != null)
                     {
@@ -145,7 +145,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, StringDecryptor.GetStringAt(36832), ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(36832) + ex.Message);
+                Notifier.ShowMessage(StringDecryptor.GetStringAt(36832) + ex.Message);
             }
         }
 
@@ -189,7 +189,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.FlushFriendList():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -287,7 +287,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.NbdSRS5LSX():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendList.NbdSRS5LSX():" + ex.Message);
+                Notifier.ShowMessage("FriendList.NbdSRS5LSX():" + ex.Message);
             }
         }
 
@@ -297,7 +297,7 @@ namespace FriendTree
         /// <param name="userID">用户ID</param>
         internal void AddFriendById(string userID)
         {
-            CydebexUser cydebexUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(userID);
+            CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
             AddUser(cydebexUser);
         }
 
@@ -353,7 +353,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.SBnS1YM6m():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendList.SBnS1YM6m():" + ex.Message);
+                Notifier.ShowMessage("FriendList.SBnS1YM6m():" + ex.Message);
             }
         }
 
@@ -387,7 +387,7 @@ namespace FriendTree
                                 MemberItem cydebexUserNew = new MemberItem(cydebexUser);
                                 // The current user keeps the online-device signature after every
                                 // update, the same as in LoadFriends.
-                                if (cydebexUserNew.ID == AppServices.jAXtVwOHfY().nwryLfPVIc)
+                                if (cydebexUserNew.ID == AppServices.GetChatContext().AccountId())
                                     cydebexUserNew.Signature = UiResources.GetOnlineDeviceTypes();
                                 item.UserList[i] = cydebexUserNew;
                                 list = item.UserList;
@@ -406,7 +406,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.Ncf4xhtQv8():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendList.Ncf4xhtQv8():" + ex.Message);
+                Notifier.ShowMessage("FriendList.Ncf4xhtQv8():" + ex.Message);
             }
         }
 
@@ -433,7 +433,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.GetListByID():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendList.GetListByID():" + ex.Message);
+                Notifier.ShowMessage("FriendList.GetListByID():" + ex.Message);
             }
         }
 
@@ -456,7 +456,7 @@ namespace FriendTree
             try
             {
                 // A friend with no catalog is placed in "默认分组".
-                string catalogName = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetFriendCatalog(cydebexUserP.ID) ?? "默认分组";
+                string catalogName = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(cydebexUserP.ID) ?? "默认分组";
 
                 // Returns null both for an empty catalog name and for a name with no catalog in
                 // the list.
@@ -467,7 +467,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendList.GetListByID():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
                 return null;
             }
         }
@@ -484,7 +484,7 @@ namespace FriendTree
             {
                 // While offline no catalog is added. This also means that loading while offline
                 // leaves the list without catalogs, so no users are shown.
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 var list = GetModelCatalogList();
                 foreach (var item in list)
@@ -494,7 +494,7 @@ namespace FriendTree
                     if (item == catalogName)
                     {
                         if (newAdd && !isFilterAdd)
-                            Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(11098));
+                            Notifier.ShowMessage(StringDecryptor.GetStringAt(11098));
                         return;
                     }
                 }
@@ -511,13 +511,13 @@ namespace FriendTree
                 // loading come from the server already.
                 if (newAdd)
                 {
-                    AppServices.jAXtVwOHfY().Avd6kCUc4bX().vWb6kbR8xET(catalogName);
+                    AppServices.GetChatContext().Session().vWb6kbR8xET(catalogName);
                 }
             }
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.MrpJbKNiu():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendControl.MrpJbKNiu():" + ex.Message);
+                Notifier.ShowMessage("FriendControl.MrpJbKNiu():" + ex.Message);
             }
         }
 
@@ -553,7 +553,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.KCRJPxnSLc():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("FriendControl.KCRJPxnSLc():" + ex.Message);
+                Notifier.ShowMessage("FriendControl.KCRJPxnSLc():" + ex.Message);
             }
         }
 
@@ -582,7 +582,7 @@ namespace FriendTree
                     {
                         { "PointerPressed.Tunnel", this.OnCatalogItemPointerPressed }
                     },
-                    ItemTemplate = new UserTreeItem
+                    ItemTemplate = new UserTreeViewItem
                     {
                         Commands =
                         {
@@ -700,7 +700,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.CompareCydebexUser():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
                 // On an exception the pair is treated as x after y, so the sort still finishes.
                 return 1;
             }
@@ -727,11 +727,11 @@ namespace FriendTree
                     return 1;
                 }
                 // The current user always sorts first.
-                if (userx.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK())
+                if (userx.ID == AppServices.GetChatContext().AccountId())
                 {
                     return -1;
                 }
-                if (usery.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK())
+                if (usery.ID == AppServices.GetChatContext().AccountId())
                 {
                     return 1;
                 }
@@ -756,7 +756,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.CompareCydebexUser():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
                 return 1;
             }
         }
@@ -769,7 +769,7 @@ namespace FriendTree
             try
             {
                 // Deleting is refused while offline, before any prompt.
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 CatalogItem friendList = treeView.SelectedValue as CatalogItem;
                 if (friendList == null)
@@ -779,15 +779,15 @@ namespace FriendTree
                 // there. "群聊" is fixed.
                 if ("默认分组" == catalogName)
                 {
-                    Notifier.JVe1jrqd5r("无权删除" + catalogName);
+                    Notifier.ShowMessage("无权删除" + catalogName);
                     return;
                 }
                 if (catalogName == "群聊")
                 {
-                    Notifier.JVe1jrqd5r("无权删除" + "群聊");
+                    Notifier.ShowMessage("无权删除" + "群聊");
                     return;
                 }
-                var result = await Notifier.xystNmHS1K(
+                var result = await Notifier.ConfirmAsync(
                     "确定删除分组[" + friendList.CatalogName + "]?");
                 if (result == ConfirmResult.Yes)
                 {
@@ -806,13 +806,13 @@ namespace FriendTree
                     _bindingFriendList.Remove(friendList);
                     // The server is told only after the local move and removal. If something
                     // before this throws, the server is not told.
-                    AppServices.jAXtVwOHfY().Avd6kCUc4bX().Fbc6kLHp1g3(friendList.CatalogName);
+                    AppServices.GetChatContext().Session().Fbc6kLHp1g3(friendList.CatalogName);
                 }
             }
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "删除失败", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("删除失败" + ex.Message);
+                Notifier.ShowMessage("删除失败" + ex.Message);
             }
         }
 
@@ -823,7 +823,7 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 InputDialog friendCatalog = new InputDialog();
                 // The dialog result is treated as a boolean, so only a true result creates the
@@ -838,7 +838,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.Add():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -849,7 +849,7 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 CatalogItem friendList = treeView.SelectedValue as CatalogItem;
                 if (friendList == null)
@@ -859,7 +859,7 @@ namespace FriendTree
                 // "群聊".
                 if (catalogName == "群聊" || catalogName == "默认分组")
                 {
-                    Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(37576));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(37576));
                     return;
                 }
                 InputDialog renameCatalog = new InputDialog(catalogName);
@@ -871,7 +871,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.Rename():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -884,11 +884,11 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 if (oldName == "群聊")
                 {
-                    Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(37576));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(37576));
                     return;
                 }
                 CatalogItem catalog = GetCatalogByName(oldName);
@@ -903,7 +903,7 @@ namespace FriendTree
                 // The sort and the server call run even when oldName is not found locally.
                 _bindingFriendList.Sort(selectComparison);
                 // The server is told before the tree is rebuilt.
-                AppServices.jAXtVwOHfY().Avd6kCUc4bX().OLe6k7fxMPF(oldName, newName, false);
+                AppServices.GetChatContext().Session().OLe6k7fxMPF(oldName, newName, false);
                 FlushFriendList(true);
             }
             catch (Exception ex)
@@ -944,7 +944,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, StringDecryptor.GetStringAt(37680), ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -967,30 +967,30 @@ namespace FriendTree
                 return;
             try
             {
-                if (AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
                     return;
                 // The current user cannot delete themselves.
-                if (cydebexUser.ID == AppServices.jAXtVwOHfY().tnL6kpDwM6G().CurrentUserID)
+                if (cydebexUser.ID == AppServices.GetChatContext().RapidEngine().CurrentUserID)
                     return;
                 // The friend is removed only after the user confirms.
-                var result = await Notifier.xystNmHS1K(
+                var result = await Notifier.ConfirmAsync(
                     string.Format(StringDecryptor.GetStringAt(52158), cydebexUser.Name, cydebexUser.ID));
                 AvatarCache.GetLogger().LogWithTime(result.ToString());
                 if (result == ConfirmResult.Yes)
                 {
                     // The server removal comes first. The local tree, the chat, the comment name
                     // and the cached selections and file paths are then cleared for that ID.
-                    AppServices.jAXtVwOHfY().Avd6kCUc4bX().Upf6k6JxqSp(cydebexUser.ID);
+                    AppServices.GetChatContext().Session().Upf6k6JxqSp(cydebexUser.ID);
                     RemoveFriendById(cydebexUser.ID);
                     LoginWindow.FTP3BekifG.HideClosedChat(cydebexUser.ID, true);
-                    CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(cydebexUser.ID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(cydebexUser.ID);
                     if (user is not null)
                     {
                         user.CommentName = "";
                     }
                     if (LoginWindow.FTP3BekifG.GetMessageHistory() is not null)
                     {
-                        LoginWindow.FTP3BekifG.GetMessageHistory().ve97oVSlar(cydebexUser);
+                        LoginWindow.FTP3BekifG.GetMessageHistory().RefreshUserItem(cydebexUser);
                     }
                     if (LoginWindow.FTP3BekifG.StartupSettings is not null)
                     {
@@ -1003,7 +1003,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.MenuItemDelete_MouseDown():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.MenuItemPin_PointerPressed():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -1038,9 +1038,9 @@ namespace FriendTree
             {
                 MemberItem selected = treeView.SelectedValue as MemberItem;
                 // The current user cannot be moved.
-                if (selected == null || selected.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK())
+                if (selected == null || selected.ID == AppServices.GetChatContext().AccountId())
                     return;
-                CydebexUser currentUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a();
+                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
                 // The current catalog comes from the user's stored catalog map, not from the tree.
                 string oldCatalog = currentUser.GetFriendCatalog(selected.ID);
                 ItemPickerDialog picker = new ItemPickerDialog(oldCatalog, currentUser.GetFriendCatalogList());
@@ -1048,14 +1048,14 @@ namespace FriendTree
                 {
                     // The server is told before the local move. A target name with no local
                     // catalog changes nothing in the tree.
-                    AppServices.jAXtVwOHfY().Avd6kCUc4bX().iXy6kBjn1Oo(selected.ID, oldCatalog, picker.GetSelectedValue());
+                    AppServices.GetChatContext().Session().iXy6kBjn1Oo(selected.ID, oldCatalog, picker.GetSelectedValue());
                     MoveUserToCatalog(selected.ID, oldCatalog, picker.GetSelectedValue());
                 }
             }
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, StringDecryptor.GetStringAt(52280), ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -1101,7 +1101,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "FriendControl.MenuItemMsg_PointerPressed():", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
         }
 
@@ -1129,7 +1129,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "LoadTreeViewItemContext:", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("LoadTreeViewItemContext:" + ex.Message);
+                Notifier.ShowMessage("LoadTreeViewItemContext:" + ex.Message);
             }
         }
 
@@ -1162,7 +1162,7 @@ namespace FriendTree
         internal void RefreshUserCatalog(string userID)
         {
             // Same rule as GetListByUser: no catalog means "默认分组".
-            String catalogName = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetFriendCatalog(userID) ?? "默认分组";
+            String catalogName = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(userID) ?? "默认分组";
             var temp = _bindingFriendList.Find(a => { return a.CatalogName == catalogName; });
             List<CatalogItem> tempList = new List<CatalogItem> { temp };
             UpdateCatalogCounts(tempList);
@@ -1175,17 +1175,17 @@ namespace FriendTree
         /// <returns></returns>
         internal bool CanViewUser(string userID)
         {
-            var ifFriend = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().IsFriend(userID);
+            var ifFriend = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().IsFriend(userID);
             // Returns true in the foDtU2sOdm mode, for friends, and for the current user.
             // Otherwise it starts a chat through FriendChatLauncher and returns false, so this
             // call has a side effect.
-            if (AppServices.foDtU2sOdm || ifFriend || userID == AppServices.jAXtVwOHfY().nwryLfPVIc)
+            if (AppServices.IgnoreFriendship || ifFriend || userID == AppServices.GetChatContext().AccountId())
             {
                 return true;
             }
             else
             {
-                FriendChatLauncher.StartChat(OwnerWindow, AppServices.jAXtVwOHfY(), userID);
+                FriendChatLauncher.StartChat(OwnerWindow, AppServices.GetChatContext(), userID);
                 return false;
             }
         }
@@ -1197,16 +1197,16 @@ namespace FriendTree
         internal List<CydebexUser> GetAllUsers()
         {
             // In the foDtU2sOdm mode the local list is returned and the server is not queried.
-            if (AppServices.foDtU2sOdm)
-                return AppServices.jAXtVwOHfY().dTTyeCpl0H().GQRYAxMULf();
+            if (AppServices.IgnoreFriendship)
+                return AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
             // Asks for a page of 10 first. If the total is larger, it asks again with the page
             // size set to the total. Example: 25 users gives a second call with size 25. With 10
             // or fewer, only one call is made.
-            var friendUserPage = AppServices.jAXtVwOHfY().Avd6kCUc4bX().LL86nR51qA0("", 0, 10);
+            var friendUserPage = AppServices.GetChatContext().Session().LL86nR51qA0("", 0, 10);
             var list = friendUserPage.UserList;
             if (friendUserPage.TotalEntityCount > 10)
             {
-                var friendUserPage1 = AppServices.jAXtVwOHfY().Avd6kCUc4bX().LL86nR51qA0("", 0, friendUserPage.TotalEntityCount);
+                var friendUserPage1 = AppServices.GetChatContext().Session().LL86nR51qA0("", 0, friendUserPage.TotalEntityCount);
                 list = friendUserPage1.UserList;
             }
             return list;
@@ -1222,9 +1222,9 @@ namespace FriendTree
             List<CydebexUser> users = new List<CydebexUser>();
             try
             {
-                if (AppServices.foDtU2sOdm)
+                if (AppServices.IgnoreFriendship)
                 {
-                    var list = AppServices.jAXtVwOHfY().dTTyeCpl0H().GQRYAxMULf();
+                    var list = AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
                     foreach (var item in list)
                     {
                         // In the foDtU2sOdm mode matching is done locally with string.Contains,
@@ -1239,11 +1239,11 @@ namespace FriendTree
                 {
                     // Otherwise the server filters by the query, with the same page-of-10 then
                     // full-total fetch as GetAllUsers.
-                    var friendUserPage = AppServices.jAXtVwOHfY().Avd6kCUc4bX().LL86nR51qA0(queryCondition, 0, 10);
+                    var friendUserPage = AppServices.GetChatContext().Session().LL86nR51qA0(queryCondition, 0, 10);
                     users = friendUserPage.UserList;
                     if (friendUserPage.TotalEntityCount > 10)
                     {
-                        var friendUserPage1 = AppServices.jAXtVwOHfY().Avd6kCUc4bX().LL86nR51qA0(queryCondition, 0, friendUserPage.TotalEntityCount);
+                        var friendUserPage1 = AppServices.GetChatContext().Session().LL86nR51qA0(queryCondition, 0, friendUserPage.TotalEntityCount);
                         users = friendUserPage1.UserList;
                     }
                 }
@@ -1252,7 +1252,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "LoadTreeViewItemContext:", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("LoadTreeViewItemContext:" + ex.Message);
+                Notifier.ShowMessage("LoadTreeViewItemContext:" + ex.Message);
                 // On an error whatever was collected so far is returned; this may be empty.
                 return users;
             }
@@ -1264,15 +1264,15 @@ namespace FriendTree
         /// <returns></returns>
         internal List<CydebexGroup> GetAllGroups()
         {
-            if (AppServices.foDtU2sOdm)
-                return AppServices.jAXtVwOHfY().dTTyeCpl0H().aHOYztWvnP();
+            if (AppServices.IgnoreFriendship)
+                return AppServices.GetChatContext().GetTalkDirectory().aHOYztWvnP();
             // Same two-step fetch as GetAllUsers: a page of 10, then the full total if there are
             // more.
-            var groupPage = AppServices.jAXtVwOHfY().Avd6kCUc4bX().Mpj6kNqbliG("", 0, 10);
+            var groupPage = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, 10);
             var list = groupPage.GroupList;
             if (groupPage.TotalEntityCount > 10)
             {
-                var groupPage1 = AppServices.jAXtVwOHfY().Avd6kCUc4bX().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
+                var groupPage1 = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
                 list = groupPage1.GroupList;
             }
             return list;
@@ -1290,17 +1290,17 @@ namespace FriendTree
             {
                 // Every group is fetched with an empty query and filtered here. A group matches on
                 // its own ID or display name, or on its creator's ID, display name or name.
-                var groupPage = AppServices.jAXtVwOHfY().Avd6kCUc4bX().Mpj6kNqbliG("", 0, 10);
+                var groupPage = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, 10);
                 var list = groupPage.GroupList;
                 if (groupPage.TotalEntityCount > 10)
                 {
-                    var groupPage1 = AppServices.jAXtVwOHfY().Avd6kCUc4bX().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
+                    var groupPage1 = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
                     list = groupPage1.GroupList;
                 }
                 foreach (var item in list)
                 {
                     // Looks up each group's creator, once per group, for the match below.
-                    var info = AppServices.jAXtVwOHfY().dTTyeCpl0H().auWYaZ5h10(item.CreatorID);
+                    var info = AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(item.CreatorID);
                     if (item.ID.Contains(queryCondition) || item.DisplayName.Contains(queryCondition) || info.ID.Contains(queryCondition) || info.DisplayName.Contains(queryCondition)|| info.Name.Contains(queryCondition))
                     {
                         groups.Add(item);
@@ -1311,7 +1311,7 @@ namespace FriendTree
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "LoadTreeViewItemContext:", ESBasic.Loggers.ErrorLevel.Standard);
-                Notifier.JVe1jrqd5r("LoadTreeViewItemContext:" + ex.Message);
+                Notifier.ShowMessage("LoadTreeViewItemContext:" + ex.Message);
                 // On an error the matches gathered so far are returned.
                 return groups;
             }
@@ -1334,7 +1334,7 @@ namespace FriendTree
                 {
                     return;
                 }
-                if (model.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK())
+                if (model.ID == AppServices.GetChatContext().AccountId())
                 {
                     return;
                 }

@@ -7,14 +7,14 @@ namespace FriendsUi
         private FriendListModels.FriendListModel friendListModel;
 
         private object syncRoot;
-        private event System.Action<UserModels2.MemberItem> UserSelected;
+        private event System.Action<Contacts.MemberItem> UserSelected;
 
-        internal void AddUserSelected(System.Action<UserModels2.MemberItem> handler)
+        internal void AddUserSelected(System.Action<Contacts.MemberItem> handler)
         {
             this.UserSelected += handler;
         }
 
-        internal void RemoveUserSelected(System.Action<UserModels2.MemberItem> handler)
+        internal void RemoveUserSelected(System.Action<Contacts.MemberItem> handler)
         {
             this.UserSelected -= handler;
         }
@@ -40,7 +40,7 @@ namespace FriendsUi
         {
             if (this.UserSelected != null)
             {
-                UserModels2.MemberItem tmpUser = e.DataContext as UserModels2.MemberItem;
+                Contacts.MemberItem tmpUser = e.DataContext as Contacts.MemberItem;
                 if (tmpUser != null)
                 {
                     this.UserSelected(tmpUser);
@@ -57,7 +57,7 @@ namespace FriendsUi
 
             foreach (EvteMex.CydebexUser user in friendList)
             {
-                this.AddUser(new UserModels2.MemberItem(user), catalog);
+                this.AddUser(new Contacts.MemberItem(user), catalog);
             }
             this.RefreshBinding();
         }
@@ -68,7 +68,7 @@ namespace FriendsUi
             // the fallback target for AddUser.
             this.AddCatalog(FriendCatalogControl.YAFbE62LFRk6vhW7dTo);
 
-            System.Collections.Generic.List<string> tmpList = new System.Collections.Generic.List<string>(Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetFriendCatalogList());
+            System.Collections.Generic.List<string> tmpList = new System.Collections.Generic.List<string>(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalogList());
 
             // This catalog is removed from the server list and never created, so any contact
             // assigned to it finds no catalog and is skipped.
@@ -80,21 +80,21 @@ namespace FriendsUi
 
             // The signed-in user is added explicitly, and skipped in the loop below to avoid a
             // duplicate attempt.
-            this.AddUser(new UserModels2.MemberItem(Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a()));
+            this.AddUser(new Contacts.MemberItem(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a()));
 
-            foreach (string userID in Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetAllFriendList())
+            foreach (string userID in Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetAllFriendList())
             {
-                if (userID == Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserID)
+                if (userID == Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserID)
                 {
                     continue;
                 }
 
-                EvteMex.CydebexUser user = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(userID);
+                EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
                 // Friends the service cannot resolve to a user object are left out without an
                 // error.
                 if (user != null)
                 {
-                    this.AddUser(new UserModels2.MemberItem(user));
+                    this.AddUser(new Contacts.MemberItem(user));
                 }
             }
             this.RefreshBinding();
@@ -111,7 +111,7 @@ namespace FriendsUi
 
             lock (this.syncRoot)
             {
-                this.friendListModel.FriendListModelList.Add(new CatalogModels.CatalogItem() { CatalogName = catalog, UserList = new CPF.Collection<UserModels2.MemberItem>() });
+                this.friendListModel.FriendListModelList.Add(new CatalogModels.CatalogItem() { CatalogName = catalog, UserList = new CPF.Collection<Contacts.MemberItem>() });
             }
         }
 
@@ -120,13 +120,13 @@ namespace FriendsUi
             return this.friendListModel.FriendListModelList.Find(e => e.CatalogName == catalog);
         }
 
-        private void AddUser(UserModels2.MemberItem user, string catalog = null)
+        private void AddUser(Contacts.MemberItem user, string catalog = null)
         {
             lock (this.syncRoot)
             {
                 // Catalog precedence: the explicit argument, then the user's stored catalog, then
                 // the default catalog.
-                catalog = catalog ?? (Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetFriendCatalog(user.ID) ?? FriendCatalogControl.YAFbE62LFRk6vhW7dTo);
+                catalog = catalog ?? (Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(user.ID) ?? FriendCatalogControl.YAFbE62LFRk6vhW7dTo);
 
                 CatalogModels.CatalogItem tmpItem = this.FindCatalog(catalog);
 
@@ -149,7 +149,7 @@ namespace FriendsUi
                 CPF.Collection<CatalogModels.CatalogItem> tmp = this.friendListModel.FriendListModelList;
                 foreach (CatalogModels.CatalogItem item in tmp)
                 {
-                    foreach (UserModels2.MemberItem user in item.UserList)
+                    foreach (Contacts.MemberItem user in item.UserList)
                     {
                         if (user.ID == userID)
                         {
@@ -177,7 +177,7 @@ namespace FriendsUi
                             // The item is replaced rather than edited so the bound tree sees a
                             // change; the contact stays in its current catalog even if its group
                             // changed.
-                            item.UserList[i] = new UserModels2.MemberItem(user);
+                            item.UserList[i] = new Contacts.MemberItem(user);
                             return;
                         }
                     }

@@ -12,7 +12,7 @@ namespace GroupDialogs
 		{
 		// The group is looked up once here; InitializeComponent reads its Name and Announce for
 		// the text boxes.
-		EvteMex.CydebexGroup foundGroup;foundGroup=Client2.AppServices.GetCore().GetGroupManager().GetGroup(groupId,false);
+		EvteMex.CydebexGroup foundGroup;foundGroup=Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupId,false);
 		this.group=foundGroup;this.groupListView=groupListView;
 		}
 		#region Control Define 
@@ -166,15 +166,15 @@ this.Icon = Assets.AvatarCache.GetStatusIconSheet();
 				// dialog stays open with focus back in the name box.
 				if(string.IsNullOrEmpty(groupNameTextBox.Text.Trim()))
 				{
-					 Dialogs3.Notifier.ShowTip(Resources.StringDecryptor.GetStringAt(6678));
+					 Dialogs3.Notifier.ShowMessage(Resources.StringDecryptor.GetStringAt(6678));
 					groupNameTextBox.ScrollToEnd();
 					Imaging.ControlExtensions.FocusControl(groupNameTextBox);return;
 				}
 				// Name and announcement are sent trimmed, so surrounding spaces are never saved.
 				// Any exception here skips the tip, close and reload and is shown as a message
 				// instead.
-				Client2.AppServices.GetCore().GetGroupService().ChangeGroupInfo(group.ID,groupNameTextBox.Text.Trim(),announceTextBox.Text.Trim());
-				 Dialogs3.Notifier.ShowTip(Resources.StringDecryptor.GetStringAt(6698));
+				Client2.AppServices.GetChatContext().Session().ChangeGroupInfo(group.ID,groupNameTextBox.Text.Trim(),announceTextBox.Text.Trim());
+				 Dialogs3.Notifier.ShowMessage(Resources.StringDecryptor.GetStringAt(6698));
 				// The list is reloaded only after a successful save, so it shows the new name.
 				base.Close();
 				groupListView.LoadGroups(null);

@@ -7,7 +7,7 @@ using Imaging;
 using Login;
 using Resources;
 using UserListModels;
-using UserModels2;
+using Contacts;
 using WrapListBoxes;
 
 namespace GroupInfo
@@ -401,7 +401,7 @@ namespace GroupInfo
             // duplicates.
             if (reload)
             {
-                group = AppServices.GetEngine().GetGlobalCache().GetGroup(group.ID, true);
+                group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(group.ID, true);
                 // Setting a new model and then viewModel again at the end changes DataContext, so
                 // the list binding refreshes even though the collection object is the same.
                 DataContext = new UserListModel();
@@ -409,7 +409,7 @@ namespace GroupInfo
             }
             foreach (string memberId in group.MemberList)
             {
-                EvteMex.CydebexUser user = AppServices.GetEngine().GetGlobalCache().GetUser(memberId);
+                EvteMex.CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(memberId);
                 viewModel.UserList.Add(new MemberItem(user));
             }
             DataContext = viewModel;
@@ -441,7 +441,7 @@ namespace GroupInfo
                 ? group.ID.Remove(0, 1)
                 : group.ID;
             groupNameText.Text = group.Name;
-            creatorNameText.Text = AppServices.GetEngine().GetGlobalCache().GetUserName(group.CreatorID);
+            creatorNameText.Text = AppServices.GetChatContext().GetTalkDirectory().GetUserName(group.CreatorID);
             announceText.Text = group.Announce;
             groupTypeText.Text = group.IsPrivate2
                 ? StringDecryptor.GetStringAt(5382)

@@ -323,7 +323,7 @@ namespace GroupJoinDialogs
                 tb_Mastername = FindPresenterByName<TextBox>("tbTitle2");
 
                 lb_Name.Text = group.Name;
-                tb_Mastername.Text = AppServices.GetEngine().GetUserCache().GetUser(group.CreatorID).DisplayName;
+                tb_Mastername.Text = AppServices.GetChatContext().GetTalkDirectory().GetUser(group.CreatorID).DisplayName;
 
                 tb_title = FindPresenterByName<TextBox>("TxtNicName");
                 btn_close = FindPresenterByName<Picture>("HKWWN0hrAB");
@@ -367,13 +367,13 @@ namespace GroupJoinDialogs
             {
                 // Any exception from the lookup or the join lands in the catch below, so the
                 // dialog stays open and the error text is shown.
-                var targetGroup = AppServices.GetEngine().GetGroupManager().GetGroup(groupId);
+                var targetGroup = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupId);
                 if (targetGroup == null)
                 {
                     Notifier.ShowMessage("该群不存在!");
                     return;
                 }
-                if (targetGroup.MemberList.Contains(AppServices.GetEngine().GetCurrentUserId()))
+                if (targetGroup.MemberList.Contains(AppServices.GetChatContext().AccountId()))
                 {
                     Notifier.ShowMessage("你已是该群成员");
                     return;
@@ -381,7 +381,7 @@ namespace GroupJoinDialogs
                 // The nickname is trimmed and may be empty. No length check runs here beyond the
                 // box's own 20-character limit.
                 string nickName = tb_title.Text.Trim();
-                AppServices.GetEngine().GetGroupManager().JoinGroup(groupId, nickName);
+                AppServices.GetChatContext().GetTalkDirectory().JoinGroup(groupId, nickName);
 
                 // DialogResult is set to true only after JoinGroup returns without throwing.
                 DialogResult = true;

@@ -8,9 +8,9 @@ using System.Text;
 using EvteMex;
 using OrgTree;
 using CPF;
-using FhlcKmeYLV4XRfL8EqJ;
+using App.OrganizationModels;
 using Utilities;
-using NZWqWb3OilWrcY1a2Ba;
+using AccountServices;
 using FLbEbXdroR;
 using static FLbEbXdroR.Core;
 using Client2;
@@ -203,7 +203,7 @@ namespace GroupMemberDialogs
 
                 orgNameText = FindPresenterByName<TextBlock>(L("Jaw_L"));
                 Icon = AvatarCache.GetStatusIconSheet();
-                orgNameText.Text = AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
+                orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
             }
 
         }
@@ -240,7 +240,7 @@ namespace GroupMemberDialogs
         {
             // The full name is read again on every selection so the label matches selectedOrgId.
             selectedOrgId = e.ID;
-            orgNameText.Text = AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
+            orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
         }
 
         void Cancel()
@@ -277,7 +277,7 @@ namespace GroupMemberDialogs
                     }
                 }
 
-                Notifier.JVe1jrqd5r(L(SystemString.fhvbfd));
+                Notifier.ShowMessage(L(SystemString.fhvbfd));
 
             }
             catch (Exception ex)

@@ -64,23 +64,23 @@ namespace GroupMembers
 
             if (!showSelf)
             {
-                friendListControl.RemoveUserById(Client2.AppServices.GetClient().GetCurrentUserID());
+                friendListControl.RemoveUserById(Client2.AppServices.GetChatContext().AccountId());
             }
 
             // Only the creator may remove members once loading is done.
-            isCreator = group.CreatorID == Client2.AppServices.GetClient().GetCurrentUserID();
+            isCreator = group.CreatorID == Client2.AppServices.GetChatContext().AccountId();
             viewModel.UserSelectedModels = new CPF.Collection<SelectedUserModel>();
 
             foreach (String memberId in group.MemberList)
             {
                 // The current user is never added to the chosen list, so they are not among the
                 // IDs returned.
-                if (memberId == Client2.AppServices.GetClient().GetUserCache().GetCurrentUser().UserID)
+                if (memberId == Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserID)
                 {
                     continue;
                 }
 
-                EvteMex.CydebexUser member = Client2.AppServices.GetClient().GetUserCache().GetUser(memberId);
+                EvteMex.CydebexUser member = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(memberId);
                 AddSelectedUser(member);
             }
 
@@ -432,7 +432,7 @@ namespace GroupMembers
             viewModel.Count = viewModel.UserSelectedModels.Count;
         }
 
-        private void OnFriendSelected(UserModels2.MemberItem e)
+        private void OnFriendSelected(Contacts.MemberItem e)
         {
             AddSelectedUser(e);
         }
@@ -470,7 +470,7 @@ namespace GroupMembers
         {
             // Trimmed so surrounding spaces do not change the search.
             String searchText = searchTextBox.Text.Trim();
-            List<EvteMex.CydebexUser> foundUsers = Client2.AppServices.GetClient().GetUserCache().SearchUsers(searchText);
+            List<EvteMex.CydebexUser> foundUsers = Client2.AppServices.GetChatContext().GetTalkDirectory().SearchUsers(searchText);
             friendListControl.ShowFriends(StringDecryptor.GetStringAt(25584), foundUsers);
         }
 

@@ -54,7 +54,7 @@ namespace GroupTree
         {
             try
             {
-                foreach (CydebexGroup group in AppServices.GetClient().GetUserManagementModule().GetGroupsInCurrentUser())
+                foreach (CydebexGroup group in AppServices.GetChatContext().GetTalkDirectory().GetGroupsInCurrentUser())
                 {
                     this.AddGroup(group);
                 }
@@ -108,9 +108,9 @@ namespace GroupTree
                 {
                     // Adds the current user to the member list only once, so rejoining does not
                     // list them twice.
-                    if(!group.MemberList.Contains(AppServices.GetEngine().CurrentUserID))
+                    if(!group.MemberList.Contains(AppServices.GetRapidPassiveEngine().CurrentUserID))
                     {
-                        group.AddMember(AppServices.GetEngine().CurrentUserID);
+                        group.AddMember(AppServices.GetRapidPassiveEngine().CurrentUserID);
                     }
                 }
 
@@ -328,7 +328,7 @@ namespace GroupTree
                 }
                 // The conversation and any open chat for this ID are cleared even if no group in
                 // the tree matched.
-                this.mainWindow.GetMessageHistory().RemoveConversation(systemMessageBody);
+                this.mainWindow.GetMessageHistory().RemoveChatItem(systemMessageBody);
                 this.mainWindow.HideClosedChat(systemMessageBody, false);
             }
             catch (Exception ex)
@@ -357,7 +357,7 @@ namespace GroupTree
                 }
                 this.TestAndShowGroupList();
 
-                LoginWindow.CurrentMainWindow.GetMessageHistory().UpdateGroup(addGroup);
+                LoginWindow.CurrentMainWindow.GetMessageHistory().RefreshUserItem(addGroup);
 
                 // The open chat header is updated only when the renamed group is the one in
                 // PendingMessage.

@@ -14,7 +14,7 @@ using EvteMex;
 using Dialogs3;
 using Login;
 using Assets;
-using QgYB7jJUgcSXAH5DD3f;
+using DialogResults;
 using Utilities;
 using Client2;
 using AppShell;
@@ -100,7 +100,7 @@ namespace GroupViews
                                         Width=99,
                                         Height=34,
                                         Content="导出数据表",
-                                        Visibility=ControlExtensions.ToVisibility(AppServices.foDtU2sOdm),
+                                        Visibility=ControlExtensions.ToVisibility(AppServices.IgnoreFriendship),
                                         Commands={{"Click","CTWYy54iVyD"}}
                                     },
 
@@ -312,7 +312,7 @@ namespace GroupViews
                 {
                     // Each group is re-fetched by ID, so the list holds current copies rather than
                     // the objects passed in.
-                    allGroups.Add(Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(method.ID, false));
+                    allGroups.Add(Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(method.ID, false));
                 }
             }
             // BuildPageTable fills this with the rows on the new page whose groups are in
@@ -486,7 +486,7 @@ namespace GroupViews
             if (Login.LoginWindow.FTP3BekifG.GetGroupCreator() == null)
             {
                 var f = new EvteMex.Flat.Linux.Views.CreateGroup();
-                f.kKsVYALE4V = Client2.AppServices.MAEttNHWMR().CurrentUserID;
+                f.kKsVYALE4V = Client2.AppServices.GetRapidPassiveEngine().CurrentUserID;
                 f.createdCallback = this;
                 f.IsSelectAll = true;
                 f.ShowCreatedNotice = true;
@@ -526,7 +526,7 @@ namespace GroupViews
                     // cursor reset run there.
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().MPb6kni4BPr(SelectedGroups[i].ID);
+                        Client2.AppServices.GetChatContext().Session().MPb6kni4BPr(SelectedGroups[i].ID);
                         // The success message is shown only on the last iteration.
                         if (i == SelectedGroups.Count - 1)
                         {
@@ -540,7 +540,7 @@ namespace GroupViews
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "批量删除群组", ESBasic.Loggers.ErrorLevel.High);
-                Notifier.JVe1jrqd5r("删除失败！");
+                Notifier.ShowMessage("删除失败！");
             }
             finally
             {
@@ -561,12 +561,12 @@ namespace GroupViews
                 Cursor = Cursors.Wait;
                 var c = (Button)sender;
                 string id = c.Tag.ToString();
-                var group = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(id, false);
+                var group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(id, false);
                 // The delete is irreversible, so it runs only when the user answers Yes.
-                var value = await Notifier.KwotntXlJZ(hostWindow, string.Format("此操作不可逆，确认删除群组{0}吗?", group.Name));
+                var value = await Notifier.ConfirmAsync(hostWindow, string.Format("此操作不可逆，确认删除群组{0}吗?", group.Name));
                 if (value == ConfirmResult.Yes)
                 {
-                    AppServices.jAXtVwOHfY().Avd6kCUc4bX().MPb6kni4BPr(group.ID);
+                    AppServices.GetChatContext().Session().MPb6kni4BPr(group.ID);
                     // The list is reloaded before the success message, so the deleted group is
                     // already gone when the message appears.
                     LoadGroups(null);
@@ -577,7 +577,7 @@ namespace GroupViews
             catch (Exception ex)
             {
                 AvatarCache.GetLogger().Log(ex, "删除群组", ESBasic.Loggers.ErrorLevel.High);
-                Notifier.JVe1jrqd5r("删除失败！");
+                Notifier.ShowMessage("删除失败！");
             }
             finally
             {
@@ -596,7 +596,7 @@ namespace GroupViews
             //群组ID
             var btn = (Button)sender;
             var id = btn.Tag.ToString();
-            var group = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(id, false);
+            var group = Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(id, false);
             detailWindow = new GroupInfo.GroupInfoWindow(group);
             detailWindow.ShowDialog();
         }
@@ -697,7 +697,7 @@ namespace GroupViews
                     else if (col == 3)
                     {
                         //群主
-                        var user = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(a.CreatorID);
+                        var user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(a.CreatorID);
 
                         // The owner's display name is looked up per row from the group's
                         // CreatorID.
@@ -741,7 +741,7 @@ namespace GroupViews
                         group = allGroups.Find(r => r.ID == method);
                     if (group != null && allGroups.Count > 0)
                     {
-                        var n = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(group.ID, false);
+                        var n = Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(group.ID, false);
                         var index = allGroups.IndexOf(group);
                         // The fresh copy is inserted at the same index, so ordering and paging
                         // positions are kept.

@@ -26,7 +26,7 @@ namespace HeadImageSelection
 
 		public HeadImageWindow()
 		{
-			currentUser = Client2.AppServices.GetResourceCenter().GetUserCache().GetCurrentUser();
+			currentUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
 		}
 
 		protected override void InitializeComponent()
@@ -221,15 +221,15 @@ namespace HeadImageSelection
 				Icon = Assets.AvatarCache.GetStatusIconSheet();
 				headImagePicture = FindPresenterByName<Picture>("aysthHTPH");
 				TopButtonIcon = FindPresenterByName<Picture>("HuTTYjoNZ5");
-				if (Client2.AppServices.GetResourceCenter().GetUserCache().GetCurrentUser().HeadImageIndex >= 0)
+				if (Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().HeadImageIndex >= 0)
 				{
-					headImageIndex = Client2.AppServices.GetResourceCenter().GetUserCache().GetCurrentUser().HeadImageIndex;
+					headImageIndex = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().HeadImageIndex;
 				}
 				else
 				{
 					useCustomImage = true;
 				}
-				SetHeadImage(Assets.AvatarCache.GetHeadImage(Client2.AppServices.GetResourceCenter().GetUserCache().GetCurrentUser()));
+				SetHeadImage(Assets.AvatarCache.GetHeadImage(Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()));
 				Assets.AvatarCache.GetLogger().LogWithTime("Modify user head image.");
 			}
 		}
@@ -254,13 +254,13 @@ namespace HeadImageSelection
 		{
 			try
 			{
-				if (!Client2.AppServices.GetResourceCenter().Connected)
+				if (!Client2.AppServices.GetChatContext().Connected)
 				{
 					Notifier.ShowMessage("Unable to operate when unlinked.");
 				}
 				else
 				{
-					CydebexUser cydebexUser = Client2.AppServices.GetResourceCenter().GetUserCache().GetCurrentUser();
+					CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
 					if (useCustomImage)
 					{
 						headImageIndex = -1;
@@ -272,12 +272,12 @@ namespace HeadImageSelection
 						flag = true;
 						if (headImageIndex < 0)
 						{
-							array = e2KfFTeZx89GM2qPQ4b.ImageSerializer.ImageToBytes(headImage);
+							array = e2KfFTeZx89GM2qPQ4b.ImageHelper.ImageToBytes(headImage);
 						}
 					}
 					else if (headImageIndex < 0)
 					{
-						array = e2KfFTeZx89GM2qPQ4b.ImageSerializer.ImageToBytes(headImage);
+						array = e2KfFTeZx89GM2qPQ4b.ImageHelper.ImageToBytes(headImage);
 						flag = (array.Length != cydebexUser.HeadImageData.Length);
 						if (!flag)
 						{
@@ -293,8 +293,8 @@ namespace HeadImageSelection
 					}
 					if (flag)
 					{
-						Client2.AppServices.GetResourceCenter().GetClientOutter().ChangeMyHeadImage(headImageIndex, array);
-						ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(Client2.AppServices.GetResourceCenter().CurrentUserID);
+						Client2.AppServices.GetChatContext().Session().ChangeMyHeadImage(headImageIndex, array);
+						ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
 					}
 					DialogResult = true;
 					Close();

@@ -31,16 +31,6 @@ namespace ImagePreview2
             }
             imagePicture.Source = e;
         }
-        public ImagePreviewWindow(System.Drawing.Bitmap e, string g = "确认")
-        {
-            confirmText = g;
-            this.InitializeComponent();
-            if (e.Width > 397 || e.Height > 397)
-            {
-                imagePicture.Stretch = CPF.Controls.Stretch.Uniform;
-            }
-            imagePicture.Source = e;
-        }
         public ImagePreviewWindow(string e, string g = "确认")
         {
             confirmText = g;

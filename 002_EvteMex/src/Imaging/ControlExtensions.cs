@@ -101,7 +101,7 @@ namespace Imaging
 			// overwritten.
 			using (FileStream fs = new FileStream(path, FileMode.CreateNew))
 			{
-				byte[] data = ImageCodec.ImageToBytes(img);
+				byte[] data = ImageHelper.ImageToBytes(img);
 				fs.Write(data, 0, data.Length);
 				fs.Flush();
 				fs.Close();

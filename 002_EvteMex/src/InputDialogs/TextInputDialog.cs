@@ -202,7 +202,7 @@ namespace InputDialogs
                 this.DialogResult = false;
             }
             else if (enteredText.Contains(@"/") || enteredText.Contains(@"\"))
-                Dialogs3.Notifier.ShowErrorWindow("文件名称格式错误");
+                Dialogs3.Notifier.ShowMessage("文件名称格式错误");
             else
                 this.DialogResult = true;
         }

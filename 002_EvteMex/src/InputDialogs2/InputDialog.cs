@@ -223,7 +223,7 @@ namespace InputDialogs2
             // user can edit it.
             if (this.noticeContent.Contains("<") || this.noticeContent.Contains(">") || this.noticeContent.Contains("&"))
             {
-                Notifier.Show("公告包含非法字符");
+                Notifier.ShowMessage("公告包含非法字符");
                 return;
             }
             this.DialogResult = true;

@@ -6,8 +6,6 @@ using CPF;
 using CPF.Drawing;
 using CPF.Controls;
 using CPF.Platform;
-using EvteMex.Core.NetCore;
-using EvteMex.Core.NetCore.Service;
 using BaseWindows;
 
 #pragma warning disable 109

@@ -65,9 +65,9 @@ namespace Login
         protected override void OnClosing(ClosingEventArgs e)
         {
             base.OnClosing(e);
-            if (AppServices.GetEngine() != null)
+            if (AppServices.GetRapidPassiveEngine() != null)
             {
-                AppServices.GetEngine().Close();
+                AppServices.GetRapidPassiveEngine().Close();
             }
             Process.GetCurrentProcess().Kill();
             System.Environment.Exit(0);
@@ -359,7 +359,7 @@ namespace Login
             else
             {
                 dialog = new PasswordResetDialog();
-                dialog.SetEngineAndUser(AppServices.GetEngine(), null);
+                dialog.SetEngineAndUser(AppServices.GetRapidPassiveEngine(), null);
             }
             dialog.Closed += new EventHandler(this.ActiveDialog_Closed);
             Task<object> task = ControlExtensions.ShowDialogCentered(dialog, this);
@@ -449,12 +449,12 @@ namespace Login
                 this.btn_Login.IsEnabled = false;
                 try
                 {
-                    AppServices.GetEngine().SecurityLogEnabled = false;
+                    AppServices.GetRapidPassiveEngine().SecurityLogEnabled = false;
                     if (!this.isPasswordInput)
                     {
                         this.userPWD = SecurityHelper.MD5String2(str);
                     }
-                    LogonResponse logonResponse = AppServices.GetEngine().Initialize(text, this.userPWD, ConfigurationManager.AppSettings["ServerId"], int.Parse(ConfigurationManager.AppSettings["Port"]), this.iCustomizeHandler);
+                    LogonResponse logonResponse = AppServices.GetRapidPassiveEngine().Initialize(text, this.userPWD, ConfigurationManager.AppSettings["ServerId"], int.Parse(ConfigurationManager.AppSettings["Port"]), this.iCustomizeHandler);
                     if (logonResponse.LogonResult == LogonResult.Failure)
                     {
                         UiResources.ShowMessage(logonResponse.FailureCause, LanguageResources.loadUIString(new string[]

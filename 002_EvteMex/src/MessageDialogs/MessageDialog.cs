@@ -3,7 +3,7 @@ namespace MessageDialogs
     /// <summary>
     /// Defines the <see cref="MessageDialog" />
     /// </summary>
-    internal class MessageDialog : CPF.Controls.Window, AXgX6KJfjN2eFXc9aMq.IDialog<QgYB7jJUgcSXAH5DD3f.ConfirmResult>
+    internal class MessageDialog : CPF.Controls.Window, AsyncDialogs.IDialog<DialogResults.ConfirmResult>
     {
         #region Fields
 
@@ -25,12 +25,12 @@ namespace MessageDialogs
         /// <summary>
         /// Defines the dialogKind
         /// </summary>
-        private pFL6T4JGrTP51xeEWb5.DialogKind dialogKind;
+        private DialogKind dialogKind;
 
         /// <summary>
         /// Defines the Result
         /// </summary>
-        public QgYB7jJUgcSXAH5DD3f.ConfirmResult Result;
+        public DialogResults.ConfirmResult Result;
 
         /// <summary>
         /// Defines the themeColor
@@ -45,7 +45,7 @@ namespace MessageDialogs
         /// <summary>
         /// Defines the resultSource
         /// </summary>
-        private System.Threading.Tasks.TaskCompletionSource<QgYB7jJUgcSXAH5DD3f.ConfirmResult> resultSource;
+        private System.Threading.Tasks.TaskCompletionSource<DialogResults.ConfirmResult> resultSource;
 
         #endregion
 
@@ -56,17 +56,17 @@ namespace MessageDialogs
         /// </summary>
         /// <param name="title">The title<see cref="string"/></param>
         /// <param name="contentText">The contentText<see cref="string"/></param>
-        /// <param name="type">The type<see cref="pFL6T4JGrTP51xeEWb5.DialogKind"/></param>
+        /// <param name="type">The type<see cref="DialogKind"/></param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public MessageDialog(string title, string contentText, pFL6T4JGrTP51xeEWb5.DialogKind type = default(pFL6T4JGrTP51xeEWb5.DialogKind)) : base()
+        public MessageDialog(string title, string contentText, DialogKind type = default(DialogKind)) : base()
         {
-            dialogKind = pFL6T4JGrTP51xeEWb5.DialogKind.Ok;
-            Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.None;
+            dialogKind = DialogKind.Ok;
+            Result = DialogResults.ConfirmResult.None;
             themeColor = Resources.StringDecryptor.GetStringAt(2822);
             message = "";
             // One completion source per instance, created here so Show and ShowDialog can return
             // its task without a null check.
-            resultSource = new System.Threading.Tasks.TaskCompletionSource<QgYB7jJUgcSXAH5DD3f.ConfirmResult>();
+            resultSource = new System.Threading.Tasks.TaskCompletionSource<DialogResults.ConfirmResult>();
             base.Title = title;
             message = contentText;
             // This replaces the Ok set above. A caller that omits type gets the enum's zero value,
@@ -109,26 +109,26 @@ namespace MessageDialogs
             // Kinds with no case here keep the default captions from InitializeComponent.
             switch (this.dialogKind)
             {
-                case pFL6T4JGrTP51xeEWb5.DialogKind.Ok:
+                case DialogKind.Ok:
                     // Ok shows a single button. btnCancel stays visible and yields Ok in
                     // CancelButton_Click.
                     this.btnNo.Visibility = CPF.Visibility.Collapsed;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.YesNoCancel:
+                case DialogKind.YesNoCancel:
                     this.btnNo.Content = Resources.StringDecryptor.GetStringAt(20760);
                     this.btnCancel.Content = Resources.StringDecryptor.GetStringAt(20766);
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.okCancel:
+                case DialogKind.okCancel:
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.abortRetryIgnore:
+                case DialogKind.abortRetryIgnore:
                     this.btnNo.Content = Resources.StringDecryptor.GetStringAt(20772);
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.retryCancel:
+                case DialogKind.retryCancel:
                     // retryCancel also shows one visible button, btnCancel, which maps to Yes.
                     this.btnNo.Visibility = CPF.Visibility.Collapsed;
                     this.btnCancel.Content = Resources.StringDecryptor.GetStringAt(20766);
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.yesNo:
+                case DialogKind.yesNo:
                     this.btnNo.Content = Resources.StringDecryptor.GetStringAt(20760);
                     this.btnCancel.Content = Resources.StringDecryptor.GetStringAt(20766);
                     break;
@@ -283,22 +283,22 @@ namespace MessageDialogs
             // Result stays None.
             switch (this.dialogKind)
             {
-                case pFL6T4JGrTP51xeEWb5.DialogKind.Ok:
+                case DialogKind.Ok:
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.YesNoCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.No;
+                case DialogKind.YesNoCancel:
+                    this.Result = DialogResults.ConfirmResult.No;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.okCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Cancel;
+                case DialogKind.okCancel:
+                    this.Result = DialogResults.ConfirmResult.Cancel;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.abortRetryIgnore:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Abort;
+                case DialogKind.abortRetryIgnore:
+                    this.Result = DialogResults.ConfirmResult.Abort;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.retryCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Cancel;
+                case DialogKind.retryCancel:
+                    this.Result = DialogResults.ConfirmResult.Cancel;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.yesNo:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.No;
+                case DialogKind.yesNo:
+                    this.Result = DialogResults.ConfirmResult.No;
                     break;
             }
             // Close raises Closed, which completes the task, so Result must be assigned before
@@ -316,23 +316,23 @@ namespace MessageDialogs
             // yesNo gives Yes and okCancel gives Ok.
             switch (this.dialogKind)
             {
-                case pFL6T4JGrTP51xeEWb5.DialogKind.Ok:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Ok;
+                case DialogKind.Ok:
+                    this.Result = DialogResults.ConfirmResult.Ok;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.YesNoCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes;
+                case DialogKind.YesNoCancel:
+                    this.Result = DialogResults.ConfirmResult.Yes;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.okCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Ok;
+                case DialogKind.okCancel:
+                    this.Result = DialogResults.ConfirmResult.Ok;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.abortRetryIgnore:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Ok;
+                case DialogKind.abortRetryIgnore:
+                    this.Result = DialogResults.ConfirmResult.Ok;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.retryCancel:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes;
+                case DialogKind.retryCancel:
+                    this.Result = DialogResults.ConfirmResult.Yes;
                     break;
-                case pFL6T4JGrTP51xeEWb5.DialogKind.yesNo:
-                    this.Result = QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes;
+                case DialogKind.yesNo:
+                    this.Result = DialogResults.ConfirmResult.Yes;
                     break;
             }
             // As in NoButton_Click, Result is set first and Close then completes the task.
@@ -353,9 +353,9 @@ namespace MessageDialogs
         /// <summary>
         /// The Show
         /// </summary>
-        /// <returns>The <see cref="System.Threading.Tasks.Task{QgYB7jJUgcSXAH5DD3f.ConfirmResult}"/></returns>
+        /// <returns>The <see cref="System.Threading.Tasks.Task{DialogResults.ConfirmResult}"/></returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        System.Threading.Tasks.Task<QgYB7jJUgcSXAH5DD3f.ConfirmResult> AXgX6KJfjN2eFXc9aMq.IDialog<QgYB7jJUgcSXAH5DD3f.ConfirmResult>.Show()
+        System.Threading.Tasks.Task<DialogResults.ConfirmResult> AsyncDialogs.IDialog<DialogResults.ConfirmResult>.Show()
         {
             // The handler is added on every call and never removed, so calling Show twice
             // subscribes twice. TrySetResult keeps the extra call harmless.
@@ -370,9 +370,9 @@ namespace MessageDialogs
         /// The ShowDialog
         /// </summary>
         /// <param name="mainForm">The mainForm<see cref="CPF.Controls.Window"/></param>
-        /// <returns>The <see cref="System.Threading.Tasks.Task{QgYB7jJUgcSXAH5DD3f.ConfirmResult}"/></returns>
+        /// <returns>The <see cref="System.Threading.Tasks.Task{DialogResults.ConfirmResult}"/></returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        System.Threading.Tasks.Task<QgYB7jJUgcSXAH5DD3f.ConfirmResult> AXgX6KJfjN2eFXc9aMq.IDialog<QgYB7jJUgcSXAH5DD3f.ConfirmResult>.ShowDialog(CPF.Controls.Window mainForm)
+        System.Threading.Tasks.Task<DialogResults.ConfirmResult> AsyncDialogs.IDialog<DialogResults.ConfirmResult>.ShowDialog(CPF.Controls.Window mainForm)
         {
             // Subscribe before ShowDialog, so the close is caught even if the dialog shuts during
             // that call.

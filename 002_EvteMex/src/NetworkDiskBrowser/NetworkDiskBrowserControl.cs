@@ -486,7 +486,7 @@ namespace NetworkDiskBrowser
                     if (tag.IsFile && (tag.Name.ToLower() == destFile.ToLower()))
                     {
                         string tips = string.Format(Resources.StringDecryptor.GetStringAt(52552), destFile);
-                        if (await Dialogs3.Notifier.xystNmHS1K(tips) != ConfirmResult.Yes) return;
+                        if (await Dialogs3.Notifier.ConfirmAsync(tips) != ConfirmResult.Yes) return;
                     }
                 }
 
@@ -499,7 +499,7 @@ namespace NetworkDiskBrowser
                     ulong availSizeParent = ndsParent.TotalSize - ndsParent.SizeUsed;
                     if (availSizeParent < selectedFileSize)
                     {
-                        Dialogs3.Notifier.JVe1jrqd5r(string.Format(Resources.StringDecryptor.GetStringAt(52642), PublicHelper.GetSizeString(availSizeParent), PublicHelper.GetSizeString(selectedFileSize)));
+                        Dialogs3.Notifier.ShowMessage(string.Format(Resources.StringDecryptor.GetStringAt(52642), PublicHelper.GetSizeString(availSizeParent), PublicHelper.GetSizeString(selectedFileSize)));
                         return;
                     }
                 }
@@ -510,7 +510,7 @@ namespace NetworkDiskBrowser
             }
             catch (Exception ae)
             {
-                Dialogs3.Notifier.JVe1jrqd5r(ae.Message);
+                Dialogs3.Notifier.ShowMessage(ae.Message);
             }
         }
 
@@ -551,7 +551,7 @@ namespace NetworkDiskBrowser
             }
             catch (Exception ae)
             {
-                Dialogs3.Notifier.JVe1jrqd5r(ae.Message);
+                Dialogs3.Notifier.ShowMessage(ae.Message);
             }
             finally
             {
@@ -623,14 +623,14 @@ namespace NetworkDiskBrowser
             if (System.IO.File.Exists(path) || System.IO.Directory.Exists(path))
             {
                 string msg = string.Format(Resources.StringDecryptor.GetStringAt(52552), FileHelper.GetFileNameNoPath(path));
-                if (await Dialogs3.Notifier.xystNmHS1K(msg) != ConfirmResult.Yes) return;
+                if (await Dialogs3.Notifier.ConfirmAsync(msg) != ConfirmResult.Yes) return;
             }
 
             // The list is reloaded only when the download could not be started.
             OperationResult or = ndiskOutter.Download(ownerUserID, netDiskID, currentDirectoryPath + fileOrDirName, path, isFile);
             if (!or.Succeed)
             {
-                Dialogs3.Notifier.JVe1jrqd5r(or.ErrorMessage);
+                Dialogs3.Notifier.ShowMessage(or.ErrorMessage);
                 LoadDirectory(currentDirectoryPath, true);
             }
         }
@@ -643,7 +643,7 @@ namespace NetworkDiskBrowser
             FileItem tag = fileListBox.SelectedValue as FileItem;
 
             string tips = string.Format(Resources.StringDecryptor.GetStringAt(52448), tag.IsFile ? Resources.StringDecryptor.GetStringAt(8740) : Resources.StringDecryptor.GetStringAt(52484), tag.Name);
-            if (await Dialogs3.Notifier.xystNmHS1K(tips) != ConfirmResult.Yes) return;
+            if (await Dialogs3.Notifier.ConfirmAsync(tips) != ConfirmResult.Yes) return;
 
             if (pendingEntry != null && currentDirectoryPath == pendingEntry.GetName() && tag.Name == pendingEntry.GetPath())
             {
@@ -660,7 +660,7 @@ namespace NetworkDiskBrowser
             OperationResult or = ndiskOutter.Delete(ownerUserID, netDiskID, currentDirectoryPath, fileList, folderList);
             if (!or.Succeed)
             {
-                Dialogs3.Notifier.JVe1jrqd5r(or.ErrorMessage);
+                Dialogs3.Notifier.ShowMessage(or.ErrorMessage);
             }
 
             // The list is reloaded whether or not the delete succeeded, so the view shows the
@@ -771,11 +771,11 @@ namespace NetworkDiskBrowser
                 SharedDirectory sd = ndiskOutter.GetSharedDirectory(ownerUserID, netDiskID, dirPath);
                 if (sd == null)
                 {
-                    Dialogs3.Notifier.JVe1jrqd5r(Resources.StringDecryptor.GetStringAt(40690));
+                    Dialogs3.Notifier.ShowMessage(Resources.StringDecryptor.GetStringAt(40690));
                 }
                 else if (!sd.Valid)
                 {
-                    Dialogs3.Notifier.JVe1jrqd5r(sd.Exception);
+                    Dialogs3.Notifier.ShowMessage(sd.Exception);
                 }
                 else
                 {
@@ -850,7 +850,7 @@ namespace NetworkDiskBrowser
             {
                 if (showErrorOnException)
                 {
-                    Dialogs3.Notifier.JVe1jrqd5r(ex.Message);
+                    Dialogs3.Notifier.ShowMessage(ex.Message);
                 }
             }
         }
@@ -907,7 +907,7 @@ namespace NetworkDiskBrowser
                     // folder, files and folders alike.
                     if (fn == t.Name)
                     {
-                        Dialogs3.Notifier.JVe1jrqd5r(string.Format(Resources.StringDecryptor.GetStringAt(52588), fn));
+                        Dialogs3.Notifier.ShowMessage(string.Format(Resources.StringDecryptor.GetStringAt(52588), fn));
                         return;
                     }
                 }
@@ -921,7 +921,7 @@ namespace NetworkDiskBrowser
 
                 if (!or.Succeed)
                 {
-                    Dialogs3.Notifier.JVe1jrqd5r(or.ErrorMessage);
+                    Dialogs3.Notifier.ShowMessage(or.ErrorMessage);
                 }
                 else
                 {
@@ -932,7 +932,7 @@ namespace NetworkDiskBrowser
             }
             catch (Exception ex)
             {
-                Dialogs3.Notifier.JVe1jrqd5r(ex.Message);
+                Dialogs3.Notifier.ShowMessage(ex.Message);
             }
         }
 

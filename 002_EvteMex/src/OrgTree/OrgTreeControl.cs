@@ -17,11 +17,10 @@ namespace OrgTree {
     using EvteMex;
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement.Managers;
-    using FhlcKmeYLV4XRfL8EqJ;
-    using uwOPI6JmZaaRo8HxYe9;
-    using UserModels2;
+    using App.Organizations;
+    using App.OrganizationModels;
+    using Contacts;
     using App.Chat.Contacts;
-    using cW11jZOYi0AqMbmF09S;
     using InputDialogs;
 
     internal class OrgTreeControl : Control
@@ -179,10 +178,10 @@ namespace OrgTree {
             try{
                 // Only the next level down is scanned. An item whose parent sits more than one
                 // level up is never attached.
-                if(!orgsByLevel.ContainsKey(parent.cZjrdpBCXj()+1)){
+                if(!orgsByLevel.ContainsKey(parent.GetOrgLevel()+1)){
                     return;
                 }
-                List<IOrgItem> children=orgsByLevel[parent.cZjrdpBCXj()+1];
+                List<IOrgItem> children=orgsByLevel[parent.GetOrgLevel()+1];
                 foreach(var child in children){
                     // The level may also hold children of sibling departments, so only the direct
                     // children of this parent are taken.
@@ -206,7 +205,7 @@ namespace OrgTree {
         private void AttachUsers(ContactModel node){
             try{
                 // A member node has no children and no members, so recursion stops there.
-                if(node==null||node.Djpr3oBgQG()){
+                if(node==null||node.IsUnitTypeUnset()){
                     return;
                 }
 
@@ -281,7 +280,7 @@ namespace OrgTree {
                 string suffix = string.Format(GetStringAt(41538),GetStringAt(730),
                     DateTime.Now.Hour.ToString(GetStringAt(5468)),DateTime.Now.Minute.ToString(GetStringAt(5468)),DateTime.Now.Second.ToString(GetStringAt(5468)));
 
-                CydebexOrganization org=new CydebexOrganization(parent.Bw9rtD4qFJ()+'.'+suffix,name);
+                CydebexOrganization org=new CydebexOrganization(parent.GetOrgFullPath()+'.'+suffix,name);
 
                 // The department is handed to the service first; the tree changes only after that
                 // call returns without throwing.
@@ -343,15 +342,15 @@ namespace OrgTree {
                     return;
                 }
 
-                ContactModel parentNode=this.FindOrgNode(node.HI2r8hRvth());
+                ContactModel parentNode=this.FindOrgNode(node.GetParentId());
                 if(parentNode==null){
                     return;
                 }
                 parentNode.OrgModelList.Remove(node);
                 // A member is also removed from its department's member list so FindUserNode no
                 // longer finds it; a department is removed from the ID lookup.
-                if(node.Djpr3oBgQG()){
-                    this.usersByOrg.Get(node.HI2r8hRvth())?.Remove(node);
+                if(node.IsUnitTypeUnset()){
+                    this.usersByOrg.Get(node.GetParentId())?.Remove(node);
                 }else{
                     this.orgNodes.Remove(node.ID);
                 }
@@ -449,7 +448,7 @@ namespace OrgTree {
                     Size=SizeField.Fill,
                     HeaderTemplate = typeof(ContactTreeItem),
                     ItemsMemberPath = GetStringAt(26264),
-                    ItemTemplate = typeof(OrgItemTemplate),
+                    ItemTemplate = typeof(ContactListItems.ContactTreeItem),
                     Bindings =
                     {
                         { GetStringAt(8232), GetStringAt(26108) }
@@ -564,7 +563,7 @@ namespace OrgTree {
         {
             // Looks for the new name among the siblings under the same parent, so a department can
             // take a name already used under another parent.
-            if (ContainsChildName(node.HI2r8hRvth(), name))
+            if (ContainsChildName(node.GetParentId(), name))
             {
                 JVe1jrqd5r(GetStringAt(41520));
                 return;

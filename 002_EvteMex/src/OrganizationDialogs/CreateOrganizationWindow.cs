@@ -6,13 +6,13 @@ using CPF.Drawing;
 using ESBasic.Loggers;
 using EvteMex;
 using Utilities;
-using FhlcKmeYLV4XRfL8EqJ;
+using App.OrganizationModels;
 using EvteMex.Organization;
 using Resources;
 using Assets;
 using Controls;
-using zK5bUT3oylqDB1hmuC2;
-using TcRCLu3N2kcZm5nwg9n;
+using Dialogs3;
+using Client2;
 
 namespace OrganizationDialogs
 {
@@ -248,7 +248,7 @@ namespace OrganizationDialogs
 
 				if (string.IsNullOrEmpty(nameTextBox.Text))
 				{
-					Notifier.ShowWarning(StringDecryptor.GetStringAt(47108));
+					Notifier.ShowMessage(StringDecryptor.GetStringAt(47108));
 					return;
 				}
 
@@ -256,7 +256,7 @@ namespace OrganizationDialogs
 				// before anything is submitted.
 				if (UiResources.HasChildOrganization(parentContact.ID, nameTextBox.Text))
 				{
-					Notifier.ShowWarning(StringDecryptor.GetStringAt(41520));
+					Notifier.ShowMessage(StringDecryptor.GetStringAt(41520));
 					return;
 				}
 
@@ -269,9 +269,9 @@ namespace OrganizationDialogs
 
 				// The new ID is the parent's path plus a dot and that segment, so the child's
 				// position in the tree is encoded in its ID.
-				CydebexOrganization tempOrg = new CydebexOrganization(parentContact.GetOrganizationPath() + '.' + digit, nameTextBox.Text);
+				CydebexOrganization tempOrg = new CydebexOrganization(parentContact.GetOrgFullPath() + '.' + digit, nameTextBox.Text);
 
-				AppServices.GetInstance().GetOrganizationManager().AddOrganization(tempOrg);
+				AppServices.GetChatContext().GetTalkDirectory().AddOrganization(tempOrg);
 
 				UiResources.ShowMessage(StringDecryptor.GetStringAt(47130), StringDecryptor.GetStringAt(1522));
 				// The tree is reloaded before it is expanded, so the newly added unit is present

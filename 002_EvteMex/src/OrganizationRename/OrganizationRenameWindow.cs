@@ -12,7 +12,7 @@ using Utilities;
 using Client2;
 using Dialogs3;
 using Login;
-using Models;
+using App.OrganizationModels;
 
 namespace OrganizationRename
 {
@@ -258,16 +258,16 @@ namespace OrganizationRename
                     // the sibling search.
                     if (string.IsNullOrEmpty((string)newNameBox.Text))
                     {
-                        Notifier.Show(StringDecryptor.GetStringAt(47108));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(47108));
 
                         return;
                     }
 
                     // Duplicates are checked only among children of the same parent, so the same
                     // name under another parent is accepted.
-                    if (UiResources.HasChildOrganization(contact.GetParentID(), (string)newNameBox.Text))
+                    if (UiResources.HasChildOrganization(contact.GetParentId(), (string)newNameBox.Text))
                     {
-                        Notifier.Show(StringDecryptor.GetStringAt(41520));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(41520));
 
                         return;
                     }
@@ -279,15 +279,15 @@ namespace OrganizationRename
 
                     // A missing organization makes the next line throw, which lands in the catch
                     // below.
-                    CydebexOrganization org = AppServices.GetResourceCenter().GetGlobalCache().GetOrganizationManager().Get(contact.ID);
+                    CydebexOrganization org = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().Get(contact.ID);
 
                     org.Name = (string)newNameBox.Text;
 
-                    AppServices.GetResourceCenter().GetLocalStore().UpdateOrganization(org);
+                    AppServices.GetChatContext().GetTalkDirectory().UpdateOrganization(org);
 
                     LoginWindow.Helpers.ClientInfo.ChangeOrganizationName(org.ID, (string)newNameBox.Text);
 
-                    Notifier.Show(StringDecryptor.GetStringAt(50758));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(50758));
                 }
                 catch (Exception ex)
                 {

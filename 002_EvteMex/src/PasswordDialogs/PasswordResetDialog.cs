@@ -21,7 +21,7 @@ using Imaging;
 using Utilities;
 using Resources;
 using Dialogs3;
-using NZWqWb3OilWrcY1a2Ba;
+using AccountServices;
 
 #pragma warning disable
 
@@ -310,26 +310,26 @@ namespace PasswordDialogs
                 String account = this.accountTextBox.Text.Trim();
                 if (String.IsNullOrEmpty(account))
                 {
-                    Notifier.ShowError(StringDecryptor.GetStringAt(4796));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(4796));
                     return;
                 }
                 String smsCode = this.codeTextBox.Text.Trim();
                 if (String.IsNullOrEmpty(smsCode))
                 {
-                    Notifier.ShowError(StringDecryptor.GetStringAt(4776));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(4776));
                     ControlExtensions.FocusControl(this.codeTextBox);
                     return;
                 }
                 String password = this.passwordTextBox.Text.Trim();
                 if (String.IsNullOrEmpty(password))
                 {
-                    Notifier.ShowError(StringDecryptor.GetStringAt(24430));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(24430));
                     ControlExtensions.FocusControl(this.passwordTextBox);
                     return;
                 }
                 if (password.Length < 6 || password.Length > 12)
                 {
-                    Notifier.ShowError(StringDecryptor.GetStringAt(24612));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(24612));
                     this.passwordTextBox.ScrollToEnd();
                     ControlExtensions.FocusControl(this.passwordTextBox);
                     return;
@@ -343,22 +343,22 @@ namespace PasswordDialogs
                     String failRes = rs.FailureCause;
                     if (failRes == ResetPasswordResult.CodeInvalid.ToString())
                     {
-                        Notifier.ShowError(StringDecryptor.GetStringAt(22558));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(22558));
                         return;
                     }
                     else if (failRes == ResetPasswordResult.CodeOverTime.ToString())
                     {
-                        Notifier.ShowError(StringDecryptor.GetStringAt(22584));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(22584));
                         return;
                     }
                     else if (failRes == ResetPasswordResult.NotExist.ToString())
                     {
-                        Notifier.ShowError(StringDecryptor.GetStringAt(24676));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(24676));
                         return;
                     }
                     else if (failRes == ResetPasswordResult.Error.ToString())
                     {
-                        Notifier.ShowError(StringDecryptor.GetStringAt(24692));
+                        Notifier.ShowMessage(StringDecryptor.GetStringAt(24692));
                         return;
                     }
                     else if (failRes.StartsWith(ResetPasswordResult.Success.ToString()))
@@ -369,7 +369,7 @@ namespace PasswordDialogs
                     }
                     else
                     {
-                        Notifier.ShowError(failRes);
+                        Notifier.ShowMessage(failRes);
                         return;
                     }
                 }
@@ -378,7 +378,7 @@ namespace PasswordDialogs
             }
             catch (System.Exception ex)
             {
-                Notifier.ShowError(ex.Message);
+                Notifier.ShowMessage(ex.Message);
             }
             finally
             {

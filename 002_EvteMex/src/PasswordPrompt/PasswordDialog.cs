@@ -182,7 +182,7 @@ namespace PasswordPrompt
             // value.
             if (currentPassword.Contains((Resources.StringDecryptor.GetStringAt(6208))) || currentPassword.Contains((Resources.StringDecryptor.GetStringAt(6214))))
             {
-                Dialogs3.Notifier.JVe1jrqd5r((Resources.StringDecryptor.GetStringAt(6220)));
+                Dialogs3.Notifier.ShowMessage((Resources.StringDecryptor.GetStringAt(6220)));
             }
             else
             {

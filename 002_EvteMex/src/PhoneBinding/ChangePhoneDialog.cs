@@ -10,7 +10,6 @@ using ESBasic;
 using ESPlus.Rapid;
 using Imaging;
 using Resources;
-using Services;
 using SmsVerification;
 using TalkBase;
 using Utilities;
@@ -72,7 +71,7 @@ namespace PhoneBinding
 				phoneTextBox.IsEnabled = false;
 				// In unbind mode the current number is shown read-only, so SMS codes go to that
 				// number.
-				string phone = AppServices.GetInstance().GetGlobalCache().GetCurrentUser().Phone;
+				string phone = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Phone;
 				phoneTextBox.Text = phone;
 			}
 			else
@@ -320,7 +319,7 @@ namespace PhoneBinding
 					okButton.IsEnabled = false;
 					if (string.IsNullOrEmpty(code))
 					{
-						Notifier.Show(StringDecryptor.GetStringAt(4776));
+						Notifier.ShowMessage(StringDecryptor.GetStringAt(4776));
 						ControlExtensions.SetFocus(codeTextBox);
 						return;
 					}
@@ -331,12 +330,12 @@ namespace PhoneBinding
 					newPhone = phoneTextBox.Text.Trim();
 					if (string.IsNullOrEmpty(newPhone))
 					{
-						Notifier.Show(StringDecryptor.GetStringAt(4796));
+						Notifier.ShowMessage(StringDecryptor.GetStringAt(4796));
 						return;
 					}
 					if (!UiResources.IsMatchingPattern(newPhone))
 					{
-						Notifier.Show(StringDecryptor.GetStringAt(4816));
+						Notifier.ShowMessage(StringDecryptor.GetStringAt(4816));
 						phoneTextBox.ScrollToEnd();
 						ControlExtensions.SetFocus(phoneTextBox);
 						return;
@@ -348,14 +347,14 @@ namespace PhoneBinding
 				if (changePhoneResult == ChangePhoneResult.Succeed)
 				{
 					base.DialogResult = newPhone;
-					AppServices.GetInstance().GetGlobalCache().GetCurrentUser().Phone = newPhone;
+					AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Phone = newPhone;
 				}
 				UiResources.ShowMessage(EnumDescription.GetFieldText(changePhoneResult), StringDecryptor.GetStringAt(1522));
 				base.Close();
 			}
 			catch (Exception ex)
 			{
-				Notifier.Show(ex.Message);
+				Notifier.ShowMessage(ex.Message);
 			}
 			finally
 			{

@@ -9,7 +9,6 @@ using ESBasic.Loggers;
 using ESBasic.Security;
 using ESPlus.Serialization;
 using EvteMex;
-using EvteMex.ClientCore;
 using EvteMex.Organization;
 using Assets;
 using Client2;
@@ -226,37 +225,37 @@ namespace Registration
         {
             if (string.IsNullOrEmpty(TextBox_userName.Text.Trim()))
             {
-                Notifier.ShowTip(StringTable.RegistertUserNameNull);
+                Notifier.ShowMessage(StringTable.RegistertUserNameNull);
                 TextBox_userName.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_userName);
             }
             else if (string.IsNullOrEmpty(TextBox_NickName.Text.Trim()))
             {
-                Notifier.ShowTip(StringTable.RegistertUserNickNameNull);
+                Notifier.ShowMessage(StringTable.RegistertUserNickNameNull);
                 TextBox_NickName.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_NickName);
             }
             else if (string.IsNullOrEmpty(TextBox_password1.Text.Trim()))
             {
-                Notifier.ShowTip(StringTable.RegistertPasswordNull);
+                Notifier.ShowMessage(StringTable.RegistertPasswordNull);
                 TextBox_password1.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_password1);
             }
             else if (string.IsNullOrEmpty(TextBox_password2.Text.Trim()))
             {
-                Notifier.ShowTip(StringTable.RegistertPasswordAgainNull);
+                Notifier.ShowMessage(StringTable.RegistertPasswordAgainNull);
                 TextBox_password2.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_password2);
             }
             else if (TextBox_password1.Text.Trim() != TextBox_password2.Text.Trim())
             {
-                Notifier.ShowTip(StringTable.PasswordInconsistent);
+                Notifier.ShowMessage(StringTable.PasswordInconsistent);
                 TextBox_password1.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_password1);
             }
             else if (!UiResources.IsMatchingPattern(TextBox_birthday.Text.Trim()) && !string.IsNullOrEmpty(TextBox_birthday.Text.Trim()))
             {
-                Notifier.ShowTip(StringTable.BirthdayFormatError);
+                Notifier.ShowMessage(StringTable.BirthdayFormatError);
                 TextBox_birthday.ScrollToEnd();
                 ControlExtensions.FocusInput(TextBox_birthday);
             }
@@ -275,20 +274,20 @@ namespace Registration
                     switch (result)
                     {
                         case TalkBase.RegisterResult.PhoneExisted:
-                            Notifier.ShowTip(StringTable.PhoneExisted);
+                            Notifier.ShowMessage(StringTable.PhoneExisted);
                             TextBox_birthday.ScrollToEnd();
                             ControlExtensions.FocusInput(TextBox_birthday);
                             return;
                         case TalkBase.RegisterResult.Existed:
-                            Notifier.ShowTip(StringTable.RegisterUserExisted);
+                            Notifier.ShowMessage(StringTable.RegisterUserExisted);
                             TextBox_userName.ScrollToEnd();
                             ControlExtensions.FocusInput(TextBox_userName);
                             return;
                         case TalkBase.RegisterResult.Error:
-                            Notifier.ShowTip(StringTable.RegisterError);
+                            Notifier.ShowMessage(StringTable.RegisterError);
                             return;
                         default:
-                            Notifier.ShowTip(StringTable.RegisterSucceed);
+                            Notifier.ShowMessage(StringTable.RegisterSucceed);
                             this.Close();
                             break;
                     }
@@ -296,7 +295,7 @@ namespace Registration
                 catch (Exception ee)
                 {
                     AvatarCache.GetLogger().Log(ee, StringTable.RegisterException, ErrorLevel.Standard);
-                    Notifier.ShowTip(StringTable.RegisterFailed + ee.Message);
+                    Notifier.ShowMessage(StringTable.RegisterFailed + ee.Message);
                 }
                 finally
                 {

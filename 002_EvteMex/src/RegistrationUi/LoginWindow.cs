@@ -390,13 +390,13 @@ namespace RegistrationUi
 					string strUserID = phoneBox.Text;
 					if (string.IsNullOrEmpty(strUserID))
 					{
-						Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(21944));
+						Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(21944));
 						return;
 					}
 					Regex regex = new Regex(StringDecryptor.GetStringAt(21966));
 					if (!regex.IsMatch(strUserID))
 					{
-						Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(21994));
+						Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(21994));
 						return;
 					}
 					// Set before the request is made, so a second click during the round trip is
@@ -404,7 +404,7 @@ namespace RegistrationUi
 					// else branch below.
 					this.codeSent = true;
 					string loginMsg = StringDecryptor.GetStringAt(22014) + strUserID;
-					var request = Client2.AppServices.MAEttNHWMR().Initialize(strUserID, loginMsg, ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14474)], int.Parse(ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14494)]), null);
+					var request = Client2.AppServices.GetRapidPassiveEngine().Initialize(strUserID, loginMsg, ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14474)], int.Parse(ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14494)]), null);
 					// Here success is an exact match with the Succeed name. Registration instead
 					// matches it as a prefix followed by the user ID.
 					if (request.FailureCause == TalkBase.RegisterResult.Succeed.ToString())
@@ -413,7 +413,7 @@ namespace RegistrationUi
 					}
 					else
 					{
-						Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22042));
+						Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22042));
 						return;
 					}
 				}
@@ -473,13 +473,13 @@ namespace RegistrationUi
 			if (string.IsNullOrEmpty(strUID))
 			{
 				Imaging.ControlExtensions.iFV0CaapHv(userIdBox);
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(3982));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(3982));
 				return;
 			}
 			string regexStr = StringDecryptor.GetStringAt(22090);
 			if (!Regex.IsMatch(strUID, regexStr))
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22116));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22116));
 				userIdBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(userIdBox);
 				return;
@@ -489,7 +489,7 @@ namespace RegistrationUi
 			// not the ID box.
 			if (strUID.Length > 19)
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22144));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22144));
 				passwordBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
 				return;
@@ -498,7 +498,7 @@ namespace RegistrationUi
 			string strName = nameBox.Text;
 			if (string.IsNullOrEmpty(strName))
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22172));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22172));
 				nameBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(nameBox);
 				return;
@@ -506,7 +506,7 @@ namespace RegistrationUi
 			string strPass = passwordBox.Text;
 			if (string.IsNullOrEmpty(strPass))
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22190));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22190));
 				passwordBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
 				return;
@@ -516,21 +516,21 @@ namespace RegistrationUi
 			// are too short.
 			if (strPass != confirmPasswordBox.Text)
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22208));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22208));
 				passwordBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
 				return;
 			}
 			if (strPass.Length < 6)
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22234));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22234));
 				passwordBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
 				return;
 			}
 			if (strPass.Length > 20)
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22260));
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22260));
 				passwordBox.ScrollToEnd();
 				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
 				return;
@@ -542,7 +542,7 @@ namespace RegistrationUi
 				// The password text itself is not sent.
 				CydebexUser user = new CydebexUser(strUID, strPass, strName, "", "", "", 0, "");
 				string loginMsg = StringDecryptor.GetStringAt(22288) + string.Format(StringDecryptor.GetStringAt(22304), user.UserID, user.Name, user.PasswordMD5);
-				var result = Client2.AppServices.MAEttNHWMR().Initialize(StringDecryptor.GetStringAt(22330), loginMsg, ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14474)], int.Parse(ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14494)]), null);
+				var result = Client2.AppServices.GetRapidPassiveEngine().Initialize(StringDecryptor.GetStringAt(22330), loginMsg, ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14474)], int.Parse(ConfigurationManager.AppSettings[StringDecryptor.GetStringAt(14494)]), null);
 				// Success here means a null FailureCause, and it is only logged. The branches
 				// below then call StartsWith on that same value, so a null reply ends in the catch
 				// block.
@@ -551,27 +551,27 @@ namespace RegistrationUi
 				string failureCause = result.FailureCause;
 				if (failureCause == StringDecryptor.GetStringAt(22394))
 				{
-					Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22514));
+					Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22514));
 					return;
 				}
 				if (failureCause == StringDecryptor.GetStringAt(22412))
 				{
-					Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22536));
+					Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22536));
 					return;
 				}
 				if (failureCause == StringDecryptor.GetStringAt(22440))
 				{
-					Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22558));
+					Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22558));
 					return;
 				}
 				if (failureCause == StringDecryptor.GetStringAt(22472))
 				{
-					Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22584));
+					Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22584));
 					return;
 				}
 				if (failureCause == StringDecryptor.GetStringAt(22500))
 				{
-					Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22600));
+					Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22600));
 					return;
 				}
 				Assets.AvatarCache.GetLogger().LogWithTime(StringDecryptor.GetStringAt(22618));
@@ -584,7 +584,7 @@ namespace RegistrationUi
 				}
 				else
 				{
-					Assets.AvatarCache.GetLogger().LogWithTime(StringDecryptor.GetStringAt(22696)); Dialogs3.Notifier.JVe1jrqd5r(result.FailureCause); Assets.AvatarCache.GetLogger().LogWithTime(StringDecryptor.GetStringAt(22722));
+					Assets.AvatarCache.GetLogger().LogWithTime(StringDecryptor.GetStringAt(22696)); Dialogs3.Notifier.ShowMessage(result.FailureCause); Assets.AvatarCache.GetLogger().LogWithTime(StringDecryptor.GetStringAt(22722));
 					return;
 				}
 				// The caller gets the user with the server-assigned ID only on success. Cancel
@@ -595,7 +595,7 @@ namespace RegistrationUi
 			}
 			catch (Exception ex)
 			{
-				Dialogs3.Notifier.JVe1jrqd5r(StringDecryptor.GetStringAt(22770) + ex.Message);
+				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22770) + ex.Message);
 				Assets.AvatarCache.GetLogger().Log(ex, StringDecryptor.GetStringAt(22784), ErrorLevel.Standard);
 			}
 		}

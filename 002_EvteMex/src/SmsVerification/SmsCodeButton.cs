@@ -63,14 +63,14 @@ namespace SmsVerification
             
             if (string.IsNullOrEmpty(PhoneNumber))
             {
-                Notifier.Show("手机号不能为空");
+                Notifier.ShowMessage("手机号不能为空");
                 this.IsEnabled = true;
                 return;
             }
 
             if(!UiResources.IsMatchingPattern(PhoneNumber))
             {
-                Notifier.Show("手机号格式不正确");
+                Notifier.ShowMessage("手机号格式不正确");
                 this.IsEnabled = true;
                 return;
 
@@ -95,7 +95,7 @@ namespace SmsVerification
             else
             {
                 this.IsEnabled = true;
-                Notifier.Show("获取验证码失败");
+                Notifier.ShowMessage("获取验证码失败");
             }
             
         }

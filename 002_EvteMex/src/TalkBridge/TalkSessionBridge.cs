@@ -13,7 +13,7 @@ namespace TalkBridge
         where TGroup : TalkBase.IGroup,new()
         where TOrgItem : TalkBase.IOrgItem,new()
     {
-        Directories.ChatContext<TUser,TGroup,TOrgItem> context;
+        TalkClient.ChatContext<TUser,TGroup,TOrgItem> context;
         OrgTree.OrgTreeControl orgTree;
         FriendTree.FriendListControl friendList;
         GroupTree.GroupTreeControl groupTree;
@@ -27,36 +27,36 @@ namespace TalkBridge
         /// Handlers are registered at the end of the constructor, so every field is set before the
         /// first notice can arrive.
         /// </summary>
-        public TalkSessionBridge(Directories.ChatContext<TUser, TGroup, TOrgItem> chatContext, FriendTree.FriendListControl friendListControl, GroupTree.GroupTreeControl groupTreeControl, RecentChats.RecentChatPanel recentChatPanel, OrgTree.OrgTreeControl orgTreeControl)
+        public TalkSessionBridge(TalkClient.ChatContext<TUser, TGroup, TOrgItem> chatContext, FriendTree.FriendListControl friendListControl, GroupTree.GroupTreeControl groupTreeControl, RecentChats.RecentChatPanel recentChatPanel, OrgTree.OrgTreeControl orgTreeControl)
         {
             context = chatContext; friendList = friendListControl; groupTree = groupTreeControl; recentChats = recentChatPanel; orgTree = orgTreeControl;
             // The default formatter is built from the same context, and SetNameResolver can
             // replace it later.
             nameFormatter = new ChatPreview.LastWords.LastWordsPreviewBuilder<TUser, TGroup, TOrgItem>(context);
 
-            context.GetChatDispatcher().AddLastWordsChangedHandler(OnLastWordsChanged);
-            context.GetTalkClient().AddUserAddedHandler(OnUserAdded);
-            context.GetTalkClient().AddMyInfoChangedHandler(OnMyInfoChanged);
-            context.GetTalkClient().AddMyStatusChangedHandler(OnMyStatusChanged);
-            context.GetTalkClient().AddUnitCommentChangedHandler(OnUnitCommentChanged);
-            context.GetTalkClient().AddUserInfoChangedHandler(OnUserInfoChanged);
-            context.GetTalkClient().AddUserStatusChangedHandler(OnUserStatusChanged);
-            context.GetTalkClient().AddFriendRemovedHandler(OnFriendRemoved);
-            context.GetTalkClient().AddUserDeletedHandler(OnUserDeleted);
-            context.GetTalkClient().AddFriendAddedHandler(OnFriendAdded);
-            context.GetTalkClient().AddFriendAcceptedHandler(OnFriendAccepted);
-            context.GetTalkClient().AddFriendCatalogMovedHandler(OnFriendCatalogMoved);
-            context.GetTalkClient().AddCatalogAddedHandler(OnCatalogAdded);
-            context.GetTalkClient().AddCatalogRemovedHandler(OnCatalogRemoved);
-            context.GetTalkClient().AddCatalogRenamedHandler(OnCatalogRenamed);
-            context.GetTalkClient().AddGroupChangedHandler(OnGroupChanged);
+            context.Session().AddLastWordsChangedHandler(OnLastWordsChanged);
+            context.GetTalkDirectory().AddUserAddedHandler(OnUserAdded);
+            context.GetTalkDirectory().AddMyInfoChangedHandler(OnMyInfoChanged);
+            context.GetTalkDirectory().AddMyStatusChangedHandler(OnMyStatusChanged);
+            context.GetTalkDirectory().AddUnitCommentChangedHandler(OnUnitCommentChanged);
+            context.GetTalkDirectory().AddUserInfoChangedHandler(OnUserInfoChanged);
+            context.GetTalkDirectory().AddUserStatusChangedHandler(OnUserStatusChanged);
+            context.GetTalkDirectory().AddFriendRemovedHandler(OnFriendRemoved);
+            context.GetTalkDirectory().AddUserDeletedHandler(OnUserDeleted);
+            context.GetTalkDirectory().AddFriendAddedHandler(OnFriendAdded);
+            context.GetTalkDirectory().AddFriendAcceptedHandler(OnFriendAccepted);
+            context.GetTalkDirectory().AddFriendCatalogMovedHandler(OnFriendCatalogMoved);
+            context.GetTalkDirectory().AddCatalogAddedHandler(OnCatalogAdded);
+            context.GetTalkDirectory().AddCatalogRemovedHandler(OnCatalogRemoved);
+            context.GetTalkDirectory().AddCatalogRenamedHandler(OnCatalogRenamed);
+            context.GetTalkDirectory().AddGroupChangedHandler(OnGroupChanged);
 
-            context.GetTalkClient().GetOrgManager().OrgItemChanged += OnOrgItemChanged;
-            context.GetTalkClient().GetOrgManager().OrgItemDeleted += OnOrgItemDeleted;
-            context.GetTalkClient().GetOrgManager().OrgItemAdded += OnOrgItemAdded;
-            context.GetTalkClient().AddMyOrgChangedHandler(OnMyOrgChanged);
-            context.GetTalkClient().AddOrgRefreshedHandler(OnOrgRefreshed);
-            context.GetEngine().ConnectionInterrupted += OnConnectionInterrupted;
+            context.GetTalkDirectory().GetOrgManager().OrgItemChanged += OnOrgItemChanged;
+            context.GetTalkDirectory().GetOrgManager().OrgItemDeleted += OnOrgItemDeleted;
+            context.GetTalkDirectory().GetOrgManager().OrgItemAdded += OnOrgItemAdded;
+            context.GetTalkDirectory().AddMyOrgChangedHandler(OnMyOrgChanged);
+            context.GetTalkDirectory().AddOrgRefreshedHandler(OnOrgRefreshed);
+            context.RapidEngine().ConnectionInterrupted += OnConnectionInterrupted;
 
         }
 
@@ -156,12 +156,12 @@ namespace TalkBridge
         {
             if (orgTree != null)
             {
-                orgTree.RenameOrganizationNode(orgItem.OrgID, orgItem.Name);
+                orgTree.SetOrgDisplayName(orgItem.OrgID, orgItem.Name);
 
                 // This loop reads every user from the shared application context rather than the
                 // context given to the constructor. It collects the IDs of users in the changed
                 // org unit so their nodes can show the new unit name.
-                var iter = Client2.AppServices.GetContext().GetTalkClient().GetAllUsers();
+                var iter = Client2.AppServices.GetChatContext().GetTalkDirectory().GetAllUsers();
                 var o = new System.Collections.Generic.List<string>();
                 foreach (var user in iter)
                 {
@@ -214,7 +214,7 @@ namespace TalkBridge
                     // The recent-chats item is updated only when a formatter is set. If
                     // SetNameResolver clears it to null, last-words changes are dropped.
                     string displayName = nameFormatter.FormatUnitName(unit);
-                    recentChats.UpdateChatItem(unit, displayName, true);
+                    recentChats.UpdateRecentItem(unit, displayName, true);
                 }
             }
         }
@@ -231,11 +231,11 @@ namespace TalkBridge
         {
             if (friendList != null)
             {
-                friendList.OnUserChanged(context.GetTalkClient().GetCurrentUser());  
+                friendList.OnUserChanged(context.GetTalkDirectory().GetCurrentUser());  
             }
             if (orgTree != null)
             {
-                orgTree.OnUserStatusChanged(context.GetTalkClient().GetCurrentUser().ID, context.GetTalkClient().GetCurrentUser().UserStatus);
+                orgTree.OnUserStatusChanged(context.GetTalkDirectory().GetCurrentUser().ID, context.GetTalkDirectory().GetCurrentUser().UserStatus);
             }
         }
 
@@ -248,15 +248,15 @@ namespace TalkBridge
         {
             // The current user's cached display name and avatar are dropped before the views
             // redraw, so they rebuild from the new info instead of showing stale entries.
-            ChatRegistry.ChatSessionCache.DisplayNameCache.RemoveDisplayName(Client2.AppServices.GetContext().GetCurrentUserID());
-            ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(Client2.AppServices.GetContext().GetCurrentUserID());
+            ChatRegistry.ChatSessionCache.DisplayNameCache.RemoveDisplayName(Client2.AppServices.GetChatContext().AccountId());
+            ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(Client2.AppServices.GetChatContext().AccountId());
             if (friendList != null)
             {
-                friendList.RefreshFriendInfo(context.GetTalkClient().GetCurrentUser());
+                friendList.OnUserChanged(context.GetTalkDirectory().GetCurrentUser());
             }
             if (orgTree != null)
             {
-                orgTree.RefreshUser(context.GetTalkClient().GetCurrentUser());
+                orgTree.RefreshUser(context.GetTalkDirectory().GetCurrentUser());
             }
 
         }
@@ -356,7 +356,7 @@ namespace TalkBridge
                 }
                 if (recentChats != null)
                 {
-                    recentChats.UpdateComment(unit);
+                    recentChats.RefreshUserItem(unit);
                 }
                 if (orgTree != null)
                 {
@@ -401,7 +401,7 @@ namespace TalkBridge
             ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(user.ID);
             if (friendList != null)
             {
-                friendList.RefreshFriendInfo(user);
+                friendList.OnUserChanged(user);
             }
             if (recentChats != null)
             {

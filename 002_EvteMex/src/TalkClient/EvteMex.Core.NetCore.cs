@@ -43,7 +43,7 @@ namespace TalkClient
         /// <summary>
         /// 即时消息网络模块。
         /// </summary>
-        private ClientEventHub.ClientSession session;
+        private ChatClient.TalkService<TUser, TGroup, TOrgItem> session;
 
         private TalkClient.Contacts.ContactStoreBase<TUser, TGroup, TOrgItem> contactStore;
 
@@ -153,7 +153,7 @@ namespace TalkClient
             return this.rapidEngine;
         }
 
-        public ClientEventHub.ClientSession Session()
+        public ChatClient.TalkService<TUser, TGroup, TOrgItem> Session()
         {
             return this.session;
         }

@@ -31,54 +31,54 @@ namespace TalkPresentation
         /// Chat context captured at construction. Every handler reads the current user's ID and the
         /// service objects from it, so it must outlive this presenter's subscriptions.
         /// </summary>
-        private Directories.ChatContext<TUser, TGroup, TOrganization> context;
+        private TalkClient.ChatContext<TUser, TGroup, TOrganization> context;
 
         /// <summary>
         /// Subscribes to the contact, group and message events.
         /// </summary>
         /// <param name="chatContext">The chatContext.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public TalkPresenter(Directories.ChatContext<TUser, TGroup, TOrganization> chatContext)
+        public TalkPresenter(TalkClient.ChatContext<TUser, TGroup, TOrganization> chatContext)
         {
             // The context is stored before any subscription below, because handlers such as
             // OnContactsOffline read it and could fire as soon as they are attached.
             context = chatContext;
             // Contact-offline and connection-interrupted events are plain .NET events. The rest
             // are registered through methods on the context's services.
-            context.tnL6kpDwM6G().ContactsOutter.ContactsOffline += OnContactsOffline;
+            context.RapidEngine().ContactsOutter.ContactsOffline += OnContactsOffline;
 
             // Each handler below is invoked on whatever thread raises the event. The On* methods
             // only forward to a matching Do* method through DelegateRunner or a dispatcher, so
             // that window and panel work runs on the UI thread.
-            context.dTTyeCpl0H().IibNIWHvqf(OnMyInfoChanged);
-            context.dTTyeCpl0H().XQ5hWpj2oV(OnFriendStatusChanged);
-            context.dTTyeCpl0H().ymUhUUt261(OnUnitCommentNameChanged);
-            context.dTTyeCpl0H().blLh0Zkwlv(OnFriendInfoChanged);
-            context.dTTyeCpl0H().kQ8hTqBhT9(OnFriendRemoved);
+            context.GetTalkDirectory().IibNIWHvqf(OnMyInfoChanged);
+            context.GetTalkDirectory().XQ5hWpj2oV(OnFriendStatusChanged);
+            context.GetTalkDirectory().ymUhUUt261(OnUnitCommentNameChanged);
+            context.GetTalkDirectory().blLh0Zkwlv(OnFriendInfoChanged);
+            context.GetTalkDirectory().kQ8hTqBhT9(OnFriendRemoved);
 
-            context.dTTyeCpl0H().fSDNpZGauF(OnGroupChanged);
+            context.GetTalkDirectory().fSDNpZGauF(OnGroupChanged);
 
-            context.tnL6kpDwM6G().ConnectionInterrupted += OnConnectionInterrupted;
+            context.RapidEngine().ConnectionInterrupted += OnConnectionInterrupted;
 
-            context.Avd6kCUc4bX().YjR6Flwa4Ll(OnChatMessageReceived);
-            context.Avd6kCUc4bX().Ndh6Fwigv33(OnChatMessageEchoed);
-            context.Avd6kCUc4bX().JyC6FQ1pXi1(OnGroupChatMessageReceived);
-            context.Avd6kCUc4bX().MJj6FT1DFfK(OnMessageRecalled);
-            context.Avd6kCUc4bX().Tdu6F8ZQUS8(OnSnapchatMessageRead);
-            context.Avd6kCUc4bX().BZi6FgkfVBq(OnPeerNotify);
-            context.Avd6kCUc4bX().Yri6nYscJKn(OnAddFriendRequest);
-            context.Avd6kCUc4bX().jOa6nEjxc5x(OnAddFriendRequestHandled);
-            context.Avd6kCUc4bX().VGA6nN2uiQb(OnAddFriendRequestPage);
-            context.Avd6kCUc4bX().bfE6nW59i0Y(OnAddGroupRequest);
-            context.Avd6kCUc4bX().N4e6nMwPe1r(OnAddGroupRequestHandled);
-            context.Avd6kCUc4bX().iV96neRh0CZ(OnAddGroupRequestPage);
-            context.Avd6kCUc4bX().twT6njpATnR(OnGroupBan);
-            context.Avd6kCUc4bX().HWp6nARMnok(OnRemoveGroupBan);
-            context.Avd6kCUc4bX().CfV6n2dHYtJ(OnAllGroupBan);
-            context.Avd6kCUc4bX().Baw6nJgw5Ld(OnRemoveAllGroupBan);
-            context.Avd6kCUc4bX().faG6FHbM2bo(OnInputingNotify);
-            context.Avd6kCUc4bX().geV6Fxsyw1H(OnMediaCommunicate);
-            context.Avd6kCUc4bX().rAv6nLQVrZX(OnMediaCommunicateAnswerOnOtherDevice);
+            context.Session().YjR6Flwa4Ll(OnChatMessageReceived);
+            context.Session().Ndh6Fwigv33(OnChatMessageEchoed);
+            context.Session().JyC6FQ1pXi1(OnGroupChatMessageReceived);
+            context.Session().MJj6FT1DFfK(OnMessageRecalled);
+            context.Session().Tdu6F8ZQUS8(OnSnapchatMessageRead);
+            context.Session().BZi6FgkfVBq(OnPeerNotify);
+            context.Session().Yri6nYscJKn(OnAddFriendRequest);
+            context.Session().jOa6nEjxc5x(OnAddFriendRequestHandled);
+            context.Session().VGA6nN2uiQb(OnAddFriendRequestPage);
+            context.Session().bfE6nW59i0Y(OnAddGroupRequest);
+            context.Session().N4e6nMwPe1r(OnAddGroupRequestHandled);
+            context.Session().iV96neRh0CZ(OnAddGroupRequestPage);
+            context.Session().twT6njpATnR(OnGroupBan);
+            context.Session().HWp6nARMnok(OnRemoveGroupBan);
+            context.Session().CfV6n2dHYtJ(OnAllGroupBan);
+            context.Session().Baw6nJgw5Ld(OnRemoveAllGroupBan);
+            context.Session().faG6FHbM2bo(OnInputingNotify);
+            context.Session().geV6Fxsyw1H(OnMediaCommunicate);
+            context.Session().rAv6nLQVrZX(OnMediaCommunicateAnswerOnOtherDevice);
         }
 
         /// <summary>
@@ -441,7 +441,7 @@ namespace TalkPresentation
             // This runs directly on the raising thread without UI marshalling. It only records the
             // Offline status through the context's service, and any UI update is left to the
             // status-change path.
-            context.dTTyeCpl0H().Un0YetjOsA(userId, UserStatus.Offline);
+            context.GetTalkDirectory().Un0YetjOsA(userId, UserStatus.Offline);
         }
 
         /// <summary>
@@ -468,7 +468,7 @@ namespace TalkPresentation
             {
                 // The current user's info is fetched again for each sink rather than once before
                 // the loop.
-                sink.MyInfoChanged(context.dTTyeCpl0H().uWZN8Z1D7a());
+                sink.MyInfoChanged(context.GetTalkDirectory().uWZN8Z1D7a());
             }
         }
 
@@ -554,7 +554,7 @@ namespace TalkPresentation
 
             // The user is fetched from the application-wide services, not from this presenter's
             // context.
-            CydebexUser user = Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(friendId);
+            CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(friendId);
             // An unknown friend ID stops here. Only the chat window, if open, has been updated.
             if (user == null) return;
 
@@ -570,7 +570,7 @@ namespace TalkPresentation
             }
             if (LoginWindow.FTP3BekifG.GetMessageHistory() != null)
             {
-                LoginWindow.FTP3BekifG.GetMessageHistory().ve97oVSlar(user);
+                LoginWindow.FTP3BekifG.GetMessageHistory().RefreshUserItem(user);
             }
             if (LoginWindow.FTP3BekifG.StartupSettings != null)
             {
@@ -629,7 +629,7 @@ namespace TalkPresentation
             bool fromMyself = false;
             // A message whose sender ID equals the current user's ID, such as one sent from
             // another device, is flagged so that the session can render it as the user's own.
-            if (userId == context.VRW6kGsbSAK())
+            if (userId == context.AccountId())
             {
                 fromMyself = true;
             }
@@ -794,11 +794,11 @@ namespace TalkPresentation
             // in the foreach.
             foreach (string memberId in memberIds)
             {
-                if (memberId == context.VRW6kGsbSAK())
+                if (memberId == context.AccountId())
                 {
                     continue;
                 }
-                context.Avd6kCUc4bX().MRV6nTdLK5j(memberId, CommunicateMediaType.VideoSound, CommunicateType.StartTalk, tag);
+                context.Session().MRV6nTdLK5j(memberId, CommunicateMediaType.VideoSound, CommunicateType.StartTalk, tag);
             }
         }
 

@@ -16,7 +16,7 @@ namespace TalkWindows
 		private ESBasic.ObjectManagement.Managers.ObjectManager<string, CPF.Controls.Window> unitWindows;
 		private CPF.Controls.Window busyWindow;
 		private CPF.Controls.Window activeWindow;
-		protected Directories.ChatContext<TUser, TGroup, TOrgItem> directory;
+		protected TalkClient.ChatContext<TUser, TGroup, TOrgItem> directory;
 		private ESBasic.CbGeneric<CPF.Controls.Window, TalkBase.IUnit> windowEvent;
 		private CPF.Controls.Window profileWindow;
 		private CPF.Controls.Window taggedWindow;
@@ -66,7 +66,7 @@ namespace TalkWindows
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public WindowRegistryBase(Directories.ChatContext<TUser, TGroup, TOrgItem> context)
+		public WindowRegistryBase(TalkClient.ChatContext<TUser, TGroup, TOrgItem> context)
 		{
 			unitWindows = new ESBasic.ObjectManagement.Managers.ObjectManager<string, CPF.Controls.Window>();
 			directory = context;
@@ -120,7 +120,7 @@ namespace TalkWindows
 		public string GetUserName(string id)
 		{
 			// An unknown id yields an empty name rather than null.
-			TalkBase.IUnit unit = (TalkBase.IUnit)directory.dTTyeCpl0H().k0sYZI5sZJ(id);
+			TalkBase.IUnit unit = (TalkBase.IUnit)directory.GetTalkDirectory().k0sYZI5sZJ(id);
 			if (unit == null)
 			{
 				return "";

@@ -3,7 +3,7 @@ using CPF.Controls;
 using CPF.Data;
 using ChatStart;
 using Client2;
-using UserModels2;
+using Contacts;
 
 namespace TreeViewItems
 {
@@ -21,7 +21,7 @@ namespace TreeViewItems
 
             // The chat opens as the current signed-in user, owned by this row's root window; the
             // cast assumes the root is a Window.
-            FriendChatLauncher.StartChat((Window)Root, AppServices.GetCurrentUser(), userBase.ID);
+            FriendChatLauncher.StartChat((Window)Root, AppServices.GetChatContext(), userBase.ID);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

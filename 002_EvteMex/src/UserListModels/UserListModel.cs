@@ -1,7 +1,7 @@
 namespace UserListModels
 {
     using CPF;
-	using UserModels2;
+	using Contacts;
 	
     /// <summary>
     /// Bindable holder for a flat member list, with no category level.

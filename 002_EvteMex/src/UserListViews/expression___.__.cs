@@ -13,7 +13,7 @@ using EvteMex.Flat.Linux.Views;
 using Resources;
 using System;
 using TalkBase;
-using UserModels2;
+using Contacts;
 using z7mqkEeluE9nAT3Tt8N;
 
 namespace UserListViews
@@ -140,16 +140,16 @@ namespace UserListViews
 
 		private async void RemoveFriend(CpfObject e)
 		{
-			CydebexUser cydebexUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(selectedUserId);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(selectedUserId);
 			MemberItem memberItem = new MemberItem(cydebexUser);
 			LoginWindow.FTP3BekifG.GetSession().uFxJlaNJWd(memberItem);
 		}
 
 		private async void AddFriend(CpfObject e)
 		{
-			CydebexUser cydebexUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(selectedUserId);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(selectedUserId);
 			MemberItem memberItem = new MemberItem(cydebexUser);
-			FriendChatLauncher.StartChat(LoginWindow.FTP3BekifG, AppServices.jAXtVwOHfY(), memberItem.ID);
+			FriendChatLauncher.StartChat(LoginWindow.FTP3BekifG, AppServices.GetChatContext(), memberItem.ID);
 		}
 
 		/// <summary>
@@ -167,10 +167,10 @@ namespace UserListViews
 			if (mainWindow.GetCurrentViewState() == StringDecryptor.GetStringAt(14654))
 			{
 				ChatSummary chatSummary = new ChatSummary((CydebexUser)memberItem);
-				IUnit unit = AppServices.jAXtVwOHfY().dTTyeCpl0H().auWYaZ5h10(memberItem.ID);
+				IUnit unit = AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(memberItem.ID);
 				mainWindow.Ftex9SBX2T.Focusable = false;
 				mainWindow.GetContactGrid().Visibility = Visibility.Collapsed;
-				mainWindow.GetMessageHistory().Y4x7wh5jpp.Focus();
+				mainWindow.GetMessageHistory().RecentListBox.Focus();
 				// A user chat opens only when the session check passes for that ID; groups open
 				// without it.
 				if (unit.IsUser)
@@ -195,7 +195,7 @@ namespace UserListViews
 			}
 			else
 			{
-				CydebexGroup cydebexGroup = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(memberItem.ID, false);
+				CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(memberItem.ID, false);
 				if (cydebexGroup != null)
 				{
 					mainWindow.SentNotices.xLxY2xecDBR(cydebexGroup);
@@ -222,18 +222,18 @@ namespace UserListViews
 			MemberItem memberItem = e.DataContext as MemberItem;
 			// Groups get no menu; selectedUserId is set only for users, so the add and remove
 			// handlers act on the last right-clicked user.
-			if (AppServices.jAXtVwOHfY().dTTyeCpl0H().auWYaZ5h10(memberItem.ID)
+			if (AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(memberItem.ID)
 				.IsUser)
 			{
 				selectedUserId = memberItem.ID;
-				UserBase currentUser = (UserBase)AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a();
+				UserBase currentUser = (UserBase)AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
 				bool flag = currentUser.IsFriend(memberItem.ID);
 				// Exactly one of add or remove is shown, chosen by whether the current user
 				// already has this person as a friend.
 				addMenuItem.Visibility = ControlExtensions.ToVisibility(!flag);
 				removeMenuItem.Visibility = ControlExtensions.ToVisibility(flag);
 				// No menu opens for the signed-in user's own entry.
-				if (!(memberItem.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK()))
+				if (!(memberItem.ID == AppServices.GetChatContext().AccountId()))
 				{
 					contextMenu.PlacementTarget = (UIElement)e;
 					contextMenu.IsOpen = true;

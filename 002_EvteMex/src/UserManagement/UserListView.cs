@@ -4,7 +4,7 @@ namespace UserManagement
     using EvteMex.Flat.Linux.Controls.Templates;
     using UserProfileDialogs;
     using Assets;
-    using QgYB7jJUgcSXAH5DD3f;
+    using DialogResults;
     using Registration;
     using TalkBase;
     using ESBasic.Loggers;
@@ -554,7 +554,7 @@ namespace UserManagement
             {
                 foreach (string uuid in e)
                 {
-                    CydebexUser newobj = (CydebexUser)Client2.AppServices.GetInstance().GetAdminService().GetUserInfo(uuid);
+                    CydebexUser newobj = (CydebexUser)Client2.AppServices.GetChatContext().Session().GetUserInfo(uuid);
                     CydebexUser oldobj = this.allUsers.Find(r => r.ID == uuid);
                     // An empty list is left untouched. Otherwise the user's entry is replaced at
                     // the same position, so the order and paging stay the same.
@@ -578,7 +578,7 @@ namespace UserManagement
             try
             {
                 // A null lookup result is skipped, but the view is still refreshed.
-                CydebexUser newobj = Client2.AppServices.GetInstance().GetUserProvider().GetUser(e);
+                CydebexUser newobj = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(e);
                 if (newobj != null)
                 {
                     this.allUsers.Add(newobj);
@@ -663,7 +663,7 @@ namespace UserManagement
             for (int i = pageIndex * 10; i < pageIndex * 10 + temp; i++)
             {
                 CydebexUser cydebexUser = allUsers[i];
-                UserModels2.MemberItem item = new UserModels2.MemberItem(cydebexUser);
+                Contacts.MemberItem item = new Contacts.MemberItem(cydebexUser);
                 string isUserState = string.Empty;
                 DataRow dr = dt.NewRow();
                 for (int j = 0; j < 9; j++)
@@ -682,7 +682,7 @@ namespace UserManagement
                         // their zero width set in AdjustColumnWidths.
                         if (this.IsOrgEnabled())
                         {
-                            dr[3] = item.GetOrganizationName();
+                            dr[3] = item.FetchOrgFullName();
                         }
                     }
                     else if (j == 4)
@@ -754,7 +754,7 @@ namespace UserManagement
             Button s = (Button)e;
             string[] t = SplitTag(s.Tag.ToString());
             string u = t[1];
-            CydebexUser userData = Client2.AppServices.GetInstance().GetUserProvider().GetUser(u);
+            CydebexUser userData = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(u);
             UserProfileWindow uw = new UserProfileWindow(userData, this);
             uw.ShowDialog();
         }
@@ -842,7 +842,7 @@ namespace UserManagement
                     }
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.GetInstance().GetAdminService().ChangeUserState(SelectedUsers[i].ID, UserState.IsHidden);
+                        Client2.AppServices.GetChatContext().Session().ChangeUserState(SelectedUsers[i].ID, UserState.IsHidden);
                         UiResources.ShowMessage(SelectedUsers[i].ID + "已被删除", "提示");
                         deletedIds.Add(SelectedUsers[i].ID);
                         if (i == SelectedUsers.Count - 1)
@@ -913,12 +913,12 @@ namespace UserManagement
                 {
                     // The state change only runs after the user confirms. If the dialog is
                     // dismissed or answered No, nothing changes.
-                    ConfirmResult result = await Dialogs3.Notifier.ShowConfirmAsync(this.Contacts, "确定启用用户" + userId + "吗？").ConfigureAwait(true);
+                    ConfirmResult result = await Dialogs3.Notifier.ConfirmAsync(this.Contacts, "确定启用用户" + userId + "吗？").ConfigureAwait(true);
                     if (result == ConfirmResult.Yes)
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetInstance().GetAdminService().ChangeUserState(userId, UserState.IsHidden);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.IsHidden);
                             UiResources.ShowMessage(userId + "已启用", "提示");
                             List<string> ids = new List<string>();
                             ids.Add(userId);
@@ -931,12 +931,12 @@ namespace UserManagement
                 }
                 else
                 {
-                    ConfirmResult result = await Dialogs3.Notifier.ShowConfirmAsync(this.Contacts, "确定禁用用户" + userId + "吗？").ConfigureAwait(true);
+                    ConfirmResult result = await Dialogs3.Notifier.ConfirmAsync(this.Contacts, "确定禁用用户" + userId + "吗？").ConfigureAwait(true);
                     if (result == ConfirmResult.Yes)
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetInstance().GetAdminService().ChangeUserState(userId, UserState.Normal);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Normal);
                             UiResources.ShowMessage(userId + "已禁用", "提示");
                             List<string> ids = new List<string>();
                             ids.Add(userId);

@@ -14,7 +14,7 @@ namespace UserProfileDialogs
     internal class UserProfileWindow : Window
     {
 
-        private UserModels2.MemberItem user;
+        private Contacts.MemberItem user;
 
         private Picture closeIcon;
 
@@ -53,7 +53,7 @@ namespace UserProfileDialogs
             // 标记是否有过头像修改
             this.headImageChanged = false;
 
-            this.user = new UserModels2.MemberItem(user);
+            this.user = new Contacts.MemberItem(user);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -476,7 +476,7 @@ namespace UserProfileDialogs
             base.OnInitialized();
 
             // 头像初始化
-            var item = new UserModels2.MemberItem((CydebexUser)this.user);
+            var item = new Contacts.MemberItem((CydebexUser)this.user);
 
             this.headPicture.Source = item.HeadImage;
 
@@ -543,7 +543,7 @@ namespace UserProfileDialogs
         private void Confirm_Click()
         {
             #region 初始化检查
-            if (!Client2.AppServices.GetClient().Connected)
+            if (!Client2.AppServices.GetChatContext().Connected)
             {
                 Dialogs3.Notifier.ShowMessage("离线状态!");
                 return;
@@ -598,7 +598,7 @@ namespace UserProfileDialogs
                 }
 
                 // 调用服务消息发送方法
-                NZWqWb3OilWrcY1a2Ba.ApiClient.GetInstance().ChangeUserInfo(
+                AccountServices.ApiClient.GetInstance().ChangeUserInfo(
 
                     ((TalkBase.UserBase)this.user).ID,
                     nameTextBox.Text.Trim(),
@@ -614,15 +614,15 @@ namespace UserProfileDialogs
                 List<string> l = null;
 
                 // 双击保存的是自已的信息
-                if (((TalkBase.UserBase)this.user).ID == Client2.AppServices.GetClient().CurrentUserID)
+                if (((TalkBase.UserBase)this.user).ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
                 {
-                    CydebexUser u2 = Client2.AppServices.GetClient().GetUserCache().GetCurrentUser();
+                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
 
                     ((TalkBase.UserBase)u2).Phone = Phone;
                 }
                 else
                 {
-                    CydebexUser u2 = Client2.AppServices.GetClient().GetUserCache().GetUser(((TalkBase.UserBase)this.user).ID);
+                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(((TalkBase.UserBase)this.user).ID);
 
                     ((TalkBase.UserBase)u2).Phone = Phone;
                 }

@@ -111,7 +111,7 @@ namespace Utilities
         public static string GetOnlineDeviceTypes()
         {
             // One entry per device type this account currently has online.
-            var clienttype = Client2.AppServices.GetRapidEngine().BasicOutter.GetMyOnlineDevice();
+            var clienttype = Client2.AppServices.GetRapidPassiveEngine().BasicOutter.GetMyOnlineDevice();
 
             var clientString = "客户端:";
             foreach (var item in clienttype)
@@ -155,7 +155,7 @@ namespace Utilities
         {
             // Scans the whole cached list. The match needs the same parent and an exact,
             // case-sensitive name.
-            List<CydebexOrganization> cydebexOrganizations = Client2.AppServices.GetResourceCenter().GetGlobalCache().GetOrganizationCache().GetItems();
+            List<CydebexOrganization> cydebexOrganizations = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationCache().GetItems();
 
             foreach (CydebexOrganization orgInfo in cydebexOrganizations)
             {
@@ -368,7 +368,7 @@ namespace Utilities
             // is moved to the top of the recent list.
             Login.LoginWindow.Session.GetPinnedIds().Add(id);
 
-            Client2.AppServices.GetResourceCenter().GetLocalStore().SavePinnedId(id);
+            Client2.AppServices.GetChatContext().GetTalkDirectory().SavePinnedId(id);
             Login.LoginWindow.Session.GetRecentList().MoveToTop(id);
         }
 

@@ -1,18 +1,18 @@
 namespace VoiceWidgets
 {
     using AppResources;
+    using ContactKind;
     using CPF.Drawing;
-    using dnpdxCSInRh6p7AH9hB;
+    using RenderSurfaceHost;
     using OMCS.Passive.ShortMessages;
-    using OWPQoXSHWXcCvtco7OW;
+    using DrawableSurface;
     using System;
     using System.Runtime.CompilerServices;
     using System.Timers;
     using TextUtilities;
     using UserModels;
     using Utilities;
-    using xeLwMtSdJOxfDDaUVQu;
-    using z3nEo7S9kLFxQY2TaeV;
+    using CursorTypes;
 
     /// <summary>
     /// Draws one voice message row and tracks its playback animation. Every position is recomputed
@@ -138,14 +138,14 @@ namespace VoiceWidgets
         }
 
         [CompilerGenerated, MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetMessageId() => 
+        public string Title() => 
             this.messageId;
 
         public int Height { [MethodImpl(MethodImplOptions.NoInlining)] get => 
             this.height; }
 
         [CompilerGenerated, MethodImpl(MethodImplOptions.NoInlining)]
-        public Rect GetBounds() => 
+        public Rect Bounds() => 
             this.bounds;
 
         [CompilerGenerated, MethodImpl(MethodImplOptions.NoInlining)]
@@ -198,7 +198,7 @@ namespace VoiceWidgets
             }
             // Group rows reserve 50 px to fit the sender name above the bubble. Other rows use 26
             // px, which is only the bubble.
-            this.IsLarge = displayObj.GetPresence() == ChatNoticeKind.Group;
+            this.IsLarge = displayObj.GetPresence() == ChatNoticeKind.GroupChat;
             if (this.IsLarge)
             {
                 this.height = 50;
@@ -344,11 +344,11 @@ namespace VoiceWidgets
             this.isPlaying;
 
         [CompilerGenerated, MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetLabel() => 
+        public string Caption() => 
             this.label;
 
         [CompilerGenerated, MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetLabel(string value)
+        public void ApplyCaption(string value)
         {
             this.label = value;
         }
@@ -382,7 +382,7 @@ namespace VoiceWidgets
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ResetCursor()
+        public void OnMouseUp()
         {
             this.GetChatContext().Cursor = CursorKind.Arrow;
         }
@@ -390,7 +390,7 @@ namespace VoiceWidgets
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnMouseMove(Point location)
         {
-            if (this.GetBounds().Contains(location))
+            if (this.Bounds().Contains(location))
             {
                 this.GetChatContext().Cursor = CursorKind.Hand;
             }
@@ -410,7 +410,7 @@ namespace VoiceWidgets
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ApplyYOffset(int yOffset)
+        public void OnMouseWheel(int yOffset)
         {
             this.SetYOffset(yOffset);
         }

@@ -13,6 +13,10 @@ namespace CPF.Controls
         BorderThickness,
         BorderStroke,
         BoxShadow,
+        Inside,
+        Line,
+        Round,
+        Normal,
     }
 
     public enum Stretch
@@ -54,6 +58,8 @@ namespace CPF.Controls
 
     public class Control : UIElement
     {
+        public const string BackgroundProperty = nameof(Background);
+
         public event EventHandler Initialized;
 
         public bool IsInitialized { get; internal set; }
@@ -162,6 +168,8 @@ namespace CPF.Controls
 
     public class TextBlock : UIElement
     {
+        public const string TextProperty = nameof(Text);
+
         public string Text { get { return GetValue<string>(); } set { SetValue(value); } }
         [PropertyMetadata(12f)]
         public float FontSize { get { return GetValue<float>(); } set { SetValue(value); } }
@@ -177,6 +185,8 @@ namespace CPF.Controls
     /// <summary>Shows its Source: an image path, an Image or a Bitmap. A missing file shows nothing.</summary>
     public class Picture : UIElement
     {
+        public const string SourceProperty = nameof(Source);
+
         public object Source { get { return GetValue<object>(); } set { SetValue(value); } }
         public Stretch Stretch { get { return GetValue<Stretch>(); } set { SetValue(value); } }
         public StretchDirection StretchDirection { get { return GetValue<StretchDirection>(); } set { SetValue(value); } }
@@ -291,7 +301,7 @@ namespace CPF.Controls
         public float HorizontalScrollBarValue { get { return GetValue<float>(); } set { SetValue(value); } }
 
         /// <summary>Typed text: the TextInput handlers run first and may refuse it by setting Handled.</summary>
-        public override void OnTextInput(TextInputEventArgs e)
+        protected internal override void OnTextInput(TextInputEventArgs e)
         {
             base.OnTextInput(e);
             if (!e.Handled && !IsReadOnly) InsertText(e.Text);

@@ -22,6 +22,8 @@ namespace CPF.Controls
         Mouse,
         Margin,
         Padding,
+        Bottom,
+        Right,
     }
 
     public enum Dock
@@ -67,6 +69,12 @@ namespace CPF.Controls
 
         public static implicit operator UIElementTemplate<T>(Type type) { return new UIElementTemplate<T>(type); }
         public static implicit operator UIElementTemplate<T>(T element) { return new UIElementTemplate<T>(element); }
+    }
+
+    /// <summary>The item controls' property names, for Bind.</summary>
+    public static class ItemsControl
+    {
+        public const string ItemsProperty = "Items";
     }
 
     public abstract class ItemsControl<T> : Control where T : UIElement

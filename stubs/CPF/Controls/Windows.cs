@@ -43,6 +43,7 @@ namespace CPF.Controls
         public Image Icon { get { return GetValue<Image>(); } set { SetValue(value); } }
         public WindowState WindowState { get { return GetValue<WindowState>(); } set { SetValue(value); } }
         public bool TopMost { get { return GetValue<bool>(); } set { SetValue(value); } }
+        public bool IsFullScreen { get { return GetValue<bool>(); } set { SetValue(value); } }
         [PropertyMetadata(true)]
         public bool CanResize { get { return GetValue<bool>(); } set { SetValue(value); } }
         [PropertyMetadata(true)]

@@ -164,6 +164,9 @@ namespace CPF.Drawing
             Color = color;
         }
 
+        /// <summary>A colour as 0xRRGGBB (opaque) or 0xAARRGGBB.</summary>
+        public SolidColorBrush(uint argb) : this(Color.FromArgb(argb > 0xffffff ? argb : 0xff000000 | argb)) { }
+
         public Color Color { get; set; }
     }
 
@@ -198,6 +201,9 @@ namespace CPF.Drawing
         {
             return new Bitmap(File.ReadAllBytes(path));
         }
+
+        /// <summary>The image read from the file at the path.</summary>
+        public static explicit operator Image(string path) { return FromFile(path); }
 
         public static Image FromStream(Stream stream)
         {

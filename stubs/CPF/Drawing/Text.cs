@@ -9,11 +9,14 @@ namespace CPF.Drawing
         None,
         CharacterEllipsis,
         WordEllipsis,
+        Character,
+        Clip,
     }
 
     public enum FontStyles
     {
         Regular,
+        Normal = Regular,
         Bold,
         Italic,
         Underline,

@@ -51,6 +51,7 @@ namespace CPF.Input
         Html,
         Image,
         FileNames,
+        Bitmap,
     }
 
     public class InputEventArgs : RoutedEventArgs

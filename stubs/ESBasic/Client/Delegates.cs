@@ -1,4 +1,4 @@
-// Stand-in for ESBasic (served by no registry): the callback delegates the client's events use.
+// Stand-in for ESBasic (served by no registry): the callback delegates the client's events and filters use.
 namespace ESBasic
 {
     public delegate void CbGeneric();
@@ -8,4 +8,5 @@ namespace ESBasic
     public delegate void CbGeneric<T1, T2, T3, T4>(T1 a1, T2 a2, T3 a3, T4 a4);
     public delegate void CbGeneric<T1, T2, T3, T4, T5>(T1 a1, T2 a2, T3 a3, T4 a4, T5 a5);
     public delegate void CbGeneric<T1, T2, T3, T4, T5, T6>(T1 a1, T2 a2, T3 a3, T4 a4, T5 a5, T6 a6);
+    public delegate TResult Func<T, TResult>(T a);
 }

@@ -13,7 +13,8 @@ using EvteMex.Flat.Linux;
 using EvteMex.Flat.Linux.Controls;
 using EvteMex.Flat.Linux.Helpers;
 using EvteMex.Flat.Linux.Views;
-using ChatControls;
+using DrawableSurface;
+using StatusNotifications;
 using ChatItems;
 using Utilities;
 using Resources;
@@ -142,15 +143,15 @@ namespace App.ChatFileTransfer
             progress = value;
         }
 
-        public Rect GetItemBounds() => itemBounds;
+        public Rect Bounds() => itemBounds;
 
         public void SetItemBounds(Rect bounds) => itemBounds = bounds;
 
-        public string GetMessageId() => messageId;
+        public string Title() => messageId;
 
         public int Height => height;
 
-        public void SetContentTop(int y)
+        public void OnMouseWheel(int y)
         {
             contentTop = y;
         }
@@ -165,9 +166,9 @@ namespace App.ChatFileTransfer
             selected = value;
         }
 
-        public string GetPeerId() => peerId;
+        public string Caption() => peerId;
 
-        public void SetPeerId(string id) => peerId = id;
+        public void ApplyCaption(string id) => peerId = id;
 
         public string GetIconName() => iconName;
 
@@ -410,7 +411,7 @@ namespace App.ChatFileTransfer
             // The peer is taken from the conversation the box currently shows when the item is
             // created, not from the message record.
             ChatPanel panel = ChatBox.contentLayout;
-            SetPeerId(panel.currentUnit.ID);
+            ApplyCaption(panel.currentUnit.ID);
         }
 
         public void BindTransfer(TransferingProject transferProject, bool isSender, bool isGroupChat, ChatUser userInfo)
@@ -573,7 +574,7 @@ namespace App.ChatFileTransfer
                 {
                     // Downloads are allowed only while the message record exists and is at most 7
                     // days older than today's midnight.
-                    ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+                    ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
                     if (record == null)
                     {
                         UiResources.ShowMessage(StringDecryptor.GetStringAt(31150), StringDecryptor.GetStringAt(1522));
@@ -648,14 +649,14 @@ namespace App.ChatFileTransfer
             }
         }
 
-        public void ResetCursor()
+        public void OnMouseUp()
         {
             ChatBox.Cursor = (Cursor)Cursors.Arrow;
         }
 
         public void OnMouseDown(Point e)
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(GetMessageId());
+            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(Title());
             // A non-interactive item shows a context menu and returns, so clicks on the action
             // labels and the avatar are not handled.
             if (!IsInteractive)
@@ -701,7 +702,7 @@ namespace App.ChatFileTransfer
 
             if (new Rect(ActionButtonLocation.X, ActionButtonLocation.Y, 32f, 32f).Contains(e))
             {
-                ChatMessageRecord msg = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+                ChatMessageRecord msg = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
                 // A click on the avatar opens the speaker's summary only when the record exists
                 // and the contact manager allows that speaker.
                 if (msg == null || !LoginWindow.Instance.GetContactManager().CanOpen(msg.SpeakerID))
@@ -709,14 +710,14 @@ namespace App.ChatFileTransfer
                     return;
                 }
 
-                CydebexUser userInfo = AppServices.GetResourceManager().GetUserManager().GetUser(msg.SpeakerID);
+                CydebexUser userInfo = AppServices.GetChatContext().GetTalkDirectory().GetUser(msg.SpeakerID);
                 ChatSessionCache.RefreshChatSummary(userInfo);
             }
         }
 
         public void OnMouseMove(Point e)
         {
-            if (GetItemBounds().Contains(e))
+            if (Bounds().Contains(e))
             {
                 ChatBox.Cursor = (Cursor)Cursors.Hand;
             }
@@ -892,22 +893,22 @@ namespace App.ChatFileTransfer
             FileSizeText = PublicHelper.GetSizeString(startedDownloader.GetTotalBytes());
         }
 
-        public void HandleNoOpA()
+        public void OnContextMenuClosed()
         {
         }
 
-        public void HandleNoOpB()
+        public void ExecuteFirstAction()
         {
         }
 
-        public void HandleNoOpC()
+        public void ExecuteSecondAction()
         {
         }
 
-        public void SendForwardRequest()
+        public void ExecuteFourthAction()
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
-            ChatMessageRecord forwardRecord = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord forwardRecord = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
 
             // The forwarded text is built from the file name and attributed to the speaker of the
             // original record. This fails if that record no longer exists.
@@ -915,20 +916,20 @@ namespace App.ChatFileTransfer
             LoginWindow.Instance.SendToChat(LoginWindow.Instance.CurrentChat, pMsg);
         }
 
-        public void HandleNoOpD()
+        public void ExecuteFifthAction()
         {
         }
 
         /// <summary>
         /// 转发
         /// </summary>
-        public void ShowForwardDialog()
+        public void ExecuteThirdAction()
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetResourceManager().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
 
             // The local user is passed in as the sender, so forwarded copies are drawn as outgoing
             // items.
-            ForwardMsg forwardMsg = new ForwardMsg(messageId, GetPeerId(), CreateSelfUser(), SourcePath, FileName);
+            ForwardMsg forwardMsg = new ForwardMsg(messageId, Caption(), CreateSelfUser(), SourcePath, FileName);
             forwardMsg.ShowDialog();
         }
 
@@ -942,8 +943,8 @@ namespace App.ChatFileTransfer
             // The online flag is true, so BindUser treats this user as the sender, and the group
             // presence only affects the height chosen.
             item.SetIsOnline(true);
-            string selfId = AppServices.GetRapidEngine().CurrentUserID;
-            CydebexUser su = AppServices.GetResourceManager().GetUserManager().GetCurrentUser();
+            string selfId = AppServices.GetRapidPassiveEngine().CurrentUserID;
+            CydebexUser su = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
             item.HeadImg = AvatarCache.GetHeadImage(su);
             item.DisplayName = su.DisplayName;
             item.SetPresence(ChatNoticeKind.GroupChat);
@@ -951,7 +952,7 @@ namespace App.ChatFileTransfer
             return item;
         }
 
-        public void ShowDeletePrompt()
+        public void ExecutePrimaryAction()
         {
             DeleteMsgPrompt msgPrompt = new DeleteMsgPrompt(this);
             msgPrompt.ShowDialog();

@@ -3,7 +3,7 @@ using CPF.Drawing;
 using CPF.Controls;
 using CPF.Threading;
 using CPF.Styling;
-using App.Common;
+using ChatContent;
 
 namespace App.Messaging
 {

@@ -178,12 +178,12 @@ namespace App.Requests
         {
             if (this.requesttype == TalkBase.NotifyType.User)
             {
-                FriendRequestWindow systemUserInfoSetting = new FriendRequestWindow(AppServices.Core().UserManager().QueryOrAddUser(this.friendId), false);
+                FriendRequestWindow systemUserInfoSetting = new FriendRequestWindow(AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId), false);
                 systemUserInfoSetting.ShowDialog(null);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                GroupInfoWindow myGroupInfoSetting = new GroupInfoWindow(AppServices.Core().UserManager().QueryOrAddGroup(this.groupId, false));
+                GroupInfoWindow myGroupInfoSetting = new GroupInfoWindow(AppServices.GetChatContext().GetTalkDirectory().QueryOrAddGroup(this.groupId, false));
                 myGroupInfoSetting.ShowDialog(null);
             }
         }
@@ -195,13 +195,13 @@ namespace App.Requests
         public void ShowFriendRequest(AddFriendRequest request)
         {
             this.requesttype = TalkBase.NotifyType.User;
-            this.isrequesterme = request.RequesterID == AppServices.Core().GetLoginUserId();
+            this.isrequesterme = request.RequesterID == AppServices.GetChatContext().AccountId();
 
             // friendId always holds the other party: the accepter when this user sent the request,
             // the requester otherwise. The avatar, name and replies all use it.
             this.friendId = this.isrequesterme ? request.AccepterID : request.RequesterID;
 
-            CydebexUser newFriend = AppServices.Core().UserManager().QueryOrAddUser(this.friendId);
+            CydebexUser newFriend = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId);
             this.picUser.Source = AvatarCache.GetUserHeadImage(newFriend);
 
             // The first 'f' pattern gives the full date with a short time, in the current culture.
@@ -222,14 +222,14 @@ namespace App.Requests
         {
             this.requesttype = TalkBase.NotifyType.Group;
             this.groupId = request.GroupID;
-            this.isrequesterme = request.RequesterID == AppServices.Core().GetLoginUserId();
+            this.isrequesterme = request.RequesterID == AppServices.GetChatContext().AccountId();
 
             // In a group request friendId is still the other user rather than the group; replies
             // send it together with groupId.
             this.friendId = this.isrequesterme ? request.AccepterID : request.RequesterID;
 
-            CydebexGroup grp = AppServices.Core().UserManager().QueryOrAddGroup(request.GroupID, false);
-            CydebexUser newUserToGroup = AppServices.Core().UserManager().QueryOrAddUser(this.friendId);
+            CydebexGroup grp = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddGroup(request.GroupID, false);
+            CydebexUser newUserToGroup = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId);
             this.picUser.Source = AvatarCache.GetUserHeadImage(newUserToGroup);
             this.lblTime.Text = request.CreateTime.GetDateTimeFormats('f')[0];
             this.lblWhich.Text = this.isrequesterme ? "您邀请您加入了群聊" + grp.Name : newUserToGroup.DisplayName + "邀请您加入了群聊" + grp.Name;
@@ -285,11 +285,11 @@ namespace App.Requests
         {
             if (this.requesttype ==TalkBase.NotifyType.User)
             {
-                AppServices.Core().MessageManager().RefuseFriend(this.friendId, "",false);
+                AppServices.GetChatContext().Session().RefuseFriend(this.friendId, "",false);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                AppServices.Core().MessageManager().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,false);
+                AppServices.GetChatContext().Session().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,false);
             }
             // The label is updated right after the call without waiting for any result, so the
             // buttons disappear at once and cannot be pressed twice.
@@ -307,11 +307,11 @@ namespace App.Requests
             {
                 // The accept path also goes through RefuseFriend; the final flag true marks it as
                 // an acceptance, and the text is the greeting sent with it.
-                AppServices.Core().MessageManager().RefuseFriend(this.friendId, "我通过了你的朋友验证请求，现在我们可以开始聊天了", true);
+                AppServices.GetChatContext().Session().RefuseFriend(this.friendId, "我通过了你的朋友验证请求，现在我们可以开始聊天了", true);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                AppServices.Core().MessageManager().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,true);
+                AppServices.GetChatContext().Session().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,true);
             }
             ShowStatus(true);
         }

@@ -437,7 +437,7 @@ namespace ChatInfo.Views
             {
                 if ((this.commentLabel.Text != Resources.StringDecryptor.GetStringAt(5332)))
                 {
-                    Client2.AppServices.GetClient().GetContactService().ChangeCommentName(id, commentName);
+                    Client2.AppServices.GetChatContext().Session().ChangeCommentName(id, commentName);
                     this.commentText.Text = Resources.StringDecryptor.GetStringAt(45912);
                 }
                 else
@@ -453,13 +453,13 @@ namespace ChatInfo.Views
                 {
                     if ((this.commentLabel.Text != Resources.StringDecryptor.GetStringAt(5332)))
                     {
-                        Client2.AppServices.GetClient().GetContactService().ChangeCommentName(id, commentName);
+                        Client2.AppServices.GetChatContext().Session().ChangeCommentName(id, commentName);
                         // The cached display name is dropped so it is rebuilt with the new remark.
                         ChatRegistry.ChatSessionCache.DisplayNameCache.RemoveDisplayName(id);
                     }
                     else
                     {
-                        EvteMex.CydebexGroup group = Client2.AppServices.GetClient().GetUnitCenter().GetGroup(id.Trim(), false);
+                        EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(id.Trim(), false);
                         // If the group is not in the local unit center, the rename stops here. No
                         // open chat views are touched and originalComment is not updated.
                         if ((group == null))
@@ -468,7 +468,7 @@ namespace ChatInfo.Views
                         }
                         // The announcement is passed through unchanged so that only the name is
                         // altered.
-                        Client2.AppServices.GetClient().GetContactService().ChangeGroupInfo(group.ID, commentName, group.Announce);
+                        Client2.AppServices.GetChatContext().Session().ChangeGroupInfo(group.ID, commentName, group.Announce);
                         this.nameText.Text = commentName;
                     }
                     bool hasSession = ChatRegistry.ChatSessionCache.HasChatSession(id);
@@ -532,7 +532,7 @@ namespace ChatInfo.Views
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void ShowUser(UserModels2.MemberItem item)
+        internal void ShowUser(Contacts.MemberItem item)
         {
             // Friend remarks are limited to 10 characters. The group branch below raises this to
             // 20, matching ShowGroup.
@@ -550,7 +550,7 @@ namespace ChatInfo.Views
                 this.sendButton.Content = Resources.StringDecryptor.GetStringAt(21160);
             }
             // isSelf is recorded here but not read elsewhere in this class.
-            this.isSelf = (item.ID == Client2.AppServices.GetEngine().CurrentUserID);
+            this.isSelf = (item.ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
             // Both text fields are cleared first so values from a previously shown contact cannot
             // leak into this one.
             this.commentBox.Text = string.Empty;
@@ -560,17 +560,17 @@ namespace ChatInfo.Views
                 this.contentGrid.Visibility = CPF.Visibility.Visible;
                 this.contentShown = true;
             }
-            UserModels2.MemberItem member = item;
+            Contacts.MemberItem member = item;
             this.nameText.Text = member.Name;
             // The title is sized to the measured width of the name at 18pt. The 210 MaxWidth still
             // trims with an ellipsis.
             this.nameText.Width = TextUtilities.TextMeasurer.MeasureText(item.Name, new CPF.Drawing.Font(Resources.StringDecryptor.GetStringAt(1692), ((float)(18)), CPF.Drawing.FontStyles.Regular), (0)).Width;
             this.signatureText.Text = member.Signature;
-            this.orgFullName = Client2.AppServices.GetClient().GetUnitCenter().GetOrgManager().GetOrgFullName(member.OrgID);
+            this.orgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrgManager().GetOrgFullName(member.OrgID);
             this.orgText.Text = this.orgFullName;
             this.CreateTimeLabel.Text = member.ID;
             this.CreateTimeLabel.Tag = member.ID;
-            TalkBase.IUnit unit = Client2.AppServices.GetClient().GetUnitCenter().GetUnit(member.ID);
+            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(member.ID);
             // A phone number is shown only for user units. For other units phoneText keeps
             // whatever it held before.
             if (unit.IsUser)
@@ -581,11 +581,11 @@ namespace ChatInfo.Views
             this.headImage.Source = member.HeadImage;
             // Friendship is checked against the friend list first, then against the current user
             // object as a fallback.
-            System.Collections.Generic.List<string> friendIDs = Client2.AppServices.GetClient().GetUnitCenter().GetCurrentUser().GetAllFriendList();
+            System.Collections.Generic.List<string> friendIDs = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetAllFriendList();
             this.IsFriend2 = friendIDs.Contains(item.ID);
             if ((this.IsFriend2 == false))
             {
-                EvteMex.CydebexUser currentUser = Client2.AppServices.GetClient().GetUnitCenter().GetUser(Client2.AppServices.GetClient().CurrentUserID);
+                EvteMex.CydebexUser currentUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
                 this.IsFriend2 = currentUser.IsFriend(item.ID);
             }
             if ((this.IsFriend2 == true))
@@ -612,7 +612,7 @@ namespace ChatInfo.Views
             else
             {
                 // Looking at oneself shows a fixed placeholder that cannot be edited.
-                if ((item.ID == Client2.AppServices.GetEngine().CurrentUserID))
+                if ((item.ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID))
                 {
                     this.commentText.Text = Resources.StringDecryptor.GetStringAt(45890);
                     this.commentBox.Text = Resources.StringDecryptor.GetStringAt(45890);
@@ -629,7 +629,7 @@ namespace ChatInfo.Views
                     // This branch reuses the user view for a group item. Labels are relabelled and
                     // the name becomes the editable field.
                     this.commentBox.MaxLength = ((uint)(20));
-                    EvteMex.CydebexGroup group = Client2.AppServices.GetClient().GetUnitCenter().GetGroup(item.ID, false);
+                    EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(item.ID, false);
                     this.isGroup = true;
                     this.idLabel.Text = Resources.StringDecryptor.GetStringAt(45940);
                     this.commentLabel.Text = Resources.StringDecryptor.GetStringAt(5332);
@@ -638,7 +638,7 @@ namespace ChatInfo.Views
                     this.commentBox.Text = item.Name;
                     // group is dereferenced here before the null check below. A missing group
                     // throws at this point.
-                    bool isMember = group.MemberList.Contains(Client2.AppServices.GetEngine().CurrentUserID);
+                    bool isMember = group.MemberList.Contains(Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
                     if ((isMember == true))
                     {
                         this.sendButton.Content = Resources.StringDecryptor.GetStringAt(21160);
@@ -649,7 +649,7 @@ namespace ChatInfo.Views
                     }
                     if ((group != null))
                     {
-                        this.isCreator = (group.CreatorID == Client2.AppServices.GetEngine().CurrentUserID);
+                        this.isCreator = (group.CreatorID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
                     }
                     if ((isCreator == false))
                     {
@@ -699,7 +699,7 @@ namespace ChatInfo.Views
             {
                 this.Visibility = CPF.Visibility.Visible;
             }
-            this.isCreator = (group.CreatorID == Client2.AppServices.GetClient().GetCurrentUserID());
+            this.isCreator = (group.CreatorID == Client2.AppServices.GetChatContext().AccountId());
             this.isGroup = true;
             this.idLabel.Text = Resources.StringDecryptor.GetStringAt(45940);
             this.commentLabel.Text = Resources.StringDecryptor.GetStringAt(5332);
@@ -720,7 +720,7 @@ namespace ChatInfo.Views
             // what LoadRecentMessageAsync reads.
             this.CreateTimeLabel.Text = group.CreateTime.ToString(Resources.StringDecryptor.GetStringAt(1244));
             this.CreateTimeLabel.Tag = group.ID;
-            bool isMember = group.MemberList.Contains(Client2.AppServices.GetEngine().CurrentUserID);
+            bool isMember = group.MemberList.Contains(Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
             if ((isMember == true))
             {
                 this.sendButton.Content = Resources.StringDecryptor.GetStringAt(21160);
@@ -729,8 +729,8 @@ namespace ChatInfo.Views
             {
                 this.sendButton.Content = Resources.StringDecryptor.GetStringAt(45952);
             }
-            TalkBase.IUnit creator = Client2.AppServices.GetClient().GetUnitCenter().GetUnit(group.CreatorID);
-            this.creatorIsCurrentUser = (group.CreatorID == Client2.AppServices.GetEngine().CurrentUserID);
+            TalkBase.IUnit creator = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(group.CreatorID);
+            this.creatorIsCurrentUser = (group.CreatorID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
             // In group mode the phone row shows the creator's name and the org row shows the
             // member count.
             this.phoneText.Text = creator.Name;
@@ -779,7 +779,7 @@ namespace ChatInfo.Views
             // is opened instead of a chat.
             if ((this.sendButton.Content == Resources.StringDecryptor.GetStringAt(45952)))
             {
-                EvteMex.CydebexGroup group = Client2.AppServices.GetClient().GetUnitCenter().GetGroup(this.CreateTimeLabel.Tag.ToString(), false);
+                EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(this.CreateTimeLabel.Tag.ToString(), false);
                 GroupJoinDialogs.GroupJoinDialog joinDialog = new GroupJoinDialogs.GroupJoinDialog(group);
                 System.Threading.Tasks.Task<object> dialogTask = Imaging.ControlExtensions.ShowDialogCentered(joinDialog, Login.LoginWindow.CurrentMainWindow);
                 // ConfigureAwait(true) resumes on the UI context, which the notifier call needs.
@@ -788,7 +788,7 @@ namespace ChatInfo.Views
                 // returns either way without opening a chat.
                 if (System.Convert.ToBoolean(dialogTask.Result))
                 {
-                    Dialogs3.Notifier.ShowInfo(Resources.StringDecryptor.GetStringAt(2822), Resources.StringDecryptor.GetStringAt(50876));
+                    Dialogs3.Notifier.ShowTip(Resources.StringDecryptor.GetStringAt(2822), Resources.StringDecryptor.GetStringAt(50876));
                 }
                 return;
             }
@@ -803,7 +803,7 @@ namespace ChatInfo.Views
             {
                 unitID = defaultID;
             }
-            TalkBase.IUnit unit = Client2.AppServices.GetClient().GetUnitCenter().GetUnit(unitID);
+            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
             if ((unit == null))
             {
                 return;
@@ -835,7 +835,7 @@ namespace ChatInfo.Views
             {
                 summary.SpeakTime = System.DateTime.Now.ToString(Resources.StringDecryptor.GetStringAt(1024));
             }
-            EvteMex.CydebexUser user = Client2.AppServices.GetClient().GetUnitCenter().GetUser(unitID);
+            EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(unitID);
             EvteMex.Flat.Linux.Views.MainWindow mainWindow = Login.LoginWindow.CurrentMainWindow;
             // Whether a user chat or a group chat is opened depends on whether the id resolves to
             // a user.
@@ -882,7 +882,7 @@ namespace ChatInfo.Views
             }
             else
             {
-                page = this.ChatRecordGetter.GetChatRecordPage(TalkBase.ChatRecordTimeScope.All, Client2.AppServices.GetClient().GetCurrentUserID(), unit.ID, 1, 0);
+                page = this.ChatRecordGetter.GetChatRecordPage(TalkBase.ChatRecordTimeScope.All, Client2.AppServices.GetChatContext().AccountId(), unit.ID, 1, 0);
             }
             return page;
         }
@@ -891,14 +891,14 @@ namespace ChatInfo.Views
         {
             get
             {
-                return Client2.AppServices.GetClient().GetChatRecordGetter();
+                return Client2.AppServices.GetChatContext().ChatRecordGetter();
             }
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartChat(string id)
         {
-            ChatStart.FriendChatLauncher.StartChat(Login.LoginWindow.CurrentMainWindow, Client2.AppServices.GetClient(), id);
+            ChatStart.FriendChatLauncher.StartChat(Login.LoginWindow.CurrentMainWindow, Client2.AppServices.GetChatContext(), id);
         }
         
         /// <summary>

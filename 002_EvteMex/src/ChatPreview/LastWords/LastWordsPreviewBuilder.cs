@@ -2,7 +2,6 @@ using System;
 using EvteMex.Flat.Linux;
 using EvteMex.Flat.Linux.Controls;
 using TalkBase;
-using EvteMex.Flat.Linux.MDialog;
 
 namespace ChatPreview.LastWords
 {
@@ -12,9 +11,9 @@ namespace ChatPreview.LastWords
     /// </summary>
     internal class LastWordsPreviewBuilder<UU, GG, OO> : UnitNaming.IUnitNameFormatter where UU : class, IUser, new() where GG : IGroup, new() where OO : IOrgItem, new()
     {
-        private Directories.ChatContext<UU, GG, OO> m_Client;
+        private TalkClient.ChatContext<UU, GG, OO> m_Client;
 
-        public LastWordsPreviewBuilder(Directories.ChatContext<UU, GG, OO> client)
+        public LastWordsPreviewBuilder(TalkClient.ChatContext<UU, GG, OO> client)
         {
             this.m_Client = client;
         }
@@ -92,7 +91,7 @@ namespace ChatPreview.LastWords
 
                 // A speaker missing from the data manager blanks the whole preview, even for a
                 // direct contact whose label is already built.
-                IUnit u = m_Client.GetDataManager().GetUnit(item.LastWordsRecord.SpeakerID);
+                IUnit u = m_Client.GetTalkDirectory().GetUnit(item.LastWordsRecord.SpeakerID);
                 if (u == null)
                 {
                     return "";
@@ -101,8 +100,8 @@ namespace ChatPreview.LastWords
                 {
                     return re;
                 }
-                EvteMex.CydebexUser user = Client2.AppServices.GetDefault().GetDataManager().GetUser(u.ID);
-                return (string.Format(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), u.ID == m_Client.GetUserID() ? ResouceManager.GetString("Label_ctInfo_ChatMessage_SelfName") : ((UserBase)user).DisplayName, re));
+                EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(u.ID);
+                return (string.Format(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), u.ID == m_Client.AccountId() ? ResouceManager.GetString("Label_ctInfo_ChatMessage_SelfName") : ((UserBase)user).DisplayName, re));
             }
             catch (Exception ero)
             {

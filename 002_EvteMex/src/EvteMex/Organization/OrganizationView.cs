@@ -19,7 +19,6 @@ namespace EvteMex.Organization
     using ESBasic.Loggers;
     using ESBasic.ObjectManagement.Managers;
     using ESPlus.Serialization;
-    using FhlcKmeYLV4XRfL8EqJ;
     using GroupMemberDialogs;
     using Invocation;
     using Login;
@@ -29,6 +28,7 @@ namespace EvteMex.Organization
     using EvteMex.Flat.Linux.Controls.Templates;
     using Resources;
     using TalkBase;
+    using App.OrganizationModels;
     using Ui.GridCells.Actions;
     using Ui.GridCells.Selection;
     using UserProfileDialogs;
@@ -269,7 +269,7 @@ namespace EvteMex.Organization
                                         Size = SizeField.Fill,
                                         ItemsMemberPath = "OrgModelList",
                                         HeaderTemplate = new OrganizationTreeItemTemplate(),
-                                        ItemTemplate = typeof(cW11jZOYi0AqMbmF09S.OrgItemTemplate),
+                                        ItemTemplate = typeof(ContactListItems.ContactTreeItem),
                                         Bindings = { { StringDecryptor.GetStringAt(8232), StringDecryptor.GetStringAt(26108), null, BindingMode.OneWay } },
                                         Commands =
                                         {
@@ -686,7 +686,7 @@ namespace EvteMex.Organization
                     selectedOrg;
 
                     string fullName = 
-                    Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrg.ID);
 
                     if (String.IsNullOrEmpty(fullName))
                     {
@@ -773,7 +773,7 @@ namespace EvteMex.Organization
             strUserIDandState[1];
 
             CydebexUser oraUser = 
-            Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(userAccount);
+            Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userAccount);
 
             UserProfileWindow dlg = 
             new UserProfileWindow(oraUser, this);
@@ -821,7 +821,7 @@ namespace EvteMex.Organization
                 }
 
                 bool hasUsers = 
-                Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().C6XNtpfFYP(selectedOrg.ID);
+                Client2.AppServices.GetChatContext().GetTalkDirectory().C6XNtpfFYP(selectedOrg.ID);
 
                 if (hasUsers)
                 {
@@ -830,7 +830,7 @@ namespace EvteMex.Organization
                 }
                 else
                 {
-                    Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().mtT6ke3WcyD(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().Session().mtT6ke3WcyD(selectedOrg.ID);
                     UiResources.ShowMessage("单位" + selectedOrg.Name + "被成功删除!", "提示");
                     // The tree is reloaded from the server and fully expanded, so the deleted node
                     // disappears without a manual refresh.
@@ -878,9 +878,9 @@ namespace EvteMex.Organization
                 if (strUserIDandState[0] == "FloatMenuIcon")
                 {
                     var result = 
-                    await Dialogs3.Notifier.KwotntXlJZ(this.Context, StringDecryptor.GetStringAt(53368) + userId + StringDecryptor.GetStringAt(53386)).ConfigureAwait(true);
+                    await Dialogs3.Notifier.ConfirmAsync(this.Context, StringDecryptor.GetStringAt(53368) + userId + StringDecryptor.GetStringAt(53386)).ConfigureAwait(true);
 
-                    if (result == QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes)
+                    if (result == DialogResults.ConfirmResult.Yes)
                     {
                         // The service call, the list replacement and the guest presenter update
                         // all run inside one Task.Run. ConfigureAwait(true) brings the
@@ -888,7 +888,7 @@ namespace EvteMex.Organization
                         // resets the cursor.
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().QfA6kIaDLWT(userId, UserState.Activated);
+                            Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(userId, UserState.Activated);
                             UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53108), "提示");
 
                             List<string> idList = new List<string>();
@@ -901,13 +901,13 @@ namespace EvteMex.Organization
                 else
                 {
                     var result = 
-                    await Dialogs3.Notifier.KwotntXlJZ(this.Context, StringDecryptor.GetStringAt(53396) + userId + StringDecryptor.GetStringAt(53386)).ConfigureAwait(true);
+                    await Dialogs3.Notifier.ConfirmAsync(this.Context, StringDecryptor.GetStringAt(53396) + userId + StringDecryptor.GetStringAt(53386)).ConfigureAwait(true);
 
-                    if (result == QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes)
+                    if (result == DialogResults.ConfirmResult.Yes)
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().QfA6kIaDLWT(userId, UserState.Inactive);
+                            Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(userId, UserState.Inactive);
                             UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53124), "提示");
 
                             List<string> idList = new List<string>();
@@ -993,7 +993,7 @@ namespace EvteMex.Organization
                     // run once, on the final index, with every ID activated up to that point.
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().QfA6kIaDLWT(SelectedUsers[index].ID, UserState.Activated);
+                        Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(SelectedUsers[index].ID, UserState.Activated);
                         UiResources.ShowMessage(SelectedUsers[index].ID + StringDecryptor.GetStringAt(53138), "提示");
                         userIds.Add(SelectedUsers[index].ID);
 
@@ -1093,7 +1093,7 @@ namespace EvteMex.Organization
 
                 List
                 <CydebexOrganization> orglist = 
-                Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetItems();
+                Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetItems();
 
                 if ((orglist != 
                      null) && (orglist.Count > 0))
@@ -1125,7 +1125,7 @@ namespace EvteMex.Organization
 
                 IOrgItem 
                 rootOrg = 
-                FunctionHelper.GetStartOrgInView(Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a(), orgItemList);
+                FunctionHelper.GetStartOrgInView(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a(), orgItemList);
 
                 foreach (var org in 
                          orglist)
@@ -1317,7 +1317,7 @@ namespace EvteMex.Organization
                     CydebexUser oraUser = 
 
                     (CydebexUser)
-                    Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().A9p6n8ViVDf(idItem);
+                    Client2.AppServices.GetChatContext().Session().A9p6n8ViVDf(idItem);
 
                     var item = 
                     this.oraUserList.Find(e => e.ID == idItem);
@@ -1352,7 +1352,7 @@ namespace EvteMex.Organization
             try
             {
                 CydebexUser oraUser = 
-                Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(OraUserID);
+                Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(OraUserID);
 
                 // A lookup returning null still refreshes the page, but no row is added.
                 if (oraUser != null)
@@ -1420,7 +1420,7 @@ namespace EvteMex.Organization
 
             List
             <CydebexUser> allUserList = 
-            Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().GQRYAxMULf();
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
 
             List
             <CydebexUser> tempUserList = 
@@ -1606,8 +1606,8 @@ namespace EvteMex.Organization
             // when they map SelectedIndexs back to users.
             for (int index = this.CurrentPageIndex1 * 10; index < this.CurrentPageIndex1 * 10 + dataCount; index++)
             {
-                UserModels2.MemberItem stateWraper = 
-                new UserModels2.MemberItem(this.oraUserList[index]);
+                Contacts.MemberItem stateWraper = 
+                new Contacts.MemberItem(this.oraUserList[index]);
 
                 string iconName = string.Empty;
 
@@ -1629,7 +1629,7 @@ namespace EvteMex.Organization
                     }
                     else if (i == 3)
                     {
-                        dataRow[3] = stateWraper.Isru2dXp1Y();
+                        dataRow[3] = stateWraper.FetchOrgFullName();
                     }
                     else if (i == 4)
                     {
@@ -1692,7 +1692,7 @@ namespace EvteMex.Organization
             // The recursion depth equals the depth of the tree. Items whose parent is missing at
             // the level above are never attached.
             var level = 
-            organization.cZjrdpBCXj() + 1;
+            organization.GetOrgLevel() + 1;
 
             if (dic.ContainsKey(level))
             {
@@ -1745,9 +1745,9 @@ namespace EvteMex.Organization
                 // Confirmation is asked before the child and user checks, so the user confirms
                 // even when the deletion is later refused.
                 var result = 
-                await Dialogs3.Notifier.xystNmHS1K(string.Format(StringDecryptor.GetStringAt(53254), selectedOrg.Name)).ConfigureAwait(true);
+                await Dialogs3.Notifier.ConfirmAsync(string.Format(StringDecryptor.GetStringAt(53254), selectedOrg.Name)).ConfigureAwait(true);
 
-                if (result != QgYB7jJUgcSXAH5DD3f.ConfirmResult.Yes)
+                if (result != DialogResults.ConfirmResult.Yes)
                 {
                     return;
                 }
@@ -1759,7 +1759,7 @@ namespace EvteMex.Organization
                 else
                 {
                     bool hasUsers = 
-                    Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().C6XNtpfFYP(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().GetTalkDirectory().C6XNtpfFYP(selectedOrg.ID);
 
                     if (hasUsers)
                     {
@@ -1767,7 +1767,7 @@ namespace EvteMex.Organization
                     }
                     else
                     {
-                        Client2.AppServices.jAXtVwOHfY().Avd6kCUc4bX().mtT6ke3WcyD(selectedOrg.ID);
+                        Client2.AppServices.GetChatContext().Session().mtT6ke3WcyD(selectedOrg.ID);
                         // The node is removed from the in-memory managers before the tree is
                         // rebuilt from the server.
                         this.RemoveOrganization(selectedOrg);
@@ -1810,7 +1810,7 @@ namespace EvteMex.Organization
 
                 // If nothing is stored under the returned key, nothing is removed.
                 ContactModel parentNode = 
-                this.FindOrganization(organizationModel.HI2r8hRvth());
+                this.FindOrganization(organizationModel.GetParentId());
 
                 if (parentNode == 
                     null)
@@ -1823,9 +1823,9 @@ namespace EvteMex.Organization
                 // Depending on this check, the node is removed either from the list held in
                 // OrgListManager, where a missing list is ignored by ?., or from OrgManager by its
                 // own ID.
-                if (organizationModel.Djpr3oBgQG())
+                if (organizationModel.IsUnitTypeUnset())
                 {
-                    this.OrgListManager.Get(organizationModel.HI2r8hRvth())?.Remove(organizationModel);
+                    this.OrgListManager.Get(organizationModel.GetParentId())?.Remove(organizationModel);
                 }
                 else
                 {
@@ -1892,7 +1892,7 @@ namespace EvteMex.Organization
         {
             List
             <CydebexOrganization> orgs = 
-            Client2.AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetItems();
+            Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetItems();
 
             foreach (var org in orgs)
             {

@@ -12,12 +12,13 @@ using System.Reflection.Emit;
 using EvteMex;
 using EvteMex.Flat.Linux.Controls;
 using EvteMex.Flat.Linux.Views;
-using ChatControls;
+using DrawableSurface;
+using StatusNotifications;
 using ChatItems;
-using ChatHosts;
+using RenderSurfaceHost;
 using CursorTypes;
 using UserModels;
-using UserModels2;
+using Contacts;
 using ContactKind;
 using ChatPanels;
 using ChatRegistry;
@@ -162,7 +163,7 @@ namespace Messaging.Chat
         }
         private string _GUID;
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetMessageGuid()
+        public string Title()
         {
             return _GUID;
         }
@@ -193,7 +194,7 @@ namespace Messaging.Chat
         /// The offset is the item's vertical position inside the host; Draw reads it to place the
         /// avatar and card, so it must be set before drawing.
         /// </summary>
-        public void SetYOffset(int e)
+        public void OnMouseWheel(int e)
         {
             this.Talkwindow = e;
         }
@@ -222,7 +223,7 @@ namespace Messaging.Chat
             LfFildColor = UiResources.WhiteBrush;
             // Group entries are 24 taller (126 against 102) to leave room for the display name
             // drawn above the card.
-            isGroup = s.GetPresence() == ChatNoticeKind.Group;
+            isGroup = s.GetPresence() == ChatNoticeKind.GroupChat;
             if (isGroup)
             {
                 this._ITEM_HEIGHT = 126;
@@ -237,22 +238,22 @@ namespace Messaging.Chat
             ChatPanel r = msgbox.contentLayout;
             // The conversation ID is taken from whichever unit the panel shows at construction
             // time and is later used as the target of a recall.
-            SetConversationId(r.currentUnit.ID);
+            ApplyCaption(r.currentUnit.ID);
         }
-        public void ForwardMessage()
+        public void ExecuteThirdAction()
         {
             ForwardMsg forwarMsg = new ForwardMsg(CARDID, false, _GUID);
             forwarMsg.ShowDialog(null);
         }
-        public void NoOp()
+        public void ExecuteFifthAction()
         {
         }
-        public void ShowDeletePrompt()
+        public void ExecutePrimaryAction()
         {
             DeleteMsgPrompt deletemsg = new DeleteMsgPrompt(this);
             deletemsg.ShowDialog(null);
         }
-        public void RecallMessage()
+        public void ExecuteFirstAction()
         {
             // A recall is refused once two minutes or more have passed since _TimeStamp; for
             // example 1 minute 59 seconds is still sent, 2 minutes exactly is not.
@@ -260,10 +261,10 @@ namespace Messaging.Chat
             TimeSpan subtraction=now.Subtract(_TimeStamp);
             if(subtraction.TotalMinutes>=2)
             {
-                Notifier.ShowNormalPrompt(StringDecryptor.GetStringAt(30874));
+                Notifier.ShowMessage(StringDecryptor.GetStringAt(30874));
                 return;
             }
-            LoginWindow.Current.SendRecallMessage(this.GetConversationId(), _GUID, this);
+            LoginWindow.Current.SendRecallMessage(this.Caption(), _GUID, this);
         }
         public  void Draw(CPF.Drawing.DrawingContext e)
         {
@@ -360,7 +361,7 @@ namespace Messaging.Chat
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CPF.Drawing.Rect _bounds;
 
-        public CPF.Drawing.Rect GetBounds()
+        public CPF.Drawing.Rect Bounds()
         {
             return this._bounds;
         }
@@ -373,18 +374,18 @@ namespace Messaging.Chat
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string _conversationId;
 
-        public string GetConversationId()
+        public string Caption()
         {
             return this._conversationId;
         }
 
-        public void SetConversationId(string e)
+        public void ApplyCaption(string e)
         {
             this._conversationId = e;
         }
 
         #region EVENTS ...
-        public void ResetCursor()
+        public void OnMouseUp()
         {
             this.msgBox.Cursor = CursorKind.Arrow;
             // Resetting uses LIGHT_GRAY2 for the border, slightly darker than the LIGHT_GRAY1 set
@@ -400,7 +401,7 @@ namespace Messaging.Chat
         }
         public void OnMouseMove(CPF.Drawing.Point e)
         {
-            if (this.GetBounds().Contains(e))
+            if (this.Bounds().Contains(e))
             {
                 this.msgBox.Cursor = CursorKind.Hand;
             }
@@ -411,7 +412,7 @@ namespace Messaging.Chat
 
             // The hover colours and the hand cursor are applied after the bounds check regardless
             // of its result, so this method alone does not restore the normal look when the
-            // pointer leaves; ResetCursor does that.
+            // pointer leaves; OnMouseUp does that.
             this.LbgColor = LIGHT_GRAY3;
             this.LlineColor = PPlight_gray;
             this.LlightColor = LIGHT_GRAY3;
@@ -430,7 +431,7 @@ namespace Messaging.Chat
                 if (this.iPoint.X <= e.X && this.iPoint.X + 32 >= e.X &&
                     this.iPoint.Y <= e.Y && this.iPoint.Y + 32 >= e.Y)
                 {//判断是不是点击的头像区域
-                    TalkBase.ChatMessageRecord chatRecord = ((TalkBase.IChatRecordPersister)AppServices.GetInstance().FindChatRecordPersister()).GetChatMessageRecord4GUID(this._GUID);
+                    TalkBase.ChatMessageRecord chatRecord = ((TalkBase.IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(this._GUID);
                     // Nothing happens when the message record is missing or its speaker is not in
                     // the friend list; the null test that follows can therefore never be false.
                     if(chatRecord == null || !LoginWindow.Current.GetFriendDb().IsMyContact(chatRecord.SpeakerID))
@@ -439,7 +440,7 @@ namespace Messaging.Chat
                     }
                     if (chatRecord != null)
                     {
-                        CydebexUser user = AppServices.GetInstance().FindUserSet().FindUserByID(chatRecord.SpeakerID);
+                        CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().FindUserByID(chatRecord.SpeakerID);
                         ChatSessionCache.RefreshChatSummary(user);
                     }
                 }
@@ -453,7 +454,7 @@ namespace Messaging.Chat
 
                     // The card ID is used as the user ID for this lookup, which opens a chat with
                     // the contact shown on the card.
-                    CydebexUser user = AppServices.GetInstance().FindUserSet().FindUserByID(this.CARDID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().FindUserByID(this.CARDID);
 
                     LoginWindow.Current.OpenTalk(new MemberItem(user));
                 }
@@ -470,13 +471,13 @@ namespace Messaging.Chat
                 EditorContextMenu.Show();
             }
         }
-        public void CopyMessageText()
+        public void ExecuteSecondAction()
         {
         }
-        public void ReplyToMessage()
+        public void ExecuteFourthAction()
         {
         }
-        public void ClearHighlight()
+        public void OnContextMenuClosed()
         {
         }
         #endregion

@@ -38,7 +38,7 @@ namespace TalkClient.Contacts
 
 		protected abstract List<TUser> LoadAllUsers();
 
-		protected abstract List<string> LoadContactIDs();
+		protected abstract List<string> LoadAllContactIDs();
 
 		protected abstract OrganizationManager<TOrgItem> LoadOrganization(int version);
 

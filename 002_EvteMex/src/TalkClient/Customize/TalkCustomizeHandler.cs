@@ -27,48 +27,48 @@ namespace TalkClient.Customize
          where TOrgItem : IOrgItem, new()
     {
         
-        private global::Directories.ChatContext<TUser, TGroup, TOrgItem> context;
+        private global::TalkClient.ChatContext<TUser, TGroup, TOrgItem> context;
         
         private global::UnhandledMessages.IUnhandledMessageManager unhandledMessageManager; 
 		private global::Clients.ClientBase client;
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void Attach(global::Directories.ChatContext<TUser, TGroup, TOrgItem> chatContext, global::UnhandledMessages.IUnhandledMessageManager messageManager)
+		public void Attach(global::TalkClient.ChatContext<TUser, TGroup, TOrgItem> chatContext, global::UnhandledMessages.IUnhandledMessageManager messageManager)
 		{
 			this.context = chatContext;
 			this.unhandledMessageManager = messageManager;
 			// The cast goes through object, so a context client of another type fails here at
 			// runtime with an InvalidCastException rather than at compile time.
-			this.client = (global::Clients.ClientBase)(object)this.context.GetClient();
+			this.client = (global::Clients.ClientBase)(object)this.context.Session();
 			// The three subscriptions are added on every call and none is removed, so calling
 			// Attach twice makes each message run its handler twice.
-			this.context.GetRapidPassiveEngine().MessageReceived += new global::ESBasic.CbGeneric<global::System.String, global::ESFramework.ClientType, global::System.Int32, global::System.Byte[], global::System.String>(this.OnMessageReceived);
-			this.context.GetRapidPassiveEngine().EchoMessageReceived += new global::ESBasic.CbGeneric<global::ESFramework.ClientType, global::System.String, global::System.Int32, global::System.Byte[], global::System.String>(this.OnEchoMessageReceived);
-			this.context.GetRapidPassiveEngine().ContactsOutter.BroadcastReceived += new global::ESBasic.CbGeneric<global::System.String, global::ESFramework.ClientType, global::System.String, global::System.Int32, global::System.Byte[], global::System.String>(this.OnBroadcastReceived);
+			this.context.RapidEngine().MessageReceived += new global::ESBasic.CbGeneric<global::System.String, global::ESFramework.ClientType, global::System.Int32, global::System.Byte[], global::System.String>(this.OnMessageReceived);
+			this.context.RapidEngine().EchoMessageReceived += new global::ESBasic.CbGeneric<global::ESFramework.ClientType, global::System.String, global::System.Int32, global::System.Byte[], global::System.String>(this.OnEchoMessageReceived);
+			this.context.RapidEngine().ContactsOutter.BroadcastReceived += new global::ESBasic.CbGeneric<global::System.String, global::ESFramework.ClientType, global::System.String, global::System.Int32, global::System.Byte[], global::System.String>(this.OnBroadcastReceived);
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnEchoMessageReceived(global::ESFramework.ClientType clientType, global::System.String destUserID, global::System.Int32 informationType, global::System.Byte[] info, global::System.String tag)
 		{
-			if (informationType == this.context.GetInformationTypes().ChangeUnitCommentName) 
+			if (informationType == this.context.GetInfoType().ChangeUnitCommentName) 
 			{
 				ChangeCommentNameContract commentNameContract = CompactPropertySerializer.Default.Deserialize<ChangeCommentNameContract>(info, 0);
-				this.context.GetGlobalCache().GetCurrentUser().ChangeUnitCommentName(commentNameContract.UnitID, commentNameContract.CommentName);
-				this.context.GetGlobalCache().OnUnitCommentNameChanged(commentNameContract.UnitID, commentNameContract.CommentName);
+				this.context.GetTalkDirectory().GetCurrentUser().ChangeUnitCommentName(commentNameContract.UnitID, commentNameContract.CommentName);
+				this.context.GetTalkDirectory().OnUnitCommentNameChanged(commentNameContract.UnitID, commentNameContract.CommentName);
 			}
-			else if (informationType == this.context.GetInformationTypes().RecallMessage)
+			else if (informationType == this.context.GetInfoType().RecallMessage)
 			{
 				string messageID = Encoding.UTF8.GetString(info);
 				string targetID = tag;
 				// True marks this recall as made by the current user on another device.
-				this.client.OnMessageRecalled(targetID, messageID, true);
+				this.client.RaiseChatRecallNotified(targetID, messageID, true);
 			}
-			else if (informationType == this.context.GetInformationTypes().MultMessageTransfered)
+			else if (informationType == this.context.GetInfoType().MultMessageTransfered)
 			{
 				MultiMediaChatMessageTransferedContract transferedContract = CompactPropertySerializer.Default.Deserialize<MultiMediaChatMessageTransferedContract>(info, 0);
-				this.client.OnMultiMediaMessageTransfered(transferedContract);
+				this.client.ReceiveTransferedMultiMedia(transferedContract);
 			}
-			else if (informationType == this.context.GetInformationTypes().MediaCommunicate)
+			else if (informationType == this.context.GetInfoType().MediaCommunicate)
 			{
 				MediaCommunicateContract communicateContract = CompactPropertySerializer.Default.Deserialize<MediaCommunicateContract>(info, 0);
 				// Only a Request or an IgnoreOnceBusy echoed from another device is acted on. Any
@@ -86,93 +86,93 @@ namespace TalkClient.Customize
 					this.client.OnMediaCommunicateAnswerOnOtherDevice(destUserID, clientType, communicateContract.CommunicateMediaType, isRequest);
 				}
 			}
-			else if (informationType == this.context.GetInformationTypes().ChangeMyBaseInfo)
+			else if (informationType == this.context.GetInfoType().ChangeMyBaseInfo)
 			{
 				ChangeUserBaseInfoContract baseInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeUserBaseInfoContract>(info, 0);
-				this.context.GetGlobalCache().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
+				this.context.GetTalkDirectory().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
 			}
-			else if (informationType == this.context.GetInformationTypes().ChangeMyHeadImage)
+			else if (informationType == this.context.GetInfoType().ChangeMyHeadImage)
 			{
 				ChangeHeadImageContract headImageContract = CompactPropertySerializer.Default.Deserialize<ChangeHeadImageContract>(info, 0);
-				this.context.GetGlobalCache().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
+				this.context.GetTalkDirectory().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
 			}
-			else if (informationType == this.context.GetInformationTypes().MoveFriendToOtherCatalog)
+			else if (informationType == this.context.GetInfoType().MoveFriendToOtherCatalog)
 			{
 				MoveFriendToOtherCatalogContract moveContract = CompactPropertySerializer.Default.Deserialize<MoveFriendToOtherCatalogContract>(info, 0);
 				// The local lists change before the cache event fires, so handlers read the moved
 				// state. The catalog add, remove and rename below follow the same order.
-				this.context.GetGlobalCache().GetCurrentUser().MoveFriend(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
-				this.context.GetGlobalCache().OnFriendMoved(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
+				this.context.GetTalkDirectory().GetCurrentUser().MoveFriend(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
+				this.context.GetTalkDirectory().OnFriendMoved(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
 			}
-			else if (informationType == this.context.GetInformationTypes().AddFriendCatalog)
+			else if (informationType == this.context.GetInfoType().AddFriendCatalog)
 			{
 				string catalogName = Encoding.UTF8.GetString(info);
-				this.context.GetGlobalCache().GetCurrentUser().AddFriendCatalog(catalogName);
-				this.context.GetGlobalCache().OnFriendCatalogAdded(catalogName);
+				this.context.GetTalkDirectory().GetCurrentUser().AddFriendCatalog(catalogName);
+				this.context.GetTalkDirectory().OnFriendCatalogAdded(catalogName);
 			}
-			else if (informationType == this.context.GetInformationTypes().RemoveFriendCatalog)
+			else if (informationType == this.context.GetInfoType().RemoveFriendCatalog)
 			{
 				string catalogName = Encoding.UTF8.GetString(info);
-				this.context.GetGlobalCache().GetCurrentUser().RemvoeFriendCatalog(catalogName);
-				this.context.GetGlobalCache().OnFriendCatalogRemoved(catalogName);
+				this.context.GetTalkDirectory().GetCurrentUser().RemvoeFriendCatalog(catalogName);
+				this.context.GetTalkDirectory().OnFriendCatalogRemoved(catalogName);
 			}
-			else if (informationType == this.context.GetInformationTypes().ChangeFriendCatalogName)
+			else if (informationType == this.context.GetInfoType().ChangeFriendCatalogName)
 			{
 				ChangeCatalogContract catalogContract = CompactPropertySerializer.Default.Deserialize<ChangeCatalogContract>(info, 0);
-				this.context.GetGlobalCache().GetCurrentUser().ChangeFriendCatalogName(catalogContract.OldName, catalogContract.NewName);
-				this.context.GetGlobalCache().OnFriendCatalogNameChanged(catalogContract.OldName, catalogContract.NewName);
+				this.context.GetTalkDirectory().GetCurrentUser().ChangeFriendCatalogName(catalogContract.OldName, catalogContract.NewName);
+				this.context.GetTalkDirectory().OnFriendCatalogNameChanged(catalogContract.OldName, catalogContract.NewName);
 			}
-			else if (informationType == this.context.GetInformationTypes().HandleAddFriendRequest)
+			else if (informationType == this.context.GetInfoType().HandleAddFriendRequest)
 			{
 				HandleAddFriendRequestContract handleFriendContract = CompactPropertySerializer.Default.Deserialize<HandleAddFriendRequestContract>(info, 0);
 				this.client.OnHandleAddFriendRequestReceived(handleFriendContract);
 			}
-			else if (informationType == this.context.GetInformationTypes().HandleAddGroupRequest)
+			else if (informationType == this.context.GetInfoType().HandleAddGroupRequest)
 			{
 				HandleAddGroupRequestContract handleGroupContract = CompactPropertySerializer.Default.Deserialize<HandleAddGroupRequestContract>(info, 0);
 				this.client.OnHandleAddGroupRequestReceived(handleGroupContract.RequesterID, handleGroupContract.GroupID, handleGroupContract.IsAgreed);
 			}
-			else if (informationType == this.context.GetInformationTypes().SnapchatRead)
+			else if (informationType == this.context.GetInfoType().SnapchatRead)
 			{
 				SnapchatMessageRead snapchatRead = CompactPropertySerializer.Default.Deserialize<SnapchatMessageRead>(info, 0);
-				this.client.OnSnapchatReadReceived(snapchatRead.SourceCreatorID, snapchatRead);
+				this.client.ReadSnapchatMessage(snapchatRead.SourceCreatorID, snapchatRead);
 			}
-			else if (informationType == this.context.GetInformationTypes().QuitGroup)
+			else if (informationType == this.context.GetInfoType().QuitGroup)
 			{
 				// Quitting and deleting a group on another device are handled alike: both remove
 				// the group locally, with destUserID as the operator.
 				string groupID = Encoding.UTF8.GetString(info);
-				this.context.GetGlobalCache().OnGroupDeleted(groupID, destUserID);
+				this.context.GetTalkDirectory().OnGroupDeleted(groupID, destUserID);
 			}
-			else if (informationType == this.context.GetInformationTypes().DeleteGroup)
+			else if (informationType == this.context.GetInfoType().DeleteGroup)
 			{
 				string groupID = Encoding.UTF8.GetString(info);
-				this.context.GetGlobalCache().OnGroupDeleted(groupID, destUserID);
+				this.context.GetTalkDirectory().OnGroupDeleted(groupID, destUserID);
 			}
-			else if (informationType == this.context.GetInformationTypes().RemoveFriend)
+			else if (informationType == this.context.GetInfoType().RemoveFriend)
 			{
 				string friendID = Encoding.UTF8.GetString(info);
 				// Here the removal event fires before the friend leaves the current user's list,
 				// so handlers can still see the friend. The opposite order is used for catalogs.
-				this.context.GetGlobalCache().OnFriendRemoved(friendID);
-				this.context.GetGlobalCache().GetCurrentUser().RemoveFriend(friendID);
+				this.context.GetTalkDirectory().OnFriendRemoved(friendID);
+				this.context.GetTalkDirectory().GetCurrentUser().RemoveFriend(friendID);
 			}
 			else
 			{
 				// NotDisturb and TopChat share one contract. IsAddOperation chooses between
 				// setting and clearing the flag for TargetID.
-				if (informationType == this.context.GetInformationTypes().NotDisturb)
+				if (informationType == this.context.GetInfoType().NotDisturb)
 				{
 					SetNotDisturbOrTopChatContract notDisturbContract = CompactPropertySerializer.Default.Deserialize<SetNotDisturbOrTopChatContract>(info, 0);
-					this.context.GetGlobalCache().GetCurrentUser().SetNotDisturb(notDisturbContract.IsAddOperation, notDisturbContract.TargetID);
+					this.context.GetTalkDirectory().GetCurrentUser().SetNotDisturb(notDisturbContract.IsAddOperation, notDisturbContract.TargetID);
 					// The main window is updated through DelegateRunner, not called directly from
 					// this network callback.
 					global::Invocation.DelegateRunner.RunAction<string>(global::Login.LoginWindow.MainWindow.OnNotDisturbChanged, notDisturbContract.TargetID);
 				}
-				if (informationType == this.context.GetInformationTypes().TopChat)
+				if (informationType == this.context.GetInfoType().TopChat)
 				{
 					SetNotDisturbOrTopChatContract topChatContract = CompactPropertySerializer.Default.Deserialize<SetNotDisturbOrTopChatContract>(info, 0);
-					this.context.GetGlobalCache().GetCurrentUser().SetTopChat(topChatContract.IsAddOperation, topChatContract.TargetID);
+					this.context.GetTalkDirectory().GetCurrentUser().SetTopChat(topChatContract.IsAddOperation, topChatContract.TargetID);
 				    global::Invocation.DelegateRunner.RunAction<string>(global::Login.LoginWindow.MainWindow.OnTopChatChanged, topChatContract.TargetID);
 				}
 			}
@@ -181,16 +181,16 @@ namespace TalkClient.Customize
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnMessageReceived(global::System.String sourceUserID, global::ESFramework.ClientType clientType, global::System.Int32 informationType, global::System.Byte[] info, global::System.String tag)
         {
-            if (informationType == this.context.GetInformationTypes().Vibration)
+            if (informationType == this.context.GetInfoType().Vibration)
             {
                 // For vibration the sender is carried in the tag.
                 sourceUserID = tag;
-                this.client.OnVibrationReceived(sourceUserID);
+                this.client.RaiseUserIdNotified(sourceUserID);
                 return ;
             }
             // All single and group chat kinds share one record format. The real sender is carried
             // in the tag, not in sourceUserID.
-            if (informationType == this.context.GetInformationTypes().Chat || informationType == this.context.GetInformationTypes().ImageMessage || informationType == this.context.GetInformationTypes().AudioMessage || informationType == this.context.GetInformationTypes().OfflineFileMessage || informationType == this.context.GetInformationTypes().PersonCardMessage || informationType == this.context.GetInformationTypes().GroupChat || informationType == this.context.GetInformationTypes().GroupImageMessage || informationType == this.context.GetInformationTypes().GroupAudioMessage || informationType == this.context.GetInformationTypes().GroupOfflineFileMessage)
+            if (informationType == this.context.GetInfoType().Chat || informationType == this.context.GetInfoType().ImageMessage || informationType == this.context.GetInfoType().AudioMessage || informationType == this.context.GetInfoType().OfflineFileMessage || informationType == this.context.GetInfoType().PersonCardMessage || informationType == this.context.GetInfoType().GroupChat || informationType == this.context.GetInfoType().GroupImageMessage || informationType == this.context.GetInfoType().GroupAudioMessage || informationType == this.context.GetInfoType().GroupOfflineFileMessage)
             {
                 sourceUserID = tag;
                 TalkBase.ChatMessageRecord chatRecord = CompactPropertySerializer.Default.Deserialize<TalkBase.ChatMessageRecord>(info, 0);
@@ -205,7 +205,7 @@ namespace TalkClient.Customize
                     }
                     else
                     {
-                        this.client.OnGroupChatMessageReceived(sourceUserID, chatRecord.AudienceID, info, null, true);
+                        this.client.ReceiveChatMessage(sourceUserID, chatRecord.AudienceID, info, null, true);
                     }
                 }
                 else
@@ -216,11 +216,11 @@ namespace TalkClient.Customize
                         // A message from the current user, echoed from another of their devices,
                         // is filed under its audience so that it lands in the conversation with
                         // the peer.
-                        if (sourceUserID != this.context.GetCurrentUserID())
+                        if (sourceUserID != this.context.AccountId())
                         {
                             // Messages from a user missing from the global cache are dropped
                             // without queuing or notice.
-                            TUser user = this.context.GetGlobalCache().GetUser(sourceUserID);
+                            TUser user = this.context.GetTalkDirectory().GetUser(sourceUserID);
                             if (user == null)
                             {
                                 return ;
@@ -231,7 +231,7 @@ namespace TalkClient.Customize
                                 //用户A通过认证服务上线；
                                 //A注销后，重启客户端，此时发送给用户的消息都会被认为是离线消息，引擎对于离线消息会跳过。------------------【故意如此】
                                 //此处强制将其上线，解决用户无法又线的问题.
-                                this.context.GetGlobalCache().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
+                                this.context.GetTalkDirectory().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
                             }
                         }
                         else
@@ -244,12 +244,12 @@ namespace TalkClient.Customize
                     {
                         // Without a pending queue the same rule applies: a self-sent message is
                         // shown under its audience.
-                        sourceUserID = sourceUserID == this.context.GetCurrentUserID() ? chatRecord.AudienceID : sourceUserID;
-                        this.client.OnChatMessageReceived(sourceUserID, clientType, info, true);
+                        sourceUserID = sourceUserID == this.context.AccountId() ? chatRecord.AudienceID : sourceUserID;
+                        this.client.ReceiveSingleChatMessage(sourceUserID, clientType, info, true);
                     }
                 }
             }
-            else if (informationType == this.context.GetInformationTypes().OrgChat)
+            else if (informationType == this.context.GetInfoType().OrgChat)
             {
                 // The tag is expected as "senderID,orgUnitID". A tag without a comma throws
                 // IndexOutOfRangeException.
@@ -263,59 +263,59 @@ namespace TalkClient.Customize
                 }
                 else
                 {
-                    this.client.OnOrgChatMessageReceived(senderID, orgUnitID, info, default(System.Nullable<DateTime>), tag, true);
+                    this.client.ReceiveTextMessage(senderID, orgUnitID, info, default(System.Nullable<DateTime>), tag, true);
                 }
             }
-            else if (informationType == this.context.GetInformationTypes().RecallMessage)
+            else if (informationType == this.context.GetInfoType().RecallMessage)
             {
                 string messageID = Encoding.UTF8.GetString(info);
                 string targetID = tag;
                 // False marks a recall made by another user. The echo path passes true for the
                 // current user's own recall from another device.
-                this.client.OnMessageRecalled(targetID, messageID, false);
+                this.client.RaiseChatRecallNotified(targetID, messageID, false);
             }
-            else if (informationType == this.context.GetInformationTypes().UserHeadImageChanged)
+            else if (informationType == this.context.GetInfoType().UserHeadImageChanged)
             {
                 ChangeHeadImageContract headImageContract = CompactPropertySerializer.Default.Deserialize<ChangeHeadImageContract>(info, 0);
-                this.context.GetGlobalCache().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
+                this.context.GetTalkDirectory().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
             }
-            else if (informationType == this.context.GetInformationTypes().UserBusinessInfoChanged)
+            else if (informationType == this.context.GetInfoType().UserBusinessInfoChanged)
             {
                 UserBusinessInfoChangedNotifyContract businessInfoContract = CompactPropertySerializer.Default.Deserialize<UserBusinessInfoChangedNotifyContract>(info, 0);
-                this.context.GetGlobalCache().OnUserBusinessInfoChanged(businessInfoContract.UserID, businessInfoContract.BusinessInfo, businessInfoContract.LatestVersion);
+                this.context.GetTalkDirectory().OnUserBusinessInfoChanged(businessInfoContract.UserID, businessInfoContract.BusinessInfo, businessInfoContract.LatestVersion);
             }
             else if (informationType == 24) //电话号
             {
                 //处理来自好友的“手机号码已更改通知”
                 PhoneChangedContract phoneContract = CompactPropertySerializer.Default.Deserialize<PhoneChangedContract>(info, 0);
-                this.context.GetGlobalCache().OnUserPhoneChanged(phoneContract.UserID, phoneContract.NewPhone);
+                this.context.GetTalkDirectory().OnUserPhoneChanged(phoneContract.UserID, phoneContract.NewPhone);
             }
-            else if (informationType == this.context.GetInformationTypes().SystemMessage)
+            else if (informationType == this.context.GetInfoType().SystemMessage)
             {
                 SystemMessageContract systemMessage = CompactPropertySerializer.Default.Deserialize<SystemMessageContract>(info, 0);
-                this.client.OnSystemMessageReceived(systemMessage, default(System.Nullable<DateTime>));
+                this.client.RaiseSystemMessage(systemMessage, default(System.Nullable<DateTime>));
             }
-            else if (informationType == this.context.GetInformationTypes().SystemMessageInOrg)
+            else if (informationType == this.context.GetInfoType().SystemMessageInOrg)
             {
                 SystemMessageInOrgContract orgSystemMessage = CompactPropertySerializer.Default.Deserialize<SystemMessageInOrgContract>(info, 0);
-                this.client.OnSystemMessageInOrgReceived(orgSystemMessage, default(System.Nullable<DateTime>));
+                this.client.RaiseSystemMessageInOrg(orgSystemMessage, default(System.Nullable<DateTime>));
             }
-            else if (informationType == this.context.GetInformationTypes().MediaCommunicate)
+            else if (informationType == this.context.GetInfoType().MediaCommunicate)
             {
                 // Media notices may arrive without a sender. In that case the tag is used as the
                 // sender.
                 sourceUserID = string.IsNullOrEmpty(sourceUserID) ? tag : sourceUserID;
                 this.HandleInformation(sourceUserID, clientType, informationType, info);
             }
-            else if (informationType == this.context.GetInformationTypes().MissMediaCall)
+            else if (informationType == this.context.GetInfoType().MissMediaCall)
             {
                 // The caller and callee are taken from the contract, so the fallback for
                 // sourceUserID does not affect the call that follows.
                 sourceUserID = string.IsNullOrEmpty(sourceUserID) ? tag : sourceUserID;
                 MissMediaCallContract missCallContract = CompactPropertySerializer.Default.Deserialize<MissMediaCallContract>(info, 0);
-                this.client.OnMissMediaCallReceived(missCallContract.SourceUserID, clientType, missCallContract.DestUserID, missCallContract.MissCallType, missCallContract.OccurrenceTime);
+                this.client.RaiseMissedMediaCall(missCallContract.SourceUserID, clientType, missCallContract.DestUserID, missCallContract.MissCallType, missCallContract.OccurrenceTime);
             }
-            else if (informationType == this.context.GetInformationTypes().RequestAddFriend)
+            else if (informationType == this.context.GetInfoType().RequestAddFriend)
             {
                 sourceUserID = tag;
                 if (this.unhandledMessageManager != null)
@@ -328,7 +328,7 @@ namespace TalkClient.Customize
                     this.client.OnAddFriendRequestReceived(requestContract.RequesterID, requestContract.Comment);
                 }
             }
-            else if (informationType == this.context.GetInformationTypes().HandleAddFriendRequest)
+            else if (informationType == this.context.GetInfoType().HandleAddFriendRequest)
             {
                 HandleAddFriendRequestContract handleContract = CompactPropertySerializer.Default.Deserialize<HandleAddFriendRequestContract>(info, 0);
                 // Agreed friend replies stop here with no queuing or refresh. Only refusals are
@@ -350,23 +350,23 @@ namespace TalkClient.Customize
                 // or handed to the client.
                 global::Login.LoginWindow.MainWindow.RefreshFriend(tag);
             }
-            else if (informationType == this.context.GetInformationTypes().GetAddFriendPage)
+            else if (informationType == this.context.GetInfoType().GetAddFriendPage)
             {
                 AddFriendRequestPage requestPage = CompactPropertySerializer.Default.Deserialize<AddFriendRequestPage>(info, 0);
                 this.client.OnAddFriendRequestPageReceived(requestPage);
             }
-            else if (informationType == this.context.GetInformationTypes().FriendAddedNotify)
+            else if (informationType == this.context.GetInfoType().FriendAddedNotify)
             {
                 TUser friend = CompactPropertySerializer.Default.Deserialize<TUser>(info, 0);
                 // An empty or null tag puts the new friend into a default catalog name.
                 string catalogName = string.IsNullOrEmpty(tag) ? global::Resources.StringDecryptor.GetStringAt(624) : tag;
                 // The friend is added to the current user's lists before the event fires, so
                 // listeners already see the new friend.
-                this.context.GetGlobalCache().GetCurrentUser().AddFriend(friend.ID, catalogName);
-                this.context.GetGlobalCache().OnFriendAdded(friend);
+                this.context.GetTalkDirectory().GetCurrentUser().AddFriend(friend.ID, catalogName);
+                this.context.GetTalkDirectory().OnFriendAdded(friend);
                 global::Login.LoginWindow.MainWindow.RefreshFriend(friend.ID);
             }
-            else if (informationType == this.context.GetInformationTypes().RequestAddGroup)
+            else if (informationType == this.context.GetInfoType().RequestAddGroup)
             {
                 sourceUserID = tag;
                 if (this.unhandledMessageManager != null)
@@ -379,7 +379,7 @@ namespace TalkClient.Customize
                     this.client.OnAddGroupRequestReceived(requestContract.RequesterID, requestContract.GroupID, requestContract.Comment);
                 }
             }
-            else if (informationType == this.context.GetInformationTypes().HandleAddGroupRequest)
+            else if (informationType == this.context.GetInfoType().HandleAddGroupRequest)
             {
                 HandleAddGroupRequestContract handleContract = CompactPropertySerializer.Default.Deserialize<HandleAddGroupRequestContract>(info, 0);
                 // As with friend requests, agreed group replies are ignored here. Only refusals
@@ -398,60 +398,60 @@ namespace TalkClient.Customize
                     this.client.OnHandleAddGroupRequestReceived(handleContract.RequesterID, handleContract.GroupID, handleContract.IsAgreed);
                 }
             }
-            else if (informationType == this.context.GetInformationTypes().GetAddGroupPage)
+            else if (informationType == this.context.GetInfoType().GetAddGroupPage)
             {
                 AddGroupRequestPage requestPage = CompactPropertySerializer.Default.Deserialize<AddGroupRequestPage>(info, 0);
                 this.client.OnAddGroupRequestPageReceived(requestPage);
             }
-            else if (informationType == this.context.GetInformationTypes().GroupBan4User)
+            else if (informationType == this.context.GetInfoType().GroupBan4User)
             {
                 GroupBan4UserContract banContract = CompactPropertySerializer.Default.Deserialize<GroupBan4UserContract>(info, 0);
-                this.client.OnGroupBan4UserReceived(banContract.OperatorID, banContract.GroupID, banContract.Minutes);
+                this.client.RaiseFileTransferProgressed(banContract.OperatorID, banContract.GroupID, banContract.Minutes);
             }
-            else if (informationType == this.context.GetInformationTypes().RemoveGroupBan4User)
+            else if (informationType == this.context.GetInfoType().RemoveGroupBan4User)
             {
                 RemoveGroupBan4UserContract removeBanContract = CompactPropertySerializer.Default.Deserialize<RemoveGroupBan4UserContract>(info, 0);
-                this.client.OnRemoveGroupBan4UserReceived(removeBanContract.GroupID);
+                this.client.RaiseGroupIdNotified(removeBanContract.GroupID);
             }
-            else if (informationType == this.context.GetInformationTypes().SnapchatRead)
+            else if (informationType == this.context.GetInfoType().SnapchatRead)
             {
                 SnapchatMessageRead snapchatRead = CompactPropertySerializer.Default.Deserialize<SnapchatMessageRead>(info, 0);
                 sourceUserID = tag;
-                this.client.OnSnapchatReadReceived(sourceUserID, snapchatRead);
+                this.client.ReadSnapchatMessage(sourceUserID, snapchatRead);
             }
-            else if (informationType == this.context.GetInformationTypes().UserStateChanged)
+            else if (informationType == this.context.GetInfoType().UserStateChanged)
             {
                 // The tag must hold the numeric state. A non-numeric tag throws FormatException,
                 // and a number outside the enum is stored as is.
                 TalkBase.UserState userState = (TalkBase.UserState)int.Parse(tag);
-                this.context.GetGlobalCache().GetCurrentUser().UserState = userState;
+                this.context.GetTalkDirectory().GetCurrentUser().UserState = userState;
             }
-            else if (informationType == this.context.GetInformationTypes().AddOrgItem)
+            else if (informationType == this.context.GetInfoType().AddOrgItem)
             {
                 TOrgItem orgItem = CompactPropertySerializer.Default.Deserialize<TOrgItem>(info, 0);
-                this.context.GetGlobalCache().GetOrgManager().AddOrgItem(orgItem);
+                this.context.GetTalkDirectory().GetOrgManager().AddOrgItem(orgItem);
             }
-            else if (informationType == this.context.GetInformationTypes().UpdateOrgItem)
+            else if (informationType == this.context.GetInfoType().UpdateOrgItem)
             {
                 TOrgItem orgItem = CompactPropertySerializer.Default.Deserialize<TOrgItem>(info, 0);
-                this.context.GetGlobalCache().GetOrgManager().UpdateOrgItem(orgItem);
+                this.context.GetTalkDirectory().GetOrgManager().UpdateOrgItem(orgItem);
             }
-            else if (informationType == this.context.GetInformationTypes().DeleteOrgItem)
+            else if (informationType == this.context.GetInfoType().DeleteOrgItem)
             {
                 string orgItemID = Encoding.UTF8.GetString(info);
-                this.context.GetGlobalCache().GetOrgManager().DeleteOrgItem(orgItemID);
+                this.context.GetTalkDirectory().GetOrgManager().DeleteOrgItem(orgItemID);
             }
         }
         
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void HandleInformation(global::System.String sourceUserID, global::ESFramework.ClientType clientType, global::System.Int32 informationType, global::System.Byte[] info)
 		{
-			if (informationType == this.context.GetInformationTypes().MediaCommunicate) 
+			if (informationType == this.context.GetInfoType().MediaCommunicate) 
 			{
 				MediaCommunicateContract communicateContract = CompactPropertySerializer.Default.Deserialize<MediaCommunicateContract>(info, 0);
 				// A DestClientType of -1 means any client type. Any other value must equal this
 				// client's type, or the notice is ignored.
-				if (communicateContract.DestClientType != -1 && communicateContract.DestClientType != (int)this.context.GetCurrentClientType())
+				if (communicateContract.DestClientType != -1 && communicateContract.DestClientType != (int)this.context.GetClientType())
 				{
 					return ;
 				}
@@ -461,7 +461,7 @@ namespace TalkClient.Customize
 				{
 					if (!(communicateContract.CommunicateType == TalkBase.CommunicateType.Request))
 					{
-						this.client.OnMediaCommunicateReceived(sourceUserID, clientType, communicateContract.CommunicateMediaType, communicateContract.CommunicateType, communicateContract.Tag);
+						this.client.RaiseMediaCommunicateRequested(sourceUserID, clientType, communicateContract.CommunicateMediaType, communicateContract.CommunicateType, communicateContract.Tag);
 					}
 				}
                 else
@@ -473,19 +473,19 @@ namespace TalkClient.Customize
                     }
                     else
                     {
-                        this.client.OnMediaCommunicateReceived(sourceUserID, clientType, communicateContract.CommunicateMediaType, communicateContract.CommunicateType, communicateContract.Tag);
+                        this.client.RaiseMediaCommunicateRequested(sourceUserID, clientType, communicateContract.CommunicateMediaType, communicateContract.CommunicateType, communicateContract.Tag);
                     }
                 }
 			}
 			else
 			{
-				if (informationType == this.context.GetInformationTypes().OfflineMessage)
+				if (informationType == this.context.GetInfoType().OfflineMessage)
 				{
 					TalkBase.OfflineMessage offlineMessage = CompactPropertySerializer.Default.Deserialize<TalkBase.OfflineMessage>(info, 0);
 					// From here on, informationType holds the wrapped message's type, not
 					// OfflineMessage. Any later comparison in this method uses the wrapped type.
 					informationType = offlineMessage.InformationType;
-					if (informationType == this.context.GetInformationTypes().Chat || informationType == this.context.GetInformationTypes().ImageMessage || informationType == this.context.GetInformationTypes().AudioMessage || informationType == this.context.GetInformationTypes().OfflineFileMessage || informationType == this.context.GetInformationTypes().PersonCardMessage || informationType == this.context.GetInformationTypes().GroupChat || informationType == this.context.GetInformationTypes().GroupImageMessage || informationType == this.context.GetInformationTypes().GroupAudioMessage || informationType == this.context.GetInformationTypes().GroupOfflineFileMessage)
+					if (informationType == this.context.GetInfoType().Chat || informationType == this.context.GetInfoType().ImageMessage || informationType == this.context.GetInfoType().AudioMessage || informationType == this.context.GetInfoType().OfflineFileMessage || informationType == this.context.GetInfoType().PersonCardMessage || informationType == this.context.GetInfoType().GroupChat || informationType == this.context.GetInfoType().GroupImageMessage || informationType == this.context.GetInfoType().GroupAudioMessage || informationType == this.context.GetInfoType().GroupOfflineFileMessage)
 					{
 						// For offline chats the sender comes from the wrapper, not from a tag.
 						sourceUserID = offlineMessage.SourceUserID;
@@ -499,7 +499,7 @@ namespace TalkClient.Customize
                             }
                             else
                             {
-                                this.client.OnGroupChatMessageReceived(sourceUserID, chatRecord.AudienceID, offlineMessage.Information, null, true);
+                                this.client.ReceiveChatMessage(sourceUserID, chatRecord.AudienceID, offlineMessage.Information, null, true);
                             }
 						}
 						else
@@ -510,9 +510,9 @@ namespace TalkClient.Customize
 								// The same routing as the live chat path in OnMessageReceived,
 								// applied to the wrapped bytes: unknown senders are dropped, and
 								// messages sent by this user are keyed by the audience.
-								if (sourceUserID != this.context.GetCurrentUserID())
+								if (sourceUserID != this.context.AccountId())
 								{
-									TUser user = this.context.GetGlobalCache().GetUser(sourceUserID);
+									TUser user = this.context.GetTalkDirectory().GetUser(sourceUserID);
 									if (user == null)
 									{
 										return ;
@@ -523,7 +523,7 @@ namespace TalkClient.Customize
 										//用户A通过认证服务上线；
 										//A注销后，重启客户端，此时发送给用户的消息都会被认为是离线消息，引擎对于离线消息会跳过。------------------【故意如此】
 										//此处强制将其上线，解决用户无法又线的问题.
-										this.context.GetGlobalCache().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
+										this.context.GetTalkDirectory().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
 									}
 								}
 								else
@@ -534,51 +534,51 @@ namespace TalkClient.Customize
                             }
                             else
                             {
-								sourceUserID = sourceUserID == this.context.GetCurrentUserID() ? chatRecord.AudienceID : sourceUserID;
-                                this.client.OnChatMessageReceived(sourceUserID, clientType, offlineMessage.Information, true);
+								sourceUserID = sourceUserID == this.context.AccountId() ? chatRecord.AudienceID : sourceUserID;
+                                this.client.ReceiveSingleChatMessage(sourceUserID, clientType, offlineMessage.Information, true);
                             }
 						}
 						// Each handled wrapped type returns at once, so it is not also matched by
 						// the group-offline or other branches below.
 						return ;
 					}
-					if (offlineMessage.InformationType == this.context.GetInformationTypes().OrgChat)
+					if (offlineMessage.InformationType == this.context.GetInfoType().OrgChat)
 					{
                         //引擎处理
                         if (this.unhandledMessageManager != null)
                         {
-                            this.client.OnOfflineOrgMessageReceived(offlineMessage.SourceUserID, offlineMessage.Information);
+                            this.client.OnChatRecordReceived(offlineMessage.SourceUserID, offlineMessage.Information);
                             this.unhandledMessageManager.PushOrgMessage(offlineMessage.SourceUserID, offlineMessage.GroupID, informationType, info, offlineMessage.Tag);
                         }
                         else
                         {
                             // Only here does an offline org chat carry its original transfer time.
                             // The live path passes null.
-                            this.client.OnOrgChatMessageReceived(offlineMessage.SourceUserID, offlineMessage.GroupID, offlineMessage.Information, new System.Nullable<DateTime>(offlineMessage.TimeTransfer), offlineMessage.Tag, true);
+                            this.client.ReceiveTextMessage(offlineMessage.SourceUserID, offlineMessage.GroupID, offlineMessage.Information, new System.Nullable<DateTime>(offlineMessage.TimeTransfer), offlineMessage.Tag, true);
                         }
 						return ;
 					}
-					if (offlineMessage.InformationType == this.context.GetInformationTypes().SystemMessage)
+					if (offlineMessage.InformationType == this.context.GetInfoType().SystemMessage)
 					{
 						SystemMessageContract systemMessage = CompactPropertySerializer.Default.Deserialize<SystemMessageContract>(offlineMessage.Information, 0);
-						this.client.OnSystemMessageReceived(systemMessage, new System.Nullable<DateTime>(offlineMessage.TimeTransfer));
+						this.client.RaiseSystemMessage(systemMessage, new System.Nullable<DateTime>(offlineMessage.TimeTransfer));
 						return ;
 					}
-					if (offlineMessage.InformationType == this.context.GetInformationTypes().SystemMessageInOrg)
+					if (offlineMessage.InformationType == this.context.GetInfoType().SystemMessageInOrg)
 					{
 						SystemMessageInOrgContract orgSystemMessage = CompactPropertySerializer.Default.Deserialize<SystemMessageInOrgContract>(offlineMessage.Information, 0);
-						this.client.OnSystemMessageInOrgReceived(orgSystemMessage, default(System.Nullable<DateTime>));
+						this.client.RaiseSystemMessageInOrg(orgSystemMessage, default(System.Nullable<DateTime>));
 						return ;
 					}
-					if (informationType == this.context.GetInformationTypes().SnapchatRead)
+					if (informationType == this.context.GetInfoType().SnapchatRead)
 					{
 						SnapchatMessageRead snapchatRead = CompactPropertySerializer.Default.Deserialize<SnapchatMessageRead>(offlineMessage.Information, 0);
 						sourceUserID = offlineMessage.SourceUserID;
-						this.client.OnSnapchatReadReceived(sourceUserID, snapchatRead);
+						this.client.ReadSnapchatMessage(sourceUserID, snapchatRead);
 						return ;
 					}
 				}
-				if (informationType == this.context.GetInformationTypes().GroupOfflineMessage)
+				if (informationType == this.context.GetInfoType().GroupOfflineMessage)
 				{
 					GroupOfflineMessage groupOfflineMessage = CompactPropertySerializer.Default.Deserialize<GroupOfflineMessage>(info, 0);
 					foreach (TalkBase.OfflineMessage message in groupOfflineMessage.OfflineMessages)
@@ -586,15 +586,15 @@ namespace TalkClient.Customize
 						// Each batched message is serialized again and dispatched as a single
 						// OfflineMessage. The recursion therefore goes only one level deep, and an
 						// empty batch does nothing.
-						this.HandleInformation(sourceUserID, clientType, this.context.GetInformationTypes().OfflineMessage, CompactPropertySerializer.Default.Serialize<TalkBase.OfflineMessage>(message));
+						this.HandleInformation(sourceUserID, clientType, this.context.GetInfoType().OfflineMessage, CompactPropertySerializer.Default.Serialize<TalkBase.OfflineMessage>(message));
 					}
 				}
-				else if (informationType == this.context.GetInformationTypes().OfflineFileResultNotify)
+				else if (informationType == this.context.GetInfoType().OfflineFileResultNotify)
 				{
 					OfflineFileResultNotifyContract fileResult = CompactPropertySerializer.Default.Deserialize<OfflineFileResultNotifyContract>(info, 0);
 					// A result whose accepter is the current user is ignored, so a user is never
 					// notified about their own reply.
-					if (fileResult.AccepterID == this.context.GetCurrentUserID())
+					if (fileResult.AccepterID == this.context.AccountId())
 					{
 						return ;
 					}
@@ -608,39 +608,39 @@ namespace TalkClient.Customize
                         this.client.OnOfflineFileResultReceived(fileResult.AccepterID, fileResult.FileName, fileResult.Accept);
                     }
 				}
-				else if (informationType == this.context.GetInformationTypes().SomeoneRegisteredNotify)
+				else if (informationType == this.context.GetInfoType().SomeoneRegisteredNotify)
 				{
 					TUser newUser = CompactPropertySerializer.Default.Deserialize<TUser>(info, 0);
-					this.context.GetGlobalCache().OnUserRegistered(newUser);
+					this.context.GetTalkDirectory().OnUserRegistered(newUser);
 				}
-				else if (informationType == this.context.GetInformationTypes().SomeoneDeletedNotify)
+				else if (informationType == this.context.GetInfoType().SomeoneDeletedNotify)
 				{
 					OperateContract operateContract = CompactPropertySerializer.Default.Deserialize<OperateContract>(info, 0);
-					this.context.GetGlobalCache().OnUserDeleted(operateContract.TargetUserID, operateContract.OperatorUserID);
+					this.context.GetTalkDirectory().OnUserDeleted(operateContract.TargetUserID, operateContract.OperatorUserID);
 				}
-				else if (informationType == this.context.GetInformationTypes().InputingNotify)
+				else if (informationType == this.context.GetInfoType().InputingNotify)
 				{
-					this.client.OnInputingNotifyReceived(sourceUserID);
+					this.client.RaiseChatIdNotified(sourceUserID);
 				}
-				else if (informationType == this.context.GetInformationTypes().FriendRemovedNotify)
+				else if (informationType == this.context.GetInfoType().FriendRemovedNotify)
 				{
 					string friendID = Encoding.UTF8.GetString(info);
-					this.context.GetGlobalCache().OnFriendRemoved(friendID);
-					this.context.GetGlobalCache().GetCurrentUser().RemoveFriend(friendID);
+					this.context.GetTalkDirectory().OnFriendRemoved(friendID);
+					this.context.GetTalkDirectory().GetCurrentUser().RemoveFriend(friendID);
 				}
-				else if (informationType == this.context.GetInformationTypes().UserBaseInfoChanged)
+				else if (informationType == this.context.GetInfoType().UserBaseInfoChanged)
 				{
 					ChangeUserBaseInfoContract baseInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeUserBaseInfoContract>(info, 0);
-					this.context.GetGlobalCache().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
+					this.context.GetTalkDirectory().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
 				}
-				else if (informationType == this.context.GetInformationTypes().UserStatusChanged)
+				else if (informationType == this.context.GetInfoType().UserStatusChanged)
 				{
 					UserStatusChangedContract statusContract = CompactPropertySerializer.Default.Deserialize<UserStatusChangedContract>(info, 0);
-					this.context.GetGlobalCache().ChangeUserStatus(statusContract.UserID, (TalkBase.UserStatus)statusContract.NewStatus);
+					this.context.GetTalkDirectory().ChangeUserStatus(statusContract.UserID, (TalkBase.UserStatus)statusContract.NewStatus);
 				}
-				else if (informationType == this.context.GetInformationTypes().Vibration)
+				else if (informationType == this.context.GetInfoType().Vibration)
 				{
-					this.client.OnVibrationReceived(sourceUserID);
+					this.client.RaiseUserIdNotified(sourceUserID);
 				}
 			}
 		}
@@ -662,7 +662,7 @@ namespace TalkClient.Customize
 			{
 				return false;
 			}
-			return this.context.GetInformationTypes().Contains(informationType);
+			return this.context.GetInfoType().Contains(informationType);
 		}
         
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -670,11 +670,11 @@ namespace TalkClient.Customize
 		{
 			// Broadcasts this same login sent are dropped. The same user on another client type
 			// still gets them, which keeps that user's other devices in sync.
-			if (broadcasterID == this.context.GetCurrentUserID() && clientType == this.context.GetCurrentClientType())
+			if (broadcasterID == this.context.AccountId() && clientType == this.context.GetClientType())
 			{
 				return ;
 			}
-			if (broadcastType == this.context.GetInformationTypes().GroupFileUploadedNotify)
+			if (broadcastType == this.context.GetInfoType().GroupFileUploadedNotify)
 			{
                 //引擎处理
                 if (this.unhandledMessageManager != null)
@@ -686,20 +686,20 @@ namespace TalkClient.Customize
                 else
                 {
                     string fileName = Encoding.UTF8.GetString(content);
-                    this.client.OnGroupFileUploaded(broadcasterID, groupID, fileName);
+                    this.client.RaiseAtMemberNotified(broadcasterID, groupID, fileName);
                 }
 			}
-			else if (broadcastType == this.context.GetInformationTypes().SomeoneJoinGroup)
+			else if (broadcastType == this.context.GetInfoType().SomeoneJoinGroup)
 			{
 				string memberID = Encoding.UTF8.GetString(content);
-				this.context.GetGlobalCache().OnSomeoneJoinGroup(groupID, memberID);
+				this.context.GetTalkDirectory().OnSomeoneJoinGroup(groupID, memberID);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().SomeoneQuitGroup)
+			else if (broadcastType == this.context.GetInfoType().SomeoneQuitGroup)
 			{
 				string memberID = Encoding.UTF8.GetString(content);
-				this.context.GetGlobalCache().OnSomeoneQuitGroup(groupID, memberID);
+				this.context.GetTalkDirectory().OnSomeoneQuitGroup(groupID, memberID);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().GroupDeleted)
+			else if (broadcastType == this.context.GetInfoType().GroupDeleted)
 			{
 				// A group deletion broadcast may come without content. The operator is then passed
 				// on as null.
@@ -708,42 +708,42 @@ namespace TalkClient.Customize
 				{
 					operatorID = Encoding.UTF8.GetString(content);
 				}
-				this.context.GetGlobalCache().OnGroupDeleted(groupID, operatorID);
+				this.context.GetTalkDirectory().OnGroupDeleted(groupID, operatorID);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().GroupInfoChanged)
+			else if (broadcastType == this.context.GetInfoType().GroupInfoChanged)
 			{
 				ChangeGroupInfoContract groupInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeGroupInfoContract>(content, 0);
 				// Changes for a group not in the cache are ignored, and no changed event is
 				// raised.
-				TGroup group = this.context.GetGlobalCache().GetGroup(groupID, false);
+				TGroup group = this.context.GetTalkDirectory().GetGroup(groupID, false);
 				if (group != null)
 				{
 					// The cached group is updated in place before the event, so listeners read the
 					// new name and announcement.
 					group.Announce = groupInfoContract.Announce;
 					group.Name = groupInfoContract.GroupName;
-					this.context.GetGlobalCache().OnGroupInfoChanged(groupID, groupInfoContract.OperatorID);
+					this.context.GetTalkDirectory().OnGroupInfoChanged(groupID, groupInfoContract.OperatorID);
 				}
 			}
-			else if (broadcastType == this.context.GetInformationTypes().PulledIntoGroupNotify)
+			else if (broadcastType == this.context.GetInfoType().PulledIntoGroupNotify)
 			{
 				ManageGroupMembersNotifyContract membersContract = CompactPropertySerializer.Default.Deserialize<ManageGroupMembersNotifyContract>(content, 0);
-				this.context.GetGlobalCache().OnMembersPulledIntoGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
+				this.context.GetTalkDirectory().OnMembersPulledIntoGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().RemovedFromGroupNotify)
+			else if (broadcastType == this.context.GetInfoType().RemovedFromGroupNotify)
 			{
 				ManageGroupMembersNotifyContract membersContract = CompactPropertySerializer.Default.Deserialize<ManageGroupMembersNotifyContract>(content, 0);
-				this.context.GetGlobalCache().OnMembersRemovedFromGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
+				this.context.GetTalkDirectory().OnMembersRemovedFromGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().GroupBan4Group)
+			else if (broadcastType == this.context.GetInfoType().GroupBan4Group)
 			{
 				// For group-wide bans the tag is passed through to the client along with the
 				// group.
-				this.client.OnGroupBan4GroupReceived(tag, groupID);
+				this.client.RaiseGroupNotified(tag, groupID);
 			}
-			else if (broadcastType == this.context.GetInformationTypes().RemoveGroupBan4Group)
+			else if (broadcastType == this.context.GetInfoType().RemoveGroupBan4Group)
 			{
-				this.client.OnRemoveGroupBan4GroupReceived(groupID);
+				this.client.RaiseGroupDissolved(groupID);
 			}
 		}
 	}

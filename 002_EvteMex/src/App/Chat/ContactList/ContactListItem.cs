@@ -5,7 +5,7 @@ namespace App.Chat.ContactList {
     using CPF.Drawing;
     using CPF.Styling;
     using Client2;
-    using UserModels2;
+    using global::Contacts;
 
     [DesignerLoadStyle("res://EvteMex.Flat.Linux.Controls.Templates/Stylesheet1.css")]
     class ContactListItem : ListBoxItem {
@@ -22,13 +22,13 @@ namespace App.Chat.ContactList {
             if (getIndex.Tag == "friend") {
                 Type.Visibility = Visibility.Visible;//如果是好友分组
 
-                if (getIndex.ID == AppServices.GetCurrent().CurrentUserID) {
+                if (getIndex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID) {
                     Picture Item = this.FindPresenterByName<Picture>("PART_Head");
                     Item.Source = "res://EvteMex.Flat.Linux/Resources/Head/QQ.jpg";
                     TextBlock Name = this.FindPresenterByName<TextBlock>("PART_Name");
                     Name.Text = "我的电脑";
                 } else {
-                    if (!AppServices.GetCurrent().GetUserCache().GetCurrentUser().IsFriend(getIndex.ID)) {
+                    if (!AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(getIndex.ID)) {
                         TextBlock Name = this.FindPresenterByName<TextBlock>("Signature");
                         Name.Text = "临时好友";
                     }

@@ -9,10 +9,11 @@ namespace App.Chat.Contacts {
     using CPF.Styling;
     using EvteMex;
     using TalkBase;
+    using App.OrganizationModels;
     using Client2;
     using ContactModels;
     using Login;
-    using UserModels2;
+    using global::Contacts;
     using ChatStart;
     using ChatInfo.Views;
     using ChatRecords2;
@@ -33,7 +34,7 @@ namespace App.Chat.Contacts {
             ContactModel p = this.DataContext as ContactModel;
 
             //如果是用户
-            if (p.IsUser() && p.ID != AppServices.GetCurrent().GetCurrentUserID()) {
+            if (p.IsUnitTypeUnset() && p.ID != AppServices.GetChatContext().AccountId()) {
                 var contextMenu = new ContextMenu {
                     Items = new[]{
                         new MenuItem{ Header = "Chat",
@@ -108,10 +109,10 @@ namespace App.Chat.Contacts {
         /// </summary>
         private void SetMouseStyle(UIElement p) {
             ContactModel user = (ContactModel)p.DataContext;
-            if (user == null || !user.IsUser()) {
+            if (user == null || !user.IsUnitTypeUnset()) {
                 return;
             } else {
-                CydebexUser friend = AppServices.GetCurrent().GetUserCache().GetUser(user.ID);//获得联系人实例
+                CydebexUser friend = AppServices.GetChatContext().GetTalkDirectory().GetUser(user.ID);//获得联系人实例
                 MemberItem friendDetail = new MemberItem(friend);
                 LoginWindow.MainView.ShowUserDetail(friendDetail);
                 this.Focus();
@@ -125,7 +126,7 @@ namespace App.Chat.Contacts {
         private void Friend_Properties_Fast(object sender) {
             ContactModel p = this.DataContext as ContactModel;
             if (p == null) {
-            } else FriendChatLauncher.StartChat((Window)this.Root, AppServices.GetCurrent(), p.ID);
+            } else FriendChatLauncher.StartChat((Window)this.Root, AppServices.GetChatContext(), p.ID);
         }
 
         /// <summary>
@@ -136,7 +137,7 @@ namespace App.Chat.Contacts {
             ContactModel p = this.DataContext as ContactModel;
             if (p == null) {
             } else {
-                IUnit unit = AppServices.GetCurrent().GetUserCache().GetUnit(p.ID);
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(p.ID);
                 ChatInfoPanel chatInfoPanel = new ChatInfoPanel();
 
                 ChatSummary item = chatInfoPanel.ToListItem(unit);

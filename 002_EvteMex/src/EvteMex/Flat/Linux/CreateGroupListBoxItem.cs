@@ -2,7 +2,7 @@ using CPF;
 using CPF.Controls;
 using Login;
 using EvteMex.Flat.Linux.Views;
-using UserModels2;
+using Contacts;
 
 namespace EvteMex.Flat.Linux
 {

@@ -2,7 +2,7 @@ using CPF;
 using CPF.Controls;
 using CPF.Shapes;
 using EvteMex.Flat.Linux.Views;
-using UserModels2;
+using Contacts;
 namespace EvteMex.Flat.Linux
 {
     [CPF.Design.DesignerLoadStyle("res://EvteMexFlat/Stylesheet1.css")]

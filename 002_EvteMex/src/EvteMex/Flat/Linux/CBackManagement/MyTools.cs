@@ -13,7 +13,7 @@ namespace EvteMex.Flat.Linux.CBackManagement
         //检查同一节点下是否存在同名机构
         public static Boolean CheckSameName(String parentOrgID,String newName)
         {
-            List<CydebexOrganization> organizationList = AppServices.GetInstance().GetDataCacheService().GetOrganizationCacheList().GetItems();
+            List<CydebexOrganization> organizationList = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationCacheList().GetItems();
             foreach (CydebexOrganization org in organizationList)
             {
                 // Ordinal, case-sensitive match on the raw name; orgs under a different parent may

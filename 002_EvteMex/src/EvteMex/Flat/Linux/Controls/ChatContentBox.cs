@@ -4,10 +4,13 @@ using CPF;
 using System.Timers;
 using CPF.Controls;
 using CPF.Input;
-using EvteMex.Core.NetCore;
+using UiDispatch;
 using System.Runtime.CompilerServices;
 using FileTransferChat;
+using ContactKind;
 using ChatPanels;
+using RenderSurfaceHost;
+using CursorTypes;
 using Invocation;
 
 namespace EvteMex.Flat.Linux.Controls
@@ -50,13 +53,13 @@ namespace EvteMex.Flat.Linux.Controls
                 _Cursor = value;
                 switch (_Cursor)
                 {
-                    case CursorKind.POINTER:
+                    case CursorKind.Arrow:
                         base.Cursor = Cursors.Arrow;
                         break;
-                    case CursorKind.HAND:
+                    case CursorKind.Hand:
                         base.Cursor = Cursors.Hand;
                         break;
-                    case CursorKind.WAIT:
+                    case CursorKind.Wait:
                         base.Cursor = Cursors.Wait;
                         break;
                 }
@@ -85,7 +88,7 @@ namespace EvteMex.Flat.Linux.Controls
             return _ChatIBubbleHost;
         }
 
-        CursorKind _Cursor = CursorKind.POINTER;
+        CursorKind _Cursor = CursorKind.Arrow;
 
         /// <summary>
         /// Defaults to chat record mode, so callers get content-sized height unless they pass

@@ -2,7 +2,7 @@ using CPF;
 using CPF.Controls;
 using CPF.Drawing;
 using EvteMex.Flat.Linux.Views;
-using UserModels2;
+using Contacts;
 namespace EvteMex.Flat.Linux.Controls
 {
     [CPF.Design.DesignerLoadStyle("res://EvteMex.Flat.Linux/Stylesheet1.css")]

@@ -17,7 +17,7 @@ using System.IO;
 using Login;
 using Client2;
 using UserListModels;
-using UserModels2;
+using Contacts;
 using Assets;
 using Resources;
 using TextUtilities;
@@ -79,7 +79,7 @@ namespace EvteMex.Flat.Linux.Controls
 			try
 			{
 				viewModel.UserList = new Collection<MemberItem>();
-				group = AppServices.GetClientCore().GetCache().GetGroup(groupID, needMemberLoaded: false);
+				group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupID, needMemberLoaded: false);
 			}
 			catch (Exception ex)
 			{
@@ -88,7 +88,7 @@ namespace EvteMex.Flat.Linux.Controls
 			if (group != null)
 			{
 				// isCreator is true only when the current user created the group.
-				isCreator = AppServices.GetClientCore().GetCurrentUserID() == ((GroupBase)group).CreatorID;
+				isCreator = AppServices.GetChatContext().AccountId() == ((GroupBase)group).CreatorID;
 			}
 		}
 
@@ -181,7 +181,7 @@ namespace EvteMex.Flat.Linux.Controls
 				recentChatPanel = GetMainWindow().GetMessageHistory();
 				nameBlock.MouseDown += GetMainWindow().OnOpenDetailsClick;
 				fileTransferViewer = filePanel.GetChatContent().GetFileTransferViewer();
-				fileTransferViewer.InitializeFileController(AppServices.GetClientCore(), AppServices.GetClientCore().GetEngine().FileOutter, IsProjectForThisGroup);
+				fileTransferViewer.InitializeFileController(AppServices.GetChatContext(), AppServices.GetChatContext().RapidEngine().FileOutter, IsProjectForThisGroup);
 				fileTransferViewer.FileTransDisruptted += OnFileTransDisruptted;
 				fileTransferViewer.AddTransferCompletedHandler(OnTransferCompleted);
 				fileTransferViewer.FileResumedTransStarted += OnFileResumedTransStarted;
@@ -195,7 +195,7 @@ namespace EvteMex.Flat.Linux.Controls
 		/// </summary>
 		public void DropSendFiles(string filePath)
 		{
-			if (!AppServices.GetClientCore().Connected)
+			if (!AppServices.GetChatContext().Connected)
 			{
 				return;
 			}
@@ -222,7 +222,7 @@ namespace EvteMex.Flat.Linux.Controls
 				}
 				SendingFileParas sendingFileParas = new SendingFileParas(20480, 0);
 				string paraString = Guid.NewGuid().ToString();
-				AppServices.GetClientCore().GetEngine().FileOutter.BeginSendFile(null, filePath, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetClientCore().GetSenderName(), paraString), sendingFileParas, out string _);
+				AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, filePath, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
 			}
 			catch (Exception ex)
 			{
@@ -238,7 +238,7 @@ namespace EvteMex.Flat.Linux.Controls
 
 		private async void SendFileOrFolder(bool isFolder)
 		{
-			if (!AppServices.GetClientCore().Connected)
+			if (!AppServices.GetChatContext().Connected)
 			{
 				return;
 			}
@@ -285,9 +285,9 @@ namespace EvteMex.Flat.Linux.Controls
 				{
 					SendingFileParas sendingFileParas = new SendingFileParas(20480, 0);
 					paraString = Guid.NewGuid().ToString();
-					AppServices.GetClientCore().GetEngine().FileOutter.BeginSendFile(null, text, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetClientCore().GetSenderName(), paraString), sendingFileParas, out string _);
-					LastWordsRecord lastWordsRecord = new LastWordsRecord(AppServices.GetLoginInfo().CurrentUserID, ((GroupBase)group).ID, false, StringDecryptor.GetStringAt(52));
-					CydebexUser cydebexUser = AppServices.GetClientCore().GetCache().GetUser(((GroupBase)group).ID);
+					AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, text, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
+					LastWordsRecord lastWordsRecord = new LastWordsRecord(AppServices.GetRapidPassiveEngine().CurrentUserID, ((GroupBase)group).ID, false, StringDecryptor.GetStringAt(52));
+					CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(((GroupBase)group).ID);
 					if (cydebexUser != null)
 					{
 						((UserBase)cydebexUser).LastWordsRecord = lastWordsRecord;
@@ -345,7 +345,7 @@ namespace EvteMex.Flat.Linux.Controls
 			}
 			string sessionID = Comment4OfflineFile.ParseUserID(transferingProject.Comment);
 			string userID = UiResources.GetSegmentAfterHash(transferingProject.SenderID);
-			IUnit obj = AppServices.GetClientCore().GetCache().GetUnit(sessionID);
+			IUnit obj = AppServices.GetChatContext().GetTalkDirectory().GetUnit(sessionID);
 			bool isGroup = obj != null && obj.UnitType == UnitType.Group;
 			// The record takes the chat session ID from the transfer comment. It is marked as a
 			// group chat only if the cache resolves that ID to a group unit.
@@ -354,13 +354,13 @@ namespace EvteMex.Flat.Linux.Controls
 			chatMessageRecord.GUID = iD;
 			chatMessageRecord.SourceFileSize = (long)transferingProject.TotalSize;
 			// The record is persisted before it is added to the main window's chat view.
-			AppServices.GetClientCore().GetChatRecordPersister().InsertChatMessageRecord(chatMessageRecord);
+			AppServices.GetChatContext().ChatRecordPersister().InsertChatMessageRecord(chatMessageRecord);
 			LoginWindow.MainWindowInstance.AddChatMessage(GetGroupId(), chatMessageRecord);
 		}
 
 		private void UpdateRecentChat(IUnit unit)
 		{
-			recentChatPanel.RefreshRecentItem(unit, StringDecryptor.GetStringAt(52), true);
+			recentChatPanel.UpdateRecentItem(unit, StringDecryptor.GetStringAt(52), true);
 		}
 
 		private void OnFileTransDisruptted(string fileID, bool isSenter, FileTransDisrupttedType type, string desc)
@@ -400,9 +400,9 @@ namespace EvteMex.Flat.Linux.Controls
 		{
 			string format;
 			// Nothing is shown when the member who went offline is the current user.
-			if (!(userID == AppServices.GetClientCore().GetCurrentUserID()))
+			if (!(userID == AppServices.GetChatContext().AccountId()))
 			{
-				CydebexUser cydebexUser = AppServices.GetClientCore().GetCache().GetUser(userID);
+				CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
 				format = string.Format(StringDecryptor.GetStringAt(12918), ((UserBase)cydebexUser).DisplayName);
 				filePanel.AddSystemTip(format);
 			}
@@ -426,7 +426,7 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				if (string.IsNullOrEmpty(param))
 					return;
-				CydebexUser cydebexUser = AppServices.GetClientCore().GetCache().GetUser(param);
+				CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(param);
 			}
 			else if (changedType == GroupChangedType.GroupMemberAddedRefused)
 			{
@@ -440,7 +440,7 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				// On rename, the group is fetched again from the cache and rebound, so the data
 				// context shows the new name.
-				group = AppServices.GetClientCore().GetCache().GetGroup(((GroupBase)group).ID, needMemberLoaded: false);
+				group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(((GroupBase)group).ID, needMemberLoaded: false);
 				BindDataContext();
 			}
 			else if (changedType == GroupChangedType.DissolveByCreator)
@@ -448,14 +448,14 @@ namespace EvteMex.Flat.Linux.Controls
 				// On dissolve by the creator, the recent-contact entry is removed as well.
 				// Dissolve by an administrator only refreshes the user display and clears the chat
 				// content.
-				Notifier.ShowAlert(StringDecryptor.GetStringAt(36686) + ((GroupBase)group).Name + StringDecryptor.GetStringAt(36700));
+				Notifier.ShowMessage(StringDecryptor.GetStringAt(36686) + ((GroupBase)group).Name + StringDecryptor.GetStringAt(36700));
 				GetMainWindow().ClearChatContent();
 				GetMainWindow().RefreshUserDisplay(((GroupBase)group).ID);
 				GetMainWindow().RemoveRecentContact(((GroupBase)group).ID);
 			}
 			else if (changedType == GroupChangedType.DissolveByAdministrator)
 			{
-				Notifier.ShowAlert(((GroupBase)group).Name + StringDecryptor.GetStringAt(36714));
+				Notifier.ShowMessage(((GroupBase)group).Name + StringDecryptor.GetStringAt(36714));
 				GetMainWindow().RefreshUserDisplay(((GroupBase)group).ID);
 				GetMainWindow().ClearChatContent();
 			}
@@ -465,12 +465,12 @@ namespace EvteMex.Flat.Linux.Controls
 			}
 			else if (changedType == GroupChangedType.GroupMemberExited)
 			{
-				IUnit unit2 = AppServices.GetClientCore().GetCache().GetUnit(param);
+				IUnit unit2 = AppServices.GetChatContext().GetTalkDirectory().GetUnit(param);
 				ShowRejectedOrExitedTip(operatorID, param, isOperatorReject: false);
 			}
 			else if (changedType == GroupChangedType.GroupMemberKicked)
 			{
-				IUnit unit3 = AppServices.GetClientCore().GetCache().GetUnit(param);
+				IUnit unit3 = AppServices.GetChatContext().GetTalkDirectory().GetUnit(param);
 				ShowRefusedOrKickedTip(operatorID, param, isGroupOperator: false);
 			}
 		}
@@ -481,11 +481,11 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				return;
 			}
-			CydebexUser cydebexUser = AppServices.GetClientCore().GetCache().GetUser(operatorID);
-			CydebexUser cydebexUser2 = AppServices.GetClientCore().GetCache().GetUser(userID);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(operatorID);
+			CydebexUser cydebexUser2 = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
 			// When the operator is the current user, a fixed string replaces the operator's
 			// display name.
-			string text = ((((UserBase)cydebexUser).ID == AppServices.GetClientCore().GetCurrentUserID()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
+			string text = ((((UserBase)cydebexUser).ID == AppServices.GetChatContext().AccountId()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
 			// If the affected user is not in the cache, no tip is added.
 			if (cydebexUser2 != null)
 			{
@@ -500,9 +500,9 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				return;
 			}
-			CydebexUser cydebexUser = AppServices.GetClientCore().GetCache().GetUser(operatorID);
-			CydebexUser cydebexUser2 = AppServices.GetClientCore().GetCache().GetUser(userID);
-			string text = ((((UserBase)cydebexUser).ID == AppServices.GetClientCore().GetCurrentUserID()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(operatorID);
+			CydebexUser cydebexUser2 = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
+			string text = ((((UserBase)cydebexUser).ID == AppServices.GetChatContext().AccountId()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
 			string text2 = (isOperatorReject ? string.Format(StringDecryptor.GetStringAt(13148), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID) : string.Format(StringDecryptor.GetStringAt(36790), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID, text));
 			filePanel.AddSystemTip(text2);
 		}

@@ -24,7 +24,7 @@ using ChatRegistry;
 using TextUtilities;
 using Dialogs3;
 using UserListModels;
-using UserModels2;
+using Contacts;
 using Utilities;
 using Resources;
 
@@ -99,7 +99,7 @@ namespace EvteMex.Flat.Linux.Controls
             // The group id is taken from the main window's PendingMessage when the panel is
             // created, so that value must already hold this group's id.
             _groupId      = __MainWindow.PendingMessage;
-            _group              = AppServices.GetInstance().GetCache().GetGroup(_groupId, false);
+            _group              = AppServices.GetChatContext().GetTalkDirectory().GetGroup(_groupId, false);
         }
 
         /// <summary>
@@ -534,7 +534,7 @@ namespace EvteMex.Flat.Linux.Controls
             if (contains)
             {
                 mainWindow.GetPendingFilePaths().Remove(this._group.ID);
-                AppServices.GetInstance().GetController().RemoveGroupReminder(this._group.ID);
+                AppServices.GetChatContext().Session().RemoveGroupReminder(this._group.ID);
                 LoginWindow.MainForm.GetMessageHistory().SetReminderIcon(this._group.ID, Visibility.Collapsed);
             }
         }
@@ -546,7 +546,7 @@ namespace EvteMex.Flat.Linux.Controls
             if (!contains)
             {
                 mainWindow.GetPendingFilePaths().Add(this._group.ID);
-                AppServices.GetInstance().GetController().AddGroupReminder(this._group.ID);
+                AppServices.GetChatContext().Session().AddGroupReminder(this._group.ID);
                 LoginWindow.MainForm.GetMessageHistory().SetReminderIcon(this._group.ID, Visibility.Visible);
             }
         }
@@ -558,7 +558,7 @@ namespace EvteMex.Flat.Linux.Controls
             List<String> stringList = this.__MainWindow.GetSelectedUserIds();
             stringList.Remove(this._groupId);
             LoginWindow.MainForm.GetMessageHistory().RoamingIds.Remove(this._groupId);
-            AppServices.GetInstance().GetController().RemoveRoamingGroup(this._groupId);
+            AppServices.GetChatContext().Session().RemoveRoamingGroup(this._groupId);
             LoginWindow.MainForm.GetMessageHistory().RefreshItem(this._groupId);
         }
 
@@ -585,14 +585,14 @@ namespace EvteMex.Flat.Linux.Controls
                 // up.
                 this._searchResults = new Collection<MemberItem>();
                 List<string> memberList = this._group.MemberList;
-                List<IUser> iuserList = AppServices.GetInstance().GetController().SearchUserList(text);
+                List<IUser> iuserList = AppServices.GetChatContext().Session().SearchUserList(text);
                 foreach (IUser user in iuserList)
                 {
                     // Only matching users who are members of this group are listed. Everyone else
                     // in the search results is skipped.
                     if (memberList.Contains(user.ID))
                     {
-                        CydebexUser cydebexUser = AppServices.GetInstance().GetCache().GetUser(user.ID);
+                        CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(user.ID);
                         this._searchResults.Add(new MemberItem(cydebexUser));
                     }
                 }
@@ -625,7 +625,7 @@ namespace EvteMex.Flat.Linux.Controls
                 this._announceEmpty = true;
             }
             // The creator's display name is shown in the "群聊" row.
-            IUnit iunit = AppServices.GetInstance().GetCache().GetUnit(this._group.CreatorID);
+            IUnit iunit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(this._group.CreatorID);
             ((TextBlock) this.__GroupChatTextBlock).Text = iunit.DisplayName;
             // The toggle states are read after a short delay instead of here during
             // initialization.
@@ -668,7 +668,7 @@ namespace EvteMex.Flat.Linux.Controls
             members = userListModel.UserList;
             if (changeType == GroupChangedType.SubmitUser)
             {
-                CydebexUser cydebexUser = AppServices.GetInstance().GetCache().GetUser(userId);
+                CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userId);
                 if (cydebexUser != null)
                 {
                     members.Add(new MemberItem(cydebexUser));
@@ -828,7 +828,7 @@ namespace EvteMex.Flat.Linux.Controls
                     {
                         // The trimmed name is both sent and displayed, so leading and trailing
                         // spaces never reach the group.
-                        AppServices.GetInstance().GetController().ChangeGroupInfo(this._group.ID, this.__EditNameTextBox.Text.Trim(), announce);
+                        AppServices.GetChatContext().Session().ChangeGroupInfo(this._group.ID, this.__EditNameTextBox.Text.Trim(), announce);
                         this.__CreateName.Text = this.__EditNameTextBox.Text.Trim();
                     }
                 }
@@ -907,14 +907,14 @@ namespace EvteMex.Flat.Linux.Controls
             try
             {
                 // A locked user gets no dialog and no message; the action simply ends.
-                if (AppServices.GetInstance().GetCache().GetCurrentUser().UserStatus == UserStatus.Locked)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Locked)
                 {
                     return;
                 }
                 Task<ConfirmResult> confirmTask = Notifier.ConfirmAsync(this.__MainWindow, String.Format("您确认要退出群{0}吗?", this._group.Name));
                 if (await confirmTask == ConfirmResult.Yes)
                 {
-                    AppServices.GetInstance().GetController().QuitGroup(this._group.ID);
+                    AppServices.GetChatContext().Session().QuitGroup(this._group.ID);
                     MainWindow mainWindow = this.__MainWindow;
                     mainWindow.GetDataService().RemoveConversation(this._group.ID);
                     mainWindow.GetMessageHistory().RemoveItem(this._group.ID);
@@ -940,17 +940,17 @@ namespace EvteMex.Flat.Linux.Controls
         {
             try
             {
-                if (AppServices.GetInstance().GetCache().GetCurrentUser().UserStatus == UserStatus.Locked)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Locked)
                 {
                     return;
                 }
-                CydebexGroup cydebexGroup = AppServices.GetInstance().GetCache().GetGroup(this._group.ID, true);
+                CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().GetGroup(this._group.ID, true);
                 // Deletion goes ahead only when the freshly fetched group exists, has members and
                 // includes the current user. In any other case nothing is shown.
-                if (!(cydebexGroup == null || cydebexGroup.MemberList.Count == 0) && cydebexGroup.MemberList.Contains(AppServices.GetInstance().GetCurrentUserId()))
+                if (!(cydebexGroup == null || cydebexGroup.MemberList.Count == 0) && cydebexGroup.MemberList.Contains(AppServices.GetChatContext().AccountId()))
                 {
                     // The creator is refused here, whatever IsOwner says.
-                    if (cydebexGroup.CreatorID == AppServices.GetInstance().GetCurrentUserId())
+                    if (cydebexGroup.CreatorID == AppServices.GetChatContext().AccountId())
                     {
                         Notifier.ShowMessage("群主不能删除群聊");
                     }
@@ -961,7 +961,7 @@ namespace EvteMex.Flat.Linux.Controls
                         if (await task == ConfirmResult.Yes)
                         {
                             MainWindow mainWindow = this.__MainWindow;
-                            AppServices.GetInstance().GetController().DeleteGroup(cydebexGroup.ID);
+                            AppServices.GetChatContext().Session().DeleteGroup(cydebexGroup.ID);
                             mainWindow.GetDataService().RemoveConversation(cydebexGroup.ID);
                             mainWindow.GetMessageHistory().RemoveItem(cydebexGroup.ID);
                             if (mainWindow.PendingMessage == this._group.ID)

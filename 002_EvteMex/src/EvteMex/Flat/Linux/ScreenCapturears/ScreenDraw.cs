@@ -58,7 +58,7 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
         /// <summary>
         /// 画板图
         /// </summary>
-        System.Drawing.Image cutBit;
+        Bitmap cutBit;
         /// <summary>
         /// 颜色表格
         /// </summary>

@@ -12,7 +12,7 @@ using Dialogs3;
 using GroupViews;
 using Login;
 using Resources;
-using UserModels2;
+using Contacts;
 using Utilities;
 
 namespace EvteMex.Flat.Linux.Views
@@ -410,7 +410,7 @@ namespace EvteMex.Flat.Linux.Views
             this.Cursor = Cursors.Arrow;
             // The group ID joins the current user's ID with the minute and second at which the
             // dialog opened, so it is never empty once this has run.
-            this.groupId = StringDecryptor.GetStringAt(724) + AppServices.GetResourceCenter().GetCurrentUserId() + StringDecryptor.GetStringAt(5462) + DateTime.Now.Minute.ToString(StringDecryptor.GetStringAt(5468)) + DateTime.Now.Second.ToString(StringDecryptor.GetStringAt(5468));
+            this.groupId = StringDecryptor.GetStringAt(724) + AppServices.GetChatContext().AccountId() + StringDecryptor.GetStringAt(5462) + DateTime.Now.Minute.ToString(StringDecryptor.GetStringAt(5468)) + DateTime.Now.Second.ToString(StringDecryptor.GetStringAt(5468));
             this.SearchBox.Focus();
             this.allMembers = new Collection<MemberItem>();
             this.selectedMembers = new Collection<MemberItem>();
@@ -420,7 +420,7 @@ namespace EvteMex.Flat.Linux.Views
             List<CydebexUser> list = LoginWindow.Session.GetCurrent().GetFriends();
             CydebexUser cydebex = list.Find(delegate(CydebexUser user)
             {
-                return (user.ID == AppServices.GetResourceCenter().CurrentUserId);
+                return (user.ID == AppServices.GetChatContext().AccountId());
             });
             // If the user is not in the list, Find returns null and Remove leaves the list
             // unchanged.
@@ -442,13 +442,13 @@ namespace EvteMex.Flat.Linux.Views
             // The ID is checked in case this runs before OnInitialized has set it.
             if ((this.groupId.Length == 0))
             {
-                Notifier.Show(StringDecryptor.GetStringAt(5482));
+                Notifier.ShowMessage(StringDecryptor.GetStringAt(5482));
             }
             else
             {
                 if ((this.groupNameTextBox.Text.Trim().Length == 0))
                 {
-                    Notifier.Show(StringDecryptor.GetStringAt(5504));
+                    Notifier.ShowMessage(StringDecryptor.GetStringAt(5504));
                 }
                 else
                 {
@@ -471,10 +471,10 @@ namespace EvteMex.Flat.Linux.Views
                         }
                         // Distinct drops the creator or a starting member who also appears among
                         // the ticked contacts, so each ID is sent once.
-                        AppServices.GetResourceCenter().GetClientOutter().CreateGroup(this.groupId, this.groupNameTextBox.Text.Trim(), "", new List<string>(list.Distinct<string>()), false);
+                        AppServices.GetChatContext().Session().CreateGroup(this.groupId, this.groupNameTextBox.Text.Trim(), "", new List<string>(list.Distinct<string>()), false);
                         if (this.ShowCreatedNotice)
                         {
-                            Notifier.Show(StringDecryptor.GetStringAt(5526));
+                            Notifier.ShowMessage(StringDecryptor.GetStringAt(5526));
                         }
                         if ((this.createdCallback != null))
                         {

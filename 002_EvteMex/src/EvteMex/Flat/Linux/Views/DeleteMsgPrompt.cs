@@ -6,7 +6,7 @@ namespace EvteMex.Flat.Linux.Views
     using Client2;
     using CPF.Controls;
     using EvteMex.Flat.Linux.Controls;
-    using OWPQoXSHWXcCvtco7OW;
+    using DrawableSurface;
     using Resources;
     using System;
     using System.Runtime.CompilerServices;
@@ -151,19 +151,19 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private void DeleteMsg()
         {
-            AppServices.GetInstance().GetChatRecordPersister().DeleteChatRecord(this.chatContent.GetRecordId());
+            AppServices.GetChatContext().ChatRecordPersister().DeleteChatRecord(this.chatContent.Title());
             // A target with a one-to-one chat session has its message removed from that session's
             // chat panel. Any other target id is looked up as a group box, and the message is
             // removed from that box's file panel.
-            bool flag = ChatSessionCache.HasChatSession(this.chatContent.GetTargetId());
+            bool flag = ChatSessionCache.HasChatSession(this.chatContent.Caption());
             if (flag)
             {
-                ChatSession session = ChatSessionCache.FindChatSession(this.chatContent.GetTargetId());
+                ChatSession session = ChatSessionCache.FindChatSession(this.chatContent.Caption());
                 session.GetChatPanel().DeleteMsg(this.chatContent);
             }
             else
             {
-                FlatChatGroupBox flatGroupChatPanel = ChatSessionCache.FindGroupBox(this.chatContent.GetTargetId());
+                FlatChatGroupBox flatGroupChatPanel = ChatSessionCache.FindGroupBox(this.chatContent.Caption());
                 flatGroupChatPanel.filePanel.DeleteMsg(this.chatContent);
             }
             base.Close();

@@ -7,7 +7,7 @@ using CPF.Shapes;
 using ESBasic;
 using TalkBase;
 using Client2;
-using UserModels2;
+using Contacts;
 using Dialogs3;
 using Assets;
 using Resources;
@@ -53,8 +53,8 @@ namespace EvteMex.Flat.Linux.Views
             // The date line is fixed when the dialog is built, not when the text is saved.
             this.announce_1 = DateTime.Now.ToString(StringDecryptor.GetStringAt(1244));
 
-            this.user = new MemberItem(AppServices.GetInstance().GetStorageManager().GetCurrentUser());
-            this._group = AppServices.GetInstance().GetStorageManager().GetGroup(groupID, false);
+            this.user = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser());
+            this._group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupID, false);
         }
 
         protected override void OnInitialized()
@@ -81,7 +81,7 @@ namespace EvteMex.Flat.Linux.Views
 
         void btn_Save_Click(object sender, MouseButtonEventArgs e)
         {
-            AppServices.GetInstance().GetGroupProxy().EditAnnouce(this._group.ID, this._group.Name, txtAnnouce.Text);
+            AppServices.GetChatContext().Session().EditAnnouce(this._group.ID, this._group.Name, txtAnnouce.Text);
             // IsEdit and newAnnounce let the caller read the saved text after the dialog closes.
             this.IsEdit = true;
             this.newAnnounce = txtAnnouce.Text;

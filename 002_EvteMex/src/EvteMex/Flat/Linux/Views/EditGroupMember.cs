@@ -6,13 +6,12 @@ using CPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvteMex.Core;
 using CPF.Shapes;
 using EvteMex.Flat.Linux.Controls;
 using Assets;
 using Client2;
 using Login;
-using UserModels2;
+using Contacts;
 using Utilities;
 
 using static EvteMex.Flat.Linux.CydebexTranslation;
@@ -435,7 +434,7 @@ namespace EvteMex.Flat.Linux.Views
             if (string.IsNullOrEmpty(GroupId))
                 GroupId = FallbackGroupId;
 
-            CydebexGroup group = AppServices.GetInstance().GetCache().GetGroup(GroupId, false);//群组的信息
+            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(GroupId, false);//群组的信息
             // Assumes GetGroup returned a group. A null here throws before the list is filled.
             creatorId = group.CreatorID;
 
@@ -462,7 +461,7 @@ namespace EvteMex.Flat.Linux.Views
                 List<string> memberIdList = group.MemberList;
                 for (int index = 0; index < memberIdList.Count; index++)
                 {
-                    CydebexUser user = AppServices.GetInstance().GetCache().GetUser(memberIdList[index]);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(memberIdList[index]);
 
                     if (user.ID == group.CreatorID) 
                     {
@@ -497,7 +496,7 @@ namespace EvteMex.Flat.Linux.Views
                     // The server receives the full member list, not a change list. The IDs the
                     // user picked go first, then every ID that was already in the group.
                     allMemberIdList.AddRange(currentMemberIds); //讨论组以前的成员也要传给后端
-                    AppServices.GetInstance().GetGroupManager().UpdateGroup(GroupId, allMemberIdList);
+                    AppServices.GetChatContext().GetTalkDirectory().UpdateGroup(GroupId, allMemberIdList);
                 }
                 else                               //更新讨论组参与成员
                 {
@@ -515,7 +514,7 @@ namespace EvteMex.Flat.Linux.Views
                     // The creator is added back after the removals, so the creator stays in the
                     // group even when the creator's ID was in SelectedMembers.
                     memberIdList.Add(creatorId);
-                    AppServices.GetInstance().GetGroupManager().UpdateGroup(GroupId, memberIdList);
+                    AppServices.GetChatContext().GetTalkDirectory().UpdateGroup(GroupId, memberIdList);
                 }
 
                 UiResources.ShowMessage(UserAccountManager.Instance.Schinese ? "保存成功!" : "Save successfully!", "Tip");

@@ -23,7 +23,7 @@ namespace EvteMex.Flat.Linux.Views {
     using global::Imaging;
     using global::Login;
     using global::UserModels;
-    using global::UserModels2;
+    using global::Contacts;
     using global::Utilities;
     using static global::Resources.StringDecryptor;
     /// <summary>
@@ -103,7 +103,7 @@ namespace EvteMex.Flat.Linux.Views {
             this.recentItems = new CPF.Collection<ChatSummary>();
 
             // Only the first recent list group is read.
-            CPF.Collection<ChatSummary> e = LoginWindow.Instance.GetRecentChatPanel().RecentModels.RecentListModels[0].RecentList;
+            CPF.Collection<ChatSummary> e = LoginWindow.Instance.GetRecentChatPanel().AllChatListModel.RecentListModels[0].RecentList;
             foreach (var s in e) {
                 if (s.ID == this.currentChatId) {
                     continue;
@@ -116,7 +116,7 @@ namespace EvteMex.Flat.Linux.Views {
 
                 // The signed-in user is listed only when includeSelf is true, which the card
                 // constructor turns off.
-                if (s.ID == AppServices.GetLoginContext().CurrentUserID) {
+                if (s.ID == AppServices.GetRapidPassiveEngine().CurrentUserID) {
                     if (this.includeSelf == true) {
                         this.recentItems.Add(s);
                     }
@@ -562,12 +562,12 @@ namespace EvteMex.Flat.Linux.Views {
                     this.searchGroupItems = new CPF.Collection<ChatSummary>();
                     this.recentList.Visibility = CPF.Visibility.Collapsed;
                     this.searchResultViewer.Visibility = CPF.Visibility.Visible;
-                    var searchUserList = AppServices.GetTalkEngine().GetUserManager().SearchUsers(s);
+                    var searchUserList = AppServices.GetChatContext().GetTalkDirectory().SearchUsers(s);
                     var temp = searchUserList.Find(u => u.ID == this.currentChatId);
                     if (temp != null)
                         searchUserList.Remove(temp);
 
-                    var searchGroupList = AppServices.GetTalkEngine().GetTalkOutter().SearchGroups(s);
+                    var searchGroupList = AppServices.GetChatContext().Session().SearchGroups(s);
 
                     var tempg = searchGroupList.Find(g => g.ID == this.currentChatId);
                     if (tempg != null)
@@ -713,7 +713,7 @@ namespace EvteMex.Flat.Linux.Views {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SureBtnDown() {
-            CydebexUser currentUser = AppServices.GetTalkEngine().GetUserManager().GetCurrentUser();
+            CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
             DateTime now = DateTime.Now;
             List<string> recipientList = new List<string>();
             foreach (ChatSummary temp in this.selectedItems) {
@@ -723,7 +723,7 @@ namespace EvteMex.Flat.Linux.Views {
             // Content forwarding takes priority over messageId forwarding. The content constructor
             // also sets messageId, but only as the id shown in the local chat panels.
             if (this.content != null) {
-                AppServices.GetTalkEngine().GetTalkOutter().ForwardChatContent(recipientList, this.content);
+                AppServices.GetChatContext().Session().ForwardChatContent(recipientList, this.content);
 
                 foreach (string targetId in recipientList) {
                     ChatPanel tar = this.FindChatPanel(targetId);
@@ -732,9 +732,9 @@ namespace EvteMex.Flat.Linux.Views {
                     }
                 }
             } else if (this.includeSelf == true || this.isPersonalCard == false) {
-                AppServices.GetTalkEngine().GetTalkOutter().ForwardChatMessage(recipientList, this.messageId);
+                AppServices.GetChatContext().Session().ForwardChatMessage(recipientList, this.messageId);
 
-                var sourceMsg = AppServices.GetTalkEngine().GetChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
+                var sourceMsg = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
                 // The source record's ChatMessageType decides how the copy is drawn locally: 1 as
                 // an image, 2 as a file item, 4 as a user card. Any other type is forwarded to the
                 // server but not drawn in any open panel.
@@ -761,7 +761,7 @@ namespace EvteMex.Flat.Linux.Views {
                             lock (this.syncLock) {
                                 tar.chatContent.GetMessageHost().GetMessageItems().Add(message);
                             }
-                            tar.chatContent.GetMessageHost().MessageItemMap.Add(message.GetMessageId(), message);
+                            tar.chatContent.GetMessageHost().MessageItemMap.Add(message.Title(), message);
                             tar.chatContent.GetMessageHost().RefreshLayout();
                         }
                     }
@@ -778,7 +778,7 @@ namespace EvteMex.Flat.Linux.Views {
                 // with the GUID of the message that comes back. The messageId forwarding branches
                 // reuse the original id instead.
                 foreach (string targetId in recipientList) {
-                    var theMsg = AppServices.GetTalkEngine().GetTalkOutter().SendBusinessCard(targetId, this.cardId);
+                    var theMsg = AppServices.GetChatContext().Session().SendBusinessCard(targetId, this.cardId);
                     ChatPanel tar = this.FindChatPanel(targetId);
                     if (tar != null) {
                         tar.AddUserMessage(true, currentUser.ID, this.cardId, DateTime.Now, theMsg.GUID);
@@ -886,7 +886,7 @@ namespace EvteMex.Flat.Linux.Views {
                 // The comparers must be assigned before AddCatalog sorts with them.
                 this.catalogComparison = this.CompareCatalogs;
                 this.memberComparison = this.CompareFriendUsers;
-                List<string> catalogNames = AppServices.GetTalkEngine().GetUserManager().GetCurrentUser().GetFriendCatalogList();
+                List<string> catalogNames = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetFriendCatalogList();
                 // The default catalog is added first. Friends without a catalog are placed there
                 // by GetCatalogUsers.
                 this.AddCatalog(GetStringAt(624), false);
@@ -900,12 +900,12 @@ namespace EvteMex.Flat.Linux.Views {
                     this.AddCatalog(catalogName, false);
                 }
 
-                var friendIds = AppServices.GetTalkEngine().GetUserManager().GetCurrentUser().GetAllFriendList();
+                var friendIds = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetAllFriendList();
                 foreach (var friendId in friendIds) {
-                    if (friendId == AppServices.GetTalkEngine().GetUserManager().GetCurrentUser().UserID) {
+                    if (friendId == AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserID) {
                         continue;
                     } else {
-                        var user = AppServices.GetTalkEngine().GetUserManager().GetUser(friendId);
+                        var user = AppServices.GetChatContext().GetTalkDirectory().GetUser(friendId);
                         if (user != null) {
                             // refresh is false so that the whole tree is sorted and redrawn once
                             // after the loop, not once per friend.
@@ -975,7 +975,7 @@ namespace EvteMex.Flat.Linux.Views {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private CPF.Collection<MemberItem> GetCatalogUsers(IUser user) {
             // A friend with no catalog falls back to the default catalog name.
-            string catalogName = AppServices.GetTalkEngine().GetUserManager().GetCurrentUser().GetFriendCatalog(user.ID) ?? GetStringAt(624);
+            string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetFriendCatalog(user.ID) ?? GetStringAt(624);
 
             if (System.String.IsNullOrEmpty(catalogName) || this.CatalogExists(catalogName) == false) {
                 return null;
@@ -994,7 +994,7 @@ namespace EvteMex.Flat.Linux.Views {
         internal void AddCatalog(string catalogName, bool notify) {
             // While the current user's status is Hide, no catalog is ever added. Every friend then
             // fails the catalog lookup and the tree stays empty.
-            if (AppServices.GetTalkEngine().GetUserManager().GetCurrentUser().UserStatus == UserStatus.Hide) {
+            if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Hide) {
                 return;
             }
 
@@ -1020,7 +1020,7 @@ namespace EvteMex.Flat.Linux.Views {
             // With notify set, the server is also told about the new catalog. The friend load
             // always passes false.
             if (notify == true) {
-                AppServices.GetTalkEngine().GetTalkOutter().AddFriendCatalog(catalogName);
+                AppServices.GetChatContext().Session().AddFriendCatalog(catalogName);
             }
         }
 
@@ -1085,11 +1085,11 @@ namespace EvteMex.Flat.Linux.Views {
                 return 1;
             }
 
-            if (t.ID == AppServices.GetTalkEngine().GetCurrentUserID()) {
+            if (t.ID == AppServices.GetChatContext().AccountId()) {
                 return -1;
             }
 
-            if (x.ID == AppServices.GetTalkEngine().GetCurrentUserID()) {
+            if (x.ID == AppServices.GetChatContext().AccountId()) {
                 return 1;
             }
 

@@ -5,7 +5,6 @@ using CPF;
 using CPF.Controls;
 using CPF.Drawing;
 using CPF.Input;
-using EvteMex.Core;
 using EvteMex.Flat.Linux.Controls;
 using TalkBase;
 using ChatRegistry;
@@ -15,7 +14,7 @@ using ContactDisplay;
 using Imaging;
 using Resources;
 using TextUtilities;
-using UserModels2;
+using Contacts;
 using Button = CPF.Controls.Button;
 using Font = CPF.Drawing.Font;
 
@@ -30,7 +29,7 @@ namespace EvteMex.Flat.Linux.Views
         {
             var form = ChatSessionCache.FindChatSession(sessionID);
             // The session whose ID matches the current one from AppServices is never changed here.
-            if (form != null && sessionID != AppServices.jAXtVwOHfY().nwryLfPVIc)
+            if (form != null && sessionID != AppServices.GetChatContext().AccountId())
             {
                 if (form.zkF9G3vYrI() != null)
                     form.zkF9G3vYrI().Visibility = ControlExtensions.ToVisibility(show);
@@ -72,11 +71,11 @@ namespace EvteMex.Flat.Linux.Views
 
             // Saves the top 20 item IDs from the message history together with the name index
             // before shutdown, so this has to run before the services are closed below.
-            AppServices.jAXtVwOHfY().dTTyeCpl0H().BgrYrnHdjy(MessageHistory.GetTopItemIds(20), NameIndex);
+            AppServices.GetChatContext().GetTalkDirectory().BgrYrnHdjy(MessageHistory.GetTopItemIds(20), NameIndex);
 
             pCWG4orffy()?.v3R6MLnAUWK();
 
-            AppServices.MAEttNHWMR().Close();
+            AppServices.GetRapidPassiveEngine().Close();
             // Killing the process ends the client at once, so nothing after this line runs and no
             // later handler gets a chance to clean up.
             Process.GetCurrentProcess().Kill();
@@ -218,8 +217,8 @@ namespace EvteMex.Flat.Linux.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void RefreshUserDisplay(string myID)
         {
-            CydebexUser user = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(myID);
-            CydebexGroup group = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(myID, true);
+            CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(myID);
+            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(myID, true);
 
             bool isUserObject = user != null;
             // An empty MemberItem is the fallback when no user is found. In that case the
@@ -235,7 +234,7 @@ namespace EvteMex.Flat.Linux.Views
                 if (findResult != null && findResult.IsInitialized)
                 {
                     findResult.RoR9mdhlNy.Text = ((UserBase)loginTime).DisplayName;
-                    string orgName = AppServices.jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetOrgFullName(((UserBase)loginTime).OrgID);
+                    string orgName = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(((UserBase)loginTime).OrgID);
 
                     // Position is trimmed before the check, so a position made only of whitespace
                     // adds no separator. Position must not be null here.
@@ -396,8 +395,8 @@ namespace EvteMex.Flat.Linux.Views
             ContactGrid.Visibility = CPF.Visibility.Collapsed;
 
             // The result list is replaced only when it already exists, so a null list stays null.
-            if (AvatarLoaderService.gfTLUYnOAG().SearchUserList != null)
-                AvatarLoaderService.gfTLUYnOAG().SearchUserList = new CPF.Collection<MemberItem>();
+            if (AvatarLoaderService.SearchResults.SearchUserList != null)
+                AvatarLoaderService.SearchResults.SearchUserList = new CPF.Collection<MemberItem>();
         }
 
         #endregion

@@ -19,7 +19,7 @@ using OrgTree;
 using RecentChats;
 using Resources;
 using UserListViews;
-using UserModels2;
+using Contacts;
 using Utilities;
 
 namespace EvteMex.Flat.Linux.Views
@@ -207,7 +207,7 @@ namespace EvteMex.Flat.Linux.Views
                 // For a contact entry, the element's Tag holds the user ID that is looked up in
                 // the client cache.
                 string id = element.Tag.ToString();
-                var oUser = AppServices.GetInstance().GetClientCache().GetUser(id);
+                var oUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(id);
                 MemberItem vmodel = new MemberItem(oUser);
                 if (WindowCount - i - width > 250 && SidePanel.Visibility != Visibility.Visible)
                 {
@@ -261,13 +261,13 @@ namespace EvteMex.Flat.Linux.Views
                 {
                     // The group is fetched again from the cache so the member list reflects
                     // current membership rather than the state when the chat was opened.
-                    groupbox.group = AppServices.GetInstance().GetClientCache().GetGroup(groupbox.group.ID, false);
+                    groupbox.group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupbox.group.ID, false);
                     var group = groupbox.group;
                     IsTrayMinimized = IsGroupCreator(group);
                     groupbox.viewModel.UserList = new Collection<MemberItem>();
                     foreach (var item in group.MemberList)
                     {
-                        var ouser = AppServices.GetInstance().GetClientCache().GetUser(item);
+                        var ouser = AppServices.GetChatContext().GetTalkDirectory().GetUser(item);
                         groupbox.viewModel.UserList.Add(new MemberItem(ouser));
                     }
                     // Only the group creator gets the 添加备注 entry. Private groups get neither extra
@@ -369,7 +369,7 @@ namespace EvteMex.Flat.Linux.Views
         /// <param name="e"></param>
         internal void ShowUserInfoMenu(string user, MouseButtonEventArgs s, object e)
         {
-            var userid = AppServices.GetInstance().GetClientCache().GetUser(user);
+            var userid = AppServices.GetChatContext().GetTalkDirectory().GetUser(user);
             // A second click while a popup reference exists only clears the reference and does not
             // open a new popup.
             if (UserInfoPopup == null)

@@ -15,13 +15,12 @@ using ESFramework;
 using ESPlus.Application.Basic;
 using Client2;
 using ChatRecords2;
-using UserModels2;
+using Contacts;
 using Invocation;
 using Assets;
 using Utilities;
 using Resources;
-using Decoders;
-using Notifications;
+using e2KfFTeZx89GM2qPQ4b;
 using ClientCore;
 using TalkBridge;
 using TalkPresentation;
@@ -35,12 +34,12 @@ namespace EvteMex.Flat.Linux.Views
         {
             // Per-user paths are built from the settings folder plus the current user ID, so each
             // account keeps its own cache and configuration.
-            string target = SystemSettings.SystemSettingsDir + AppServices.GetEngine().CurrentUserID + StringDecryptor.GetStringAt(19630);
+            string target = SystemSettings.SystemSettingsDir + AppServices.GetRapidPassiveEngine().CurrentUserID + StringDecryptor.GetStringAt(19630);
             string systemURL = SystemSettings.SystemSettingsDir 
-                + AppServices.GetEngine().CurrentUserID + StringDecryptor.GetStringAt(19648);
+                + AppServices.GetRapidPassiveEngine().CurrentUserID + StringDecryptor.GetStringAt(19648);
             // The user's folder is created before the resource center is initialized with paths
             // inside it.
-            SystemSettings.Singleton.CreatePersonDirectory(AppServices.GetEngine().CurrentUserID);
+            SystemSettings.Singleton.CreatePersonDirectory(AppServices.GetRapidPassiveEngine().CurrentUserID);
 
             ComingMsgHelper cHelper = new ComingMsgHelper();
             // Clicking the tray icon brings the window back only once a session is active.
@@ -48,52 +47,52 @@ namespace EvteMex.Flat.Linux.Views
             TrayIcon = cHelper.GetNotifyIcon();
             statusBar = cHelper;
 
-            AppServices.GetResourceCenter().Initialize(
-                AppServices.GetEngine(),
+            AppServices.GetChatContext().Initialize(
+                AppServices.GetRapidPassiveEngine(),
                 new TalkBaseHelper(),
                 new TalkBaseInfoTypes(1000), systemURL, target, AvatarCache.GetLogger(), statusBar);
 
             // Cache callbacks are registered before StartLoading so that no progress, change or
             // loaded event is missed.
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleLogonProgress(new CbGeneric<int, int>(OnDownloadProgress));
-            AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().UserStatus = status;
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleUserChanged(new CbGeneric<CydebexUser>(OnUserChanged));
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleUnitRemoved(new CbGeneric<string>(RunAsync));
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleGroupChanged(new CbGeneric<CydebexGroup, GroupChangedType, string, string>(HandleGroupChangeAsync));
+            AppServices.GetChatContext().GetTalkDirectory().HandleLogonProgress(new CbGeneric<int, int>(OnDownloadProgress));
+            AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus = status;
+            AppServices.GetChatContext().GetTalkDirectory().HandleUserChanged(new CbGeneric<CydebexUser>(OnUserChanged));
+            AppServices.GetChatContext().GetTalkDirectory().HandleUnitRemoved(new CbGeneric<string>(RunAsync));
+            AppServices.GetChatContext().GetTalkDirectory().HandleGroupChanged(new CbGeneric<CydebexGroup, GroupChangedType, string, string>(HandleGroupChangeAsync));
 
             // The status bar is initialized only after the resource center, because it needs the
             // client outter and info types created there.
-            statusBar.Initialize(this, (ClientBase)(object)AppServices.GetResourceCenter().GetClientOutter(), AppServices.GetResourceCenter().GetTalkBaseInfoTypes());
+            statusBar.Initialize(this, (ClientBase)(object)AppServices.GetChatContext().Session(), AppServices.GetChatContext().GetInfoType());
 
             statusBar.UnhandleMessageOccured += new CbGeneric<string, UnitType>(AcceptRequest);
             statusBar.UnhandleMessagePickedOut += new CbGeneric<string, UnitType>(DenyRequest);
             statusBar.UnhandleNotifyMessageOccured += new CbGeneric<string, int, byte[]>(HandleRequestNotification);
             statusBar.UnhandleNotifyMessagePickedOut += new CbGeneric(ScheduleRefresh);
 
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleCacheLoaded(new CbGeneric(LoadChatSession));
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleMyInfoChanged(new CbGeneric(ReloadUserProfile));
-            AppServices.GetResourceCenter().GetClientGlobalCache().HandleMyStatusChanged(new CbGeneric(CacheUserStatus));
+            AppServices.GetChatContext().GetTalkDirectory().HandleCacheLoaded(new CbGeneric(LoadChatSession));
+            AppServices.GetChatContext().GetTalkDirectory().HandleMyInfoChanged(new CbGeneric(ReloadUserProfile));
+            AppServices.GetChatContext().GetTalkDirectory().HandleMyStatusChanged(new CbGeneric(CacheUserStatus));
             // Loading starts last; LoadChatSession runs from the cache-loaded callback registered
             // just above.
-            AppServices.GetResourceCenter().GetClientGlobalCache().StartLoading();
+            AppServices.GetChatContext().GetTalkDirectory().StartLoading();
 
-            SharedThemeSet = new CydebexWindowRegistry(AppServices.GetResourceCenter());
-            OrgDirectory = new TalkPresenter<CydebexUser, CydebexGroup, CydebexOrganization>(AppServices.GetResourceCenter());
+            SharedThemeSet = new CydebexWindowRegistry(AppServices.GetChatContext());
+            OrgDirectory = new TalkPresenter<CydebexUser, CydebexGroup, CydebexOrganization>(AppServices.GetChatContext());
 
-            AppServices.GetEngine().ConnectionInterrupted += new CbGeneric(InvokeStatusUpdate);
-            AppServices.GetEngine().BasicOutter.BeingPushedOut += new CbGeneric(ShowWarning);
-            AppServices.GetEngine().BasicOutter.BeingKickedOut += new CbGeneric(ShowNotice);
-            AppServices.GetEngine().BasicOutter.MyDeviceOffline += new CbGeneric<ClientType>(OnClientOffline);
-            AppServices.GetEngine().BasicOutter.MyDeviceOnline += new CbGeneric<ClientType>(OnClientOnline);
-            AppServices.GetEngine().RelogonCompleted += new CbGeneric<LogonResponse>(OnLogonResponse);
+            AppServices.GetRapidPassiveEngine().ConnectionInterrupted += new CbGeneric(InvokeStatusUpdate);
+            AppServices.GetRapidPassiveEngine().BasicOutter.BeingPushedOut += new CbGeneric(ShowWarning);
+            AppServices.GetRapidPassiveEngine().BasicOutter.BeingKickedOut += new CbGeneric(ShowNotice);
+            AppServices.GetRapidPassiveEngine().BasicOutter.MyDeviceOffline += new CbGeneric<ClientType>(OnClientOffline);
+            AppServices.GetRapidPassiveEngine().BasicOutter.MyDeviceOnline += new CbGeneric<ClientType>(OnClientOnline);
+            AppServices.GetRapidPassiveEngine().RelogonCompleted += new CbGeneric<LogonResponse>(OnLogonResponse);
 
             //网络硬盘
-            NetworkDiskGateway = new NDiskOutter(AppServices.GetResourceCenter().GetDiskEngine().FileOutter, AppServices.GetResourceCenter().GetDiskEngine().CustomizeOutter);
+            NetworkDiskGateway = new NDiskOutter(AppServices.GetChatContext().RapidEngine().FileOutter, AppServices.GetChatContext().RapidEngine().CustomizeOutter);
 
             // Null is passed as the second argument here, unlike the gateway above, which receives
             // both outters.
-            NetworkDiskHandler.Initialize(AppServices.GetEngine().FileOutter, null);
-            DynamicGroupGateway.Initialize(AppServices.GetEngine().CurrentUserID);
+            NetworkDiskHandler.Initialize(AppServices.GetRapidPassiveEngine().FileOutter, null);
+            DynamicGroupGateway.Initialize(AppServices.GetRapidPassiveEngine().CurrentUserID);
 
             RefreshUserProfile();
         }
@@ -123,7 +122,7 @@ namespace EvteMex.Flat.Linux.Views
 
         internal void UpdateRecentList(bool show = true, string unitID = "", int infoType = -1)
         {
-            TalkBaseInfoTypes infoTypes = AppServices.GetResourceCenter().GetTalkBaseInfoTypes();
+            TalkBaseInfoTypes infoTypes = AppServices.GetChatContext().GetInfoType();
             string suffix = "";
             // Results of friend requests being handled add nothing to the notice entry and do not
             // open the panel.
@@ -150,7 +149,7 @@ namespace EvteMex.Flat.Linux.Views
                 user.Name = StringDecryptor.GetStringAt(198);
                 user.HeadImageIndex = -1;
                 Image image = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + StringDecryptor.GetStringAt(19352) + UiResources.PathSeparator + StringDecryptor.GetStringAt(19752));
-                user.HeadImageData = ImageCodec.ImageToBytes(image);
+                user.HeadImageData = ImageHelper.ImageToBytes(image);
                 summary = new ChatSummary(user);
                 summary.ID = StringDecryptor.GetStringAt(198);
                 summary.IsNotifyMsg = true;
@@ -166,7 +165,7 @@ namespace EvteMex.Flat.Linux.Views
             // written.
             if (infoType != -1)
             {
-                IUnit unit = AppServices.GetResourceCenter().GetClientGlobalCache().GetUnit(unitID);
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
                 if (unit != null)
                 {
                     summary.LastWords = unit.DisplayName + suffix;
@@ -203,16 +202,16 @@ namespace EvteMex.Flat.Linux.Views
 
         private void RefreshUserProfile()
         {
-            MemberItem member = new MemberItem(AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser());
+            MemberItem member = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser());
             this.DataContext = member;
 
             this.LogoPicture.Source = member.HeadImage;
-            this.LastSelectedUser = StringDecryptor.GetStringAt(19782) + AppServices.GetEngine().CurrentUserID + StringDecryptor.GetStringAt(19792) + AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().Name;
+            this.LastSelectedUser = StringDecryptor.GetStringAt(19782) + AppServices.GetRapidPassiveEngine().CurrentUserID + StringDecryptor.GetStringAt(19792) + AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Name;
             this.LogoPicture.ToolTip = LastSelectedUser;
 
-            this.NotDisturbIds = member.GetNotDisurbList();
+            this.NotDisturbIds = member.NotDisturbList;
 
-            this.SetSelectedUserIds(member.GetTopChatList());
+            this.SetSelectedUserIds(member.TopChatList);
             // The top-chat list is reversed, matching the order used when it is stored.
             SelectedUserIds.Reverse();//需要反向倒序
         }
@@ -224,12 +223,12 @@ namespace EvteMex.Flat.Linux.Views
 
         private void CacheUserStatus()
         {
-            LoginUserStatus = AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().UserStatus;
+            LoginUserStatus = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus;
         }
 
         private void LoadChatSession()
         {
-            SessionBridge = new TalkSessionBridge<CydebexUser, CydebexGroup, CydebexOrganization>(AppServices.GetResourceCenter(), GetSession(), SessionHost, MessageHistory, StartupSettings);
+            SessionBridge = new TalkSessionBridge<CydebexUser, CydebexGroup, CydebexOrganization>(AppServices.GetChatContext(), GetSession(), SessionHost, MessageHistory, StartupSettings);
             SharedResourceSet = SessionBridge.GetNameResolver();
 
             // Unread records are loaded only when no session is active yet; otherwise the UI is
@@ -244,9 +243,9 @@ namespace EvteMex.Flat.Linux.Views
 
             // Offline messages and files are fetched only after the local view is built, and the
             // status is pushed to the server after that.
-            AppServices.GetResourceCenter().GetClientOutter().FetchOfflineMessages();
-            AppServices.GetResourceCenter().GetClientOutter().FetchOfflineFiles();
-            AppServices.GetResourceCenter().GetClientOutter().ChangeMyStatus(AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().UserStatus);
+            AppServices.GetChatContext().Session().FetchOfflineMessages();
+            AppServices.GetChatContext().Session().FetchOfflineFiles();
+            AppServices.GetChatContext().Session().ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus);
         }
 
         /// <summary>
@@ -266,10 +265,10 @@ namespace EvteMex.Flat.Linux.Views
 
                 // Recent partners come only from the local database; without one only the silence
                 // and unsilence records below are shown.
-                if (AppServices.GetResourceCenter().HasLocalDatabase)
+                if (!AppServices.GetChatContext().IsRecordFileMissing)
                 {
-                    List<ChatMessageRecord> sliSelfChatRecords = AppServices.GetResourceCenter().GetClientOutter().LoadSilenceChatMessageRecords();
-                    List<ChatMessageRecord> sliReceChatRecords = AppServices.GetResourceCenter().GetClientOutter().LoadSilenceReceivedRecords();
+                    List<ChatMessageRecord> sliSelfChatRecords = AppServices.GetChatContext().Session().LoadSilenceChatMessageRecords();
+                    List<ChatMessageRecord> sliReceChatRecords = AppServices.GetChatContext().Session().LoadSilenceReceivedRecords();
                     if (sliReceChatRecords.Count > 0)
                     {
                         silRecords.AddRange(sliReceChatRecords);
@@ -282,7 +281,7 @@ namespace EvteMex.Flat.Linux.Views
                     // Records are ordered by time, then reversed so the newest comes first.
                     List<ChatMessageRecord> disRecord = silRecords.OrderBy(MenuHandlerCache.Instance.ParseOccurTime).ToList();
                     disRecord.Reverse();//变成倒序
-                    string myID = AppServices.GetResourceCenter().CurrentUserID;
+                    string myID = AppServices.GetRapidPassiveEngine().CurrentUserID;
 
                     // Keeps at most 10 distinct conversation partners, taking the newest record
                     // per partner first because the list is in descending time order; once 10 keys
@@ -294,11 +293,11 @@ namespace EvteMex.Flat.Linux.Views
                         {
                             audID = item.AudienceID;//要取得被聊天者ID 
                         }
-                        var chatWith = AppServices.GetResourceCenter().GetClientGlobalCache().GetUnit(audID);
+                        var chatWith = AppServices.GetChatContext().GetTalkDirectory().GetUnit(audID);
 
                         // Unless friendship is ignored, a one-to-one record with a user who is not
                         // my friend is left out of the recent list.
-                        if (!AppServices.IgnoreFriendship && chatWith != null && chatWith.IsUser && AppServices.GetResourceCenter().GetClientGlobalCache().GetCurrentUser().IsFriend(audID) == false) //2.0特殊处理 单发的消息是非好友，要显示在睡眠框
+                        if (!AppServices.IgnoreFriendship && chatWith != null && chatWith.IsUser && AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(audID) == false) //2.0特殊处理 单发的消息是非好友，要显示在睡眠框
                         {
                             continue;
                         }
@@ -314,8 +313,8 @@ namespace EvteMex.Flat.Linux.Views
                     }
                 }
 
-                List<ChatMessageRecord> silencList = AppServices.GetResourceCenter().GetClientOutter().LoadSilenceMessageRecords();
-                List<ChatMessageRecord> unSliList = AppServices.GetResourceCenter().GetClientOutter().LoadUnsilenceMessageRecords();
+                List<ChatMessageRecord> silencList = AppServices.GetChatContext().Session().LoadSilenceMessageRecords();
+                List<ChatMessageRecord> unSliList = AppServices.GetChatContext().Session().LoadUnsilenceMessageRecords();
                 if (unSliList.Count > 0)
                 {
                     silencList.AddRange(unSliList);
@@ -350,7 +349,7 @@ namespace EvteMex.Flat.Linux.Views
                     // appear in both the silence set and the unsilence set.
                     if (replaceList.Contains(item.GUID)) continue;
                     replaceList.Add(item.GUID);
-                    AppServices.GetResourceCenter().GetClientOutter().SaveMessageRecord(item.SpeakerID, item);
+                    AppServices.GetChatContext().Session().SaveMessageRecord(item.SpeakerID, item);
                 }
 
                 //置顶的UI IDList
@@ -366,7 +365,7 @@ namespace EvteMex.Flat.Linux.Views
                         UnitContext unitContext = new UnitContext();
                         unitContext.Owner = this;
                         var id = uItopIDList[i];
-                        unitContext.TargetUnit = AppServices.GetResourceCenter().GetClientGlobalCache().GetUnit(id);
+                        unitContext.TargetUnit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(id);
                         if (unitContext.TargetUnit == null) continue;
 
                         UnitNameContext nameContext = new UnitNameContext();
@@ -375,7 +374,7 @@ namespace EvteMex.Flat.Linux.Views
                         LastWordsRecord lastWord = new LastWordsRecord(lastRecord);
                         nameContext.Context.TargetUnit.LastWordsRecord = lastWord;
 
-                        nameContext.UnitName = GetSharedResourceSet().GetLastWordsShow(nameContext.Context.TargetUnit);
+                        nameContext.UnitName = GetSharedResourceSet().FormatUnitName(nameContext.Context.TargetUnit);
                         DelegateRunner.RunAction(new Action(nameContext.DispatchRemoveUnit));
                     }
 
@@ -394,7 +393,7 @@ namespace EvteMex.Flat.Linux.Views
                     ChatMessageRecord record = silencList[i];
                     // For a record sent to someone other than me the unit is the audience; for a
                     // record addressed to me it is the speaker.
-                    bool toOther = record.AudienceID != AppServices.GetResourceCenter().GetCurrentUserID();
+                    bool toOther = record.AudienceID != AppServices.GetChatContext().AccountId();
                     string unitID = record.SpeakerID;
                     if (toOther)
                     {
@@ -404,18 +403,18 @@ namespace EvteMex.Flat.Linux.Views
                     // is skipped only after the count is updated.
                     UpdateUnreadCount(unitID, true, false);
 
-                    removalContext.Member = AppServices.GetResourceCenter().GetClientGlobalCache().GetUnit(unitID);
+                    removalContext.Member = AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
                     if (removalContext.Member == null) continue;
 
                     MemberRemovalContext memberContext = new MemberRemovalContext();
                     memberContext.Context = removalContext;
                     var itemRecord = new LastWordsRecord(record);
                     memberContext.Context.Member.LastWordsRecord = itemRecord;
-                    memberContext.MemberName = GetSharedResourceSet().GetLastWordsShow(memberContext.Context.Member);
+                    memberContext.MemberName = GetSharedResourceSet().FormatUnitName(memberContext.Context.Member);
                     DelegateRunner.RunAction(new Action(memberContext.DispatchRemoveMember));
                 }
 
-                GetMessageHistory().Refresh();
+                GetMessageHistory().RefreshView();
                 return bMainRecordLoad;
             }
             catch (Exception ex)
@@ -434,8 +433,8 @@ namespace EvteMex.Flat.Linux.Views
         {
             SelectedUserIds.Remove(str);
             NotDisturbIds.Remove(str);
-            AppServices.GetResourceCenter().GetClientOutter().RemoveSequenceRecord(str);
-            AppServices.GetResourceCenter().GetClientOutter().DeleteLastChatList(str);
+            AppServices.GetChatContext().Session().RemoveSequenceRecord(str);
+            AppServices.GetChatContext().Session().DeleteLastChatList(str);
         }
     }
 }

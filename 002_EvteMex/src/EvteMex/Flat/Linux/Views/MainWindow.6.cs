@@ -17,9 +17,9 @@ using FriendTree;
 using Imaging;
 using Login;
 using NoArgDispatch;
-using OWPQoXSHWXcCvtco7OW;
+using DrawableSurface;
 using Resources;
-using UserModels2;
+using Contacts;
 using Utilities;
 using z7mqkEeluE9nAT3Tt8N;
 
@@ -53,12 +53,12 @@ namespace EvteMex.Flat.Linux.Views
             // The new status is stored locally, stored on the current user object, and sent to the
             // service, then the status bar is redrawn from the stored value.
             this.LoginUserStatus = e;
-            AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus = e;
-            AppServices.jAXtVwOHfY().Avd6kCUc4bX().ChangeMyStatus(e);
+            AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus = e;
+            AppServices.GetChatContext().Session().ChangeMyStatus(e);
 
-            statusBar.ChangeText(string.Format(StringDecryptor.GetStringAt(20512), AvatarCache.SoftwareName, AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().Name,
-             AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserID, AvatarCache.GetStatusText(AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus)));
-            statusBar.ChangeMyStatus(AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().UserStatus);
+            statusBar.ChangeText(string.Format(StringDecryptor.GetStringAt(20512), AvatarCache.SoftwareName, AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().Name,
+             AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserID, AvatarCache.GetStatusText(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus)));
+            statusBar.ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus);
         }
 
         #region 退出
@@ -98,7 +98,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         internal void OpenUserChat(ChatSummary e, bool isShow = true)
         {
-            this.MessageHistory.DispatchUpdate(e);
+            this.MessageHistory.AddOrUpdate(e);
             // Chat views are cached per session ID and reused. A session gets a new view only the
             // first time it is opened, so draft input and scroll state are kept when switching
             // chats.
@@ -136,7 +136,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         internal void OpenGroupChat(ChatSummary e, bool isShow = true)
         {
-            this.MessageHistory.DispatchUpdate(e);
+            this.MessageHistory.AddOrUpdate(e);
             FlatChatGroupBox groupBox = this.GetGroupChatBoxes().Get(e.ID);
             if (groupBox == null)
             {
@@ -191,7 +191,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         internal static bool IsGroupCreator(CydebexGroup e)
         {
-            if (e.CreatorID != AppServices.MAEttNHWMR().CurrentUserID)
+            if (e.CreatorID != AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         internal void AddReceivedMessage(string CreatorID, string SessionId, ChatControlBase hide)
         {
-            AppServices.jAXtVwOHfY().Avd6kCUc4bX().qdt6nZshdIG(CreatorID, SessionId);
+            AppServices.GetChatContext().Session().qdt6nZshdIG(CreatorID, SessionId);
             ChatSession user = this.GetChatBoxes().Get(CreatorID);
             bool isUser = user != null;
             if (isUser)
@@ -341,8 +341,8 @@ namespace EvteMex.Flat.Linux.Views
 
                 if (!string.IsNullOrEmpty(keyWord))
                 {
-                    this.AvatarLoaderService.hMULTJQFKD().SelectedIndex = -1;
-                    this.AvatarLoaderService.hMULTJQFKD().Items = null;
+                    this.AvatarLoaderService.MemberListBox.SelectedIndex = -1;
+                    this.AvatarLoaderService.MemberListBox.Items = null;
                     Collection<MemberItem> knowMans = new Collection<MemberItem>();
                     List<IUser> users = new List<IUser>();
                     List<IGroup> cydebexGroups = new List<IGroup>();
@@ -359,10 +359,10 @@ namespace EvteMex.Flat.Linux.Views
                         }
                         else
                         {
-                            List<string> orderUsers = AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetAllFriendList();
+                            List<string> orderUsers = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetAllFriendList();
                             foreach (string item in orderUsers)
                             {
-                                CydebexUser enterprisePersonnel = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item);
+                                CydebexUser enterprisePersonnel = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item);
                                 nodes.Add(enterprisePersonnel);
                             }
                         }
@@ -378,7 +378,7 @@ namespace EvteMex.Flat.Linux.Views
                             // The user with the ID returned by VRW6kGsbSAK is also matched by the
                             // literal role word "调度员". The Find check stops the same entry from
                             // being added twice when that user already matched by name.
-                            if (user.ID == AppServices.jAXtVwOHfY().VRW6kGsbSAK() && "调度员".Contains(keyWord))
+                            if (user.ID == AppServices.GetChatContext().AccountId() && "调度员".Contains(keyWord))
                             {
                                 IUser JiUser = users.Find(MenuHandlerCache.Instance.IsCurrentUser);
                                 if (JiUser == null)
@@ -390,11 +390,11 @@ namespace EvteMex.Flat.Linux.Views
                     }
                     else
                     {
-                        List<string> nodeIds = AppServices.jAXtVwOHfY().Avd6kCUc4bX().b5n6k1q2qpJ();
+                        List<string> nodeIds = AppServices.GetChatContext().Session().b5n6k1q2qpJ();
                         List<CydebexGroup> groups = new List<CydebexGroup>();
                         foreach (string item in nodeIds)
                         {
-                            CydebexGroup group = AppServices.jAXtVwOHfY().dTTyeCpl0H().uSeN2SK9Sv(item, false);
+                            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(item, false);
                             if (group.ID.Contains(keyWord) || group.Name.Contains(keyWord) || group.DisplayName.Contains(keyWord))
                             {
                                 cydebexGroups.Add(group);
@@ -402,7 +402,7 @@ namespace EvteMex.Flat.Linux.Views
                         }
                     }
 
-                    SearchResultSet viewModel = this.AvatarLoaderService.gfTLUYnOAG();
+                    SearchResultSet viewModel = this.AvatarLoaderService.SearchResults;
                     if (viewModel.SearchUserList == null)
                         viewModel.SearchUserList = new Collection<MemberItem>();
 
@@ -410,7 +410,7 @@ namespace EvteMex.Flat.Linux.Views
                     {
                         foreach (IUser item in users)
                         {
-                            CydebexUser nw = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.ID);
+                            CydebexUser nw = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.ID);
                             nw.Tag = "搜索用户";
                             knowMans.Add(new MemberItem(nw));
                         }
@@ -424,7 +424,7 @@ namespace EvteMex.Flat.Linux.Views
                             MemberItem groupItem = new MemberItem();
                             groupItem.UserID = item.ID;
                             groupItem.Name = item.Name;
-                            CydebexUser creatorUser = AppServices.jAXtVwOHfY().dTTyeCpl0H().k0sYZI5sZJ(item.CreatorID);
+                            CydebexUser creatorUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.CreatorID);
                             groupItem.Phone = creatorUser.Name;
                             // OrgFullName is reused to carry the member count as text. For
                             // example, 12 members gives "12". Phone is reused to carry the
@@ -435,14 +435,14 @@ namespace EvteMex.Flat.Linux.Views
                             // disk once per group. HeadImageIndex -1 makes the item use
                             // HeadImageData instead of a built-in index.
                             Image image = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "pic" + UiResources.PathSeparator + "groupDefaultIcon_60.png");
-                            byte[] bytes = e2KfFTeZx89GM2qPQ4b.Gs3bXmexLwjPbo8D5LC.ImageToBytes(image);
+                            byte[] bytes = e2KfFTeZx89GM2qPQ4b.ImageHelper.ImageToBytes(image);
 
                             groupItem.HeadImageIndex = -1;
                             groupItem.HeadImageData = bytes;
 
                             // Groups the current user has not joined get a different tag, so the
                             // list can show them as not joined.
-                            bool isSelf = item.MemberList.Contains(AppServices.jAXtVwOHfY().VRW6kGsbSAK());
+                            bool isSelf = item.MemberList.Contains(AppServices.GetChatContext().AccountId());
                             groupItem.Tag = "搜索群";
                             if (!isSelf)
                             {
@@ -458,16 +458,16 @@ namespace EvteMex.Flat.Linux.Views
                     {
                         // Clearing the selection and the items before reassigning makes the list
                         // rebind even when the collection instance could be the same.
-                        this.AvatarLoaderService.hMULTJQFKD().SelectedIndex = -1;
-                        this.AvatarLoaderService.hMULTJQFKD().Items = null;
+                        this.AvatarLoaderService.MemberListBox.SelectedIndex = -1;
+                        this.AvatarLoaderService.MemberListBox.Items = null;
                         viewModel.SearchUserList = knowMans;
-                        this.AvatarLoaderService.hMULTJQFKD().Items = viewModel.SearchUserList;
+                        this.AvatarLoaderService.MemberListBox.Items = viewModel.SearchUserList;
                     }
                 }
                 else
                 {
-                    this.AvatarLoaderService.hMULTJQFKD().SelectedIndex = -1;
-                    this.AvatarLoaderService.hMULTJQFKD().Items = null;
+                    this.AvatarLoaderService.MemberListBox.SelectedIndex = -1;
+                    this.AvatarLoaderService.MemberListBox.Items = null;
                 }
             }
             catch (Exception ex)
@@ -528,7 +528,7 @@ namespace EvteMex.Flat.Linux.Views
             // The do-not-disturb and pinned lists are reloaded from the current user before they
             // are checked, so the marker reflects the latest server-side list and not a stale
             // copy.
-            this.SetPendingFilePaths(AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetNotDisurbList());
+            this.SetPendingFilePaths(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().NotDisturbList);
             bool isDisturb = this.NotDisturbIds.Contains(container);
             this.GetMessageHistory().SetDontDisturb(container, ControlExtensions.ToVisibility(isDisturb));
             // The detail panel is refreshed only when the changed session is the one currently
@@ -541,7 +541,7 @@ namespace EvteMex.Flat.Linux.Views
 
         internal void UpdateTopChat(string userId)
         {
-            this.SetSelectedUserIds(AppServices.jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a().GetTopChatList());
+            this.SetSelectedUserIds(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().TopChatList);
             this.GetMessageHistory().MoveRecentItem(userId);
             if (this.PendingMessage == userId)
             {

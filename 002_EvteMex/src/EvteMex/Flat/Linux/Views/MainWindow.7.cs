@@ -9,14 +9,12 @@ using CPF.Input;
 using Dialogs;
 using Invocation;
 using Login;
-using EvteMex.Core.NetCore;
-using EvteMex.Core.NetCore.Models;
 using EvteMex.Flat.Linux.Controls.Templates;
 using Resources;
 using System;
 using System.Collections;
 using TalkBase;
-using UserModels2;
+using Contacts;
 namespace EvteMex.Flat.Linux.Views
 {
 	public partial class MainWindow : Window, IContactDisplayProvider
@@ -49,15 +47,15 @@ namespace EvteMex.Flat.Linux.Views
 				}
 				// Nothing is shown once the engine is closed, because the current user ID and
 				// cached user would not be usable.
-				if (AppServices.GetRapidEngine().IsClosed)
+				if (AppServices.GetRapidPassiveEngine().IsClosed)
 				{
 					return;
 				}
 				// Other open panels are toggled before the popup is built so the menu does not
 				// appear on top of them.
 				LoginWindow.CurrentMainWindow.TogglePanels();
-				string currentUserID = AppServices.GetRapidEngine().CurrentUserID;
-				CydebexUser user = AppServices.GetResourceCenter().GetGlobalCache().GetUser(currentUserID);
+				string currentUserID = AppServices.GetRapidPassiveEngine().CurrentUserID;
+				CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(currentUserID);
 				UserInfoPopup = new UserInfoMenu(new MemberItem(user));
 				Button button = (Button)e;
 				UserInfoPopup.Placement = PlacementMode.Margin;
@@ -403,7 +401,7 @@ namespace EvteMex.Flat.Linux.Views
 			{
 				// Matching is by ID only, so any IUser with the signed-in user's ID counts,
 				// whatever its concrete type.
-				return e.ID == AppServices.GetResourceCenter().GetCurrentUserID();
+				return e.ID == AppServices.GetChatContext().AccountId();
 			}
 		}
 
@@ -452,7 +450,7 @@ namespace EvteMex.Flat.Linux.Views
 			{
 				// The false and true flags together with the name are what make RefreshUnit remove
 				// the unit from the session list.
-				Context.Owner.MessageHistory.RefreshUnit(Context.TargetUnit, false, UnitName, true);
+				Context.Owner.MessageHistory.UpdateRecentItem(Context.TargetUnit, UnitName, true);
 			}
 		}
 
@@ -479,7 +477,7 @@ namespace EvteMex.Flat.Linux.Views
 
 			internal void RemoveMemberFromGroup()
 			{
-				Context.Owner.MessageHistory.RefreshUnit(Context.Member, false, MemberName, true);
+				Context.Owner.MessageHistory.UpdateRecentItem(Context.Member, MemberName, true);
 			}
 		}
 

@@ -10,7 +10,7 @@ using ChatStart;
 using Client2;
 using HeadImageSelection;
 using Login;
-using UserModels2;
+using Contacts;
 using WebApi;
 
 namespace EvteMex.Flat.Linux.Views
@@ -39,12 +39,12 @@ namespace EvteMex.Flat.Linux.Views
             this.LostFocus += talk_personaldata_LostFocus;
             this.user = _cydebex;
             time = System.DateTime.Now.ToString("yyyyMMdd");
-            org = AppServices.GetClient().GetGlobalCache().GetOrgManager().GetOrgFullName(_cydebex.OrgID);//转换成单位全称
+            org = AppServices.GetChatContext().GetTalkDirectory().GetOrgManager().GetOrgFullName(_cydebex.OrgID);//转换成单位全称
             // Overwrites the phone on the passed member object itself, so the caller's item
             // carries the fetched value afterwards.
             user.Phone = ApiClient.GetInstance().GetTelephoneStr(user.ID);
-            isFried = AppServices.GetClient().GetGlobalCache().GetCurrentUser().IsFriend(_cydebex.ID);
-            isMe = (_cydebex.ID == AppServices.GetEngine().CurrentUserID);
+            isFried = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(_cydebex.ID);
+            isMe = (_cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID);
             // Friends and the current user get the remove-style icons; everyone else gets the
             // blacklist icons. The click action in addOrRemove branches on the same test, not on
             // the tooltip text.
@@ -284,7 +284,7 @@ namespace EvteMex.Flat.Linux.Views
             }
             else
             {
-                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetClient(), user.ID);
+                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetChatContext(), user.ID);
             }
             // Both branches end by clearing the popup registration and closing, like the
             // focus-loss handler.

@@ -34,10 +34,10 @@ namespace EvteMex.Flat.Linux.Views
         {
             friendID = friendId;
             messageGuid = _uid;
-            var value = ((IChatRecordPersister)AppServices.GetResourceCenter().GetChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            var value = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
             // The countdown and read receipt depend on this flag, so it must be set before
             // OnInitialized and InitializeComponent run.
-            if (value.SpeakerID != AppServices.GetEngine().CurrentUserID) isReceived = true;
+            if (value.SpeakerID != AppServices.GetRapidPassiveEngine().CurrentUserID) isReceived = true;
             var chatBoxContent = new ChatBoxContent2(value.ContentString, value.GetEmotionDic());
             contentText = chatBoxContent.Text;
             displayText = contentText.Replace(StringDecryptor.GetStringAt(20), string.Empty);
@@ -51,7 +51,7 @@ namespace EvteMex.Flat.Linux.Views
             base.OnInitialized();
             if (isReceived)
             {
-                AppServices.GetResourceCenter().GetServiceClient().OnSnapMessageRead(AppServices.GetEngine().CurrentUserID, messageGuid);
+                AppServices.GetChatContext().Session().OnSnapMessageRead(AppServices.GetRapidPassiveEngine().CurrentUserID, messageGuid);
                 // Assumes a chat session for friendID already exists; FindChatSession is
                 // dereferenced without a check.
                 ChatSessionCache.FindChatSession(friendID).GetChatControl().MarkSnapMessageRead(messageGuid, true, true);

@@ -4,7 +4,6 @@ using CPF.Drawing;
 using CPF.Input;
 using System;
 using System.Runtime.CompilerServices;
-using EvteMex.Core;
 using TalkBase;
 using Controls;
 using Imaging;
@@ -14,7 +13,7 @@ using Utilities;
 using PhoneBinding;
 using Configuration;
 using Client2;
-using UserModels2;
+using Contacts;
 using Dialogs3;
 
 namespace EvteMex.Flat.Linux.Views
@@ -59,8 +58,8 @@ namespace EvteMex.Flat.Linux.Views
             base.MouseDown += OnMouseDown;
             // This takes a snapshot of the logged-in user's info. Later edits in this window are
             // not written back to this object.
-            currentUser = new MemberItem(AppServices.Singleton().CurrentUser().UserInfo());
-            companyName = AppServices.Singleton().CurrentUser().OrgInfo().GetOrgFullName(currentUser.OrgID);
+            currentUser = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetSelf());
+            companyName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(currentUser.OrgID);
 
         }
 
@@ -74,8 +73,8 @@ namespace EvteMex.Flat.Linux.Views
             userPost.Text = currentUser.Position;
             phoneNumEditTb.Text = currentUser.Phone;
 
-            CydebexOrganization org = AppServices.Singleton().CurrentUser().OrgInfo().Get(currentUser.OrgID);
-            companyHelper.Text = this.currentUser.GetDepartmentName();
+            CydebexOrganization org = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().Get(currentUser.OrgID);
+            companyHelper.Text = this.currentUser.FetchOrgFullName();
             // With no phone bound, the "改密码" button is hidden and the phone link opens the bind
             // dialog instead.
             if (string.IsNullOrEmpty(currentUser.Phone.Trim()))
@@ -654,7 +653,7 @@ namespace EvteMex.Flat.Linux.Views
             {
                 var pn = userPost.Text.Trim();
 
-                AppServices.Singleton().UserManager()
+                AppServices.GetChatContext().GetTalkDirectory()
                    .ModifyUserInfo(userText.Text, userSign.Text, currentUser.OrgID, pn);
             }else
             {
@@ -684,7 +683,7 @@ namespace EvteMex.Flat.Linux.Views
             bool hasPhone = phoneNumEditTb.Text != "未绑定手机号";
             ChangePhoneDialog dialog = new ChangePhoneDialog();
 
-            dialog.Configure(AppServices.PassiveEngine(), hasPhone);
+            dialog.Configure(AppServices.GetRapidPassiveEngine(), hasPhone);
             // ConfigureAwait(true) resumes on the UI context, so the controls below are updated on
             // the UI thread.
             var _result = await ControlExtensions.ShowDialogCentered(dialog, this).ConfigureAwait(true);

@@ -1,3 +1,4 @@
+using CPF;
 using CPF.Controls;
 using CPF.Design;
 using CPF.Drawing;

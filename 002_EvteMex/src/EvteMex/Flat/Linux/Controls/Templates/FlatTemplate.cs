@@ -9,7 +9,7 @@ using CPF.Shapes;
 using TalkBase;
 using ChatRecords2;
 using Client2;
-using UserModels2;
+using Contacts;
 using ESFramework;
 using EvteMex.Flat.Linux;
 using EvteMex.Flat.Linux.Views;
@@ -196,7 +196,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             var user = (DataContext as ChatSummary);
             // DataContext must be a ChatSummary; any other type or null makes user null and this
             // line throws.
-            if (user.ID == AppServices.GetInstance().CurrentUserID)
+            if (user.ID == AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 TextBlock titleElement = FindPresenterByName<CPF.Controls.TextBlock>("nickName");
                 // The user's own entry replaces the bound nickname and avatar with a fixed label
@@ -282,7 +282,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             var user = (DataContext as ChatSummary);
             // Same rule as the left list: DataContext must be a ChatSummary, and the current
             // user's entry gets the fixed label and avatar.
-            if (user.ID == AppServices.GetInstance().CurrentUserID)
+            if (user.ID == AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 TextBlock titleElement = FindPresenterByName<CPF.Controls.TextBlock>("nickName");
                 titleElement.Text = "[自己]";
@@ -310,7 +310,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             // DataContext must be a MemberItem here, unlike the list items, which expect
             // ChatSummary.
             var user = (DataContext as MemberItem);
-            if (user.ID == AppServices.GetInstance().CurrentUserID)
+            if (user.ID == AppServices.GetRapidPassiveEngine().CurrentUserID)
             {
                 TextBlock titleElement = FindPresenterByName<CPF.Controls.TextBlock>("nickName");
                 titleElement.Text = "[自己]";

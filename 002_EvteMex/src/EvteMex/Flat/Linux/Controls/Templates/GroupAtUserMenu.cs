@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using CPF;
 using CPF.Controls;
 using CPF.Drawing;
-using EvteMex.Flat.Linux.Net;
-using EvteMex.Base;
 namespace EvteMex.Flat.Linux.Controls.Templates
 {
     /// <summary>
@@ -18,7 +16,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         private ListBox listBox;
         private TextBlock removeMenu;
         private CydebexGroup backgroundGroup;
-        private List<UserModels2.MemberItem> listForListBox;
+        private List<Contacts.MemberItem> listForListBox;
 
         /// <summary>
         /// Receives the chosen member through InsertMention; must be set before any row or the
@@ -163,15 +161,15 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         /// </summary>
         internal void RefreshMembers(string groupID, string filterText)
         {
-            this.backgroundGroup = Client2.AppServices.Create().DataManage().GetGroupByID(groupID, false);
-            listForListBox = new List<UserModels2.MemberItem>();
+            this.backgroundGroup = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroupByID(groupID, false);
+            listForListBox = new List<Contacts.MemberItem>();
             foreach (var item in this.backgroundGroup.MemberList)
             {
-                if (item == Client2.AppServices.Create().SelfAccount)
+                if (item == Client2.AppServices.GetChatContext().AccountId())
                 {
                     continue;
                 }
-                CydebexUser user = Client2.AppServices.Create().DataManage().GetUserByAccount(item);
+                CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUserByAccount(item);
                 if (user != null)
                 {
                     // A null or empty filter keeps every member; otherwise the name must begin
@@ -183,7 +181,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
                             continue;
                         }
                     }
-                    listForListBox.Add(new UserModels2.MemberItem(user));
+                    listForListBox.Add(new Contacts.MemberItem(user));
 
                 }
             }
@@ -204,7 +202,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             base.OnInitialized();
             listBox.Items = listForListBox;
 
-            var creator = this.backgroundGroup.CreatorID == Client2.AppServices.Session().CurrentUserID;
+            var creator = this.backgroundGroup.CreatorID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID;
             if (creator)
             {
                 this.removeMenu.Visibility = CPF.Visibility.Visible;
@@ -228,8 +226,8 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         {
             if (check)
             {
-                var user = Client2.AppServices.Create().DataManage().GetUserByAccount(accout);
-                listForListBox.Add(new UserModels2.MemberItem(user));
+                var user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUserByAccount(accout);
+                listForListBox.Add(new Contacts.MemberItem(user));
             }
             else
             {
@@ -255,7 +253,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         private void ListBoxItemTemplate_MouseLeftButtonDown(CpfObject arg1, object arg2)
         {
             // Each row's DataContext is the MemberItem it was built for.
-            UserModels2.MemberItem model = (UserModels2.MemberItem)arg1.DataContext;
+            Contacts.MemberItem model = (Contacts.MemberItem)arg1.DataContext;
 
 
             this.SelectionHandler.InsertMention(model);

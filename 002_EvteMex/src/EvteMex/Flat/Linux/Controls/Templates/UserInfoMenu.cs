@@ -5,7 +5,7 @@ using CPF.Controls;
 using EvteMex.Flat.Linux.Views;
 using CPF.Input;
 using TalkBase;
-using UserModels2;
+using Contacts;
 using Client2;
 using ChatRegistry;
 using ChatStart;
@@ -44,11 +44,11 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             {
                 user = _cydebex;
                 time = DateTime.Now.ToString("yyyy-MM-dd");
-                orgFullName = AppServices.GetClientPlatform().GetGlobalCache().GetOrgCache().GetOrgFullName(user.OrgID);
+                orgFullName = AppServices.GetChatContext().GetTalkDirectory().GetOrgCache().GetOrgFullName(user.OrgID);
                 _cydebex.Phone = _cydebex.Phone;
 
-                isFriend = AppServices.GetClientPlatform().GetGlobalCache().GetCurrentUser().IsFriend(_cydebex.ID);
-                isMe = _cydebex.ID == AppServices.GetConfigPlatform().CurrentUserID;
+                isFriend = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(_cydebex.ID);
+                isMe = _cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID;
 
                 // Friends and the current user get the edit icon set; DelClick uses the same test
                 // to choose its action.
@@ -226,7 +226,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         /// </summary>
         private void ImgBg_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (user.ID == AppServices.GetClientPlatform().CurrentUserID) 
+            if (user.ID == AppServices.GetRapidPassiveEngine().CurrentUserID) 
             {
                 HeadImageWindow changeImg = new HeadImageWindow();
                 changeImg.Show();
@@ -279,7 +279,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             }
             else 
             {
-                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetClientPlatform(), user.ID);
+                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetChatContext(), user.ID);
             }
           
             this.IsOpen = false;

@@ -1,0 +1,9 @@
+namespace WindowModels
+{
+    /// <summary>
+    /// The state a window registry reports for its windows.
+    /// </summary>
+    internal enum WindowKind
+    {
+    }
+}
