@@ -56,7 +56,7 @@ namespace ChatPanels
         internal FlatChatGroupBox groupBox;
         internal bool useVoiceInput;
         internal IUnit currentUnit;
-        private bool isSendingBlocked;
+        internal bool isSendingBlocked;
         private int skipCount;
         private ImageGallery emojiGallery;
         internal List<ChatMessageRecord> messageRecords;

@@ -144,10 +144,10 @@ namespace ChatRegistry
 		{
 			// The first session registered under an ID wins. A later object with the same ID is
 			// silently ignored, and the older one stays.
-			ChatSession session = ChatSessionStore().Get(newSession.mFw9Rp46gy());
+			ChatSession session = ChatSessionStore().Get(newSession.GetSessionGuid());
 			if (session == null)
 			{
-				ChatSessionStore().Add(newSession.mFw9Rp46gy(), newSession);
+				ChatSessionStore().Add(newSession.GetSessionGuid(), newSession);
 			}
 		}
 

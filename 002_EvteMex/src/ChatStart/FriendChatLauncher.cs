@@ -26,7 +26,7 @@ namespace ChatStart
 			if (isFriend)
 			{
 				// For a blacklisted friend, the open session, if there is one, has LkR9IM5uho
-				// called on it. A friend who is not blacklisted only gets a notice, and no chat is
+				// called on it, which blocks sending there. A friend who is not blacklisted only gets a notice, and no chat is
 				// started either way.
 				if (resourceCenter.dTTyeCpl0H().uWZN8Z1D7a().IsInBlackList(user.UserID))
 				{

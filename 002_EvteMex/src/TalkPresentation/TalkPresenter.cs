@@ -749,7 +749,7 @@ namespace TalkPresentation
             ChatSessions.ChatSession session = ChatRegistry.ChatSessionCache.FindChatSession(userId);
             // A receipt for a user with no cached session is ignored.
             if (session == null) return;
-            session.gn79g3kiqh().b2bpgMVkC8(read.GUID, true, false);
+            session.GetChatPanel().b2bpgMVkC8(read.GUID, true, false);
         }
 
         /// <summary>

@@ -359,6 +359,9 @@ namespace CPF.Controls
     /// <summary>A tray icon; there is no tray.</summary>
     public class NotifyIcon : CpfObject
     {
+        /// <summary>There is no tray to click here, so nothing raises it.</summary>
+        public event EventHandler Click;
+
         public bool Visible { get { return GetValue<bool>(); } set { SetValue(value); } }
         public string Text { get { return GetValue<string>(); } set { SetValue(value); } }
         public Image Icon { get { return GetValue<Image>(); } set { SetValue(value); } }

@@ -59,9 +59,9 @@ namespace ChatPreview.LastWords
                             return "";
                         }
                         ChatSessions.ChatSession f = ChatRegistry.ChatSessionCache.FindChatSession(item.ID);
-                        if (f != null && f.GetFilePanel() != null)
+                        if (f != null && f.GetChatPanel() != null)
                         {
-                            FileTransferChat.ChatFileTransferViewer sd = f.GetFilePanel().TransferPanel.GetViewer();
+                            FileTransferChat.ChatFileTransferViewer sd = f.GetChatPanel().GetChatContent().GetRenderer();
                             AppendNoticeOnce(sd);
                         }
                     }
@@ -71,7 +71,7 @@ namespace ChatPreview.LastWords
                         EvteMex.Flat.Linux.Controls.FlatChatGroupBox cg = ChatRegistry.ChatSessionCache.FindGroupBox(item.ID);
                         if (cg != null && cg.filePanel != null)
                         {
-                            FileTransferChat.ChatFileTransferViewer sd = cg.filePanel.TransferPanel.GetViewer();
+                            FileTransferChat.ChatFileTransferViewer sd = cg.filePanel.GetChatContent().GetRenderer();
                             AppendNoticeOnce(sd);
                         }
                     }

@@ -31,8 +31,8 @@ namespace EvteMex.Flat.Linux.Views
             // The session whose ID matches the current one from AppServices is never changed here.
             if (form != null && sessionID != AppServices.GetChatContext().AccountId())
             {
-                if (form.zkF9G3vYrI() != null)
-                    form.zkF9G3vYrI().Visibility = ControlExtensions.ToVisibility(show);
+                if (form.pov9rwhSpQ != null)
+                    form.pov9rwhSpQ.Visibility = ControlExtensions.ToVisibility(show);
             }
         }
 
@@ -97,30 +97,30 @@ namespace EvteMex.Flat.Linux.Views
             {
                 ChatSession form_SSO = _currFormTabBarOrForm as ChatSession;
                 FlatChatGroupBox cmmScFrm = _currFormTabBarOrForm as FlatChatGroupBox;
-                if (form_SSO != null && form_SSO.gn79g3kiqh() != null)
+                if (form_SSO != null && form_SSO.GetChatPanel() != null)
                 {
                     // A record whose GUID is already in the list is dropped, so delivering the
                     // same record twice never adds it twice.
-                    ChatMessageRecord matchResult_form_SSO = form_SSO.gn79g3kiqh().j2SEYRS5uK.Find(internalUnwapper.MatchesRecordGuid);
+                    ChatMessageRecord matchResult_form_SSO = form_SSO.GetChatPanel().messageRecords.Find(internalUnwapper.MatchesRecordGuid);
                     if (matchResult_form_SSO != null)
                     {
                         // This returns from the whole method, so the group branch below is skipped
                         // as well.
                         return;
                     }
-                    form_SSO.gn79g3kiqh().j2SEYRS5uK.Add(internalUnwapper.TargetRecord);
+                    form_SSO.GetChatPanel().messageRecords.Add(internalUnwapper.TargetRecord);
                 }
 
                 if (cmmScFrm != null && cmmScFrm.filePanel != null)
                 {
                     // The group box matches with its own predicate and keeps the same rule, at
                     // most one entry per GUID.
-                    ChatMessageRecord matchResult_cmmScFrm = cmmScFrm.filePanel.j2SEYRS5uK.Find(internalUnwapper.MatchesRecordGuidAlt);
+                    ChatMessageRecord matchResult_cmmScFrm = cmmScFrm.filePanel.messageRecords.Find(internalUnwapper.MatchesRecordGuidAlt);
                     if (matchResult_cmmScFrm != null)
                     {
                         return;
                     }
-                    cmmScFrm.filePanel.j2SEYRS5uK.Add(internalUnwapper.TargetRecord);
+                    cmmScFrm.filePanel.messageRecords.Add(internalUnwapper.TargetRecord);
                 }
             }
             #endregion
@@ -233,7 +233,7 @@ namespace EvteMex.Flat.Linux.Views
 
                 if (findResult != null && findResult.IsInitialized)
                 {
-                    findResult.RoR9mdhlNy.Text = ((UserBase)loginTime).DisplayName;
+                    findResult.nameBlock.Text = ((UserBase)loginTime).DisplayName;
                     string orgName = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(((UserBase)loginTime).OrgID);
 
                     // Position is trimmed before the check, so a position made only of whitespace
@@ -244,7 +244,7 @@ namespace EvteMex.Flat.Linux.Views
                     findResult.pov9rwhSpQ.Text = orgName;
                     // The label is sized to the measured width of the display name at size 18, so
                     // long names are not clipped.
-                    findResult.RoR9mdhlNy.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
+                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
                 }
             }
             else

@@ -210,7 +210,7 @@ namespace EvteMex.Flat.Linux.Views
             bool isUser = user != null;
             if (isUser)
             {
-                user.gn79g3kiqh().lRRpBF6oO9(hide, "");
+                user.GetChatPanel().lRRpBF6oO9(hide, "");
             }
             else
             {
@@ -235,10 +235,10 @@ namespace EvteMex.Flat.Linux.Views
             if (isUserView)
             {
                 FocusContext focusContext = new FocusContext();
-                focusContext.Content = provView.gn79g3kiqh();
-                focusContext.Content.SDsExdZIDF = e;
-                focusContext.Content.tm1Eh2aapy.Xl2bkCAv5W().dyZQLnMw44(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
-                focusContext.Content.xNbE3h5ymt.Visibility = Visibility.Visible;
+                focusContext.Content = provView.GetChatPanel();
+                focusContext.Content.quoteInfo = e;
+                focusContext.Content.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
+                focusContext.Content.quoteGrid.Visibility = Visibility.Visible;
                 NoArgDispatcher helper = new NoArgDispatcher(new Action(focusContext.FocusContent));
                 helper.Post();
             }
@@ -247,9 +247,9 @@ namespace EvteMex.Flat.Linux.Views
                 FocusEditorScope editorScope = new FocusEditorScope();
                 FlatChatGroupBox groupBox = this.GetGroupChatBoxes().Get(sessionId);
                 editorScope.Target = groupBox.filePanel;
-                editorScope.Target.SDsExdZIDF = e;
-                editorScope.Target.tm1Eh2aapy.Xl2bkCAv5W().dyZQLnMw44(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
-                editorScope.Target.xNbE3h5ymt.Visibility = Visibility.Visible;
+                editorScope.Target.quoteInfo = e;
+                editorScope.Target.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
+                editorScope.Target.quoteGrid.Visibility = Visibility.Visible;
                 NoArgDispatcher helper = new NoArgDispatcher(new Action(editorScope.FocusEditor));
                 helper.Post();
             }
@@ -266,10 +266,10 @@ namespace EvteMex.Flat.Linux.Views
             {
                 ActiveUserPopupContext popupContext = new ActiveUserPopupContext();
                 provView = this.GetChatBoxes().Get(sessionId);
-                popupContext.Target = provView.gn79g3kiqh();
-                popupContext.Target.SDsExdZIDF = e;
-                popupContext.Target.tm1Eh2aapy.Xl2bkCAv5W().dyZQLnMw44(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
-                popupContext.Target.xNbE3h5ymt.Visibility = Visibility.Visible;
+                popupContext.Target = provView.GetChatPanel();
+                popupContext.Target.quoteInfo = e;
+                popupContext.Target.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
+                popupContext.Target.quoteGrid.Visibility = Visibility.Visible;
                 NoArgDispatcher helper = new NoArgDispatcher(new Action(popupContext.FocusInput));
                 helper.Post();
             }
@@ -278,9 +278,9 @@ namespace EvteMex.Flat.Linux.Views
                 FocusSearchScope searchScope = new FocusSearchScope();
                 FlatChatGroupBox groupBox = this.GetGroupChatBoxes().Get(sessionId);
                 searchScope.Target = groupBox.filePanel;
-                searchScope.Target.SDsExdZIDF = e;
-                searchScope.Target.OehEIU4rD0.Text = e.GetMessageText();
-                searchScope.Target.xNbE3h5ymt.Visibility = Visibility.Visible;
+                searchScope.Target.quoteInfo = e;
+                searchScope.Target.GetInputBox().Text = e.GetMessageText();
+                searchScope.Target.quoteGrid.Visibility = Visibility.Visible;
                 NoArgDispatcher helper = new NoArgDispatcher(new Action(searchScope.FocusSearch));
                 helper.Post();
             }
@@ -297,10 +297,10 @@ namespace EvteMex.Flat.Linux.Views
             {
                 return false;
             }
-            bool isFuction = provView.gn79g3kiqh().KhhER35Fk4;
-            if (provView.gn79g3kiqh().KhhER35Fk4)
+            bool isFuction = provView.GetChatPanel().KhhER35Fk4;
+            if (provView.GetChatPanel().KhhER35Fk4)
             {
-                provView.gn79g3kiqh().KhhER35Fk4 = false;
+                provView.GetChatPanel().KhhER35Fk4 = false;
             }
             return isFuction;
         }

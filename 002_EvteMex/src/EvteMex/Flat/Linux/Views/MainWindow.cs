@@ -397,11 +397,11 @@ public partial class MainWindow : Window, ContactDisplay.IContactDisplayProvider
                         var path = filePath[0];
                         if (userChatBox != null)
                         {
-                            SendFileToChatBox(path, userChatBox);
+                            userChatBox.DropSendFiles(path);
                         }
                         else
                         {
-                            SendFileToGroupBox(path, groupChatBox);
+                            groupChatBox.DropSendFiles(path);
                         }
                         IsFileDropped = true;
                     }

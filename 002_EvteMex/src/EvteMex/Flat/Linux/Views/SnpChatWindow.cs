@@ -54,7 +54,7 @@ namespace EvteMex.Flat.Linux.Views
                 AppServices.GetChatContext().Session().OnSnapMessageRead(AppServices.GetRapidPassiveEngine().CurrentUserID, messageGuid);
                 // Assumes a chat session for friendID already exists; FindChatSession is
                 // dereferenced without a check.
-                ChatSessionCache.FindChatSession(friendID).GetChatControl().MarkSnapMessageRead(messageGuid, true, true);
+                ChatSessionCache.FindChatSession(friendID).GetChatPanel().MarkSnapMessageRead(messageGuid, true, true);
                 var secText = FindPresenterByName<TextBlock>(StringDecryptor.GetStringAt(22842));
                 // Starts at 9 so the first tick shows 9 over the initial text.
                 int sec = 9;
