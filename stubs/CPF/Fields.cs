@@ -81,7 +81,7 @@ namespace CPF
     {
         public Thickness(float uniform) : this(uniform, uniform, uniform, uniform) { }
 
-        public Thickness(float left, float top, float right, float bottom)
+        public Thickness(in float left, in float top, in float right, in float bottom)
         {
             Left = left;
             Top = top;

@@ -157,6 +157,8 @@ namespace CPF
         public object ToolTip { get { return GetValue<object>(); } set { SetValue(value); } }
         public bool IsAntiAlias { get { return GetValue<bool>(); } set { SetValue(value); } }
         [PropertyMetadata(true)]
+        public bool Focusable { get { return GetValue<bool>(); } set { SetValue(value); } }
+        [PropertyMetadata(true)]
         public bool IsEnabled { get { return GetValue<bool>(); } set { SetValue(value); } }
         [PropertyMetadata(true)]
         public bool IsHitTestVisible { get { return GetValue<bool>(); } set { SetValue(value); } }

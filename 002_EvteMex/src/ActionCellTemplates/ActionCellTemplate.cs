@@ -30,7 +30,7 @@ namespace ActionCellTemplates
         /// </summary>
         protected override void InitializeComponent()
         {
-            var actions = LoginWindow.Instance.GetMainWindow().GetGroupListView();
+            var actions = LoginWindow.mainWin.GetCurrentUserProfile().GetSettingsHost();
             this.CommandContext = actions;
             this.Width = 187;
             this.Height = 2832;

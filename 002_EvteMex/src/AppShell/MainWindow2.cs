@@ -370,7 +370,7 @@ namespace AppShell
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnWindowClosed(object e, EventArgs g) => LoginWindow.FTP3BekifG.IlQGhKwK6x(null);
+		private void OnWindowClosed(object e, EventArgs g) => LoginWindow.mainWin.SetCurrentUserProfile(null);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Btn_close_Click() => Close();

@@ -119,12 +119,12 @@ namespace Assets
                 }
 
                 Dictionary<TalkBase.UserStatus, Bitmap> tmp = new Dictionary<TalkBase.UserStatus, Bitmap>();
-                tmp.Add(TalkBase.UserStatus.OnLine, ResourceDialogs.LoadResourceBitmap("TrayIcon.online.png"));
+                tmp.Add(TalkBase.UserStatus.Online, ResourceDialogs.LoadResourceBitmap("TrayIcon.online.png"));
                 tmp.Add(TalkBase.UserStatus.Leave, ResourceDialogs.LoadResourceBitmap("TrayIcon.leave.png"));
                 tmp.Add(TalkBase.UserStatus.QMe, ResourceDialogs.LoadResourceBitmap("TrayIcon.qme.png"));
                 tmp.Add(TalkBase.UserStatus.NotDisturb, ResourceDialogs.LoadResourceBitmap("TrayIcon.notdisturb.png"));
                 tmp.Add(TalkBase.UserStatus.Interview, ResourceDialogs.LoadResourceBitmap("TrayIcon.interview.png"));
-                tmp.Add(TalkBase.UserStatus.Hidden, ResourceDialogs.LoadResourceBitmap("TrayIcon.hidden.png"));
+                tmp.Add(TalkBase.UserStatus.Hide, ResourceDialogs.LoadResourceBitmap("TrayIcon.hidden.png"));
 
 
                 _messageAudioPath = dir + @"dhls-eclient.1.linux";
@@ -283,7 +283,7 @@ namespace Assets
             _statusOverlays = statusOverlays;
 
             //default (no overlay)
-            _statusImages.Add(TalkBase.UserStatus.OnLine, GetDefaultStatusImage());
+            _statusImages.Add(TalkBase.UserStatus.Online, GetDefaultStatusImage());
 
             //qMe
             _statusImages.Add(TalkBase.UserStatus.QMe, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.QMe]));
@@ -298,7 +298,7 @@ namespace Assets
             _statusImages.Add(TalkBase.UserStatus.Interview, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.Interview]));
            
             //hidden
-            _statusImages.Add(TalkBase.UserStatus.Hidden, GetHiddenStatusImage());
+            _statusImages.Add(TalkBase.UserStatus.Hide, GetHiddenStatusImage());
         }
 
         private static Bitmap ConvertToGrayUseMask(Image sourceBitmap,Image mask)
@@ -330,7 +330,7 @@ namespace Assets
         /// </summary>
         public static string GetStatusText(TalkBase.UserStatus status)
         {
-            if (status == TalkBase.UserStatus.OnLine)
+            if (status == TalkBase.UserStatus.Online)
             {
                 return "order-type3.bmp";
             }

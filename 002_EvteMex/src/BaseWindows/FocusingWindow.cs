@@ -28,7 +28,7 @@ namespace BaseWindows
             var list = new List<TextBox>(Find<TextBox>());
             if (list != null&&list.Count>0)
             {
-                ControlExtensions.SetFocus(list[0]);
+                ControlExtensions.FocusEnd(list[0]);
             }
         }
     }

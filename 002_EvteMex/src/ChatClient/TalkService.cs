@@ -394,7 +394,7 @@ namespace ChatClient
             }
 
             chatRecordPersister.InsertChatMessageRecord(chatrecord);
-            Invocation.DelegateRunner.RunAction2<string, TalkBase.ChatMessageRecord>(Login.LoginWindow.MainForm.ReceiveFriendMessage, myid, chatrecord);
+            Invocation.DelegateRunner.RunAction2<string, TalkBase.ChatMessageRecord>(Login.LoginWindow.mainWin.AddChatMessage, myid, chatrecord);
             return chatrecord;
         }
 
@@ -617,6 +617,7 @@ namespace ChatClient
                 contactStore.AddUnit(user);
                 string cataName = isHandler ? e.RequesterCatalogName : e.AccepterCatalogName;
                 contactStore.GetSelf().AddFriend(userId, cataName);
+                contactStore.OnFriendAccepted(user);
             }
             if ((object)HandleFriendRequestReceived != null) {
                 HandleFriendRequestReceived(userId, isHandler, agreed);
@@ -1182,7 +1183,7 @@ namespace ChatClient
 
             TalkBase.MediaCommunicateContract contract = new TalkBase.MediaCommunicateContract(mediaType, commType, senderId, tmpct);
             byte[] buff = CompactPropertySerializer.Default.Serialize<TalkBase.MediaCommunicateContract>(contract);
-            if (commType == CommunicateType.CommunicationRequest || commType == CommunicateType.MediaCommunicateOperation)
+            if (commType == CommunicateType.Request || commType == CommunicateType.IgnoreOnceBusy)
             {
                 rapidPassiveEngine.SendMessage(receiverId, infoTypes.MediaCommunicate, buff, senderId, true, null);
             }

@@ -245,12 +245,12 @@ namespace ChatHistoryWindows
 
             if (isPrivate)
             {
-                CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(chatId);
+                CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(chatId);
                 chatName = user.DisplayName;
             }
             else
             {
-                CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(chatId, false);
+                CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(chatId, false);
                 chatName = group.DisplayName;
             }
         }
@@ -296,7 +296,7 @@ namespace ChatHistoryWindows
                 base.Cursor = Cursors.Wait;
 
                 // When the persister page is empty, records are pulled with a fallback load
-                // starting from the last loaded GUID and passed on to Kw86FywnImr before being
+                // starting from the last loaded GUID and passed on to OnChatRecordReceived before being
                 // shown. An empty result marks the history as exhausted.
                 List<TalkBase.ChatMessageRecord> dc = AppServices.GetChatContext().Session().GetChatRecordList4Load(chatId, lastLoadedGuid);
 
@@ -304,7 +304,7 @@ namespace ChatHistoryWindows
                 {
                     foreach (TalkBase.ChatMessageRecord record in dc)
                     {
-                        AppServices.GetChatContext().Session().Kw86FywnImr(record.SpeakerID, record);
+                        AppServices.GetChatContext().Session().OnChatRecordReceived(record.SpeakerID, record);
                     }
                     lastLoadedGuid = dc[0].GUID;
                     ConvertAndAdd(dc);
@@ -396,7 +396,7 @@ namespace ChatHistoryWindows
                     MarginTop = 8,
                     Text = pictureTimeText
                 });
-                picturePanel.Children.Add(new ThumbnailList()
+                picturePanel.Children.Add(new WrapListBoxes.WrapListBox()
                 {
                     MarginTop = 10,
                     Width = 552,
@@ -801,7 +801,7 @@ namespace ChatHistoryWindows
                 FileItem fileItem = new FileItems.FileItem();
                 if (item.ChatMessageType == (int)ChatContentType.Image)
                 {
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(item.SpeakerID);
 
                     fileItem.SortOrder = 1;
                     fileItem.Picture = AvatarCache.GetHeadImage(user);
@@ -813,11 +813,11 @@ namespace ChatHistoryWindows
                     string imageUrl = UiResources.IsWebUrl(item.SourceFileUrl) ? item.ThumbnailUrl : item.SourceFileUrl;
                     fileItem.contentImg = imageUrl;
 
-                    fileItem.fYesKImpHS(item.GUID);
+                    fileItem.SetPendingText(item.GUID);
                 }
                 else if (item.ChatMessageType == (int)ChatContentType.File)
                 {
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(item.SpeakerID);
                     string fileName = item.ContentString;
 
                     fileItem.SortOrder = 2;
@@ -859,7 +859,7 @@ namespace ChatHistoryWindows
 
                     List<Block> blocks = BuildTextBlocks(text, nonTextItems);
 
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(item.SpeakerID);
                     fileItem.SortOrder = 0L;
                     fileItem.mainStr = user.DisplayName;
                     fileItem.Picture = AvatarCache.GetHeadImage(user);
@@ -908,7 +908,7 @@ namespace ChatHistoryWindows
             {
                 foreach (var item in dataList)
                 {
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.SpeakerID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(item.SpeakerID);
                     string fileName = item.ContentString;
                     FileItem fileItem = new FileItems.FileItem();
                     fileItem.SortOrder = 2;
@@ -1225,7 +1225,7 @@ namespace ChatHistoryWindows
             // which allows a new window to open for the same chat.
             base.OnClosing(e);
             Dispose();
-            Login.LoginWindow.FTP3BekifG.XLNR8bCgMr.Remove(chatId);
+            Login.LoginWindow.mainWin.SessionMap.Remove(chatId);
         }
 
         #region 界面模块内容响应事件

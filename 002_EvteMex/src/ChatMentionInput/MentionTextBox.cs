@@ -124,8 +124,8 @@ namespace ChatMentionInput {
 			UpdateAtUserMenu(false);
 		}
 		internal void CopySelectionToClipboard(string html) {
-			Login.LoginWindow.ClipboardCache.TextBuilder = new StringBuilder("");
-			Login.LoginWindow.ClipboardCache.ImageNames = new ObjectManager<int, string>();
+			Login.LoginWindow.mainWin.LogBuffer = new StringBuilder("");
+			Login.LoginWindow.mainWin.IdToNameIndex = new ObjectManager<int, string>();
 			// Closing span tags are swapped for a fixed marker before the scan.
 			html = html.Replace("</span>", "ptgg");
 			char[] chars = html.ToCharArray();
@@ -140,16 +140,16 @@ namespace ChatMentionInput {
 						string tag = html.Substring(start, (end - start) + 2);
 						int length = tag.LastIndexOf('"') - tag.LastIndexOf('=');
 						string imageName = tag.Substring(tag.LastIndexOf('=') + 1, length - 1);
-						Login.LoginWindow.ClipboardCache.ImageNames.Add(i, imageName);
+						Login.LoginWindow.mainWin.IdToNameIndex.Add(i, imageName);
 						string removed = html.Remove(i, (end - start) + 2);
 						html = removed.Insert(i, " ");
 						chars = html.ToCharArray();
 					}
 				}
-				Login.LoginWindow.ClipboardCache.TextBuilder.Append(chars[i]);
+				Login.LoginWindow.mainWin.LogBuffer.Append(chars[i]);
 			}
 			// A CRLF is appended after the collected text.
-			Clipboard.SetData((DataFormat.Text, Login.LoginWindow.ClipboardCache.TextBuilder.ToString() + "\r\n"));
+			Clipboard.SetData((DataFormat.Text, Login.LoginWindow.mainWin.LogBuffer.ToString() + "\r\n"));
 		}
 		internal void CloseAtUserMenu() {
 			if (atUserMenu.IsOpen) {
@@ -348,12 +348,12 @@ namespace ChatMentionInput {
 			}
 		}
 		internal void PasteContent() {
-			string text = Login.LoginWindow.ClipboardCache.TextBuilder.ToString();
+			string text = Login.LoginWindow.mainWin.LogBuffer.ToString();
 			char[] chars = text.ToCharArray();
 			int position = 0;
 			for (int i = chars.Length - 1; i >= 0; i--) {
-				string imageName = Login.LoginWindow.ClipboardCache.ImageNames.Get(position);
-				if (Login.LoginWindow.ClipboardCache.ImageNames.Get(position) != null) {
+				string imageName = Login.LoginWindow.mainWin.IdToNameIndex.Get(position);
+				if (Login.LoginWindow.mainWin.IdToNameIndex.Get(position) != null) {
 					// The emoji index is the number before the first space in the cached name,
 					// minus one. For example, "05 x" gives 4. A name without a space makes IndexOf
 					// return -1 and Substring throw.

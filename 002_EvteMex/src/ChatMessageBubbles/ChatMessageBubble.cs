@@ -179,7 +179,7 @@ namespace ChatMessageBubbles
                 return;
             }
 
-            Login.LoginWindow.Instance.RecallChatMessage(Caption(), messageGuid, this);
+            Login.LoginWindow.mainWin.SendRecallMessage(Caption(), messageGuid, this);
         }
 
         public void ExecuteFourthAction()
@@ -190,7 +190,7 @@ namespace ChatMessageBubbles
             ChatRecords.ChatInputRecord inputRecord = new ChatRecords.ChatInputRecord(messageGuid, tcRecord.SpeakerID, "");
             inputRecord.SetInputItems(inputItems);
 
-            Login.LoginWindow.Instance.StartReply(Caption(), inputRecord);
+            Login.LoginWindow.mainWin.ShowUserNotification(Caption(), inputRecord);
             
             SetIsHighlighted(false);
         }
@@ -493,7 +493,7 @@ namespace ChatMessageBubbles
                 if (new CPF.Drawing.Rect(avatarLocation.X, avatarLocation.Y, 32, 32).Contains(e))
                 {
                     // Speakers who are not in the contact book are ignored.
-                    if (!Login.LoginWindow.Instance.GetContactBook().ContainsUser(record.SpeakerID))
+                    if (!Login.LoginWindow.mainWin.GetSession().CanViewUser(record.SpeakerID))
                     {
                         return;
                     }
@@ -519,7 +519,7 @@ namespace ChatMessageBubbles
                             TalkBase.SnapchatMessageRead readNotice = new TalkBase.SnapchatMessageRead();
                             readNotice.GUID = messageGuid;
                             readNotice.SourceCreatorID = record.SpeakerID;
-                            Client2.AppServices.GetChatContext().Session().AddSend2ChatFriend(readNotice);
+                            Client2.AppServices.GetChatContext().Session().SendSnapchatRead(readNotice);
                         }
                         EvteMex.Flat.Linux.Views.SnpChatWindow snapchatWindow = new EvteMex.Flat.Linux.Views.SnpChatWindow(messageGuid, Caption());
                         snapchatWindow.ShowDialog(null);

@@ -102,7 +102,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 		}
 		else
 		{
-			Login.LoginWindow.FTP3BekifG.aBhqPHebML(this.Caption(), this.messageId, this);
+			Login.LoginWindow.mainWin.SendRecallMessage(this.Caption(), this.messageId, this);
 		}
 	}
 
@@ -114,7 +114,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 			Utilities.UiResources.ShowMessage(Resources.StringDecryptor.GetStringAt(51870), Resources.StringDecryptor.GetStringAt(1522));
 			return;
 		}
-		Task<string> savePathTask = AppResources.ResourceDialogs.ShowSaveFileDialog(Login.LoginWindow.FTP3BekifG, Resources.StringDecryptor.GetStringAt(30586), DateTime.Now.Ticks.ToString() + Resources.StringDecryptor.GetStringAt(912));
+		Task<string> savePathTask = AppResources.ResourceDialogs.ShowSaveFileDialog(Login.LoginWindow.mainWin, Resources.StringDecryptor.GetStringAt(30586), DateTime.Now.Ticks.ToString() + Resources.StringDecryptor.GetStringAt(912));
 		// ConfigureAwait(false) lets the rest of this method run off the UI thread, so the
 		// download and File.Copy below must not touch UI objects.
 		string savePath = await savePathTask.ConfigureAwait(false);
@@ -143,7 +143,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 		// This assumes the record exists; unlike the other record lookups there is no null check
 		// before SpeakerID is read.
 		ChatRecords.ChatInputRecord chatInputRecord = new ChatRecords.ChatInputRecord(this.messageId, chatMessageRecord.SpeakerID, text);
-		Login.LoginWindow.FTP3BekifG.getqOXKawX(this.Caption(), chatInputRecord);
+		Login.LoginWindow.mainWin.ShowGroupNotification(this.Caption(), chatInputRecord);
 	}
 
 	/// <summary>
@@ -248,7 +248,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 		}
 		if (this.ShowSenderName)
 		{
-			context.DrawString(this.namePosition, ChatMessageBubbles.ChatMessageBubble.GrayTextBrush, ChatRegistry.ChatSessionCache.DisplayNameCache.GetDisplayName(this.GetMessageText()), ChatMessageBubbles.ChatMessageBubble.zW36HLauc4, TextAlignment.Left, this.host.ActualSize.Width, default(TextDecoration), float.MaxValue, TextTrimming.None, default(Stroke), null);
+			context.DrawString(this.namePosition, ChatMessageBubbles.ChatMessageBubble.GrayTextBrush, ChatRegistry.ChatSessionCache.DisplayNameCache.GetDisplayName(this.GetMessageText()), ChatMessageBubbles.ChatMessageBubble.SenderNameFont, TextAlignment.Left, this.host.ActualSize.Width, default(TextDecoration), float.MaxValue, TextTrimming.None, default(Stroke), null);
 		}
 		this.DrawScaledImage(context, ChatRegistry.ChatSessionCache.AvatarCache.GetAvatar(this.GetMessageText()), this.avatarPosition, ChatMessageBubbles.ChatMessageBubble.AvatarSize);
 		this.DrawImageAt(context, this.contentImage, this.imagePosition);
@@ -303,12 +303,12 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 			TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 			// Avatar clicks are ignored when the record is missing or the speaker fails the lookup
 			// check.
-			bool flag2 = chatMessageRecord == null || !Login.LoginWindow.FTP3BekifG.iZOGZP0eHp().N3tJZJAWZQ(chatMessageRecord.SpeakerID);
+			bool flag2 = chatMessageRecord == null || !Login.LoginWindow.mainWin.GetSession().CanViewUser(chatMessageRecord.SpeakerID);
 			if (flag2)
 			{
 				return;
 			}
-			EvteMex.CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(chatMessageRecord.SpeakerID);
+			EvteMex.CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(chatMessageRecord.SpeakerID);
 			ChatRegistry.ChatSessionCache.RefreshChatSummary(cydebexUser);
 		}
 		else

@@ -168,7 +168,7 @@ namespace ChatPanels
         {
             if (!unit.IsUser)
             {
-                this.chatContent.GetRenderer().SetNoticeKind(ChatNoticeKind.GroupChat);
+                this.chatContent.GetRenderer().SetViewMode(ChatNoticeKind.GroupChat);
             }
             this.PropertyChanged += this.OnPanelPropertyChanged;
             this.Cursor = Cursors.Wait;
@@ -195,7 +195,7 @@ namespace ChatPanels
             this.isLoaded = true;
             this.DisplayPage(page, true);
             this.isReady = true;
-            this.chatContent.GetRenderer().Refresh();
+            this.chatContent.GetRenderer().RelayoutItems();
             this.ScheduleScrollToEnd();
             this.Cursor = Cursors.Arrow;
             this.chatContent.Cursor = Cursors.Arrow;
@@ -708,9 +708,9 @@ namespace ChatPanels
                 this.chatScroll = base.FindPresenterByName<ScrollViewer>(StringDecryptor.GetStringAt(10092));
                 this.chatContent = base.FindPresenterByName<ChatContentBox>(StringDecryptor.GetStringAt(22912));
                 this.previewContent = base.FindPresenterByName<ChatContentBox>(StringDecryptor.GetStringAt(33060));
-                this.chatContent.GetRenderer().AddContentChangedHandler(new Action(this.OnContentChanged));
-                this.chatContent.GetRenderer().AddLinkClickedHandler(new Action<string, object>(this.OnLinkClicked));
-                this.chatContent.GetRenderer().AddImageClickedHandler(new Action<Image>(this.ShowImagePreview));
+                this.chatContent.GetRenderer().AddLayoutChangedHandler(new Action(this.OnContentChanged));
+                this.chatContent.GetRenderer().AddFileOpenedHandler(new Action<string, object>(this.OnLinkClicked));
+                this.chatContent.GetRenderer().AddImageRequestedHandler(new Action<Image>(this.ShowImagePreview));
                 this.emojiGallery = base.FindPresenterByName<ImageGallery>(StringDecryptor.GetStringAt(31648));
                 this.detailButton = base.FindPresenterByName<Button>(StringDecryptor.GetStringAt(32406));
                 this.captureButton = base.FindPresenterByName<Button>(StringDecryptor.GetStringAt(32594));
@@ -735,7 +735,7 @@ namespace ChatPanels
                 this.hideWindowDot = base.FindPresenterByName<Ellipse>(StringDecryptor.GetStringAt(32938));
                 this.captureOptionBorder.LostFocus += this.OnCaptureOptionLostFocus;
                 this.inputBox.KeyDown += this.OnInputKeyDown;
-                if (this.groupBox != null || LoginWindow.MainForm.PendingMessage == AppServices.GetRapidPassiveEngine().CurrentUserID)
+                if (this.groupBox != null || LoginWindow.mainWin.PendingMessage == AppServices.GetRapidPassiveEngine().CurrentUserID)
                 {
                     Button snapchatButton = base.FindPresenterByName<Button>(StringDecryptor.GetStringAt(32230));
                     snapchatButton.Visibility = Visibility.Collapsed;
@@ -935,7 +935,7 @@ namespace ChatPanels
                         list.RemoveAt(index + 1);
                     }
                 }
-                this.chatContent.GetRenderer().Refresh();
+                this.chatContent.GetRenderer().RelayoutItems();
                 this.UpdateLastWords(text, this.currentUnit.IsUser, null);
             }
         }
@@ -969,7 +969,7 @@ namespace ChatPanels
                     this.GetMessageList().Remove(textItem);
                 }
             }
-            this.chatContent.GetRenderer().Refresh();
+            this.chatContent.GetRenderer().RelayoutItems();
             matcher.TargetGuid = string.Empty;
             if (flag && this.GetMessageList().Count > 0)
             {
@@ -1049,7 +1049,7 @@ namespace ChatPanels
                         LastWordsRecord lastWordsRecord = new LastWordsRecord(caller, called, false, text);
                         user.LastWordsRecord = lastWordsRecord;
                     }
-                    LoginWindow.MainForm.GetMessageHistory().UpdateRecentItem(user, text, true);
+                    LoginWindow.mainWin.GetMessageHistory().UpdateRecentItem(user, text, true);
                 }
                 else
                 {
@@ -1066,7 +1066,7 @@ namespace ChatPanels
                         list.RemoveAt(index + 1);
                     }
                 }
-                this.chatContent.GetRenderer().Refresh();
+                this.chatContent.GetRenderer().RelayoutItems();
                 this.UpdateLastWords(text, this.currentUnit.IsUser, null);
             }
         }
@@ -1123,7 +1123,7 @@ namespace ChatPanels
         {
             string builderGUID = string.Empty;
             builderGUID = (this.voiceInput != null) ? this.voiceInput.GetSessionGuid() : this.groupBox.GetGroupId();
-            this.chatContent.GetRenderer().AddChatItem(isMine, guid, content, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, quote, this.isSnapchat, true);
+            this.chatContent.GetRenderer().AddChatMessage(isMine, guid, content, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, quote, this.isSnapchat, true);
             this.ScheduleScrollToEnd();
         }
 
@@ -1136,12 +1136,12 @@ namespace ChatPanels
             MemberItem memberItem = new MemberItem(cydebexUser);
             ChatUser chatUser = new ChatUser();
             chatUser.SetIsOnline(isMine);
-            chatUser.SetPresence(this.chatContent.GetRenderer().GetNoticeKind());
+            chatUser.SetPresence(this.chatContent.GetRenderer().GetViewMode());
             chatUser.DisplayName = cydebexUser.DisplayName;
             chatUser.HeadImg = memberItem.HeadImage;
             chatUser.SetLastSeen(time);
             ChatUser value = chatUser;
-            this.chatContent.GetRenderer().AddUserCardItem(value, time, userId, content, guid);
+            this.chatContent.GetRenderer().AddPersonCardMessage(value, time, userId, content, guid);
         }
 
         internal void AddImageMessage(bool isMine, CydebexUser user, DateTime time, string guid, Image image)
@@ -1151,13 +1151,13 @@ namespace ChatPanels
                 string builderGUID = string.Empty;
                 builderGUID = ((this.voiceInput != null) ? this.voiceInput.GetSessionGuid() : this.groupBox.GetGroupId());
                 // Same builder-id rule as AddChatMessage. A null image adds nothing.
-                this.chatContent.GetRenderer().AddImageItem(isMine, guid, image, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, user.ID);
+                this.chatContent.GetRenderer().AddImageMessage(isMine, guid, image, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, user.ID);
             }
         }
 
         internal void AddSystemTip(string text)
         {
-            this.chatContent.GetRenderer().AddSystemTip(text, false);
+            this.chatContent.GetRenderer().AddSystemMessage(text, false);
             this.ScheduleScrollToEnd();
         }
 
@@ -1366,7 +1366,7 @@ namespace ChatPanels
                     }
                     else
                     {
-                        AppServices.GetChatContext().Session().SendChatMessageToUnit(this.currentUnit.ID, content, null);
+                        AppServices.GetChatContext().Session().SendOrgChatMessage(this.currentUnit.ID, content, null);
                     }
                     // Before history has loaded, the message is sent but not added to this view or
                     // to the main form.
@@ -1374,8 +1374,8 @@ namespace ChatPanels
                     {
                         return;
                     }
-                    this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, sendRequest.Record.GUID, content, this.quoteInfo);
-                    LoginWindow.MainForm.AddChatMessage(this.currentUnit.ID, sendRequest.Record);
+                    this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetSelf(), DateTime.Now, sendRequest.Record.GUID, content, this.quoteInfo);
+                    LoginWindow.mainWin.AddChatMessage(this.currentUnit.ID, sendRequest.Record);
                 }
                 else if (kind == 1L)
                 {
@@ -1394,7 +1394,7 @@ namespace ChatPanels
                     {
                         image = Image.FromFile(uploadJob.Send.Request.FilePath);
                     }
-                    this.AddImageMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, uploadJob.Guid, image);
+                    this.AddImageMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetSelf(), DateTime.Now, uploadJob.Guid, image);
                     Task.Run(new Action(uploadJob.UploadImage));
                 }
                 this.ScheduleScrollToEnd();
@@ -1495,7 +1495,7 @@ namespace ChatPanels
                             {
                                 isOffline = true;
                             }
-                            this.chatContent.GetRenderer().AddFileItem(downloadJob.Record.GUID, downloadJob.Record.SpeakerID == AppServices.GetChatContext().AccountId(), downloadJob.Record.SpeakerID, downloadJob.Record.SourceFileUrl, fileName, (ulong)downloadJob.Record.SourceFileSize, downloadJob.Record.OccureTime, isOffline, this.isReady);
+                            this.chatContent.GetRenderer().AddReceivedFileMessage(downloadJob.Record.GUID, downloadJob.Record.SpeakerID == AppServices.GetChatContext().AccountId(), downloadJob.Record.SpeakerID, downloadJob.Record.SourceFileUrl, fileName, (ulong)downloadJob.Record.SourceFileSize, downloadJob.Record.OccureTime, isOffline, this.isReady);
                             break;
                         }
                         case 4:
@@ -1540,7 +1540,7 @@ namespace ChatPanels
             bool flag = speakerId == AppServices.GetChatContext().AccountId();
             if (this.currentUnit.IsUser)
             {
-                CydebexUser speaker = flag ? AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser() : (CydebexUser)this.currentUnit;
+                CydebexUser speaker = flag ? AppServices.GetChatContext().GetTalkDirectory().GetSelf() : (CydebexUser)this.currentUnit;
                 this.AddChatMessage(flag, speaker, time.Value, guid, content, quote);
             }
             else
@@ -1561,7 +1561,7 @@ namespace ChatPanels
         {
             this.isSnapchat = record.IsSnapchat2;
             ChatBoxContent2 content = new ChatBoxContent2(record.ContentString, record.GetEmotionDic());
-            this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser(), DateTime.Now, record.GUID, content, null);
+            this.AddChatMessage(true, AppServices.GetChatContext().GetTalkDirectory().GetSelf(), DateTime.Now, record.GUID, content, null);
             this.ScheduleScrollToEnd();
         }
 
@@ -1578,14 +1578,14 @@ namespace ChatPanels
             }
             if (this.hideWindowOnCapture)
             {
-                LoginWindow.MainForm.Hide();
+                LoginWindow.mainWin.Hide();
             }
             ScreenCapturerWindow capturer = new ScreenCapturerWindow();
             Task<object> dialog = capturer.ShowDialog((Window)null);
             await dialog.ConfigureAwait(true);
             if (this.hideWindowOnCapture)
             {
-                LoginWindow.MainForm.Show();
+                LoginWindow.mainWin.Show();
             }
             if (dialog.Result != null)
             {
@@ -1606,7 +1606,7 @@ namespace ChatPanels
         {
             if (e.PropertyName == StringDecryptor.GetStringAt(34504))
             {
-                this.chatContent.GetRenderer().Refresh();
+                this.chatContent.GetRenderer().RelayoutItems();
             }
         }
 
@@ -1768,7 +1768,7 @@ namespace ChatPanels
                 {
                     if (this.GetMessageList().Count > 0 && !this.noMoreHistory)
                     {
-                        this.chatContent.GetRenderer().AddSystemTip(StringDecryptor.GetStringAt(34540), true);
+                        this.chatContent.GetRenderer().AddSystemMessage(StringDecryptor.GetStringAt(34540), true);
                         this.noMoreHistory = true;
                     }
                 }
@@ -1790,7 +1790,7 @@ namespace ChatPanels
                     // SetItems swaps in a new list, so the local list still holds the newer items
                     // for the AddRange below.
                     this.chatContent.GetRenderer().SetItems(new List<ChatControlBase>());
-                    this.chatContent.GetRenderer().SetLastTime(DateTime.MinValue);
+                    this.chatContent.GetRenderer().SetLastShownTime(DateTime.MinValue);
                     // messageRecords stays in oldest-first order, matching the rendered order.
                     this.messageRecords.InsertRange(0, content);
                     foreach (ChatMessageRecord chatMessageRecord in content)
@@ -1808,7 +1808,7 @@ namespace ChatPanels
                     {
                         this.chatContent.GetRenderer().GetItems().AddRange(list);
                     }
-                    this.chatContent.GetRenderer().Refresh();
+                    this.chatContent.GetRenderer().RelayoutItems();
                 }
             }
         }
@@ -2137,7 +2137,7 @@ namespace ChatPanels
                 {
                     text = MainWindow.GetSharedResourceSet().FormatUnitName(this.Owner.currentUnit);
                 }
-                LoginWindow.MainForm.GetMessageHistory().UpdateRecentItem(this.Owner.currentUnit, text, false);
+                LoginWindow.mainWin.GetMessageHistory().UpdateRecentItem(this.Owner.currentUnit, text, false);
                 ChatIndexSearch search = new ChatIndexSearch();
                 search.Parent = this;
                 search.Index = this.Owner.GetMessageList().Count - 1;
@@ -2241,25 +2241,25 @@ namespace ChatPanels
                 {
                     if (this.Send.Request.Bitmap == null)
                     {
-                        this.Send.Record = AppServices.GetChatContext().Session().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, false, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendImageFile(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, false, this.Guid);
                     }
                     else
                     {
-                        this.Send.Record = AppServices.GetChatContext().Session().SendImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, false, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendImageBitmap(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, false, this.Guid);
                     }
                 }
                 else if (this.Send.Request.Panel.currentUnit.UnitType == UnitType.Group)
                 {
                     if (this.Send.Request.Bitmap == null)
                     {
-                        this.Send.Record = AppServices.GetChatContext().Session().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendSnapchatImageFile(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.FilePath, this.Guid);
                     }
                     else
                     {
-                        this.Send.Record = AppServices.GetChatContext().Session().SendGroupImage(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, this.Guid);
+                        this.Send.Record = AppServices.GetChatContext().Session().SendSnapchatImageBitmap(this.Send.Request.Panel.currentUnit.ID, this.Send.Request.Bitmap, this.Guid);
                     }
                 }
-                LoginWindow.MainForm.AddChatMessage(this.Send.Request.Panel.currentUnit.ID, this.Send.Record);
+                LoginWindow.mainWin.AddChatMessage(this.Send.Request.Panel.currentUnit.ID, this.Send.Record);
             }
 
             public string Guid;
@@ -2285,7 +2285,7 @@ namespace ChatPanels
                 {
                     return;
                 }
-                this.Panel.chatContent.GetRenderer().ReplaceImage(this.Record.GUID, Image.FromFile(text));
+                this.Panel.chatContent.GetRenderer().UpdateItemImage(this.Record.GUID, Image.FromFile(text));
                 ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordGetter()).UpdateRecordSourceFileUrl(this.Record.GUID, text);
             }
 

@@ -15,7 +15,7 @@ namespace ChatRegistry
 {
 	/// <summary>
 	/// Static lookup over the open one-to-one sessions and group boxes, both keyed by ID. The
-	/// stores themselves belong to LoginWindow.FTP3BekifG; this class only reads and adds to them.
+	/// stores themselves belong to LoginWindow.mainWin; this class only reads and adds to them.
 	/// </summary>
 	internal class ChatSessionCache
 	{
@@ -32,10 +32,10 @@ namespace ChatRegistry
 			{
 				Image avatar = avatars.Get(userID);
 				// On a miss, the image is built from the user record and stored. This assumes
-				// k0sYZI5sZJ returns a user for any ID passed in.
+				// GetOrLoadUser returns a user for any ID passed in.
 				if (avatar == null)
 				{
-					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
+					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(userID);
 					avatar = Assets.AvatarCache.GetHeadImage(user);
 					avatars.Add(userID, avatar);
 				}
@@ -71,7 +71,7 @@ namespace ChatRegistry
 				// already present.
 				if (string.IsNullOrEmpty(displayName))
 				{
-					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
+					CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(userID);
 					displayNames.Add(userID, user.DisplayName);
 					displayName = user.DisplayName;
 				}
@@ -94,13 +94,13 @@ namespace ChatRegistry
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static ObjectManager<string, ChatSession> ChatSessionStore()
 		{
-			return LoginWindow.FTP3BekifG.GetChatBoxes();
+			return LoginWindow.mainWin.GetChatBoxes();
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static ObjectManager<string, FlatChatGroupBox> GroupBoxStore()
 		{
-			return LoginWindow.FTP3BekifG.GetGroupChatBoxes();
+			return LoginWindow.mainWin.GetGroupChatBoxes();
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -235,8 +235,8 @@ namespace ChatRegistry
 			}
 			// The summary must be fully filled in before the chat is opened and the panels are
 			// toggled.
-			LoginWindow.FTP3BekifG.OpenUserChat(summary, true);
-			LoginWindow.FTP3BekifG.TogglePanels();
+			LoginWindow.mainWin.OpenUserChat(summary, true);
+			LoginWindow.mainWin.TogglePanels();
 		}
 	}
 }

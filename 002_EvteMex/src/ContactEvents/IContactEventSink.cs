@@ -12,5 +12,9 @@ namespace ContactEvents
         void MyselfOffline();
 
         void FriendStateChanged(string friendID, UserStatus status);
+
+        void FriendInfoChanged(TUser user);
+
+        void UnitCommentNameChanged(IUnit unit);
     }
 }

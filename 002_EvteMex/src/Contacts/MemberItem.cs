@@ -37,7 +37,7 @@ namespace Contacts
         {
             // Also stores the result in OrgFullName, so later reads of the property need no
             // lookup.
-            this.OrgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(base.OrgID);
+            this.OrgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(base.OrgID);
             return this.OrgFullName;
         }
 
@@ -97,15 +97,15 @@ namespace Contacts
             }
             // Both offline or both online: order by DisplayName. Otherwise the online one comes
             // first.
-            if ((base.UserStatus == TalkBase.UserStatus.StatusOffline) && (g.UserStatus == TalkBase.UserStatus.StatusOffline))
+            if ((base.UserStatus == TalkBase.UserStatus.OffLine) && (g.UserStatus == TalkBase.UserStatus.OffLine))
             {
                 return base.DisplayName.CompareTo(g.DisplayName);
             }
-            if ((base.UserStatus != TalkBase.UserStatus.StatusOffline) && (g.UserStatus != TalkBase.UserStatus.StatusOffline))
+            if ((base.UserStatus != TalkBase.UserStatus.OffLine) && (g.UserStatus != TalkBase.UserStatus.OffLine))
             {
                 return base.DisplayName.CompareTo(g.DisplayName);
             }
-            if (base.UserStatus != TalkBase.UserStatus.StatusOffline)
+            if (base.UserStatus != TalkBase.UserStatus.OffLine)
             {
                 return -1;
             }

@@ -24,6 +24,7 @@ namespace Dialogs
         PlaceholderTextBox tb_RetypePassword;
         PlaceholderTextBox tb_RetypeTwoPassword;
         Picture pic_Top;
+        static readonly Color TopBackFill = Color.FromRgb(58, 156, 210);
 
         protected override void InitializeComponent()
         {
@@ -282,14 +283,14 @@ namespace Dialogs
             if (string.IsNullOrEmpty(tb_Password.Text.Trim()))
             {
                 Notifier.ShowMessage("请输入密码");
-                ControlExtensions.TurnFocusToControl(tb_Password);
+                ControlExtensions.FocusEnd(tb_Password);
             }
             else
             {
                 if (string.IsNullOrEmpty(tb_RetypePassword.Text.Trim()))
                 {
                     Notifier.ShowMessage("请再次输入密码");
-                    ControlExtensions.TurnFocusToControl(tb_RetypePassword);
+                    ControlExtensions.FocusEnd(tb_RetypePassword);
                 }
                 else
                 {
@@ -299,13 +300,13 @@ namespace Dialogs
                     {
                         Notifier.ShowMessage("密码长度至少为6位");
                         tb_RetypePassword.ScrollToEnd();
-                        ControlExtensions.TurnFocusToControl(tb_RetypePassword);
+                        ControlExtensions.FocusEnd(tb_RetypePassword);
                     }
                     //密码长度最多为20位
                     else if (password.Length > 20)
                     {
                         Notifier.ShowMessage("密码长度最多为20位");
-                        ControlExtensions.TurnFocusToControl(tb_RetypePassword);
+                        ControlExtensions.FocusEnd(tb_RetypePassword);
                     }
                     else
                     {
@@ -314,26 +315,26 @@ namespace Dialogs
                         if (!Regex.IsMatch(password, regex))
                         {
                             Notifier.ShowMessage("密码不安全");
-                            ControlExtensions.TurnFocusToControl(tb_RetypePassword);
+                            ControlExtensions.FocusEnd(tb_RetypePassword);
                         }
                         else if (password != tb_RetypeTwoPassword.Text.Trim())
                         {
-                            UiResources.ShowMessage("密码两次输入不一致", Language.StringByID(RI.ID9));
-                            ControlExtensions.TurnFocusToControl(tb_RetypeTwoPassword);
+                            UiResources.ShowMessage("密码两次输入不一致", LanguageResources.loadUIString(RI.ID9));
+                            ControlExtensions.FocusEnd(tb_RetypeTwoPassword);
                         }
                         else
                         {
                             string oldPassword = ESBasic.Security.SecurityHelper.MD5String2(tb_Password.Text.Trim());
                             string pd = ESBasic.Security.SecurityHelper.MD5String2(password);
-                            var oldUser = AppServices.GetChatContext().GetTalkDirectory().GetUser();
+                            var oldUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
                             TalkBase.ChangePasswordResult result = AppServices.GetChatContext().Session().ChangePassword(oldPassword, pd);
                             if (result == TalkBase.ChangePasswordResult.Succeed)
                             {
-                                UiResources.ShowMessage("修改密码成功", Language.StringByID(RI.ID9));
+                                UiResources.ShowMessage("修改密码成功", LanguageResources.loadUIString(RI.ID9));
                             }
                             else
                             {
-                                UiResources.ShowMessage("修改密码失败:"+ESBasic.EnumDescription.GetFieldText(result), Language.StringByID(RI.ID9));
+                                UiResources.ShowMessage("修改密码失败:"+ESBasic.EnumDescription.GetFieldText(result), LanguageResources.loadUIString(RI.ID9));
                             }
                             this.Close();
                         }

@@ -75,6 +75,13 @@ namespace EvteMex
         public string SmsCode { get; set; }
     }
 
+    /// <summary>Tells a user's contacts that the user's phone number changed (information type 24).</summary>
+    public class PhoneChangedContract
+    {
+        public string UserID { get; set; }
+        public string NewPhone { get; set; }
+    }
+
     /// <summary>An administrator's change to a user's data.</summary>
     public class ChangeUserInfo4Admin
     {
@@ -85,5 +92,28 @@ namespace EvteMex
         public string Phone { get; set; }
         public string Signature { get; set; }
         public string Position { get; set; }
+    }
+
+    /// <summary>An administrator registers a new user in an organisation (query 21, answered by a RegisterResult).</summary>
+    public class RegisterUserContract
+    {
+        public RegisterUserContract()
+        {
+        }
+
+        public RegisterUserContract(string userID, string name, string orgID, string passwordMD5, string birthday)
+        {
+            this.UserID = userID;
+            this.Name = name;
+            this.OrgID = orgID;
+            this.PasswordMD5 = passwordMD5;
+            this.Birthday = birthday;
+        }
+
+        public string UserID { get; set; }
+        public string Name { get; set; }
+        public string OrgID { get; set; }
+        public string PasswordMD5 { get; set; }
+        public string Birthday { get; set; }
     }
 }

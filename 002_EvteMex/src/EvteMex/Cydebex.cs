@@ -70,11 +70,15 @@ namespace EvteMex
             }
         }
 
-        /// <summary>The depth in the tree, 1 at the root.</summary>
-        public int OrgLevel { get { return (this.OrgID ?? "").Split('.').Length; } }
+        /// <summary>The depth in the tree, 0 at the root.</summary>
+        public int OrgLevel { get { return (this.OrgID ?? "").Split('.').Length - 1; } }
 
         public string OrgFullPath { get { return this.OrgID; } }
         public string DisplayName { get { return this.Name; } }
+        public string CommentName { get; set; }
+        public LastWordsRecord LastWordsRecord { get; set; }
+        public UnitType UnitType { get { return UnitType.Organization; } }
+        public bool IsUser { get { return false; } }
 
         public override string ToString()
         {

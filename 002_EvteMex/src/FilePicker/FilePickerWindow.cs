@@ -13,6 +13,7 @@ using CPF.Controls;
 using CPF.Drawing;
 using CPF.Platform;
 using AppResources;
+using Resources;
 using Assets;
 using Dialogs3;
 using FileBrowser;

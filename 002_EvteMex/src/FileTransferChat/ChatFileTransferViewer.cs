@@ -411,7 +411,7 @@ namespace FileTransferChat
                     // In a custom format, "/" and ":" are replaced by the current culture's
                     // separators.
                     string text = time.ToString("yyyy/MM/dd HH:mm:ss");
-                    TextItems.TextItem DateItem = new TextItems.TextItem(text, contentBox, true);
+                    TextItem DateItem = new TextItem(text, contentBox, true);
 
                     lock (itemsLock)
                     {
@@ -427,7 +427,7 @@ namespace FileTransferChat
         /// </summary>
         internal void AddSystemMessage(string text, bool atTop = false)
         {
-            TextItems.TextItem DateItem = new TextItems.TextItem(text, contentBox, false);
+            TextItem DateItem = new TextItem(text, contentBox, false);
             if (atTop)
             {
                 lock (itemsLock)
@@ -464,8 +464,8 @@ namespace FileTransferChat
                     
                     //再加新的
                     ChatBoxContent2 entendContent2 = new ChatBoxContent2();
-                    IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(feedback.GetUserName());
-                    // GetUnit's result is used directly, so the feedback user must be known to the
+                    IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUnit(feedback.GetUserName());
+                    // FindUnit's result is used directly, so the feedback user must be known to the
                     // talk directory.
                     entendContent2.Text = unit.Name + ":";
                     entendContent2.Text += feedback.GetMessageText();
@@ -591,7 +591,7 @@ namespace FileTransferChat
         {
             AddTimeItemIfNeeded(dateTime);
             PersonInfo.SetPresence(GetViewMode());
-            bool groupDissolved = Login.LoginWindow.Instance.IsDissolvedGroup(grp);
+            bool groupDissolved = Login.LoginWindow.mainWin.IsDissolvedGroup(grp);
             // For a dissolved group, the message content is replaced by a fixed, highlighted
             // notice.
             if (groupDissolved)
@@ -608,7 +608,7 @@ namespace FileTransferChat
 			if (fbItemsInfo != null)
 			{
 				ChatBoxContent2 entendContent2 = new ChatBoxContent2();
-				IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(fbItemsInfo.GetUserName());
+				IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUnit(fbItemsInfo.GetUserName());
 				entendContent2.Text = unit.Name + ":";
 				entendContent2.Text += fbItemsInfo.GetMessageText();
 				List<ICydebexChatInputItem> chatItems = ConvertToChatInputItems(PersonInfo.GetIsOnline(), true, entendContent2, false);
@@ -842,7 +842,7 @@ namespace FileTransferChat
                     {
                         if (cardItem.Bounds().Contains(point))
                         {
-                            cardItem.SetSelected(false);
+                            cardItem.IsSelected = false;
                             item.OnMouseDown(point);
                             return;
                         }
@@ -878,7 +878,7 @@ namespace FileTransferChat
                     {
                         if (cardItem.Bounds().Contains(point))
                         {
-                            cardItem.SetSelected(true);
+                            cardItem.IsSelected = true;
                             item.OnMouseDown(point);
                             return;
                         }

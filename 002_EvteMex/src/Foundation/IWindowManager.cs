@@ -5,5 +5,14 @@ namespace Foundation
     /// </summary>
     internal interface IWindowManager
     {
+        void CloseAllWindows();
+
+        CPF.Controls.Window GetWindowByKey(string id);
+
+        System.Collections.Generic.List<CPF.Controls.Window> GetAllWindows();
+
+        CPF.Controls.Window GetWindowByTitle(string id);
+
+        void ActivateWindow(string id);
     }
 }

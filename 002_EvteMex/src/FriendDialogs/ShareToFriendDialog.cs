@@ -92,7 +92,7 @@ namespace FriendDialogs
                 tb_me.Text = friend;
                 tb_name = FindPresenterByName<TextBox>("tb_name");
                 cb_fre = FindPresenterByName<ComboBox>("cb_fre");
-                List<string> catalogList = ((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()).GetFriendCatalogList();
+                List<string> catalogList = ((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).GetFriendCatalogList();
                 catalogList.Remove("黑名单");
                 cb_fre.Items = catalogList;
                 cb_fre.SelectedIndex = 0;
@@ -135,7 +135,7 @@ namespace FriendDialogs
             {
                 // Someone already on any friend list gets a notice, no request is sent and the
                 // dialog stays open.
-                if (((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()).GetAllFriendList().Contains(friend))
+                if (((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).GetAllFriendList().Contains(friend))
                 {
                     Dialogs3.Notifier.ShowMessage("他是你的好友！"); return;
                 }
@@ -144,9 +144,9 @@ namespace FriendDialogs
                 string desc = tb_name.Text ?? "";
                
 
-                Client2.AppServices.GetChatContext().Session().AddFriend(friend, desc, CatalogName);
+                Client2.AppServices.GetChatContext().Session().RequestAddFriend(friend, CatalogName, desc);
              
-                // This is reached only if AddFriend returned without throwing. On an exception the
+                // This is reached only if RequestAddFriend returned without throwing. On an exception the
                 // dialog stays open with the error text.
                 this.DialogResult = true;
                 this.Close();

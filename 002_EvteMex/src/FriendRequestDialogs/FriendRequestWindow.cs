@@ -47,7 +47,7 @@ namespace FriendRequestDialogs
             this.user = new MemberItem(e);
             // editComment is true only when the current user already has this contact as a friend.
             // It picks the label of btn_im and which branch its click takes.
-            editComment = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(e.ID);
+            editComment = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(e.ID);
 
             // The DataContext is set before InitializeComponent so the one-way bindings built
             // there resolve against the MemberItem.
@@ -399,18 +399,18 @@ namespace FriendRequestDialogs
             {
                 ChatInfoPanel m = new ChatInfoPanel();
                 ChatSummary f = m.ToListItem(user);
-                LoginWindow.MainForm.ShowChat(f, true);
+                LoginWindow.mainWin.OpenUserChat(f, true);
                 // After the chat is shown, this dialog and any open group info window are closed,
                 // then the main form is restored and brought to the top.
                 Close();
 
-                GroupInfoWindow groupInfoWindow = LoginWindow.MainForm.GetMainPanel().GetContactPanel().GroupInfoWindow;
+                GroupInfoWindow groupInfoWindow = LoginWindow.mainWin.GetCurrentUserProfile().GetSettingsHost().detailWindow;
                 if (groupInfoWindow != null)
                 {
                     groupInfoWindow.Close();
                 }
-                LoginWindow.MainForm.WindowState = WindowState.Normal;
-                ControlExtensions.ShowTopmost(LoginWindow.MainForm);
+                LoginWindow.mainWin.WindowState = WindowState.Normal;
+                ControlExtensions.ShowTopmost(LoginWindow.mainWin);
             }
             else
             {
@@ -467,7 +467,7 @@ namespace FriendRequestDialogs
             if (Convert.ToBoolean(await vr.ConfigureAwait(true)))
             {
 
-                AppServices.GetChatContext().Session().ChangeCommentName(this.user.ID, v.CurrentPassword());
+                AppServices.GetChatContext().Session().ChangeUnitCommentName2(this.user.ID, v.CurrentPassword());
                 SetCommentName(v.CurrentPassword());
             }
 

@@ -106,7 +106,7 @@ namespace FriendTree
                 // AddCatalog sorts with selectComparison after each insert.
                 selectComparison = new Comparison<CatalogItem>(CompareCatalogs);
                 userComparison = new Comparison<MemberItem>(CompareUsers);
-                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
+                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
                 List<string> catalogs = currentUser.GetFriendCatalogList();
                 // "默认分组" is added first because GetListByUser sends users with no catalog there.
                 // CompareCatalogs keeps it first whatever the insert order.
@@ -131,7 +131,7 @@ namespace FriendTree
                     // lookup. AddUserToCatalog would drop the duplicate anyway.
                     if (friendId == currentUser.UserID)
                         continue;
-                    CydebexUser friend = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(friendId);
+                    CydebexUser friend = AppServices.GetChatContext().GetTalkDirectory().GetUser(friendId);
                     // IDs with no user object are skipped, not shown.
                     if (friend != null)
                     {
@@ -297,7 +297,7 @@ namespace FriendTree
         /// <param name="userID">用户ID</param>
         internal void AddFriendById(string userID)
         {
-            CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
+            CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
             AddUser(cydebexUser);
         }
 
@@ -456,7 +456,7 @@ namespace FriendTree
             try
             {
                 // A friend with no catalog is placed in "默认分组".
-                string catalogName = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(cydebexUserP.ID) ?? "默认分组";
+                string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(cydebexUserP.ID) ?? "默认分组";
 
                 // Returns null both for an empty catalog name and for a name with no catalog in
                 // the list.
@@ -484,7 +484,7 @@ namespace FriendTree
             {
                 // While offline no catalog is added. This also means that loading while offline
                 // leaves the list without catalogs, so no users are shown.
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 var list = GetModelCatalogList();
                 foreach (var item in list)
@@ -511,7 +511,7 @@ namespace FriendTree
                 // loading come from the server already.
                 if (newAdd)
                 {
-                    AppServices.GetChatContext().Session().vWb6kbR8xET(catalogName);
+                    AppServices.GetChatContext().Session().AddFriendCatalog2(catalogName);
                 }
             }
             catch (Exception ex)
@@ -769,7 +769,7 @@ namespace FriendTree
             try
             {
                 // Deleting is refused while offline, before any prompt.
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 CatalogItem friendList = treeView.SelectedValue as CatalogItem;
                 if (friendList == null)
@@ -806,7 +806,7 @@ namespace FriendTree
                     _bindingFriendList.Remove(friendList);
                     // The server is told only after the local move and removal. If something
                     // before this throws, the server is not told.
-                    AppServices.GetChatContext().Session().Fbc6kLHp1g3(friendList.CatalogName);
+                    AppServices.GetChatContext().Session().RemoveFriendCatalog(friendList.CatalogName);
                 }
             }
             catch (Exception ex)
@@ -823,7 +823,7 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 InputDialog friendCatalog = new InputDialog();
                 // The dialog result is treated as a boolean, so only a true result creates the
@@ -849,7 +849,7 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 CatalogItem friendList = treeView.SelectedValue as CatalogItem;
                 if (friendList == null)
@@ -884,7 +884,7 @@ namespace FriendTree
         {
             try
             {
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 if (oldName == "群聊")
                 {
@@ -903,7 +903,7 @@ namespace FriendTree
                 // The sort and the server call run even when oldName is not found locally.
                 _bindingFriendList.Sort(selectComparison);
                 // The server is told before the tree is rebuilt.
-                AppServices.GetChatContext().Session().OLe6k7fxMPF(oldName, newName, false);
+                AppServices.GetChatContext().Session().ChangeFriendCatalogName2(oldName, newName, false);
                 FlushFriendList(true);
             }
             catch (Exception ex)
@@ -967,7 +967,7 @@ namespace FriendTree
                 return;
             try
             {
-                if (AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus == UserStatus.OffLine)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.OffLine)
                     return;
                 // The current user cannot delete themselves.
                 if (cydebexUser.ID == AppServices.GetChatContext().RapidEngine().CurrentUserID)
@@ -980,24 +980,24 @@ namespace FriendTree
                 {
                     // The server removal comes first. The local tree, the chat, the comment name
                     // and the cached selections and file paths are then cleared for that ID.
-                    AppServices.GetChatContext().Session().Upf6k6JxqSp(cydebexUser.ID);
+                    AppServices.GetChatContext().Session().RemoveFriend2(cydebexUser.ID);
                     RemoveFriendById(cydebexUser.ID);
-                    LoginWindow.FTP3BekifG.HideClosedChat(cydebexUser.ID, true);
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(cydebexUser.ID);
+                    LoginWindow.mainWin.HideClosedChat(cydebexUser.ID, true);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(cydebexUser.ID);
                     if (user is not null)
                     {
                         user.CommentName = "";
                     }
-                    if (LoginWindow.FTP3BekifG.GetMessageHistory() is not null)
+                    if (LoginWindow.mainWin.GetMessageHistory() is not null)
                     {
-                        LoginWindow.FTP3BekifG.GetMessageHistory().RefreshUserItem(cydebexUser);
+                        LoginWindow.mainWin.GetMessageHistory().RefreshUserItem(cydebexUser);
                     }
-                    if (LoginWindow.FTP3BekifG.StartupSettings is not null)
+                    if (LoginWindow.mainWin.StartupSettings is not null)
                     {
-                        LoginWindow.FTP3BekifG.StartupSettings.rpxPvGtsqC(cydebexUser);
+                        LoginWindow.mainWin.StartupSettings.RefreshUser(cydebexUser);
                     }
-                    LoginWindow.FTP3BekifG.GetSelectedUserIds().Remove(cydebexUser.ID);
-                    LoginWindow.FTP3BekifG.GetPendingFilePaths().Remove(cydebexUser.ID);
+                    LoginWindow.mainWin.GetSelectedUserIds().Remove(cydebexUser.ID);
+                    LoginWindow.mainWin.GetPendingFilePaths().Remove(cydebexUser.ID);
                 }
             }
             catch (Exception ex)
@@ -1040,7 +1040,7 @@ namespace FriendTree
                 // The current user cannot be moved.
                 if (selected == null || selected.ID == AppServices.GetChatContext().AccountId())
                     return;
-                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
+                CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
                 // The current catalog comes from the user's stored catalog map, not from the tree.
                 string oldCatalog = currentUser.GetFriendCatalog(selected.ID);
                 ItemPickerDialog picker = new ItemPickerDialog(oldCatalog, currentUser.GetFriendCatalogList());
@@ -1048,7 +1048,7 @@ namespace FriendTree
                 {
                     // The server is told before the local move. A target name with no local
                     // catalog changes nothing in the tree.
-                    AppServices.GetChatContext().Session().iXy6kBjn1Oo(selected.ID, oldCatalog, picker.GetSelectedValue());
+                    AppServices.GetChatContext().Session().MoveFriend2(selected.ID, oldCatalog, picker.GetSelectedValue());
                     MoveUserToCatalog(selected.ID, oldCatalog, picker.GetSelectedValue());
                 }
             }
@@ -1096,7 +1096,7 @@ namespace FriendTree
                 // timestamp.
                 if (string.IsNullOrEmpty(model.SpeakTime))
                     model.SpeakTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
-                LoginWindow.FTP3BekifG.OpenUserChat(model, true);
+                LoginWindow.mainWin.OpenUserChat(model, true);
             }
             catch (Exception ex)
             {
@@ -1162,7 +1162,7 @@ namespace FriendTree
         internal void RefreshUserCatalog(string userID)
         {
             // Same rule as GetListByUser: no catalog means "默认分组".
-            String catalogName = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(userID) ?? "默认分组";
+            String catalogName = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(userID) ?? "默认分组";
             var temp = _bindingFriendList.Find(a => { return a.CatalogName == catalogName; });
             List<CatalogItem> tempList = new List<CatalogItem> { temp };
             UpdateCatalogCounts(tempList);
@@ -1175,7 +1175,7 @@ namespace FriendTree
         /// <returns></returns>
         internal bool CanViewUser(string userID)
         {
-            var ifFriend = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().IsFriend(userID);
+            var ifFriend = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(userID);
             // Returns true in the foDtU2sOdm mode, for friends, and for the current user.
             // Otherwise it starts a chat through FriendChatLauncher and returns false, so this
             // call has a side effect.
@@ -1198,15 +1198,15 @@ namespace FriendTree
         {
             // In the foDtU2sOdm mode the local list is returned and the server is not queried.
             if (AppServices.IgnoreFriendship)
-                return AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
+                return AppServices.GetChatContext().GetTalkDirectory().GetAllUsers();
             // Asks for a page of 10 first. If the total is larger, it asks again with the page
             // size set to the total. Example: 25 users gives a second call with size 25. With 10
             // or fewer, only one call is made.
-            var friendUserPage = AppServices.GetChatContext().Session().LL86nR51qA0("", 0, 10);
+            var friendUserPage = AppServices.GetChatContext().Session().GetUserPage("", 0, 10);
             var list = friendUserPage.UserList;
             if (friendUserPage.TotalEntityCount > 10)
             {
-                var friendUserPage1 = AppServices.GetChatContext().Session().LL86nR51qA0("", 0, friendUserPage.TotalEntityCount);
+                var friendUserPage1 = AppServices.GetChatContext().Session().GetUserPage("", 0, friendUserPage.TotalEntityCount);
                 list = friendUserPage1.UserList;
             }
             return list;
@@ -1224,7 +1224,7 @@ namespace FriendTree
             {
                 if (AppServices.IgnoreFriendship)
                 {
-                    var list = AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
+                    var list = AppServices.GetChatContext().GetTalkDirectory().GetAllUsers();
                     foreach (var item in list)
                     {
                         // In the foDtU2sOdm mode matching is done locally with string.Contains,
@@ -1239,11 +1239,11 @@ namespace FriendTree
                 {
                     // Otherwise the server filters by the query, with the same page-of-10 then
                     // full-total fetch as GetAllUsers.
-                    var friendUserPage = AppServices.GetChatContext().Session().LL86nR51qA0(queryCondition, 0, 10);
+                    var friendUserPage = AppServices.GetChatContext().Session().GetUserPage(queryCondition, 0, 10);
                     users = friendUserPage.UserList;
                     if (friendUserPage.TotalEntityCount > 10)
                     {
-                        var friendUserPage1 = AppServices.GetChatContext().Session().LL86nR51qA0(queryCondition, 0, friendUserPage.TotalEntityCount);
+                        var friendUserPage1 = AppServices.GetChatContext().Session().GetUserPage(queryCondition, 0, friendUserPage.TotalEntityCount);
                         users = friendUserPage1.UserList;
                     }
                 }
@@ -1265,14 +1265,14 @@ namespace FriendTree
         internal List<CydebexGroup> GetAllGroups()
         {
             if (AppServices.IgnoreFriendship)
-                return AppServices.GetChatContext().GetTalkDirectory().aHOYztWvnP();
+                return AppServices.GetChatContext().GetTalkDirectory().GetAllGroups();
             // Same two-step fetch as GetAllUsers: a page of 10, then the full total if there are
             // more.
-            var groupPage = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, 10);
+            var groupPage = AppServices.GetChatContext().Session().GetGroupPage("", 0, 10);
             var list = groupPage.GroupList;
             if (groupPage.TotalEntityCount > 10)
             {
-                var groupPage1 = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
+                var groupPage1 = AppServices.GetChatContext().Session().GetGroupPage("", 0, groupPage.TotalEntityCount);
                 list = groupPage1.GroupList;
             }
             return list;
@@ -1290,17 +1290,17 @@ namespace FriendTree
             {
                 // Every group is fetched with an empty query and filtered here. A group matches on
                 // its own ID or display name, or on its creator's ID, display name or name.
-                var groupPage = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, 10);
+                var groupPage = AppServices.GetChatContext().Session().GetGroupPage("", 0, 10);
                 var list = groupPage.GroupList;
                 if (groupPage.TotalEntityCount > 10)
                 {
-                    var groupPage1 = AppServices.GetChatContext().Session().Mpj6kNqbliG("", 0, groupPage.TotalEntityCount);
+                    var groupPage1 = AppServices.GetChatContext().Session().GetGroupPage("", 0, groupPage.TotalEntityCount);
                     list = groupPage1.GroupList;
                 }
                 foreach (var item in list)
                 {
                     // Looks up each group's creator, once per group, for the match below.
-                    var info = AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(item.CreatorID);
+                    var info = AppServices.GetChatContext().GetTalkDirectory().FindUnit(item.CreatorID);
                     if (item.ID.Contains(queryCondition) || item.DisplayName.Contains(queryCondition) || info.ID.Contains(queryCondition) || info.DisplayName.Contains(queryCondition)|| info.Name.Contains(queryCondition))
                     {
                         groups.Add(item);

@@ -23,7 +23,7 @@ namespace FriendsUi
         {
             this.Children.Add(new CPF.Controls.Panel() { Background = "#fffffff", Size = CPF.SizeField.Fill, Children =
             {
-                new CPF.Controls.TreeView() { Size = CPF.SizeField.Fill, Name = "treeViewFriend", DisplayMemberPath = "CatalogName", ItemsMemberPath = "UserList", PresenterFor = this, ItemTemplate = new TreeViewItems2.ExpandableTreeItem() { ItemTemplate = new DDG2UTOSDsEaSdHFeq2.TreeViewItemTemplate() { Commands = { { "MouseDoubleClick", new System.Action<CPF.CpfObject, object>((e, i) => this.OnItemDoubleClick(e)) } } } }, Bindings = { { "ItemsSource", "FriendListModelList", null, CPF.BindingMode.OneWay } } }
+                new CPF.Controls.TreeView() { Size = CPF.SizeField.Fill, Name = "treeViewFriend", DisplayMemberPath = "CatalogName", ItemsMemberPath = "UserList", PresenterFor = this, ItemTemplate = new TreeViewItems2.ExpandableTreeItem() { ItemTemplate = new TreeViewItems.TreeViewItemTemplate() { Commands = { { "MouseDoubleClick", new System.Action<CPF.CpfObject, object>((e, i) => this.OnItemDoubleClick(e)) } } } }, Bindings = { { "ItemsSource", "FriendListModelList", null, CPF.BindingMode.OneWay } } }
             } });
 
             if (!this.DesignMode)
@@ -66,13 +66,13 @@ namespace FriendsUi
         {
             // The default catalog is added first so it appears at the top and remains available as
             // the fallback target for AddUser.
-            this.AddCatalog(FriendCatalogControl.YAFbE62LFRk6vhW7dTo);
+            this.AddCatalog(FriendCatalogControl.DefaultCatalog);
 
-            System.Collections.Generic.List<string> tmpList = new System.Collections.Generic.List<string>(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalogList());
+            System.Collections.Generic.List<string> tmpList = new System.Collections.Generic.List<string>(Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalogList());
 
             // This catalog is removed from the server list and never created, so any contact
             // assigned to it finds no catalog and is skipped.
-            tmpList.Remove(FriendCatalogControl.BOrIVh6uqZrADmenkkK);
+            tmpList.Remove(FriendCatalogControl.BlackListCatalog);
             foreach (string catalog in tmpList)
             {
                 this.AddCatalog(catalog);
@@ -80,16 +80,16 @@ namespace FriendsUi
 
             // The signed-in user is added explicitly, and skipped in the loop below to avoid a
             // duplicate attempt.
-            this.AddUser(new Contacts.MemberItem(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a()));
+            this.AddUser(new Contacts.MemberItem(Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()));
 
-            foreach (string userID in Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetAllFriendList())
+            foreach (string userID in Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetAllFriendList())
             {
-                if (userID == Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserID)
+                if (userID == Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserID)
                 {
                     continue;
                 }
 
-                EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userID);
+                EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
                 // Friends the service cannot resolve to a user object are left out without an
                 // error.
                 if (user != null)
@@ -126,7 +126,7 @@ namespace FriendsUi
             {
                 // Catalog precedence: the explicit argument, then the user's stored catalog, then
                 // the default catalog.
-                catalog = catalog ?? (Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetFriendCatalog(user.ID) ?? FriendCatalogControl.YAFbE62LFRk6vhW7dTo);
+                catalog = catalog ?? (Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(user.ID) ?? FriendCatalogControl.DefaultCatalog);
 
                 CatalogModels.CatalogItem tmpItem = this.FindCatalog(catalog);
 

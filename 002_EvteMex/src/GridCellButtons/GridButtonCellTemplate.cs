@@ -16,7 +16,7 @@ namespace GridCellButtons
         /// </summary>
         protected override void InitializeComponent()
         {
-            var context = LoginWindow.Current.GetMainWindow().GetUserListView();
+            var context = LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter();
             CommandContext = context;
             Width = 314;
             Height = 477;
@@ -40,7 +40,7 @@ namespace GridCellButtons
                             Content = "播放",
                             Commands =
                             {
-                                { "Click", (s,e)=>{LoginWindow.Current.GetMainWindow().GetUserListView().OnDetailClick((s as CpfObject),(e as CPF.Input.MouseEventArgs));} }
+                                { "Click", (s,e)=>{LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter().OnDetailClick((s as CpfObject),(e as CPF.Input.MouseEventArgs));} }
                             }
                         },
                         new TextBlock()
@@ -60,7 +60,7 @@ namespace GridCellButtons
                             PresenterFor=this,
                             Commands =
                             {
-                                { "Click", (s,e)=>{LoginWindow.Current.GetMainWindow().GetUserListView().OnActionButtonClickAsync((s as CpfObject),(e as CPF.Input.MouseEventArgs));} },
+                                { "Click", (s,e)=>{LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter().OnActionButtonClickAsync((s as CpfObject),(e as CPF.Input.MouseEventArgs));} },
                                 { "PropertyChanged", (s,e)=>{PropertyChanged((s as CpfObject),(e as CPF.CPFPropertyChangedEventArgs));} }
                             }
                         }

@@ -12,7 +12,7 @@ namespace GroupDialogs
 		{
 		// The group is looked up once here; InitializeComponent reads its Name and Announce for
 		// the text boxes.
-		EvteMex.CydebexGroup foundGroup;foundGroup=Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupId,false);
+		EvteMex.CydebexGroup foundGroup;foundGroup=Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupId,false);
 		this.group=foundGroup;this.groupListView=groupListView;
 		}
 		#region Control Define 
@@ -168,7 +168,7 @@ this.Icon = Assets.AvatarCache.GetStatusIconSheet();
 				{
 					 Dialogs3.Notifier.ShowMessage(Resources.StringDecryptor.GetStringAt(6678));
 					groupNameTextBox.ScrollToEnd();
-					Imaging.ControlExtensions.FocusControl(groupNameTextBox);return;
+					Imaging.ControlExtensions.FocusEnd(groupNameTextBox);return;
 				}
 				// Name and announcement are sent trimmed, so surrounding spaces are never saved.
 				// Any exception here skips the tip, close and reload and is shown as a message

@@ -86,7 +86,7 @@ namespace GroupInfo
         {
             // This clears the chat panel's reference when the window closes, so a later request
             // there does not reach a closed window.
-            LoginWindow.Instance.GetMainWindow().GetChatPanel().GroupInfoWindow = null;
+            LoginWindow.mainWin.GetCurrentUserProfile().GetSettingsHost().detailWindow = null;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -401,7 +401,7 @@ namespace GroupInfo
             // duplicates.
             if (reload)
             {
-                group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(group.ID, true);
+                group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(group.ID, true);
                 // Setting a new model and then viewModel again at the end changes DataContext, so
                 // the list binding refreshes even though the collection object is the same.
                 DataContext = new UserListModel();

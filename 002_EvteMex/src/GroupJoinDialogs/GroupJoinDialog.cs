@@ -367,7 +367,7 @@ namespace GroupJoinDialogs
             {
                 // Any exception from the lookup or the join lands in the catch below, so the
                 // dialog stays open and the error text is shown.
-                var targetGroup = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupId);
+                var targetGroup = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupId, false);
                 if (targetGroup == null)
                 {
                     Notifier.ShowMessage("该群不存在!");
@@ -381,9 +381,9 @@ namespace GroupJoinDialogs
                 // The nickname is trimmed and may be empty. No length check runs here beyond the
                 // box's own 20-character limit.
                 string nickName = tb_title.Text.Trim();
-                AppServices.GetChatContext().GetTalkDirectory().JoinGroup(groupId, nickName);
+                AppServices.GetChatContext().Session().RequestAddGroup(groupId, nickName);
 
-                // DialogResult is set to true only after JoinGroup returns without throwing.
+                // DialogResult is set to true only after the join request is sent without throwing.
                 DialogResult = true;
                 Close();
             }

@@ -203,7 +203,7 @@ namespace GroupMemberDialogs
 
                 orgNameText = FindPresenterByName<TextBlock>(L("Jaw_L"));
                 Icon = AvatarCache.GetStatusIconSheet();
-                orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
+                orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(selectedOrgId);
             }
 
         }
@@ -240,7 +240,7 @@ namespace GroupMemberDialogs
         {
             // The full name is read again on every selection so the label matches selectedOrgId.
             selectedOrgId = e.ID;
-            orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrgId);
+            orgNameText.Text = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(selectedOrgId);
         }
 
         void Cancel()
@@ -263,17 +263,17 @@ namespace GroupMemberDialogs
                 // list once; an empty users list makes no API call and no refresh.
                 for (int i = 0; i < users.Count; i++)
                 {
-                    string existingValue = ApiClient.wtCnsUVpwq().g5pnFT4lrU(users[i].ID);
+                    string existingValue = ApiClient.GetInstance().QueryText(users[i].ID);
 
-                    ApiClient.wtCnsUVpwq().nC9nuwTHg5(
+                    ApiClient.GetInstance().UpdateUserInfo(
                            users[i].ID, users[i].Name,
                            users[i].Signature, users[i].PasswordMD5,
                            selectedOrgId, existingValue, "");
                     IdList.Add(users[i].ID);
                     if (i == users.Count - 1)
                     {
-                        LoginWindow.FTP3BekifG.BJ8GN89NlW().uPjYnIMA1g9().uHmY0Jr4hmt(IdList);
-                        LoginWindow.FTP3BekifG.BJ8GN89NlW().VqXYnXLyQZB().DwMY0k0RmoZ(IdList);
+                        LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter().ReloadUsersByIds(IdList);
+                        LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().ReplaceUsers(IdList);
                     }
                 }
 

@@ -54,7 +54,7 @@ namespace GroupTree
         {
             try
             {
-                foreach (CydebexGroup group in AppServices.GetChatContext().GetTalkDirectory().GetGroupsInCurrentUser())
+                foreach (CydebexGroup group in AppServices.GetChatContext().GetTalkDirectory().GetAllGroups())
                 {
                     this.AddGroup(group);
                 }
@@ -357,11 +357,11 @@ namespace GroupTree
                 }
                 this.TestAndShowGroupList();
 
-                LoginWindow.CurrentMainWindow.GetMessageHistory().RefreshUserItem(addGroup);
+                LoginWindow.mainWin.GetMessageHistory().RefreshUserItem(addGroup);
 
                 // The open chat header is updated only when the renamed group is the one in
                 // PendingMessage.
-                bool isCurrentGroup = LoginWindow.CurrentMainWindow.PendingMessage == addGroup.ID;
+                bool isCurrentGroup = LoginWindow.mainWin.PendingMessage == addGroup.ID;
                 if (isCurrentGroup)
                 {
                     FlatChatGroupBox tmpGroupChat = ChatSessionCache.FindGroupBox(addGroup.ID);

@@ -143,7 +143,7 @@ namespace GroupViews
                                             Columns={
                                                 new DataGridTemplateColumn
                                                 {
-                                                    Tag="3",
+                                                    Tag="Group",
                                                 Binding=new DataGridBinding("头像")
                                                             {
                                                                 BindingMode=BindingMode.OneWay
@@ -304,7 +304,7 @@ namespace GroupViews
             if (e == null)
             {
                 // All groups are taken from the current login session.
-                allGroups = Login.LoginWindow.FTP3BekifG.GetSession().kuCJ59JWCJ();
+                allGroups = Login.LoginWindow.mainWin.GetSession().GetAllGroups();
             }
             else
             {
@@ -312,7 +312,7 @@ namespace GroupViews
                 {
                     // Each group is re-fetched by ID, so the list holds current copies rather than
                     // the objects passed in.
-                    allGroups.Add(Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(method.ID, false));
+                    allGroups.Add(Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(method.ID, false));
                 }
             }
             // BuildPageTable fills this with the rows on the new page whose groups are in
@@ -419,7 +419,7 @@ namespace GroupViews
         private void ChangePage()
         {
             // The select-all checkbox is cleared because the selection is rebuilt for each page.
-            Login.LoginWindow.FTP3BekifG.GetCurrentUserProfile().autoSaveCheck.IsChecked = false;//取消全选
+            Login.LoginWindow.mainWin.GetCurrentUserProfile().autoSaveCheck.IsChecked = false;//取消全选
             // SelectedGroups is reset and then refilled from the grid's selected rows. This runs
             // while pageGroups still holds the old page, so those indexes are resolved against the
             // rows the user was looking at.
@@ -483,16 +483,16 @@ namespace GroupViews
         {
             // The create dialog is built once, stored through SetGroupCreator, and reused on later
             // calls.
-            if (Login.LoginWindow.FTP3BekifG.GetGroupCreator() == null)
+            if (Login.LoginWindow.mainWin.GetGroupCreator() == null)
             {
                 var f = new EvteMex.Flat.Linux.Views.CreateGroup();
-                f.kKsVYALE4V = Client2.AppServices.GetRapidPassiveEngine().CurrentUserID;
+                f.initialMemberId = Client2.AppServices.GetRapidPassiveEngine().CurrentUserID;
                 f.createdCallback = this;
                 f.IsSelectAll = true;
                 f.ShowCreatedNotice = true;
-                Login.LoginWindow.FTP3BekifG.SetGroupCreator(f);
+                Login.LoginWindow.mainWin.SetGroupCreator(f);
             }
-            Login.LoginWindow.FTP3BekifG.GetGroupCreator().ShowDialog();
+            Login.LoginWindow.mainWin.GetGroupCreator().ShowDialog();
             // Reload after the dialog closes, so a newly created group appears in the list.
             LoadGroups(null);
         }
@@ -526,7 +526,7 @@ namespace GroupViews
                     // cursor reset run there.
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.GetChatContext().Session().MPb6kni4BPr(SelectedGroups[i].ID);
+                        Client2.AppServices.GetChatContext().Session().DeleteGroup(SelectedGroups[i].ID);
                         // The success message is shown only on the last iteration.
                         if (i == SelectedGroups.Count - 1)
                         {
@@ -561,12 +561,12 @@ namespace GroupViews
                 Cursor = Cursors.Wait;
                 var c = (Button)sender;
                 string id = c.Tag.ToString();
-                var group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(id, false);
+                var group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(id, false);
                 // The delete is irreversible, so it runs only when the user answers Yes.
                 var value = await Notifier.ConfirmAsync(hostWindow, string.Format("此操作不可逆，确认删除群组{0}吗?", group.Name));
                 if (value == ConfirmResult.Yes)
                 {
-                    AppServices.GetChatContext().Session().MPb6kni4BPr(group.ID);
+                    AppServices.GetChatContext().Session().DeleteGroup(group.ID);
                     // The list is reloaded before the success message, so the deleted group is
                     // already gone when the message appears.
                     LoadGroups(null);
@@ -596,7 +596,7 @@ namespace GroupViews
             //群组ID
             var btn = (Button)sender;
             var id = btn.Tag.ToString();
-            var group = Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(id, false);
+            var group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(id, false);
             detailWindow = new GroupInfo.GroupInfoWindow(group);
             detailWindow.ShowDialog();
         }
@@ -697,7 +697,7 @@ namespace GroupViews
                     else if (col == 3)
                     {
                         //群主
-                        var user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(a.CreatorID);
+                        var user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(a.CreatorID);
 
                         // The owner's display name is looked up per row from the group's
                         // CreatorID.
@@ -741,7 +741,7 @@ namespace GroupViews
                         group = allGroups.Find(r => r.ID == method);
                     if (group != null && allGroups.Count > 0)
                     {
-                        var n = Client2.AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(group.ID, false);
+                        var n = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(group.ID, false);
                         var index = allGroups.IndexOf(group);
                         // The fresh copy is inserted at the same index, so ordering and paging
                         // positions are kept.
@@ -785,7 +785,7 @@ namespace GroupViews
                     {
                         // A non-empty trimmed query is passed to the session search, and its
                         // results are loaded.
-                        var a = Login.LoginWindow.FTP3BekifG.GetSession().JhLJE5pwpH(s);
+                        var a = Login.LoginWindow.mainWin.GetSession().SearchGroups(s);
                         LoadGroups(a);
                     }
                     else

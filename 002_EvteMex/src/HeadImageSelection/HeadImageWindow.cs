@@ -26,7 +26,7 @@ namespace HeadImageSelection
 
 		public HeadImageWindow()
 		{
-			currentUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
+			currentUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 		}
 
 		protected override void InitializeComponent()
@@ -221,15 +221,15 @@ namespace HeadImageSelection
 				Icon = Assets.AvatarCache.GetStatusIconSheet();
 				headImagePicture = FindPresenterByName<Picture>("aysthHTPH");
 				TopButtonIcon = FindPresenterByName<Picture>("HuTTYjoNZ5");
-				if (Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().HeadImageIndex >= 0)
+				if (Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().HeadImageIndex >= 0)
 				{
-					headImageIndex = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().HeadImageIndex;
+					headImageIndex = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().HeadImageIndex;
 				}
 				else
 				{
 					useCustomImage = true;
 				}
-				SetHeadImage(Assets.AvatarCache.GetHeadImage(Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser()));
+				SetHeadImage(Assets.AvatarCache.GetHeadImage(Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()));
 				Assets.AvatarCache.GetLogger().LogWithTime("Modify user head image.");
 			}
 		}
@@ -260,7 +260,7 @@ namespace HeadImageSelection
 				}
 				else
 				{
-					CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
+					CydebexUser cydebexUser = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 					if (useCustomImage)
 					{
 						headImageIndex = -1;

@@ -337,7 +337,7 @@ namespace Login
             });
             this.LoadStyleFile(string.Format(System.IO.Path.Combine(new string[] { LanguageResources.LoadContextCulture, "OperationForm", "LoginForm.Style.xml" }), new object[]
             {
-                AvatarCache.ResourceRoot
+                UiResources.ResourceRoot
             }), false);
             if (!this.DesignMode)
             {
@@ -367,7 +367,7 @@ namespace Login
             {
                 this.txb_ID.Text = dialog.ResetToken;
                 this.txb_PWD.Text = "";
-                ControlExtensions.FocusLater(this.txb_PWD);
+                ControlExtensions.FocusEnd(this.txb_PWD);
             }
         }
 
@@ -532,7 +532,7 @@ namespace Login
                 }));
                 this.txb_ID.Text = user.UserID;
                 this.txb_PWD.Text = "";
-                ControlExtensions.FocusLater(this.txb_PWD);
+                ControlExtensions.FocusEnd(this.txb_PWD);
                 this.isPasswordInput = false;
             }
         }

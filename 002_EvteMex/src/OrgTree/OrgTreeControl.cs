@@ -11,7 +11,6 @@ namespace OrgTree {
     using static Assets.AvatarCache;
     using static Utilities.UiResources;
     using static Client2.AppServices;
-    using static Dialogs3.Notifier;
     using Imaging;
     using TalkBase;
     using EvteMex;
@@ -82,7 +81,7 @@ namespace OrgTree {
                 if(loadUsers){
                     this.contextMenuEnabled = false;
                 }
-                List<CydebexOrganization> orgs = jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetItems();
+                List<CydebexOrganization> orgs = GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
                 if(orgs.Count>0){
                     this.DefaultOrgId = orgs[0].ID;
                 }
@@ -94,7 +93,7 @@ namespace OrgTree {
 
                 //取开始节点
                 Dictionary<int, List<IOrgItem>> orgsByLevel = new Dictionary<int, List<IOrgItem>>();
-                IOrgItem startOrg = FunctionHelper.GetStartOrgInView(jAXtVwOHfY().dTTyeCpl0H().uWZN8Z1D7a(), orgItems);
+                IOrgItem startOrg = FunctionHelper.GetStartOrgInView(GetChatContext().GetTalkDirectory().GetSelf(), orgItems);
                 // The start item's level seeds the maximum, so the maximum is never below it even
                 // if no item in the list is deeper.
                 int maxLevel=startOrg.OrgLevel;
@@ -140,7 +139,7 @@ namespace OrgTree {
                 this.BuildChildOrgs(rootNode,orgsByLevel);
                 if(loadUsers){
                     //注意，需要在完全达到实际子树后再继续加载用户
-                    List<CydebexUser> users=jAXtVwOHfY().dTTyeCpl0H().GQRYAxMULf();//当前网络中可见的用户
+                    List<CydebexUser> users=GetChatContext().GetTalkDirectory().GetAllUsers();//当前网络中可见的用户
                     // Rebuilt from scratch on every load with users; whatever was there before is
                     // dropped.
                     this.usersByOrg = new ObjectManager<string, List<ContactModel>>();
@@ -239,7 +238,7 @@ namespace OrgTree {
 
         public bool AddUserToTree(IUser user){
             lock(this.locker){
-                List<string> ids=jAXtVwOHfY().dTTyeCpl0H().hoOY6iNNj1();
+                List<string> ids=GetChatContext().GetTalkDirectory().GetUserIds();
                 if(user==null){
                     return false;
                 }
@@ -269,7 +268,7 @@ namespace OrgTree {
             // The name check runs before the lock, against the departments held by the service
             // rather than the tree nodes.
             if(this.ContainsChildName(parent.ID,name)){
-                JVe1jrqd5r(GetStringAt(41520));
+                ShowMessage(GetStringAt(41520));
                 return;
             }
 
@@ -284,7 +283,7 @@ namespace OrgTree {
 
                 // The department is handed to the service first; the tree changes only after that
                 // call returns without throwing.
-                jAXtVwOHfY().Avd6kCUc4bX().Hsq6kMpR0G6(org);
+                GetChatContext().Session().AddOrgItem2(org);
 
                 ContactModel orgNode=new ContactModel(org);
                 parent.OrgModelList.Add(orgNode);
@@ -298,11 +297,11 @@ namespace OrgTree {
             lock(this.locker){
                 ContactModel parentNode=this.FindOrgNode(org.ParentID);
                 if(parentNode==null){
-                    JVe1jrqd5r(GetStringAt(41566));
+                    ShowMessage(GetStringAt(41566));
                     return;
                 }
 
-                List<CydebexOrganization> orgs = jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetItems();
+                List<CydebexOrganization> orgs = GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
 
                 // Checked after the parent lookup, so a department whose parent is unknown reports
                 // an error even if it is already shown.
@@ -478,20 +477,20 @@ namespace OrgTree {
                 }
                 // A department that still holds subdepartments or members cannot be deleted.
                 if(selected.OrgModelList.Count>0){
-                    JVe1jrqd5r(GetStringAt(41656));
+                    ShowMessage(GetStringAt(41656));
                 }else{
                     // The service must also confirm the department is unused before it is deleted
                     // there and then removed from the tree.
-                    bool inUse=jAXtVwOHfY().dTTyeCpl0H().C6XNtpfFYP(selected.ID);
+                    bool inUse=GetChatContext().GetTalkDirectory().HasUserInOrganization(selected.ID);
                     if(inUse){
-                        JVe1jrqd5r(GetStringAt(41684));
+                        ShowMessage(GetStringAt(41684));
                     }else{
-                        jAXtVwOHfY().Avd6kCUc4bX().mtT6ke3WcyD(selected.ID);
+                        GetChatContext().Session().DeleteOrgItem2(selected.ID);
                         this.RemoveNode(selected);
                     }
                 }
             }catch(Exception ex){
-                JVe1jrqd5r(ex.Message);
+                ShowMessage(ex.Message);
             }
         }
 
@@ -511,7 +510,7 @@ namespace OrgTree {
                     }
                 }
             }catch(Exception ex){
-                JVe1jrqd5r(ex.Message);
+                ShowMessage(ex.Message);
             }
         }
 
@@ -519,7 +518,7 @@ namespace OrgTree {
         {
             try
             {
-                List<CydebexOrganization> orgs = jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().GetItems();
+                List<CydebexOrganization> orgs = GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
                 foreach (CydebexOrganization item in orgs)
                 {
                     if (item.ParentID == parentId)
@@ -554,7 +553,7 @@ namespace OrgTree {
                     }
                 }
             }catch(Exception ex){
-                JVe1jrqd5r(ex.Message);
+                ShowMessage(ex.Message);
             }
         }
 
@@ -565,7 +564,7 @@ namespace OrgTree {
             // take a name already used under another parent.
             if (ContainsChildName(node.GetParentId(), name))
             {
-                JVe1jrqd5r(GetStringAt(41520));
+                ShowMessage(GetStringAt(41520));
                 return;
             }
 
@@ -573,9 +572,9 @@ namespace OrgTree {
             node.DisplayName= name;
             // Updates the node and the service's department record with the same name, then hands
             // the record to the service.
-            CydebexOrganization org = jAXtVwOHfY().dTTyeCpl0H().D8eNH0QwYD().Get(node.ID);
+            CydebexOrganization org = GetChatContext().GetTalkDirectory().GetOrganizationManager().Get(node.ID);
             org.Name=name;
-            jAXtVwOHfY().Avd6kCUc4bX().lSk6k3WZFnE(org);
+            GetChatContext().Session().UpdateOrgItem2(org);
         }
 
         private void OnAddSubOrgCommand(CpfObject sender,object args) => AddSubOrg(sender);//add sub 

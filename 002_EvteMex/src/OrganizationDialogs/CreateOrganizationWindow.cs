@@ -271,7 +271,7 @@ namespace OrganizationDialogs
 				// position in the tree is encoded in its ID.
 				CydebexOrganization tempOrg = new CydebexOrganization(parentContact.GetOrgFullPath() + '.' + digit, nameTextBox.Text);
 
-				AppServices.GetChatContext().GetTalkDirectory().AddOrganization(tempOrg);
+				AppServices.GetChatContext().Session().AddOrgItem2(tempOrg);
 
 				UiResources.ShowMessage(StringDecryptor.GetStringAt(47130), StringDecryptor.GetStringAt(1522));
 				// The tree is reloaded before it is expanded, so the newly added unit is present

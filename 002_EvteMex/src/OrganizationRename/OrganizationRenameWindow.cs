@@ -283,9 +283,9 @@ namespace OrganizationRename
 
                     org.Name = (string)newNameBox.Text;
 
-                    AppServices.GetChatContext().GetTalkDirectory().UpdateOrganization(org);
+                    AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().UpdateOrgItem(org);
 
-                    LoginWindow.Helpers.ClientInfo.ChangeOrganizationName(org.ID, (string)newNameBox.Text);
+                    AppServices.GetChatContext().Session().UpdateOrgItem2(org);
 
                     Notifier.ShowMessage(StringDecryptor.GetStringAt(50758));
                 }

@@ -55,7 +55,7 @@ namespace PasswordDialogs
             smsCodeButton.Configure(engine, SmsCodeType.RESET_PASSWORD);
             if (user != null)
             {
-                String phone = ApiClient.GetInstance().GetUserPhone(user.UserID);
+                String phone = ApiClient.GetInstance().QueryText(user.UserID);
                 user.Phone = phone;
                 accountTextBox.IsEnabled = false;
                 accountTextBox.Text = user.Phone;
@@ -254,7 +254,7 @@ namespace PasswordDialogs
                 this.passwordTextBox = FindPresenterByName<PlaceholderTextBox>("prak5m1");
                 this.passwordTextBox.TextInput += new System.EventHandler<CPF.Input.TextInputEventArgs>(PasswordTextBox_TextInput);
                 this.smsCodeButton = FindPresenterByName<SmsCodeButton>("ZBLsZpyzC0esoM4N3oBm");
-                this.smsCodeButton.AddClickStarted(SmsCodeButton_ClickStarted);
+                this.smsCodeButton.ClickStarted += SmsCodeButton_ClickStarted;
                 this.submitButton = FindPresenterByName<Button>("kzENdRVgA2AZpw4MNBK");
                 this.accountTextBox.TextInput += new System.EventHandler<CPF.Input.TextInputEventArgs>(AccountTextBox_TextInput);
                 this.passwordTextBox.TextInput += new System.EventHandler<CPF.Input.TextInputEventArgs>(PasswordTextBox_TextInput);
@@ -317,21 +317,21 @@ namespace PasswordDialogs
                 if (String.IsNullOrEmpty(smsCode))
                 {
                     Notifier.ShowMessage(StringDecryptor.GetStringAt(4776));
-                    ControlExtensions.FocusControl(this.codeTextBox);
+                    ControlExtensions.FocusEnd(this.codeTextBox);
                     return;
                 }
                 String password = this.passwordTextBox.Text.Trim();
                 if (String.IsNullOrEmpty(password))
                 {
                     Notifier.ShowMessage(StringDecryptor.GetStringAt(24430));
-                    ControlExtensions.FocusControl(this.passwordTextBox);
+                    ControlExtensions.FocusEnd(this.passwordTextBox);
                     return;
                 }
                 if (password.Length < 6 || password.Length > 12)
                 {
                     Notifier.ShowMessage(StringDecryptor.GetStringAt(24612));
                     this.passwordTextBox.ScrollToEnd();
-                    ControlExtensions.FocusControl(this.passwordTextBox);
+                    ControlExtensions.FocusEnd(this.passwordTextBox);
                     return;
                 }
                 if (this.currentUser == null)

@@ -38,7 +38,7 @@ namespace PasswordPrompt
             // and is null before it runs.
             originalPassword = password;
             passwordTextBox.Text = originalPassword;
-            Imaging.ControlExtensions.iFV0CaapHv(passwordTextBox);
+            Imaging.ControlExtensions.FocusEnd(passwordTextBox);
         }
         protected override void InitializeComponent()
         {

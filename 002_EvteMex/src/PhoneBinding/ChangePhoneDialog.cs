@@ -71,7 +71,7 @@ namespace PhoneBinding
 				phoneTextBox.IsEnabled = false;
 				// In unbind mode the current number is shown read-only, so SMS codes go to that
 				// number.
-				string phone = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Phone;
+				string phone = AppServices.GetChatContext().GetTalkDirectory().GetSelf().Phone;
 				phoneTextBox.Text = phone;
 			}
 			else
@@ -81,7 +81,7 @@ namespace PhoneBinding
 				phoneTextBox.IsHitTestVisible = true;
 				phoneTextBox.IsEnabled = true;
 				phoneTextBox.Background = null;
-				ControlExtensions.SetFocus(phoneTextBox);
+				ControlExtensions.FocusEnd(phoneTextBox);
 				phoneTextBox.Text = "";
 			}
 		}
@@ -274,7 +274,7 @@ namespace PhoneBinding
 				codeTextBox = base.FindPresenterByName<TextBox>(StringDecryptor.GetStringAt(4484));
 				smsCodeButton = base.FindPresenterByName<SmsCodeButton>(StringDecryptor.GetStringAt(4550));
 				closeIcon = base.FindPresenterByName<Picture>(StringDecryptor.GetStringAt(3400));
-				smsCodeButton.AddClickStarted(OnSmsCodeClickStarted);
+				smsCodeButton.ClickStarted += OnSmsCodeClickStarted;
 				okButton = base.FindPresenterByName<Button>(StringDecryptor.GetStringAt(4618));
 			}
 		}
@@ -320,7 +320,7 @@ namespace PhoneBinding
 					if (string.IsNullOrEmpty(code))
 					{
 						Notifier.ShowMessage(StringDecryptor.GetStringAt(4776));
-						ControlExtensions.SetFocus(codeTextBox);
+						ControlExtensions.FocusEnd(codeTextBox);
 						return;
 					}
 				}
@@ -337,17 +337,17 @@ namespace PhoneBinding
 					{
 						Notifier.ShowMessage(StringDecryptor.GetStringAt(4816));
 						phoneTextBox.ScrollToEnd();
-						ControlExtensions.SetFocus(phoneTextBox);
+						ControlExtensions.FocusEnd(phoneTextBox);
 						return;
 					}
 				}
 				// Only a successful result updates DialogResult and the cached user. Every result,
 				// success or not, is shown to the user and then closes the dialog.
-				ChangePhoneResult changePhoneResult = ApiClient.GetService().ChangePhone(newPhone, code);
+				ChangePhoneResult changePhoneResult = AccountServices.ApiClient.GetInstance().ChangePhone(newPhone, code);
 				if (changePhoneResult == ChangePhoneResult.Succeed)
 				{
 					base.DialogResult = newPhone;
-					AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Phone = newPhone;
+					AppServices.GetChatContext().GetTalkDirectory().GetSelf().Phone = newPhone;
 				}
 				UiResources.ShowMessage(EnumDescription.GetFieldText(changePhoneResult), StringDecryptor.GetStringAt(1522));
 				base.Close();

@@ -227,37 +227,37 @@ namespace Registration
             {
                 Notifier.ShowMessage(StringTable.RegistertUserNameNull);
                 TextBox_userName.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_userName);
+                ControlExtensions.FocusEnd(TextBox_userName);
             }
             else if (string.IsNullOrEmpty(TextBox_NickName.Text.Trim()))
             {
                 Notifier.ShowMessage(StringTable.RegistertUserNickNameNull);
                 TextBox_NickName.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_NickName);
+                ControlExtensions.FocusEnd(TextBox_NickName);
             }
             else if (string.IsNullOrEmpty(TextBox_password1.Text.Trim()))
             {
                 Notifier.ShowMessage(StringTable.RegistertPasswordNull);
                 TextBox_password1.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_password1);
+                ControlExtensions.FocusEnd(TextBox_password1);
             }
             else if (string.IsNullOrEmpty(TextBox_password2.Text.Trim()))
             {
                 Notifier.ShowMessage(StringTable.RegistertPasswordAgainNull);
                 TextBox_password2.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_password2);
+                ControlExtensions.FocusEnd(TextBox_password2);
             }
             else if (TextBox_password1.Text.Trim() != TextBox_password2.Text.Trim())
             {
                 Notifier.ShowMessage(StringTable.PasswordInconsistent);
                 TextBox_password1.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_password1);
+                ControlExtensions.FocusEnd(TextBox_password1);
             }
             else if (!UiResources.IsMatchingPattern(TextBox_birthday.Text.Trim()) && !string.IsNullOrEmpty(TextBox_birthday.Text.Trim()))
             {
                 Notifier.ShowMessage(StringTable.BirthdayFormatError);
                 TextBox_birthday.ScrollToEnd();
-                ControlExtensions.FocusInput(TextBox_birthday);
+                ControlExtensions.FocusEnd(TextBox_birthday);
             }
             else
             {
@@ -268,7 +268,7 @@ namespace Registration
                     string nickName = TextBox_NickName.Text.Trim();
                     string password = SecurityHelper.MD5String2(TextBox_password1.Text.Trim());
                     string birthday = TextBox_birthday.Text.Trim();
-                    RegisterUserContract contract = new RegisterUserContract(userName, nickName, LoginWindow.Settings.ClientInfo.OrgID, password, birthday);
+                    RegisterUserContract contract = new RegisterUserContract(userName, nickName, AppServices.GetChatContext().GetTalkDirectory().GetSelf().OrgID, password, birthday);
                     byte[] bytes = AppServices.GetRapidPassiveEngine().CustomizeOutter.Query(21, CompactPropertySerializer.Default.Serialize<RegisterUserContract>(contract));
                     TalkBase.RegisterResult result = (TalkBase.RegisterResult)BitConverter.ToInt32(bytes, 0);
                     switch (result)
@@ -276,12 +276,12 @@ namespace Registration
                         case TalkBase.RegisterResult.PhoneExisted:
                             Notifier.ShowMessage(StringTable.PhoneExisted);
                             TextBox_birthday.ScrollToEnd();
-                            ControlExtensions.FocusInput(TextBox_birthday);
+                            ControlExtensions.FocusEnd(TextBox_birthday);
                             return;
                         case TalkBase.RegisterResult.Existed:
                             Notifier.ShowMessage(StringTable.RegisterUserExisted);
                             TextBox_userName.ScrollToEnd();
-                            ControlExtensions.FocusInput(TextBox_userName);
+                            ControlExtensions.FocusEnd(TextBox_userName);
                             return;
                         case TalkBase.RegisterResult.Error:
                             Notifier.ShowMessage(StringTable.RegisterError);

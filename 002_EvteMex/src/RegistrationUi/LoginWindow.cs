@@ -472,7 +472,7 @@ namespace RegistrationUi
 			string strUID = userIdBox.Text.Trim();
 			if (string.IsNullOrEmpty(strUID))
 			{
-				Imaging.ControlExtensions.iFV0CaapHv(userIdBox);
+				Imaging.ControlExtensions.FocusEnd(userIdBox);
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(3982));
 				return;
 			}
@@ -481,7 +481,7 @@ namespace RegistrationUi
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22116));
 				userIdBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(userIdBox);
+				Imaging.ControlExtensions.FocusEnd(userIdBox);
 				return;
 			}
 			// The user ID box already stops input at 19 characters, so this check only catches
@@ -491,7 +491,7 @@ namespace RegistrationUi
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22144));
 				passwordBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
+				Imaging.ControlExtensions.FocusEnd(passwordBox);
 				return;
 			}
 
@@ -500,7 +500,7 @@ namespace RegistrationUi
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22172));
 				nameBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(nameBox);
+				Imaging.ControlExtensions.FocusEnd(nameBox);
 				return;
 			}
 			string strPass = passwordBox.Text;
@@ -508,7 +508,7 @@ namespace RegistrationUi
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22190));
 				passwordBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
+				Imaging.ControlExtensions.FocusEnd(passwordBox);
 				return;
 			}
 
@@ -518,21 +518,21 @@ namespace RegistrationUi
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22208));
 				passwordBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
+				Imaging.ControlExtensions.FocusEnd(passwordBox);
 				return;
 			}
 			if (strPass.Length < 6)
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22234));
 				passwordBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
+				Imaging.ControlExtensions.FocusEnd(passwordBox);
 				return;
 			}
 			if (strPass.Length > 20)
 			{
 				Dialogs3.Notifier.ShowMessage(StringDecryptor.GetStringAt(22260));
 				passwordBox.ScrollToEnd();
-				Imaging.ControlExtensions.iFV0CaapHv(passwordBox);
+				Imaging.ControlExtensions.FocusEnd(passwordBox);
 				return;
 			}
 

@@ -84,7 +84,7 @@ namespace SmsVerification
             }
             else
             {
-                ret = ApiClient.Default.SendSmsCode(PhoneNumber, smsCodeType);
+                ret = AccountServices.ApiClient.GetInstance().SendSmsCode(PhoneNumber, smsCodeType);
             }
             if (ret)
             {

@@ -101,17 +101,17 @@ namespace TalkBase
         {
         }
 
-        public ChangeHeadImageContract(string userID, int headImageIndex, byte[] headImage, int userLatestVersion)
+        public ChangeHeadImageContract(string userID, int headImageIndex, byte[] headImage)
         {
             this.UserID = userID;
             this.HeadImageIndex = headImageIndex;
             this.HeadImage = headImage;
-            this.UserLatestVersion = userLatestVersion;
         }
 
         public string UserID { get; set; }
         public int HeadImageIndex { get; set; }
         public byte[] HeadImage { get; set; }
+        /// <summary>The user's version after the change; the server sets it when it passes the change on.</summary>
         public int UserLatestVersion { get; set; }
     }
 

@@ -29,6 +29,8 @@ namespace TalkBase
         User = 0,
         Group,
         Organization,
+        /// <summary>A group kind whose comment changes the contact views pass over.</summary>
+        ResearchGroup,
     }
 
     public enum GroupType
@@ -67,6 +69,16 @@ namespace TalkBase
         MemberKick,
         MemberQuit,
         MemberRemove,
+        /// <summary>The group's name or announcement changed.</summary>
+        ChangeName,
+        /// <summary>The group's owner or an administrator was set.</summary>
+        SetChairman,
+        SetMajor,
+        /// <summary>A request to join the group was refused, or rejected by the operator.</summary>
+        GroupMemberAddedRefused,
+        GroupMemberAddedReject,
+        /// <summary>The group was dissolved by an administrator rather than by its creator.</summary>
+        DissolveByAdministrator,
     }
 
     public enum ChatRecordTimeScope

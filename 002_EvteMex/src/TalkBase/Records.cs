@@ -262,7 +262,7 @@ namespace TalkBase
             this.UserList = new List<TUser>();
         }
 
-        public int TotalCount { get; set; }
+        public int TotalEntityCount { get; set; }
         public List<TUser> UserList { get; set; }
     }
 
@@ -274,7 +274,7 @@ namespace TalkBase
             this.GroupList = new List<TGroup>();
         }
 
-        public int TotalCount { get; set; }
+        public int TotalEntityCount { get; set; }
         public List<TGroup> GroupList { get; set; }
     }
 
@@ -327,17 +327,32 @@ namespace TalkBase
             }
         }
 
+        public event ESBasic.CbGeneric<TOrgItem> OrgItemAdded;
+        public event ESBasic.CbGeneric<TOrgItem> OrgItemChanged;
+        public event ESBasic.CbGeneric<string> OrgItemDeleted;
+
         public void AddOrgItem(TOrgItem item)
         {
             lock (this.locker)
             {
                 this.items[item.ID] = item;
             }
+            if (this.OrgItemAdded != null)
+            {
+                this.OrgItemAdded(item);
+            }
         }
 
         public void UpdateOrgItem(TOrgItem item)
         {
-            this.AddOrgItem(item);
+            lock (this.locker)
+            {
+                this.items[item.ID] = item;
+            }
+            if (this.OrgItemChanged != null)
+            {
+                this.OrgItemChanged(item);
+            }
         }
 
         public void DeleteOrgItem(string id)
@@ -345,6 +360,10 @@ namespace TalkBase
             lock (this.locker)
             {
                 this.items.Remove(id);
+            }
+            if (this.OrgItemDeleted != null)
+            {
+                this.OrgItemDeleted(id);
             }
         }
 
@@ -354,6 +373,17 @@ namespace TalkBase
             {
                 return new List<TOrgItem>(this.items.Values);
             }
+        }
+
+        /// <summary>The names from the root down to the item, such as "Company/Sales/East"; empty for an unknown ID.</summary>
+        public string GetOrgFullName(string id)
+        {
+            List<string> names = new List<string>();
+            for (TOrgItem item = this.Get(id); item != null && names.Count < 64; item = item.ParentID == null ? default(TOrgItem) : this.Get(item.ParentID))
+            {
+                names.Insert(0, item.DisplayName);
+            }
+            return string.Join("/", names);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace TalkBase
     public interface IUnit
     {
         string ID { get; }
-        string Name { get; }
+        string Name { get; set; }
         string DisplayName { get; }
         string CommentName { get; set; }
         UnitType UnitType { get; }
@@ -17,21 +17,44 @@ namespace TalkBase
 
     public interface IUser : IUnit
     {
-        string OrgID { get; }
+        string OrgID { get; set; }
         UserStatus UserStatus { get; set; }
+        UserState UserState { get; set; }
+        string Signature { get; set; }
+        string Position { get; set; }
+        string Phone { get; set; }
+        int Version { get; set; }
+        List<string> GroupList { get; }
+
+        bool IsFriend(string userID);
+        void AddFriend(string friendID, string catalog);
+        void RemoveFriend(string friendID);
+        void MoveFriend(string friendID, string oldCatalog, string newCatalog);
+        void AddFriendCatalog(string catalog);
+        void RemvoeFriendCatalog(string catalog);
+        void ChangeFriendCatalogName(string oldName, string newName);
+        void ChangeUnitCommentName(string unitID, string commentName);
+        void JoinGroup(string groupID);
+        void QuitGroup(string groupID);
+        void SetNotDisturb(bool add, string unitID);
+        void SetTopChat(bool add, string unitID);
+        void ChangeHeadImage(int headImageIndex, byte[] headImage);
+        void UpdateBusinessInfo(Dictionary<string, string> businessInfo);
     }
 
     public interface IGroup : IUnit
     {
         string CreatorID { get; }
+        string Announce { get; set; }
         List<string> MemberList { get; }
+
+        void AddMember(string userID);
+        void RemoveMember(string userID);
     }
 
     /// <summary>A department of the organisation tree; OrgID is the dotted path of its ancestors' IDs.</summary>
-    public interface IOrgItem
+    public interface IOrgItem : IUnit
     {
-        string ID { get; }
-        string Name { get; }
         string ParentID { get; }
         string OrgID { get; set; }
         int OrgLevel { get; }
@@ -47,6 +70,8 @@ namespace TalkBase
             this.NotDisturbList = new List<string>();
             this.TopChatList = new List<string>();
             this.GroupList = new List<string>();
+            this.UnitCommentNames = new Dictionary<string, string>();
+            this.BusinessInfo = new Dictionary<string, string>();
             this.HeadImageIndex = 0;
         }
 
@@ -71,6 +96,9 @@ namespace TalkBase
         public List<string> GroupList { get; set; }
         public List<string> NotDisturbList { get; set; }
         public List<string> TopChatList { get; set; }
+        /// <summary>The names this user gave to other users and groups, by their ID.</summary>
+        public Dictionary<string, string> UnitCommentNames { get; set; }
+        public Dictionary<string, string> BusinessInfo { get; set; }
 
         public LastWordsRecord LastWordsRecord { get; set; }
 
@@ -115,6 +143,87 @@ namespace TalkBase
         public bool IsFriend(string userID)
         {
             return this.GetFriendCatalog(userID) != null;
+        }
+
+        public void AddFriend(string friendID, string catalog)
+        {
+            this.RemoveFriend(friendID);
+            this.AddFriendCatalog(catalog);
+            this.Friends[catalog].Add(friendID);
+        }
+
+        public void RemoveFriend(string friendID)
+        {
+            foreach (List<string> ids in this.Friends.Values)
+            {
+                ids.Remove(friendID);
+            }
+        }
+
+        public void MoveFriend(string friendID, string oldCatalog, string newCatalog)
+        {
+            if (this.Friends.ContainsKey(oldCatalog))
+            {
+                this.Friends[oldCatalog].Remove(friendID);
+            }
+            this.AddFriend(friendID, newCatalog);
+        }
+
+        public void AddFriendCatalog(string catalog)
+        {
+            if (!this.Friends.ContainsKey(catalog))
+            {
+                this.Friends.Add(catalog, new List<string>());
+            }
+        }
+
+        public void RemvoeFriendCatalog(string catalog)
+        {
+            this.Friends.Remove(catalog);
+        }
+
+        /// <summary>Renames a catalog, keeping its friends; nothing happens when the new name is taken.</summary>
+        public void ChangeFriendCatalogName(string oldName, string newName)
+        {
+            if (this.Friends.ContainsKey(oldName) && !this.Friends.ContainsKey(newName))
+            {
+                this.Friends.Add(newName, this.Friends[oldName]);
+                this.Friends.Remove(oldName);
+            }
+        }
+
+        /// <summary>An empty name removes the comment name.</summary>
+        public void ChangeUnitCommentName(string unitID, string commentName)
+        {
+            this.UnitCommentNames.Remove(unitID);
+            if (!string.IsNullOrEmpty(commentName))
+            {
+                this.UnitCommentNames.Add(unitID, commentName);
+            }
+        }
+
+        public void JoinGroup(string groupID)
+        {
+            SetMember(this.GroupList, true, groupID);
+        }
+
+        public void QuitGroup(string groupID)
+        {
+            SetMember(this.GroupList, false, groupID);
+        }
+
+        public void ChangeHeadImage(int headImageIndex, byte[] headImage)
+        {
+            this.HeadImageIndex = headImageIndex;
+            this.HeadImageData = headImage;
+        }
+
+        public void UpdateBusinessInfo(Dictionary<string, string> businessInfo)
+        {
+            foreach (KeyValuePair<string, string> pair in businessInfo)
+            {
+                this.BusinessInfo[pair.Key] = pair.Value;
+            }
         }
 
         public void SetNotDisturb(bool add, string unitID)

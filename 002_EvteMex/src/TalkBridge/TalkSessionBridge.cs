@@ -34,28 +34,28 @@ namespace TalkBridge
             // replace it later.
             nameFormatter = new ChatPreview.LastWords.LastWordsPreviewBuilder<TUser, TGroup, TOrgItem>(context);
 
-            context.Session().AddLastWordsChangedHandler(OnLastWordsChanged);
+            context.Session().SubscribeUnitChanged(OnLastWordsChanged);
             context.GetTalkDirectory().AddUserAddedHandler(OnUserAdded);
-            context.GetTalkDirectory().AddMyInfoChangedHandler(OnMyInfoChanged);
-            context.GetTalkDirectory().AddMyStatusChangedHandler(OnMyStatusChanged);
+            context.GetTalkDirectory().AddSelfInfoChangedHandler(OnMyInfoChanged);
+            context.GetTalkDirectory().AddSelfStatusChangedHandler(OnMyStatusChanged);
             context.GetTalkDirectory().AddUnitCommentChangedHandler(OnUnitCommentChanged);
             context.GetTalkDirectory().AddUserInfoChangedHandler(OnUserInfoChanged);
             context.GetTalkDirectory().AddUserStatusChangedHandler(OnUserStatusChanged);
-            context.GetTalkDirectory().AddFriendRemovedHandler(OnFriendRemoved);
-            context.GetTalkDirectory().AddUserDeletedHandler(OnUserDeleted);
-            context.GetTalkDirectory().AddFriendAddedHandler(OnFriendAdded);
+            context.GetTalkDirectory().AddUserDeletedHandler(OnFriendRemoved);
+            context.GetTalkDirectory().AddContactRemovedHandler(OnUserDeleted);
+            context.GetTalkDirectory().AddContactAddedHandler(OnFriendAdded);
             context.GetTalkDirectory().AddFriendAcceptedHandler(OnFriendAccepted);
             context.GetTalkDirectory().AddFriendCatalogMovedHandler(OnFriendCatalogMoved);
             context.GetTalkDirectory().AddCatalogAddedHandler(OnCatalogAdded);
             context.GetTalkDirectory().AddCatalogRemovedHandler(OnCatalogRemoved);
             context.GetTalkDirectory().AddCatalogRenamedHandler(OnCatalogRenamed);
-            context.GetTalkDirectory().AddGroupChangedHandler(OnGroupChanged);
+            context.GetTalkDirectory().AddGroupMemberChangedHandler(OnGroupChanged);
 
-            context.GetTalkDirectory().GetOrgManager().OrgItemChanged += OnOrgItemChanged;
-            context.GetTalkDirectory().GetOrgManager().OrgItemDeleted += OnOrgItemDeleted;
-            context.GetTalkDirectory().GetOrgManager().OrgItemAdded += OnOrgItemAdded;
-            context.GetTalkDirectory().AddMyOrgChangedHandler(OnMyOrgChanged);
-            context.GetTalkDirectory().AddOrgRefreshedHandler(OnOrgRefreshed);
+            context.GetTalkDirectory().GetOrganizationManager().OrgItemChanged += OnOrgItemChanged;
+            context.GetTalkDirectory().GetOrganizationManager().OrgItemDeleted += OnOrgItemDeleted;
+            context.GetTalkDirectory().GetOrganizationManager().OrgItemAdded += OnOrgItemAdded;
+            context.GetTalkDirectory().AddSelfInfoChangedHandler(OnMyOrgChanged);
+            context.GetTalkDirectory().AddDataRefreshedHandler(OnOrgRefreshed);
             context.RapidEngine().ConnectionInterrupted += OnConnectionInterrupted;
 
         }
@@ -231,11 +231,11 @@ namespace TalkBridge
         {
             if (friendList != null)
             {
-                friendList.OnUserChanged(context.GetTalkDirectory().GetCurrentUser());  
+                friendList.OnUserChanged(context.GetTalkDirectory().GetSelf());  
             }
             if (orgTree != null)
             {
-                orgTree.OnUserStatusChanged(context.GetTalkDirectory().GetCurrentUser().ID, context.GetTalkDirectory().GetCurrentUser().UserStatus);
+                orgTree.OnUserStatusChanged(context.GetTalkDirectory().GetSelf().ID, context.GetTalkDirectory().GetSelf().UserStatus);
             }
         }
 
@@ -252,11 +252,11 @@ namespace TalkBridge
             ChatRegistry.ChatSessionCache.AvatarCache.RemoveAvatar(Client2.AppServices.GetChatContext().AccountId());
             if (friendList != null)
             {
-                friendList.OnUserChanged(context.GetTalkDirectory().GetCurrentUser());
+                friendList.OnUserChanged(context.GetTalkDirectory().GetSelf());
             }
             if (orgTree != null)
             {
-                orgTree.RefreshUser(context.GetTalkDirectory().GetCurrentUser());
+                orgTree.RefreshUser(context.GetTalkDirectory().GetSelf());
             }
 
         }
@@ -295,15 +295,15 @@ namespace TalkBridge
             }
             // The main window and its views may not exist yet, for example before login completes,
             // so each is checked before use.
-            if (Login.LoginWindow.Shell.GetMainWindow() != null)
+            if (Login.LoginWindow.mainWin.GetCurrentUserProfile() != null)
             {
-                if (Login.LoginWindow.Shell.GetMainWindow().GetContactsView() != null)
+                if (Login.LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter() != null)
                 {
-                    Login.LoginWindow.Shell.GetMainWindow().GetContactsView().OnUserAdded(user.ID);
+                    Login.LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().AddUserById(user.ID);
                 }
-                if (Login.LoginWindow.Shell.GetMainWindow().GetSearchView() != null)
+                if (Login.LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter() != null)
                 {
-                    Login.LoginWindow.Shell.GetMainWindow().GetSearchView().OnUserAdded(user.ID);
+                    Login.LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter().AddUserById(user.ID);
                 }
             }
 
@@ -319,7 +319,7 @@ namespace TalkBridge
         {
             // An open chat window with this user is refreshed first. This runs whether or not a
             // friend list exists.
-            Login.LoginWindow.Shell.RefreshChatWindow(user.ID);
+            Login.LoginWindow.mainWin.RefreshUserDisplay(user.ID);
             if (friendList != null)
             {
                 friendList.AddFriendById(user.ID);
@@ -394,7 +394,7 @@ namespace TalkBridge
       
         private void HandleUserInfoChanged(TUser user)
         {
-            Login.LoginWindow.Shell.RefreshChatWindow(user.ID);
+            Login.LoginWindow.mainWin.RefreshUserDisplay(user.ID);
             // The cached name and avatar are cleared before the views refresh, so the views pick
             // up the changed info.
             ChatRegistry.ChatSessionCache.DisplayNameCache.RemoveDisplayName(user.ID);
@@ -421,21 +421,21 @@ namespace TalkBridge
      
         private void HandleGroupChanged(TGroup group, TalkBase.GroupChangedType changedType, string operatorID, string targetID)
         {
-            Login.LoginWindow.Shell.RefreshChatWindow(group.ID); ;
+            Login.LoginWindow.mainWin.RefreshUserDisplay(group.ID); ;
             if (groupTree != null)
             {
                 // EnterGroup adds the group, Dissolve and KickedOut remove it, and the six listed
                 // member or name changes update it in place. Any other change type only refreshes
                 // the chat window.
-                if (changedType == TalkBase.GroupChangedType.EnterGroup)
+                if (changedType == TalkBase.GroupChangedType.Invite)
                 {
                     groupTree.AddGroup(group, true);
                 }
-                else if (changedType == TalkBase.GroupChangedType.Dissolve || changedType == TalkBase.GroupChangedType.KickedOut)
+                else if (changedType == TalkBase.GroupChangedType.Dissolve || changedType == TalkBase.GroupChangedType.Kick)
                 {
                     groupTree.RemoveGroup(group.ID);
                 }
-                else if (changedType == TalkBase.GroupChangedType.AddMember || changedType == TalkBase.GroupChangedType.ChangeName || changedType == TalkBase.GroupChangedType.DeleteMember || changedType == TalkBase.GroupChangedType.SetChairman || changedType == TalkBase.GroupChangedType.LeftGroup || changedType == TalkBase.GroupChangedType.SetMajor)
+                else if (changedType == TalkBase.GroupChangedType.MemberAdd || changedType == TalkBase.GroupChangedType.ChangeName || changedType == TalkBase.GroupChangedType.MemberKick || changedType == TalkBase.GroupChangedType.SetChairman || changedType == TalkBase.GroupChangedType.MemberQuit || changedType == TalkBase.GroupChangedType.SetMajor)
                 {
                     groupTree.UpdateGroup(group);
                 }

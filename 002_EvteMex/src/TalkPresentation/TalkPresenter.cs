@@ -15,6 +15,9 @@ using System.Runtime.CompilerServices;
 using TalkBase;
 using Timers = System.Timers;
 using ThreeArgDispatch;
+using ChatNotifications;
+using GroupNotifications;
+using SimpleCallbacks;
 using EvteMex.Flat.Linux.Controls;
 
 namespace TalkPresentation
@@ -50,35 +53,35 @@ namespace TalkPresentation
             // Each handler below is invoked on whatever thread raises the event. The On* methods
             // only forward to a matching Do* method through DelegateRunner or a dispatcher, so
             // that window and panel work runs on the UI thread.
-            context.GetTalkDirectory().IibNIWHvqf(OnMyInfoChanged);
-            context.GetTalkDirectory().XQ5hWpj2oV(OnFriendStatusChanged);
-            context.GetTalkDirectory().ymUhUUt261(OnUnitCommentNameChanged);
-            context.GetTalkDirectory().blLh0Zkwlv(OnFriendInfoChanged);
-            context.GetTalkDirectory().kQ8hTqBhT9(OnFriendRemoved);
+            context.GetTalkDirectory().AddSelfInfoChangedHandler(OnMyInfoChanged);
+            context.GetTalkDirectory().AddUserStatusChangedHandler(OnFriendStatusChanged);
+            context.GetTalkDirectory().AddUnitCommentChangedHandler(OnUnitCommentNameChanged);
+            context.GetTalkDirectory().AddUserInfoChangedHandler(OnFriendInfoChanged);
+            context.GetTalkDirectory().AddUserDeletedHandler(OnFriendRemoved);
 
-            context.GetTalkDirectory().fSDNpZGauF(OnGroupChanged);
+            context.GetTalkDirectory().AddGroupMemberChangedHandler(OnGroupChanged);
 
             context.RapidEngine().ConnectionInterrupted += OnConnectionInterrupted;
 
-            context.Session().YjR6Flwa4Ll(OnChatMessageReceived);
-            context.Session().Ndh6Fwigv33(OnChatMessageEchoed);
-            context.Session().JyC6FQ1pXi1(OnGroupChatMessageReceived);
-            context.Session().MJj6FT1DFfK(OnMessageRecalled);
-            context.Session().Tdu6F8ZQUS8(OnSnapchatMessageRead);
-            context.Session().BZi6FgkfVBq(OnPeerNotify);
-            context.Session().Yri6nYscJKn(OnAddFriendRequest);
-            context.Session().jOa6nEjxc5x(OnAddFriendRequestHandled);
-            context.Session().VGA6nN2uiQb(OnAddFriendRequestPage);
-            context.Session().bfE6nW59i0Y(OnAddGroupRequest);
-            context.Session().N4e6nMwPe1r(OnAddGroupRequestHandled);
-            context.Session().iV96neRh0CZ(OnAddGroupRequestPage);
-            context.Session().twT6njpATnR(OnGroupBan);
-            context.Session().HWp6nARMnok(OnRemoveGroupBan);
-            context.Session().CfV6n2dHYtJ(OnAllGroupBan);
-            context.Session().Baw6nJgw5Ld(OnRemoveAllGroupBan);
-            context.Session().faG6FHbM2bo(OnInputingNotify);
-            context.Session().geV6Fxsyw1H(OnMediaCommunicate);
-            context.Session().rAv6nLQVrZX(OnMediaCommunicateAnswerOnOtherDevice);
+            context.Session().SubscribeSingleChatRecordReceived(OnChatMessageReceived);
+            context.Session().SubscribeGroupChatRecordReceived(OnChatMessageEchoed);
+            context.Session().SubscribeChatRecordReceived(OnGroupChatMessageReceived);
+            context.Session().SubscribeChatRecallNotified(OnMessageRecalled);
+            context.Session().SubscribeSnapchatRead(OnSnapchatMessageRead);
+            context.Session().SubscribeUserIdNotified(OnPeerNotify);
+            context.Session().SubscribeAddFriendRequestReceived(OnAddFriendRequest);
+            context.Session().SubscribeAddFriendHandled(OnAddFriendRequestHandled);
+            context.Session().SubscribeAddFriendRequestPageReceived(OnAddFriendRequestPage);
+            context.Session().SubscribeAddGroupRequestReceived(OnAddGroupRequest);
+            context.Session().SubscribeAddGroupRequestHandled(OnAddGroupRequestHandled);
+            context.Session().SubscribeAddGroupRequestPageReceived(OnAddGroupRequestPage);
+            context.Session().SubscribeFileTransferProgressed(OnGroupBan);
+            context.Session().SubscribeGroupIdNotified(OnRemoveGroupBan);
+            context.Session().SubscribeGroupNotified(OnAllGroupBan);
+            context.Session().SubscribeGroupDissolved(OnRemoveAllGroupBan);
+            context.Session().SubscribeChatIdNotified(OnInputingNotify);
+            context.Session().SubscribeMediaCommunicateRequested(OnMediaCommunicate);
+            context.Session().SubscribeMediaCommunicateAnswered(OnMediaCommunicateAnswerOnOtherDevice);
         }
 
         /// <summary>
@@ -107,7 +110,7 @@ namespace TalkPresentation
             // The lookup may return null when no chat window for the group is open, and the null
             // check below covers that. An explicit cast still throws InvalidCastException if the
             // returned object exists but is not a group chat view.
-            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(groupId);
+            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(groupId);
             if (groupView != null)
             {
                 groupView.HandleAllGroupBan();
@@ -133,7 +136,7 @@ namespace TalkPresentation
         {
             // The same lookup and cast rule as DoAllGroupBan applies. With no open group window,
             // the lift of the ban is not shown anywhere.
-            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(groupId);
+            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(groupId);
             if (groupView != null)
             {
                 groupView.HandleRemoveAllGroupBan();
@@ -159,7 +162,7 @@ namespace TalkPresentation
         {
             // Only the group ID reaches the view. Which member's ban was lifted is not part of
             // this event.
-            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(groupId);
+            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(groupId);
             if (groupView != null)
             {
                 groupView.HandleRemoveGroupBanNotify();
@@ -191,7 +194,7 @@ namespace TalkPresentation
         {
             // A ban notice for a group with no open chat window is dropped. Nothing is queued for
             // when the window opens later.
-            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(groupId);
+            IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(groupId);
             if (groupView != null)
             {
                 groupView.HandleGroupBanNotify(operatorId, duration);
@@ -218,11 +221,11 @@ namespace TalkPresentation
         {
             // The verification panel is created on demand, so a page of requests is never lost
             // just because the panel was not built yet.
-            MainWindow mainWindow = LoginWindow.FTP3BekifG;
+            MainWindow mainWindow = LoginWindow.mainWin;
             if (mainWindow.GetVerificationPanel() == null) mainWindow.SetVerificationPanel(new VerifyMsg());
             // The second null check repeats the lookup after the panel may have been set above.
             // Delivery depends on SetVerificationPanel having stored the new panel.
-            if (LoginWindow.FTP3BekifG.GetVerificationPanel() != null) LoginWindow.FTP3BekifG.GetVerificationPanel().OnAddGroupRequestPageReceived(page);
+            if (LoginWindow.mainWin.GetVerificationPanel() != null) LoginWindow.mainWin.GetVerificationPanel().OnAddGroupRequestPageReceived(page);
         }
 
         /// <summary>
@@ -248,7 +251,7 @@ namespace TalkPresentation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoAddGroupRequestHandled(string requesterId, string groupId, bool agreed)
         {
-            MainWindow mainWindow = LoginWindow.FTP3BekifG;
+            MainWindow mainWindow = LoginWindow.mainWin;
             // Unlike the page handlers, this method does not store a newly created panel. A
             // VerifyMsg made here is used for this one call and then discarded, so it is not the
             // panel the main window shows later.
@@ -282,9 +285,9 @@ namespace TalkPresentation
         {
             // A single incoming group request is delivered only when a verification panel already
             // exists. Otherwise it is not shown here; the page handler is what creates the panel.
-            if (LoginWindow.FTP3BekifG.GetVerificationPanel() != null)
+            if (LoginWindow.mainWin.GetVerificationPanel() != null)
             {
-                LoginWindow.FTP3BekifG.GetVerificationPanel().OnAddGroupRequestReceived(requesterId, groupId, comment);
+                LoginWindow.mainWin.GetVerificationPanel().OnAddGroupRequestReceived(requesterId, groupId, comment);
             }
         }
 
@@ -307,11 +310,11 @@ namespace TalkPresentation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoAddFriendRequestPage(AddFriendRequestPage page)
         {
-            MainWindow mainWindow = LoginWindow.FTP3BekifG;
+            MainWindow mainWindow = LoginWindow.mainWin;
             // The panel is created when missing and then read back through the window. No second
             // null check is made, so this relies on SetVerificationPanel storing the panel.
             if (mainWindow.GetVerificationPanel() == null) mainWindow.SetVerificationPanel(new VerifyMsg());
-            LoginWindow.FTP3BekifG.GetVerificationPanel().OnAddFriendRequestPageReceived(page);
+            LoginWindow.mainWin.GetVerificationPanel().OnAddFriendRequestPageReceived(page);
         }
 
         /// <summary>
@@ -339,7 +342,7 @@ namespace TalkPresentation
         {
             // As with group requests, a VerifyMsg created here is not registered with the main
             // window.
-            VerifyMsg verifyPanel = LoginWindow.FTP3BekifG.GetVerificationPanel();
+            VerifyMsg verifyPanel = LoginWindow.mainWin.GetVerificationPanel();
             if (verifyPanel == null) verifyPanel = new VerifyMsg();
             verifyPanel.OnHandleAddFriendRequestReceived(requesterId, agreed, isSender);
         }
@@ -366,9 +369,9 @@ namespace TalkPresentation
         private void DoAddFriendRequest(string requesterId, string comment)
         {
             // Delivery requires an existing panel, matching DoAddGroupRequest.
-            if (LoginWindow.FTP3BekifG.GetVerificationPanel() != null)
+            if (LoginWindow.mainWin.GetVerificationPanel() != null)
             {
-                LoginWindow.FTP3BekifG.GetVerificationPanel().OnAddFriendRequestReceived(requesterId, comment);
+                LoginWindow.mainWin.GetVerificationPanel().OnAddFriendRequestReceived(requesterId, comment);
             }
         }
 
@@ -394,12 +397,12 @@ namespace TalkPresentation
         private void DoUnitCommentNameChanged(IUnit unit)
         {
             // Organisation units have no chat window here and are ignored.
-            if (unit.UnitType == UnitType.Org) return;
+            if (unit.UnitType == UnitType.Organization) return;
 
             // A unit of type Normal is treated as a group, and only its own group window is told.
-            if (unit.UnitType == UnitType.Normal)
+            if (unit.UnitType == UnitType.Group)
             {
-                IGroupChatView<TUser> group = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(unit.ID);
+                IGroupChatView<TUser> group = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(unit.ID);
                 if (group != null)
                 {
                     group.UnitCommentNameChanged(unit);
@@ -410,7 +413,7 @@ namespace TalkPresentation
                 // Any other non-org unit is treated as a friend. Its private chat window is
                 // updated first, and then every open group window, because the friend may be shown
                 // as a member there.
-                var friendControl = (IFriendChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(unit.ID);
+                var friendControl = (IFriendChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(unit.ID);
                 if (friendControl != null)
                 {
                     friendControl.UnitCommentNameChanged(unit);
@@ -418,7 +421,7 @@ namespace TalkPresentation
 
                 // Every window in this collection is tested with "as", so non-group windows are
                 // skipped rather than causing a cast failure.
-                foreach (Window win in MainWindow.pCWG4orffy().XTP6Mb9MZ7G())
+                foreach (Window win in MainWindow.GetSharedThemeSet().GetAllWindows())
                 {
                     IGroupChatView<TUser> groupView = win as IGroupChatView<TUser>;
                     if (groupView != null)
@@ -441,7 +444,7 @@ namespace TalkPresentation
             // This runs directly on the raising thread without UI marshalling. It only records the
             // Offline status through the context's service, and any UI update is left to the
             // status-change path.
-            context.GetTalkDirectory().Un0YetjOsA(userId, UserStatus.Offline);
+            context.GetTalkDirectory().SetUserStatus(userId, UserStatus.OffLine);
         }
 
         /// <summary>
@@ -464,11 +467,11 @@ namespace TalkPresentation
             // A foreach with a typed loop variable casts every element, so every window in this
             // collection must implement IContactEventSink. Otherwise the loop throws
             // InvalidCastException.
-            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.pCWG4orffy().XTP6Mb9MZ7G())
+            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.GetSharedThemeSet().GetAllWindows())
             {
                 // The current user's info is fetched again for each sink rather than once before
                 // the loop.
-                sink.MyInfoChanged(context.GetTalkDirectory().uWZN8Z1D7a());
+                sink.MyInfoChanged(context.GetTalkDirectory().GetSelf());
             }
         }
 
@@ -499,7 +502,7 @@ namespace TalkPresentation
         {
             // A removal from the group opens the group chat with a summary built from the group,
             // rather than notifying existing views.
-            if (changedType == GroupChangedType.RemoveFromGroup)
+            if (changedType == GroupChangedType.Kick)
             {
                 // The ChatInfoPanel is created only to convert the group into a list-item summary
                 // and is not shown.
@@ -507,7 +510,7 @@ namespace TalkPresentation
 
                 ChatRecords2.ChatSummary summary = infoPanel.ToListItem(group);
                 // The true flag is passed to OpenGroupChat as-is. Its effect is defined there.
-                LoginWindow.FTP3BekifG.OpenGroupChat(summary, true);
+                LoginWindow.mainWin.OpenGroupChat(summary, true);
             }
             else
             {
@@ -517,7 +520,7 @@ namespace TalkPresentation
                 FlatChatGroupBox groupBox = ChatRegistry.ChatSessionCache.FindGroupBox(group.ID);
                 groupBox?.OnGroupChanged(changedType, operatorId, targetId);
 
-                IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(group.ID);
+                IGroupChatView<TUser> groupView = (IGroupChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(group.ID);
                 if (groupView != null)
                 {
                     groupView.OnGroupChanged(changedType, operatorId, targetId);
@@ -546,7 +549,7 @@ namespace TalkPresentation
         {
             // The chat window is told first, so an open conversation reflects the removal even
             // when the user lookup below fails.
-            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(friendId);
+            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(friendId);
             if (friendView != null)
             {
                 friendView.OnRemovedFromFriend();
@@ -554,7 +557,7 @@ namespace TalkPresentation
 
             // The user is fetched from the application-wide services, not from this presenter's
             // context.
-            CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(friendId);
+            CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(friendId);
             // An unknown friend ID stops here. Only the chat window, if open, has been updated.
             if (user == null) return;
 
@@ -564,20 +567,20 @@ namespace TalkPresentation
             // The session, the message history and the startup settings may each be null, for
             // example before they are loaded. Each one that exists is updated, and the others are
             // skipped.
-            if (LoginWindow.FTP3BekifG.GetSession() != null)
+            if (LoginWindow.mainWin.GetSession() != null)
             {
-                LoginWindow.FTP3BekifG.GetSession().OLtJRotUEF(user);
+                LoginWindow.mainWin.GetSession().OnUserChanged(user);
             }
-            if (LoginWindow.FTP3BekifG.GetMessageHistory() != null)
+            if (LoginWindow.mainWin.GetMessageHistory() != null)
             {
-                LoginWindow.FTP3BekifG.GetMessageHistory().RefreshUserItem(user);
+                LoginWindow.mainWin.GetMessageHistory().RefreshUserItem(user);
             }
-            if (LoginWindow.FTP3BekifG.StartupSettings != null)
+            if (LoginWindow.mainWin.StartupSettings != null)
             {
-                LoginWindow.FTP3BekifG.StartupSettings.rpxPvGtsqC(user);
+                LoginWindow.mainWin.StartupSettings.RefreshUser(user);
             }
             // The display refresh comes last, after every store has the cleared comment name.
-            LoginWindow.FTP3BekifG.RefreshUserDisplay(friendId);
+            LoginWindow.mainWin.RefreshUserDisplay(friendId);
         }
 
         /// <summary>
@@ -644,7 +647,7 @@ namespace TalkPresentation
 
             // This call runs for every received message, whether or not it was displayed and
             // whether or not a session exists.
-            MainWindow.pCWG4orffy().FGW6M1nwkvd(userId);
+            MainWindow.GetSharedThemeSet().ActivateWindow(userId);
         }
 
         /// <summary>
@@ -671,7 +674,7 @@ namespace TalkPresentation
         {
             // The safe "as" cast here means a non-friend view is ignored rather than throwing. The
             // other friend handlers use an explicit cast instead.
-            IFriendChatView<TUser> friendView = MainWindow.pCWG4orffy().sgZ6M7c2XB1(friendId) as IFriendChatView<TUser>;
+            IFriendChatView<TUser> friendView = MainWindow.GetSharedThemeSet().GetWindowByKey(friendId) as IFriendChatView<TUser>;
             if (friendView != null)
             {
                 friendView.HandleChatMessageOfMine(record);
@@ -749,7 +752,7 @@ namespace TalkPresentation
             ChatSessions.ChatSession session = ChatRegistry.ChatSessionCache.FindChatSession(userId);
             // A receipt for a user with no cached session is ignored.
             if (session == null) return;
-            session.GetChatPanel().b2bpgMVkC8(read.GUID, true, false);
+            session.GetChatPanel().ApplyLastWords(read.GUID, true, false);
         }
 
         /// <summary>
@@ -798,7 +801,7 @@ namespace TalkPresentation
                 {
                     continue;
                 }
-                context.Session().MRV6nTdLK5j(memberId, CommunicateMediaType.VideoSound, CommunicateType.StartTalk, tag);
+                context.Session().SendMediaCommunicate(memberId, CommunicateMediaType.VideoSound, CommunicateType.Request, tag);
             }
         }
 
@@ -829,16 +832,16 @@ namespace TalkPresentation
         {
             // An open call window for the user takes precedence. It is handled and the method
             // returns, so in that case the chat view is never told.
-            MediaCallWindow callWindow = (MediaCallWindow)MainWindow.pCWG4orffy().TMB6ichaZch(userId);
+            MediaCallWindow callWindow = (MediaCallWindow)MainWindow.GetSharedThemeSet().GetWindowByTitle(userId);
             if (callWindow != null)
             {
-                callWindow.mqn6MK2EyHx();
+                callWindow.ClearNotices();
                 return;
             }
 
             // Without a call window, the friend chat view receives the device type, the media type
             // and the answer. If that view is also closed, the event is dropped.
-            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(userId);
+            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(userId);
             if (friendView == null)
             {
                 return;
@@ -864,7 +867,7 @@ namespace TalkPresentation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoInputingNotify(string userId)
         {
-            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(userId);
+            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(userId);
             if (friendView != null)
             {
                 friendView.HandleInptingNotify();
@@ -913,7 +916,7 @@ namespace TalkPresentation
                 groupBox.AddChatRecord(senderId, record, tag);
             }
             // This runs for a cached group box whether or not the record was displayed.
-            MainWindow.pCWG4orffy().FGW6M1nwkvd(groupId);
+            MainWindow.GetSharedThemeSet().ActivateWindow(groupId);
         }
 
         /// <summary>
@@ -934,7 +937,7 @@ namespace TalkPresentation
         {
             // The same cast rule as DoMyInfoChanged applies: each window in the collection must
             // implement IContactEventSink.
-            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.pCWG4orffy().XTP6Mb9MZ7G())
+            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.GetSharedThemeSet().GetAllWindows())
             {
                 sink.MyselfOffline();
             }
@@ -960,7 +963,7 @@ namespace TalkPresentation
         {
             // The friend's own chat window is updated before the group windows. Neither step
             // depends on the other.
-            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.pCWG4orffy().sgZ6M7c2XB1(user.ID);
+            IFriendChatView<TUser> friendView = (IFriendChatView<TUser>)MainWindow.GetSharedThemeSet().GetWindowByKey(user.ID);
             if (friendView != null)
             {
                 friendView.FriendInfoChanged(user);
@@ -968,7 +971,7 @@ namespace TalkPresentation
 
             // Group windows are updated too, since the friend may appear in their member lists.
             // Non-group windows are skipped by the "as" test.
-            foreach (Window win in MainWindow.pCWG4orffy().XTP6Mb9MZ7G())
+            foreach (Window win in MainWindow.GetSharedThemeSet().GetAllWindows())
             {
                 IGroupChatView<TUser> groupView = win as IGroupChatView<TUser>;
                 if (groupView != null)
@@ -999,7 +1002,7 @@ namespace TalkPresentation
         {
             // Every window must implement IContactEventSink, as in DoMyInfoChanged. Each sink
             // receives only the ID and the new status.
-            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.pCWG4orffy().XTP6Mb9MZ7G())
+            foreach (ContactEvents.IContactEventSink<TUser> sink in MainWindow.GetSharedThemeSet().GetAllWindows())
             {
                 sink.FriendStateChanged(user.ID, user.UserStatus);
             }

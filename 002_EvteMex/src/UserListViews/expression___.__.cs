@@ -140,16 +140,16 @@ namespace UserListViews
 
 		private async void RemoveFriend(CpfObject e)
 		{
-			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(selectedUserId);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(selectedUserId);
 			MemberItem memberItem = new MemberItem(cydebexUser);
-			LoginWindow.FTP3BekifG.GetSession().uFxJlaNJWd(memberItem);
+			LoginWindow.mainWin.GetSession().DeleteFriendAsync(memberItem);
 		}
 
 		private async void AddFriend(CpfObject e)
 		{
-			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(selectedUserId);
+			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(selectedUserId);
 			MemberItem memberItem = new MemberItem(cydebexUser);
-			FriendChatLauncher.StartChat(LoginWindow.FTP3BekifG, AppServices.GetChatContext(), memberItem.ID);
+			FriendChatLauncher.StartChat(LoginWindow.mainWin, AppServices.GetChatContext(), memberItem.ID);
 		}
 
 		/// <summary>
@@ -159,23 +159,23 @@ namespace UserListViews
 		private async void OpenSelectedUser(CpfObject sender)
 		{
 			MemberItem memberItem = (MemberItem)sender.DataContext;
-			if (LoginWindow.FTP3BekifG.hHSGvEunt7())
+			if (LoginWindow.mainWin.IsInitialState())
 			{
-				LoginWindow.FTP3BekifG.GetMessageHistory().fge7UeqZXq(memberItem.ID, StringDecryptor.GetStringAt(20));
+				LoginWindow.mainWin.GetMessageHistory().UpdateRecentItem(AppServices.GetChatContext().GetTalkDirectory().FindUnit(memberItem.ID), StringDecryptor.GetStringAt(20), true);
 			}
-			MainWindow mainWindow = LoginWindow.FTP3BekifG;
+			MainWindow mainWindow = LoginWindow.mainWin;
 			if (mainWindow.GetCurrentViewState() == StringDecryptor.GetStringAt(14654))
 			{
 				ChatSummary chatSummary = new ChatSummary((CydebexUser)memberItem);
-				IUnit unit = AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(memberItem.ID);
-				mainWindow.Ftex9SBX2T.Focusable = false;
+				IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(memberItem.ID);
+				mainWindow.InputTextBox.Focusable = false;
 				mainWindow.GetContactGrid().Visibility = Visibility.Collapsed;
 				mainWindow.GetMessageHistory().RecentListBox.Focus();
 				// A user chat opens only when the session check passes for that ID; groups open
 				// without it.
 				if (unit.IsUser)
 				{
-					if (LoginWindow.FTP3BekifG.GetSession().N3tJZJAWZQ(memberItem.ID))
+					if (LoginWindow.mainWin.GetSession().CanViewUser(memberItem.ID))
 					{
 						mainWindow.OpenUserChat(chatSummary, true);
 					}
@@ -187,18 +187,18 @@ namespace UserListViews
 			}
 			else if (mainWindow.GetCurrentViewState() == StringDecryptor.GetStringAt(14680))
 			{
-				mainWindow.ConversationListView.FFyY2GusNP1(memberItem);
+				mainWindow.ConversationListView.ShowUser(memberItem);
 			}
 			else if (mainWindow.GetCurrentViewState() == StringDecryptor.GetStringAt(14736))
 			{
-				mainWindow.ReceivedNotices.FFyY2GusNP1(memberItem);
+				mainWindow.ReceivedNotices.ShowUser(memberItem);
 			}
 			else
 			{
-				CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(memberItem.ID, false);
+				CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(memberItem.ID, false);
 				if (cydebexGroup != null)
 				{
-					mainWindow.SentNotices.xLxY2xecDBR(cydebexGroup);
+					mainWindow.SentNotices.ShowGroup(cydebexGroup);
 				}
 			}
 		}
@@ -222,11 +222,11 @@ namespace UserListViews
 			MemberItem memberItem = e.DataContext as MemberItem;
 			// Groups get no menu; selectedUserId is set only for users, so the add and remove
 			// handlers act on the last right-clicked user.
-			if (AppServices.GetChatContext().GetTalkDirectory().auWYaZ5h10(memberItem.ID)
+			if (AppServices.GetChatContext().GetTalkDirectory().FindUnit(memberItem.ID)
 				.IsUser)
 			{
 				selectedUserId = memberItem.ID;
-				UserBase currentUser = (UserBase)AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a();
+				UserBase currentUser = (UserBase)AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 				bool flag = currentUser.IsFriend(memberItem.ID);
 				// Exactly one of add or remove is shown, chosen by whether the current user
 				// already has this person as a friend.

@@ -87,7 +87,7 @@ namespace UserManagement
             {
                 return "";
             }
-            return Contacts.GetNavigationPresenter().CurrentId;
+            return Contacts.GetNavigationPresenter().rootOrgId;
         }
 
         protected override void OnInitialized()
@@ -230,7 +230,7 @@ namespace UserManagement
 										{
 											new DataGridTemplateColumn()
 											{
-												Tag="header_width",
+												Tag="Friend",
 												Binding=new DataGridBinding("checkbox_column_width"){BindingMode=BindingMode.OneWay},
 												Width="checkbox_width",
 												HeaderTemplate=typeof(SelectAllHeaderTemplate),
@@ -425,7 +425,7 @@ namespace UserManagement
             this.allUsers = new List<CydebexUser>();
             if (e == null)
             {
-                allUsers = LoginWindow.Instance.GetUserListPresenter().GetAllUsers();
+                allUsers = LoginWindow.mainWin.GetSession().GetAllUsers();
             }
             else
             {
@@ -593,7 +593,7 @@ namespace UserManagement
 
         void RefreshPersonData()
         {
-            ((ToggleButton)LoginWindow.Instance.GetMainWindow().showHintsCheck).IsChecked = false;
+            ((ToggleButton)LoginWindow.mainWin.GetCurrentUserProfile().showHintsCheck).IsChecked = false;
             // Selections are tied to the previous page's rows, so they are dropped whenever the
             // page content changes. lastPageIndex is not recomputed here and keeps the value from
             // the last LoadUsers call.
@@ -779,7 +779,7 @@ namespace UserManagement
                 string score = this.searchBox.Text.Trim();
                 if (!string.IsNullOrEmpty(score))
                 {
-                    List<CydebexUser> onlineUserList = LoginWindow.Instance.GetUserListPresenter().SearchUsers(score);
+                    List<CydebexUser> onlineUserList = LoginWindow.mainWin.GetSession().SearchUsers(score);
                     this.LoadUsers(onlineUserList);
                 }
                 else
@@ -835,7 +835,7 @@ namespace UserManagement
                         // branch that user takes, so it happens once per batch.
                         if (i == SelectedUsers.Count - 1)
                         {
-                            this.Contacts.GetNavigationPresenter().RefreshUsers(deletedIds);
+                            this.Contacts.GetNavigationPresenter().ReplaceUsers(deletedIds);
                             this.ReloadUsersByIds(deletedIds);
                         }
                         continue;
@@ -847,7 +847,7 @@ namespace UserManagement
                         deletedIds.Add(SelectedUsers[i].ID);
                         if (i == SelectedUsers.Count - 1)
                         {
-                            this.Contacts.GetNavigationPresenter().RefreshUsers(deletedIds);
+                            this.Contacts.GetNavigationPresenter().ReplaceUsers(deletedIds);
                             this.ReloadUsersByIds(deletedIds);
                         }
                     }).ConfigureAwait(true);
@@ -925,7 +925,7 @@ namespace UserManagement
                             // The local row is reloaded and the navigation presenter is told about
                             // the same single ID, so both views show the new state.
                             this.ReloadUsersByIds(ids);
-                            this.Contacts.GetNavigationPresenter().RefreshUsers(ids);
+                            this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
                         }).ConfigureAwait(true);
                     }
                 }
@@ -941,7 +941,7 @@ namespace UserManagement
                             List<string> ids = new List<string>();
                             ids.Add(userId);
                             this.ReloadUsersByIds(ids);
-                            this.Contacts.GetNavigationPresenter().RefreshUsers(ids);
+                            this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
                         }).ConfigureAwait(true);
                     }
                 }

@@ -553,7 +553,7 @@ namespace UserProfileDialogs
             {
                 Dialogs3.Notifier.ShowMessage("请录入姓名!");
                 nameTextBox.ScrollToEnd();
-                Imaging.ControlExtensions.FocusControl(nameTextBox);
+                Imaging.ControlExtensions.FocusEnd(nameTextBox);
                 return;
             }
 
@@ -561,7 +561,7 @@ namespace UserProfileDialogs
             {
                 Dialogs3.Notifier.ShowMessage("两次输入密码不一致!");
                 passwordTextBox.ScrollToEnd();
-                Imaging.ControlExtensions.FocusControl(passwordTextBox);
+                Imaging.ControlExtensions.FocusEnd(passwordTextBox);
                 return;
             }
 
@@ -574,7 +574,7 @@ namespace UserProfileDialogs
                 {
                     Dialogs3.Notifier.ShowMessage("绑定手机号码无效!");
                     phoneTextBox.ScrollToEnd();
-                    Imaging.ControlExtensions.FocusControl(phoneTextBox);
+                    Imaging.ControlExtensions.FocusEnd(phoneTextBox);
                     return;
                 }
             }
@@ -598,7 +598,7 @@ namespace UserProfileDialogs
                 }
 
                 // 调用服务消息发送方法
-                AccountServices.ApiClient.GetInstance().ChangeUserInfo(
+                AccountServices.ApiClient.GetInstance().UpdateUserInfo(
 
                     ((TalkBase.UserBase)this.user).ID,
                     nameTextBox.Text.Trim(),
@@ -616,7 +616,7 @@ namespace UserProfileDialogs
                 // 双击保存的是自已的信息
                 if (((TalkBase.UserBase)this.user).ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
                 {
-                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
+                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 
                     ((TalkBase.UserBase)u2).Phone = Phone;
                 }
@@ -631,13 +631,13 @@ namespace UserProfileDialogs
                 this.DialogResult = true;
                 l = new List<string>();
                 l.Add(((TalkBase.UserBase)this.user).ID);
-                Login.LoginWindow.Current.GetMainWindow().GetHeadImageLoader().LoadHeadImages(l); // 刷新没有加载的头像,存于list
+                Login.LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().ReplaceUsers(l); // 刷新没有加载的头像,存于list
 
                 // 通知刷新头像
-                Login.LoginWindow.Current.GetMainWindow().GetContactList().RefreshHeadImages(l);
+                Login.LoginWindow.mainWin.GetCurrentUserProfile().GetGuestPresenter().ReloadUsersByIds(l);
 
                 // 刷新头像和显示名称
-                Login.LoginWindow.Current.GetMainWindow().GetRecentList().RefreshUsers(l, true);
+                Login.LoginWindow.mainWin.GetCurrentUserProfile().GetSettingsHost().ReplaceGroups(l, true);
 
                 this.Close();
             }

@@ -155,7 +155,7 @@ namespace Utilities
         {
             // Scans the whole cached list. The match needs the same parent and an exact,
             // case-sensitive name.
-            List<CydebexOrganization> cydebexOrganizations = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationCache().GetItems();
+            List<CydebexOrganization> cydebexOrganizations = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
 
             foreach (CydebexOrganization orgInfo in cydebexOrganizations)
             {
@@ -358,7 +358,7 @@ namespace Utilities
         public static void RegisterOnlineUser(string id)
         {
             // Returning early keeps the id from being added and saved twice.
-            if (Login.LoginWindow.Session.GetPinnedIds().Contains(id) == true)
+            if (Login.LoginWindow.mainWin.GetSelectedUserIds().Contains(id) == true)
             {
                 //已经置顶了
                 return;
@@ -366,10 +366,10 @@ namespace Utilities
 
             // The in-memory list is updated first, then the id is persisted, then the conversation
             // is moved to the top of the recent list.
-            Login.LoginWindow.Session.GetPinnedIds().Add(id);
+            Login.LoginWindow.mainWin.GetSelectedUserIds().Add(id);
 
-            Client2.AppServices.GetChatContext().GetTalkDirectory().SavePinnedId(id);
-            Login.LoginWindow.Session.GetRecentList().MoveToTop(id);
+            Client2.AppServices.GetChatContext().Session().SetTopChat2(id);
+            Login.LoginWindow.mainWin.GetMessageHistory().MoveRecentItem(id);
         }
 
 
@@ -385,7 +385,7 @@ namespace Utilities
             // The result is a style-class name such as "status-busy".
             switch (type)
             {
-                case TalkBase.UserStatus.OnLine:
+                case TalkBase.UserStatus.Online:
                     str = "online";
                     break;
                 case TalkBase.UserStatus.Busy:
@@ -397,7 +397,7 @@ namespace Utilities
                 case TalkBase.UserStatus.QMe:
                     str = "qme";
                     break;
-                case TalkBase.UserStatus.QHide:
+                case TalkBase.UserStatus.Hide:
                     str = "qhide";
                     break;
                 case TalkBase.UserStatus.OffLine:

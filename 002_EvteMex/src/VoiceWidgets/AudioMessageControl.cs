@@ -302,7 +302,7 @@ namespace VoiceWidgets
                 c.DrawImage(this.PlayIcon, new Rect(new Point(this.GetCountPosition().X + 3f, this.GetCountPosition().Y), IconSize), new Rect(0f, 0f, (float) this.PlayIcon.Width, (float) this.PlayIcon.Height), 1f);
                 // Only this side truncates the seconds text to 40 px, because the icon takes the
                 // left part of the box.
-                c.DrawString(new Point(this.GetCountPosition().X + 24f, this.GetCountPosition().Y + 2f), UiResources.BlackBrush, TextMeasurer.TruncateText(this.GetDurationSeconds().ToString() + "'", LabelFont, 40), LabelFont, TextAlignment.Left);
+                c.DrawString(new Point(this.GetCountPosition().X + 24f, this.GetCountPosition().Y + 2f), UiResources.BlackBrush, TextMeasurer.CutForWidth(this.GetDurationSeconds().ToString() + "'", LabelFont, 40), LabelFont, TextAlignment.Left);
             }
             if (this.IsLarge)
             {

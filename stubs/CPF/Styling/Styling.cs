@@ -46,3 +46,15 @@ namespace CPF.Styling
         }
     }
 }
+
+namespace CPF
+{
+    /// <summary>Named resources of the loaded styles; styles load nothing here, so none is found.</summary>
+    public static class Resource
+    {
+        public static T GetResource<T>(string key)
+        {
+            return default(T);
+        }
+    }
+}

@@ -205,7 +205,7 @@ namespace App.ChatFileTransfer
                 IconPosition = new Point(leftMargin, contentTop - 6);
                 contentBounds = new Rect(new Point(leftMargin, contentTop + 12), UiResources.ZeroSize);
                 ActionButtonLocation = new Point(18f, contentTop);
-                e.DrawString(IconPosition, ChatMessageBubble.GrayTextBrush, ChatSessionCache.DisplayNameCache.GetDisplayName(GetIconName()), ChatMessageBubble.NameFont, TextAlignment.Left, ChatBox.ActualSize.Width);
+                e.DrawString(IconPosition, ChatMessageBubble.GrayTextBrush, ChatSessionCache.DisplayNameCache.GetDisplayName(GetIconName()), ChatMessageBubble.SenderNameFont, TextAlignment.Left, ChatBox.ActualSize.Width);
             }
             else
             {
@@ -250,7 +250,7 @@ namespace App.ChatFileTransfer
 
             // The status text is cut to 110 px so it cannot run into the right-aligned action
             // labels on the same line.
-            statusText = TextMeasurer.TruncateText(statusText, UiResources.TitleFont, 110);
+            statusText = TextMeasurer.CutForWidth(statusText, UiResources.TitleFont, 110);
             e.DrawString(new Point(contentBounds.X + 14f, contentBounds.Y + 74f), UiResources.GrayBrush, statusText, UiResources.TitleFont);
             e.DrawString(new Point(contentBounds.X + 16f, primaryLocation.Y), UiResources.SkyBlueBrush, SpeedText, UiResources.BodyFont);
 
@@ -497,7 +497,7 @@ namespace App.ChatFileTransfer
             }
 
             // 重新计算 文件名长度
-            shortFileName = TextMeasurer.TruncateText(FileName, UiResources.TitleFont, 130);
+            shortFileName = TextMeasurer.CutForWidth(FileName, UiResources.TitleFont, 130);
             float measuredWidth = TextMeasurer.MeasureText(FileName, UiResources.TitleFont, 0).Width;
             fileNameWidth = measuredWidth > 130f ? 130f : measuredWidth;
 
@@ -705,7 +705,7 @@ namespace App.ChatFileTransfer
                 ChatMessageRecord msg = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
                 // A click on the avatar opens the speaker's summary only when the record exists
                 // and the contact manager allows that speaker.
-                if (msg == null || !LoginWindow.Instance.GetContactManager().CanOpen(msg.SpeakerID))
+                if (msg == null || !LoginWindow.mainWin.GetSession().CanViewUser(msg.SpeakerID))
                 {
                     return;
                 }
@@ -913,7 +913,7 @@ namespace App.ChatFileTransfer
             // The forwarded text is built from the file name and attributed to the speaker of the
             // original record. This fails if that record no longer exists.
             ChatInputRecord pMsg = new ChatInputRecord(messageId, forwardRecord.SpeakerID, StringDecryptor.GetStringAt(31334) + FileName + StringDecryptor.GetStringAt(29308));
-            LoginWindow.Instance.SendToChat(LoginWindow.Instance.CurrentChat, pMsg);
+            LoginWindow.mainWin.ShowGroupNotification(LoginWindow.mainWin.PendingMessage, pMsg);
         }
 
         public void ExecuteFifthAction()
@@ -944,7 +944,7 @@ namespace App.ChatFileTransfer
             // presence only affects the height chosen.
             item.SetIsOnline(true);
             string selfId = AppServices.GetRapidPassiveEngine().CurrentUserID;
-            CydebexUser su = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
+            CydebexUser su = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
             item.HeadImg = AvatarCache.GetHeadImage(su);
             item.DisplayName = su.DisplayName;
             item.SetPresence(ChatNoticeKind.GroupChat);

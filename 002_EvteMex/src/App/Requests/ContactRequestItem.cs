@@ -178,12 +178,12 @@ namespace App.Requests
         {
             if (this.requesttype == TalkBase.NotifyType.User)
             {
-                FriendRequestWindow systemUserInfoSetting = new FriendRequestWindow(AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId), false);
+                FriendRequestWindow systemUserInfoSetting = new FriendRequestWindow(AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(this.friendId), false);
                 systemUserInfoSetting.ShowDialog(null);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                GroupInfoWindow myGroupInfoSetting = new GroupInfoWindow(AppServices.GetChatContext().GetTalkDirectory().QueryOrAddGroup(this.groupId, false));
+                GroupInfoWindow myGroupInfoSetting = new GroupInfoWindow(AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(this.groupId, false));
                 myGroupInfoSetting.ShowDialog(null);
             }
         }
@@ -201,7 +201,7 @@ namespace App.Requests
             // the requester otherwise. The avatar, name and replies all use it.
             this.friendId = this.isrequesterme ? request.AccepterID : request.RequesterID;
 
-            CydebexUser newFriend = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId);
+            CydebexUser newFriend = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(this.friendId);
             this.picUser.Source = AvatarCache.GetUserHeadImage(newFriend);
 
             // The first 'f' pattern gives the full date with a short time, in the current culture.
@@ -228,8 +228,8 @@ namespace App.Requests
             // send it together with groupId.
             this.friendId = this.isrequesterme ? request.AccepterID : request.RequesterID;
 
-            CydebexGroup grp = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddGroup(request.GroupID, false);
-            CydebexUser newUserToGroup = AppServices.GetChatContext().GetTalkDirectory().QueryOrAddUser(this.friendId);
+            CydebexGroup grp = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(request.GroupID, false);
+            CydebexUser newUserToGroup = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadUser(this.friendId);
             this.picUser.Source = AvatarCache.GetUserHeadImage(newUserToGroup);
             this.lblTime.Text = request.CreateTime.GetDateTimeFormats('f')[0];
             this.lblWhich.Text = this.isrequesterme ? "您邀请您加入了群聊" + grp.Name : newUserToGroup.DisplayName + "邀请您加入了群聊" + grp.Name;
@@ -285,11 +285,11 @@ namespace App.Requests
         {
             if (this.requesttype ==TalkBase.NotifyType.User)
             {
-                AppServices.GetChatContext().Session().RefuseFriend(this.friendId, "",false);
+                AppServices.GetChatContext().Session().HandleAddFriendRequest(this.friendId, "",false);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                AppServices.GetChatContext().Session().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,false);
+                AppServices.GetChatContext().Session().HandleAddGroupRequest(this.friendId, this.groupId,false);
             }
             // The label is updated right after the call without waiting for any result, so the
             // buttons disappear at once and cannot be pressed twice.
@@ -305,13 +305,13 @@ namespace App.Requests
         {
             if (this.requesttype == TalkBase.NotifyType.User)
             {
-                // The accept path also goes through RefuseFriend; the final flag true marks it as
-                // an acceptance, and the text is the greeting sent with it.
-                AppServices.GetChatContext().Session().RefuseFriend(this.friendId, "我通过了你的朋友验证请求，现在我们可以开始聊天了", true);
+                // The accept path also goes through HandleAddFriendRequest; the final flag true marks
+                // it as an acceptance, and the text goes where the catalog name is asked for.
+                AppServices.GetChatContext().Session().HandleAddFriendRequest(this.friendId, "我通过了你的朋友验证请求，现在我们可以开始聊天了", true);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {
-                AppServices.GetChatContext().Session().ReplyGroupMemberJoinRequest(this.friendId, this.groupId,true);
+                AppServices.GetChatContext().Session().HandleAddGroupRequest(this.friendId, this.groupId,true);
             }
             ShowStatus(true);
         }

@@ -8,14 +8,14 @@ using System.Runtime.CompilerServices;
 namespace App.Toolbox
 {
     /// <summary>
-    /// Its button handles MouseDown through LoginWindow.Instance, so that window must exist first.
+    /// Its button handles MouseDown through LoginWindow.mainWin, so the main window must exist first.
     /// </summary>
     class PictureButtonItem : ListBoxItem
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void InitializeComponent()
         {
-            this.CommandContext = LoginWindow.Instance;
+            this.CommandContext = LoginWindow.mainWin;
             this.Width = new(36);
             this.Height = new(56);
             this.MarginRight = new(19);
@@ -35,7 +35,7 @@ namespace App.Toolbox
                     Classes = ":MiniButton",
                     Commands =
                     {
-                        {nameof(Button.MouseDown),(o,e)=>LoginWindow.Instance.OnPictureButtonMouseDown(o,(MouseButtonEventArgs)e) }
+                        {nameof(Button.MouseDown),(o,e)=>LoginWindow.mainWin.OnMemberButtonMouseEvent(o,(MouseButtonEventArgs)e) }
                     },
                     Content=new Picture()
                     {
@@ -53,7 +53,7 @@ namespace App.Toolbox
             );
 
             Children.Add(
-                new Grid()
+                new CPF.Controls.Grid()
                 {
                     MarginBottom = new(0),
                     Children =

@@ -385,7 +385,7 @@ namespace ChatInfo.Views
                 this.commentBox.Text = string.Empty;
             }
             this.commentBox.ScrollToEnd();
-            Imaging.ControlExtensions.FocusInput(this.commentBox);
+            Imaging.ControlExtensions.FocusEnd(this.commentBox);
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -437,7 +437,7 @@ namespace ChatInfo.Views
             {
                 if ((this.commentLabel.Text != Resources.StringDecryptor.GetStringAt(5332)))
                 {
-                    Client2.AppServices.GetChatContext().Session().ChangeCommentName(id, commentName);
+                    Client2.AppServices.GetChatContext().Session().ChangeUnitCommentName2(id, commentName);
                     this.commentText.Text = Resources.StringDecryptor.GetStringAt(45912);
                 }
                 else
@@ -453,13 +453,13 @@ namespace ChatInfo.Views
                 {
                     if ((this.commentLabel.Text != Resources.StringDecryptor.GetStringAt(5332)))
                     {
-                        Client2.AppServices.GetChatContext().Session().ChangeCommentName(id, commentName);
+                        Client2.AppServices.GetChatContext().Session().ChangeUnitCommentName2(id, commentName);
                         // The cached display name is dropped so it is rebuilt with the new remark.
                         ChatRegistry.ChatSessionCache.DisplayNameCache.RemoveDisplayName(id);
                     }
                     else
                     {
-                        EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(id.Trim(), false);
+                        EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(id.Trim(), false);
                         // If the group is not in the local unit center, the rename stops here. No
                         // open chat views are touched and originalComment is not updated.
                         if ((group == null))
@@ -566,11 +566,11 @@ namespace ChatInfo.Views
             // trims with an ellipsis.
             this.nameText.Width = TextUtilities.TextMeasurer.MeasureText(item.Name, new CPF.Drawing.Font(Resources.StringDecryptor.GetStringAt(1692), ((float)(18)), CPF.Drawing.FontStyles.Regular), (0)).Width;
             this.signatureText.Text = member.Signature;
-            this.orgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrgManager().GetOrgFullName(member.OrgID);
+            this.orgFullName = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(member.OrgID);
             this.orgText.Text = this.orgFullName;
             this.CreateTimeLabel.Text = member.ID;
             this.CreateTimeLabel.Tag = member.ID;
-            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(member.ID);
+            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUnit(member.ID);
             // A phone number is shown only for user units. For other units phoneText keeps
             // whatever it held before.
             if (unit.IsUser)
@@ -581,7 +581,7 @@ namespace ChatInfo.Views
             this.headImage.Source = member.HeadImage;
             // Friendship is checked against the friend list first, then against the current user
             // object as a fallback.
-            System.Collections.Generic.List<string> friendIDs = Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetAllFriendList();
+            System.Collections.Generic.List<string> friendIDs = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetAllFriendList();
             this.IsFriend2 = friendIDs.Contains(item.ID);
             if ((this.IsFriend2 == false))
             {
@@ -629,7 +629,7 @@ namespace ChatInfo.Views
                     // This branch reuses the user view for a group item. Labels are relabelled and
                     // the name becomes the editable field.
                     this.commentBox.MaxLength = ((uint)(20));
-                    EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(item.ID, false);
+                    EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(item.ID, false);
                     this.isGroup = true;
                     this.idLabel.Text = Resources.StringDecryptor.GetStringAt(45940);
                     this.commentLabel.Text = Resources.StringDecryptor.GetStringAt(5332);
@@ -729,7 +729,7 @@ namespace ChatInfo.Views
             {
                 this.sendButton.Content = Resources.StringDecryptor.GetStringAt(45952);
             }
-            TalkBase.IUnit creator = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(group.CreatorID);
+            TalkBase.IUnit creator = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUnit(group.CreatorID);
             this.creatorIsCurrentUser = (group.CreatorID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID);
             // In group mode the phone row shows the creator's name and the org row shows the
             // member count.
@@ -779,9 +779,9 @@ namespace ChatInfo.Views
             // is opened instead of a chat.
             if ((this.sendButton.Content == Resources.StringDecryptor.GetStringAt(45952)))
             {
-                EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroup(this.CreateTimeLabel.Tag.ToString(), false);
+                EvteMex.CydebexGroup group = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(this.CreateTimeLabel.Tag.ToString(), false);
                 GroupJoinDialogs.GroupJoinDialog joinDialog = new GroupJoinDialogs.GroupJoinDialog(group);
-                System.Threading.Tasks.Task<object> dialogTask = Imaging.ControlExtensions.ShowDialogCentered(joinDialog, Login.LoginWindow.CurrentMainWindow);
+                System.Threading.Tasks.Task<object> dialogTask = Imaging.ControlExtensions.ShowDialogCentered(joinDialog, Login.LoginWindow.mainWin);
                 // ConfigureAwait(true) resumes on the UI context, which the notifier call needs.
                 await dialogTask.ConfigureAwait(true);
                 // A notice is shown only when the dialog result converts to true. The method
@@ -803,7 +803,7 @@ namespace ChatInfo.Views
             {
                 unitID = defaultID;
             }
-            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
+            TalkBase.IUnit unit = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
             if ((unit == null))
             {
                 return;
@@ -836,7 +836,7 @@ namespace ChatInfo.Views
                 summary.SpeakTime = System.DateTime.Now.ToString(Resources.StringDecryptor.GetStringAt(1024));
             }
             EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(unitID);
-            EvteMex.Flat.Linux.Views.MainWindow mainWindow = Login.LoginWindow.CurrentMainWindow;
+            EvteMex.Flat.Linux.Views.MainWindow mainWindow = Login.LoginWindow.mainWin;
             // Whether a user chat or a group chat is opened depends on whether the id resolves to
             // a user.
             if ((user != null))
@@ -898,7 +898,7 @@ namespace ChatInfo.Views
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartChat(string id)
         {
-            ChatStart.FriendChatLauncher.StartChat(Login.LoginWindow.CurrentMainWindow, Client2.AppServices.GetChatContext(), id);
+            ChatStart.FriendChatLauncher.StartChat(Login.LoginWindow.mainWin, Client2.AppServices.GetChatContext(), id);
         }
         
         /// <summary>

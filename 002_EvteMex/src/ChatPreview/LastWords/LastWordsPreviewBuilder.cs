@@ -35,7 +35,7 @@ namespace ChatPreview.LastWords
                 // a group shows only the speaker prefix.
                 if (item.LastWordsRecord.ChatMessageType == 0L)
                 {
-                    re = item.LastWordsRecord.IsSnapchat ? ResouceManager.GetString("Label_ChatMessage_SnapChat") : item.LastWordsRecord.ChatContentString;
+                    re = item.LastWordsRecord.IsSnapchat ? (string)CydebexTranslation.Translations["Label_ChatMessage_SnapChat"] : item.LastWordsRecord.ChatContentString;
                     // Carriage returns are turned into a visible escape so a multi-line text
                     // message stays on one line of the list.
                     if (re.Contains("\r"))
@@ -45,12 +45,12 @@ namespace ChatPreview.LastWords
                 }
                 else if (item.LastWordsRecord.ChatMessageType == 3L)
                 {
-                    re = ResouceManager.GetString("Label_ChatMessage_SendPhoto");
+                    re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendPhoto"];
                     ChatInfo.Views.ChatInfoPanel kmgr = new ChatInfo.Views.ChatInfoPanel();
                     ChatRecords2.ChatSummary jsr = kmgr.ToListItem(item);
                     if (item.IsUser)
                     {
-                        Login.LoginWindow.Current.UpdateUserChatSummary(jsr, false);
+                        Login.LoginWindow.mainWin.OpenUserChat(jsr, false);
                         // When the contact has no open chat session the preview is empty, although
                         // the summary above has already been refreshed.
                         bool flag = ChatRegistry.ChatSessionCache.HasChatSession(item.ID);
@@ -67,7 +67,7 @@ namespace ChatPreview.LastWords
                     }
                     else
                     {
-                        Login.LoginWindow.Current.UpdateGroupChatSummary(jsr, false);
+                        Login.LoginWindow.mainWin.OpenGroupChat(jsr, false);
                         EvteMex.Flat.Linux.Controls.FlatChatGroupBox cg = ChatRegistry.ChatSessionCache.FindGroupBox(item.ID);
                         if (cg != null && cg.filePanel != null)
                         {
@@ -78,20 +78,20 @@ namespace ChatPreview.LastWords
                 }
                 else if (item.LastWordsRecord.ChatMessageType == 1L)
                 {
-                    re = ResouceManager.GetString("Label_ChatMessage_SendAudio");
+                    re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendAudio"];
                 }
                 else if (item.LastWordsRecord.ChatMessageType == 2L)
                 {
-                    re = ResouceManager.GetString("Label_ChatMessage_SendVideo");
+                    re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendVideo"];
                 }
                 else if (item.LastWordsRecord.ChatMessageType == 4L)
                 {
-                    re = ResouceManager.GetString("Label_ChatMessage_SendRich");
+                    re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendRich"];
                 }
 
                 // A speaker missing from the data manager blanks the whole preview, even for a
                 // direct contact whose label is already built.
-                IUnit u = m_Client.GetTalkDirectory().GetUnit(item.LastWordsRecord.SpeakerID);
+                IUnit u = m_Client.GetTalkDirectory().FindUnit(item.LastWordsRecord.SpeakerID);
                 if (u == null)
                 {
                     return "";
@@ -101,7 +101,7 @@ namespace ChatPreview.LastWords
                     return re;
                 }
                 EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(u.ID);
-                return (string.Format(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), u.ID == m_Client.AccountId() ? ResouceManager.GetString("Label_ctInfo_ChatMessage_SelfName") : ((UserBase)user).DisplayName, re));
+                return (string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], u.ID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : ((UserBase)user).DisplayName, re));
             }
             catch (Exception ero)
             {
@@ -112,20 +112,20 @@ namespace ChatPreview.LastWords
 
         private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e)
         {
-            ChatItems.TextItem se = null;
+            TextItem se = null;
 
             // Only the last item is checked: the notice is added again whenever anything else was
             // appended after it, so "once" holds only while it stays at the end.
             if (e.GetItems().Count > 0)
             {
-                se = e.GetItems()[e.GetItems().Count - 1] as ChatItems.TextItem;
+                se = e.GetItems()[e.GetItems().Count - 1] as TextItem;
             }
 
             // The comparison uses the raw format string, which is also the text added below, so a
             // repeat photo message leaves the panel unchanged.
-            if (se == null || se.Text != ResouceManager.GetString("Label_ctInfo_LastwordsFormat"))
+            if (se == null || se.Text != (string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"])
             {
-                e.AddSystemMessage(ResouceManager.GetString("Label_ctInfo_LastwordsFormat"), false);
+                e.AddSystemMessage((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], false);
             }
         }
     }

@@ -550,7 +550,7 @@ namespace EvteMex.Organization
         void 
         RefreshPage()
         {
-            LoginWindow.FTP3BekifG.BJ8GN89NlW().enableLoggingCheck.IsChecked = false;
+            LoginWindow.mainWin.GetCurrentUserProfile().enableLoggingCheck.IsChecked = false;
 
             // SelectedUsers and SelectedIndexList1 are reset on every page change. Selections
             // therefore never carry across pages or refreshes, except for what is collected from
@@ -686,7 +686,7 @@ namespace EvteMex.Organization
                     selectedOrg;
 
                     string fullName = 
-                    Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(selectedOrg.ID);
 
                     if (String.IsNullOrEmpty(fullName))
                     {
@@ -773,7 +773,7 @@ namespace EvteMex.Organization
             strUserIDandState[1];
 
             CydebexUser oraUser = 
-            Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(userAccount);
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(userAccount);
 
             UserProfileWindow dlg = 
             new UserProfileWindow(oraUser, this);
@@ -821,7 +821,7 @@ namespace EvteMex.Organization
                 }
 
                 bool hasUsers = 
-                Client2.AppServices.GetChatContext().GetTalkDirectory().C6XNtpfFYP(selectedOrg.ID);
+                Client2.AppServices.GetChatContext().GetTalkDirectory().HasUserInOrganization(selectedOrg.ID);
 
                 if (hasUsers)
                 {
@@ -830,7 +830,7 @@ namespace EvteMex.Organization
                 }
                 else
                 {
-                    Client2.AppServices.GetChatContext().Session().mtT6ke3WcyD(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().Session().DeleteOrgItem2(selectedOrg.ID);
                     UiResources.ShowMessage("单位" + selectedOrg.Name + "被成功删除!", "提示");
                     // The tree is reloaded from the server and fully expanded, so the deleted node
                     // disappears without a manual refresh.
@@ -888,13 +888,13 @@ namespace EvteMex.Organization
                         // resets the cursor.
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(userId, UserState.Activated);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Activated);
                             UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53108), "提示");
 
                             List<string> idList = new List<string>();
                             idList.Add(userId);
                             this.ReplaceUsers(idList);
-                            this.Context.GetGuestPresenter().uHmY0Jr4hmt(idList);
+                            this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
                         }).ConfigureAwait(true);
                     }
                 }
@@ -907,13 +907,13 @@ namespace EvteMex.Organization
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(userId, UserState.Inactive);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Inactive);
                             UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53124), "提示");
 
                             List<string> idList = new List<string>();
                             idList.Add(userId);
                             this.ReplaceUsers(idList);
-                            this.Context.GetGuestPresenter().uHmY0Jr4hmt(idList);
+                            this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
                         }).ConfigureAwait(true);
                     }
                 }
@@ -982,7 +982,7 @@ namespace EvteMex.Organization
                         if (index == SelectedUsers.Count - 1)
                         {
                             this.ReplaceUsers(userIds);
-                            this.Context.GetGuestPresenter().uHmY0Jr4hmt(userIds);
+                            this.Context.GetGuestPresenter().ReloadUsersByIds(userIds);
                         }
 
                         continue;
@@ -993,14 +993,14 @@ namespace EvteMex.Organization
                     // run once, on the final index, with every ID activated up to that point.
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.GetChatContext().Session().QfA6kIaDLWT(SelectedUsers[index].ID, UserState.Activated);
+                        Client2.AppServices.GetChatContext().Session().ChangeUserState(SelectedUsers[index].ID, UserState.Activated);
                         UiResources.ShowMessage(SelectedUsers[index].ID + StringDecryptor.GetStringAt(53138), "提示");
                         userIds.Add(SelectedUsers[index].ID);
 
                         if (index == SelectedUsers.Count - 1)
                         {
                             this.ReplaceUsers(userIds);
-                            this.Context.GetGuestPresenter().uHmY0Jr4hmt(userIds);
+                            this.Context.GetGuestPresenter().ReloadUsersByIds(userIds);
                         }
                     }).ConfigureAwait(true);
                 }
@@ -1070,7 +1070,7 @@ namespace EvteMex.Organization
                 // just below.
                 byte[] orgByte = 
                 Client2.AppServices.
-                MAEttNHWMR().
+                GetRapidPassiveEngine().
                 CustomizeOutter.
                 Query(0x3eB, 
                 BitConverter.
@@ -1089,11 +1089,11 @@ namespace EvteMex.Organization
                         <CydebexOrganization>
                         (orgBag.ItemList, orgBag.Version);
 
-                z7mqkEeluE9nAT3Tt8N.SearchResultSet.nu7uV0MM5B(orgMrg);
+                Client2.AppServices.GetChatContext().GetTalkDirectory().SetOrganizationManager(orgMrg);
 
                 List
                 <CydebexOrganization> orglist = 
-                Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetItems();
+                Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
 
                 if ((orglist != 
                      null) && (orglist.Count > 0))
@@ -1125,7 +1125,7 @@ namespace EvteMex.Organization
 
                 IOrgItem 
                 rootOrg = 
-                FunctionHelper.GetStartOrgInView(Client2.AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a(), orgItemList);
+                FunctionHelper.GetStartOrgInView(Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf(), orgItemList);
 
                 foreach (var org in 
                          orglist)
@@ -1227,7 +1227,7 @@ namespace EvteMex.Organization
 
             //获取用户的总数量
             this.oraUserList = 
-                LoginWindow.FTP3BekifG.iZOGZP0eHp().C0gJe6yrWX();
+                LoginWindow.mainWin.GetSession().GetAllUsers();
 
             //计算总页数
             this.PageCount1 = this.oraUserList.Count / 10;
@@ -1317,7 +1317,7 @@ namespace EvteMex.Organization
                     CydebexUser oraUser = 
 
                     (CydebexUser)
-                    Client2.AppServices.GetChatContext().Session().A9p6n8ViVDf(idItem);
+                    Client2.AppServices.GetChatContext().Session().GetUserInfo(idItem);
 
                     var item = 
                     this.oraUserList.Find(e => e.ID == idItem);
@@ -1352,7 +1352,7 @@ namespace EvteMex.Organization
             try
             {
                 CydebexUser oraUser = 
-                Client2.AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(OraUserID);
+                Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(OraUserID);
 
                 // A lookup returning null still refreshes the page, but no row is added.
                 if (oraUser != null)
@@ -1420,7 +1420,7 @@ namespace EvteMex.Organization
 
             List
             <CydebexUser> allUserList = 
-            Client2.AppServices.GetChatContext().GetTalkDirectory().GQRYAxMULf();
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GetAllUsers();
 
             List
             <CydebexUser> tempUserList = 
@@ -1759,7 +1759,7 @@ namespace EvteMex.Organization
                 else
                 {
                     bool hasUsers = 
-                    Client2.AppServices.GetChatContext().GetTalkDirectory().C6XNtpfFYP(selectedOrg.ID);
+                    Client2.AppServices.GetChatContext().GetTalkDirectory().HasUserInOrganization(selectedOrg.ID);
 
                     if (hasUsers)
                     {
@@ -1767,7 +1767,7 @@ namespace EvteMex.Organization
                     }
                     else
                     {
-                        Client2.AppServices.GetChatContext().Session().mtT6ke3WcyD(selectedOrg.ID);
+                        Client2.AppServices.GetChatContext().Session().DeleteOrgItem2(selectedOrg.ID);
                         // The node is removed from the in-memory managers before the tree is
                         // rebuilt from the server.
                         this.RemoveOrganization(selectedOrg);
@@ -1892,7 +1892,7 @@ namespace EvteMex.Organization
         {
             List
             <CydebexOrganization> orgs = 
-            Client2.AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetItems();
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
 
             foreach (var org in orgs)
             {

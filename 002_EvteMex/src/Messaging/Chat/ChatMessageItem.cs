@@ -264,7 +264,7 @@ namespace Messaging.Chat
                 Notifier.ShowMessage(StringDecryptor.GetStringAt(30874));
                 return;
             }
-            LoginWindow.Current.SendRecallMessage(this.Caption(), _GUID, this);
+            LoginWindow.mainWin.SendRecallMessage(this.Caption(), _GUID, this);
         }
         public  void Draw(CPF.Drawing.DrawingContext e)
         {
@@ -316,7 +316,7 @@ namespace Messaging.Chat
             // relies on isGroup being false whenever that branch was skipped.
             if (isGroup)
             {
-                e.DrawString(this.DisplayNamePoint, UiResources.GrayBrush, this.DISPLAY_NAME, ChatMessageBubble.NameFont, TextAlignment.Left, this.msgBox.ActualSize.Width, new TextDecoration());
+                e.DrawString(this.DisplayNamePoint, UiResources.GrayBrush, this.DISPLAY_NAME, ChatMessageBubble.SenderNameFont, TextAlignment.Left, this.msgBox.ActualSize.Width, new TextDecoration());
             }
             // The avatar is fetched from the cache by USERID, but the source rectangle is sized
             // from ICON (the sender's head image), so the two images are assumed to share
@@ -332,8 +332,8 @@ namespace Messaging.Chat
             e.DrawImage(this.HEAD_IMAGE, new CPF.Drawing.Rect(new Point(this.detilPoint.X + 14, this.detilPoint.Y + 14), ICON_SIZE), new Rect(ICON_LOCATE, new Size(this.HEAD_IMAGE.Width, this.HEAD_IMAGE.Height)));
             // Nickname and card ID are truncated through TextMeasurer to 100 before drawing, so
             // the maximum width passed here is never the limiting factor.
-            e.DrawString(new Point(this.detilPoint.X + 76, this.detilPoint.Y + 20), UiResources.BlackBrush, TextMeasurer.GetText(this.NICKNAME, NICKNAME_FONT, 100), NICKNAME_FONT, TextAlignment.Left, float.MaxValue, new TextDecoration());
-            e.DrawString(new Point(this.detilPoint.X + 76, this.detilPoint.Y + 46), FONT_GRAY1, TextMeasurer.GetText(this.CARDID, SEGNATURE_FONT, 100), SEGNATURE_FONT, TextAlignment.Left, float.MaxValue, new TextDecoration());
+            e.DrawString(new Point(this.detilPoint.X + 76, this.detilPoint.Y + 20), UiResources.BlackBrush, TextMeasurer.CutForWidth(this.NICKNAME, NICKNAME_FONT, 100), NICKNAME_FONT, TextAlignment.Left, float.MaxValue, new TextDecoration());
+            e.DrawString(new Point(this.detilPoint.X + 76, this.detilPoint.Y + 46), FONT_GRAY1, TextMeasurer.CutForWidth(this.CARDID, SEGNATURE_FONT, 100), SEGNATURE_FONT, TextAlignment.Left, float.MaxValue, new TextDecoration());
             e.DrawString(new Point(this.detilPoint.X + 14, this.detilPoint.Y + 82), FONT_GRAY2, StringDecryptor.GetStringAt(31340)/*最近登陆*/, SEGNATURE_FONT, TextAlignment.Left, float.MaxValue, new TextDecoration());
             if (this.IS_ONLINE)
             {
@@ -434,29 +434,29 @@ namespace Messaging.Chat
                     TalkBase.ChatMessageRecord chatRecord = ((TalkBase.IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(this._GUID);
                     // Nothing happens when the message record is missing or its speaker is not in
                     // the friend list; the null test that follows can therefore never be false.
-                    if(chatRecord == null || !LoginWindow.Current.GetFriendDb().IsMyContact(chatRecord.SpeakerID))
+                    if(chatRecord == null || !LoginWindow.mainWin.GetSession().CanViewUser(chatRecord.SpeakerID))
                     {
                         return;
                     }
                     if (chatRecord != null)
                     {
-                        CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().FindUserByID(chatRecord.SpeakerID);
+                        CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(chatRecord.SpeakerID);
                         ChatSessionCache.RefreshChatSummary(user);
                     }
                 }
                 else
                 {
-                    // The throwaway button's name is what WireButton acts on, so changing that
+                    // The throwaway button's name is what OnTabButtonClick acts on, so changing that
                     // string changes which action is wired.
                     Button b = new Button();
                     b.Name = "NeeMorenJumpToTalk";
-                    LoginWindow.Current.WireButton(b, null);
+                    LoginWindow.mainWin.OnTabButtonClick(b, null);
 
                     // The card ID is used as the user ID for this lookup, which opens a chat with
                     // the contact shown on the card.
-                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().FindUserByID(this.CARDID);
+                    CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(this.CARDID);
 
-                    LoginWindow.Current.OpenTalk(new MemberItem(user));
+                    LoginWindow.mainWin.ShowUserMessage(new MemberItem(user));
                 }
             }
             else

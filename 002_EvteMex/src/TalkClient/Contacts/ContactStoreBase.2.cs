@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TalkBase;
 using TalkBase.Client;
+using ESBasic;
 using ESBasic.Loggers;
 using Configuration;
 
@@ -22,10 +23,16 @@ namespace TalkClient.Contacts
 			this.logger = agileLogger ?? new EmptyAgileLogger();
 			this.unitTypeRecognizer = new CacheUnitTypeRecognizer(this);
 			this.localPersistence = UserLocalPersistence<TUser, TGroup, TOrgItem>.Load(path);
-			if (this.localPersistence == null)
+			if (this.localPersistence != null)
 			{
-				return;
+				this.LoadLocalState();
 			}
+			// The current user is there from the start: from the last login's file, else from the server.
+			this.Self = this.GetOrLoadUser(userID);
+		}
+
+		private void LoadLocalState()
+		{
 			foreach (TUser user in this.localPersistence.UserList ?? new List<TUser>())
 			{
 				this.userManager.Add(user.ID, user);
@@ -39,7 +46,6 @@ namespace TalkClient.Contacts
 				this.organizationManager = new OrganizationManager<TOrgItem>(this.localPersistence.OrganizationBag.ItemList, this.localPersistence.OrganizationBag.Version);
 			}
 			this.recentEntries = this.localPersistence.RecentEntries ?? new List<string>();
-			this.Self = this.userManager.Get(userID);
 		}
 
 		/// <summary>Loads everything from the server, replacing the cache.</summary>
@@ -192,6 +198,111 @@ namespace TalkClient.Contacts
 			}
 			return group;
 		}
+
+		/// <summary>Takes a newer copy of a user from the server in place of the cached one.</summary>
+		public void UpdateUser(TUser user)
+		{
+			this.userManager.Add(user.ID, user);
+			if (user.ID == this.currentUserID)
+			{
+				this.Self = user;
+				if (this.selfInfoChanged != null)
+				{
+					this.selfInfoChanged();
+				}
+			}
+			else if (this.userInfoChanged != null)
+			{
+				this.userInfoChanged(user);
+			}
+		}
+
+		/// <summary>The cached group's name or announcement changed.</summary>
+		public void OnGroupInfoChanged(string groupID, string operatorID)
+		{
+			TGroup group = this.groupManager.Get(groupID);
+			if (group != null && this.groupChanged != null)
+			{
+				this.groupChanged(group, GroupChangedType.ChangeName, operatorID, null);
+			}
+		}
+
+		// The friend catalogs of the current user: each change is made on Self first, then told.
+		public void AddFriendCatalogMovedHandler(CbGeneric<string, string, string> handler)
+		{
+			this.friendMoved += handler;
+		}
+
+		public void AddCatalogAddedHandler(CbGeneric<string> handler)
+		{
+			this.catalogAdded += handler;
+		}
+
+		public void AddCatalogRemovedHandler(CbGeneric<string> handler)
+		{
+			this.catalogRemoved += handler;
+		}
+
+		public void AddCatalogRenamedHandler(CbGeneric<string, string> handler)
+		{
+			this.catalogRenamed += handler;
+		}
+
+		public void AddFriendAcceptedHandler(CbGeneric<TUser> handler)
+		{
+			this.friendAccepted += handler;
+		}
+
+		/// <summary>A friend request of or to the current user was agreed and the user is now a friend.</summary>
+		public void OnFriendAccepted(TUser user)
+		{
+			if (this.friendAccepted != null)
+			{
+				this.friendAccepted(user);
+			}
+		}
+
+		public void OnFriendMoved(string friendID, string oldCatalog, string newCatalog)
+		{
+			if (this.friendMoved != null)
+			{
+				this.friendMoved(friendID, oldCatalog, newCatalog);
+			}
+		}
+
+		public void OnFriendCatalogAdded(string catalog)
+		{
+			if (this.catalogAdded != null)
+			{
+				this.catalogAdded(catalog);
+			}
+		}
+
+		public void OnFriendCatalogRemoved(string catalog)
+		{
+			if (this.catalogRemoved != null)
+			{
+				this.catalogRemoved(catalog);
+			}
+		}
+
+		public void OnFriendCatalogNameChanged(string oldName, string newName)
+		{
+			if (this.catalogRenamed != null)
+			{
+				this.catalogRenamed(oldName, newName);
+			}
+		}
+
+		private event CbGeneric<string, string, string> friendMoved;
+
+		private event CbGeneric<string> catalogAdded;
+
+		private event CbGeneric<string> catalogRemoved;
+
+		private event CbGeneric<string, string> catalogRenamed;
+
+		private event CbGeneric<TUser> friendAccepted;
 
 		/// <summary>Tells users, groups and organisation units apart by the cache that holds them.</summary>
 		private class CacheUnitTypeRecognizer : IUnitTypeRecognizer

@@ -303,6 +303,11 @@ namespace TalkClient.Contacts
 			return this.organizationManager;
 		}
 
+		public void SetOrganizationManager(OrganizationManager<TOrgItem> manager)
+		{
+			this.organizationManager = manager;
+		}
+
 		public List<string> GetRecentEntries()
 		{
 			// Never returns null, so callers can iterate without checking.
@@ -313,7 +318,7 @@ namespace TalkClient.Contacts
 		{
 			// Passes null so the previously loaded recent list is kept, and pulls the unread
 			// counts from the main window.
-			this.SaveLocalState(null, LoginWindow.MainWindow.GetUnreadMessageCounts());
+			this.SaveLocalState(null, LoginWindow.mainWin.GetNameIndex());
 		}
 
 		public List<string> GetPersistedRecentList()
@@ -549,7 +554,7 @@ namespace TalkClient.Contacts
 					// The busy flag is pushed to the main window through DelegateRunner rather
 					// than called directly. It is sent for every status change of a cached
 					// non-self user, busy or not, and whether or not a status handler is attached.
-					DelegateRunner.RunAction2<string, bool>(new Action<string, bool>(LoginWindow.MainWindow.OnUserBusyChanged), userID, status == UserStatus.Busy);
+					DelegateRunner.RunAction2<string, bool>(new Action<string, bool>(LoginWindow.mainWin.SetElementVisible), userID, status == UserStatus.Busy);
 				}
 			}
 		}
@@ -660,7 +665,7 @@ namespace TalkClient.Contacts
 		{
 			// The main window is told about the update before any check. This happens even for an
 			// unknown user ID, for which nothing else changes.
-			LoginWindow.MainWindow.OnUserInfoUpdated(userID);
+			LoginWindow.mainWin.RefreshUserDisplay(userID);
 			if (this.Self.ID == userID)
 			{
 				this.Self.Name = name;

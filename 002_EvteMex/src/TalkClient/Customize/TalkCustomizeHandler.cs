@@ -53,8 +53,8 @@ namespace TalkClient.Customize
 			if (informationType == this.context.GetInfoType().ChangeUnitCommentName) 
 			{
 				ChangeCommentNameContract commentNameContract = CompactPropertySerializer.Default.Deserialize<ChangeCommentNameContract>(info, 0);
-				this.context.GetTalkDirectory().GetCurrentUser().ChangeUnitCommentName(commentNameContract.UnitID, commentNameContract.CommentName);
-				this.context.GetTalkDirectory().OnUnitCommentNameChanged(commentNameContract.UnitID, commentNameContract.CommentName);
+				this.context.GetTalkDirectory().GetSelf().ChangeUnitCommentName(commentNameContract.UnitID, commentNameContract.CommentName);
+				this.context.GetTalkDirectory().SetUnitComment(commentNameContract.UnitID, commentNameContract.CommentName);
 			}
 			else if (informationType == this.context.GetInfoType().RecallMessage)
 			{
@@ -89,37 +89,37 @@ namespace TalkClient.Customize
 			else if (informationType == this.context.GetInfoType().ChangeMyBaseInfo)
 			{
 				ChangeUserBaseInfoContract baseInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeUserBaseInfoContract>(info, 0);
-				this.context.GetTalkDirectory().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
+				this.context.GetTalkDirectory().UpdateUserInfo(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
 			}
 			else if (informationType == this.context.GetInfoType().ChangeMyHeadImage)
 			{
 				ChangeHeadImageContract headImageContract = CompactPropertySerializer.Default.Deserialize<ChangeHeadImageContract>(info, 0);
-				this.context.GetTalkDirectory().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
+				this.context.GetTalkDirectory().UpdateUserHeadImage(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
 			}
 			else if (informationType == this.context.GetInfoType().MoveFriendToOtherCatalog)
 			{
 				MoveFriendToOtherCatalogContract moveContract = CompactPropertySerializer.Default.Deserialize<MoveFriendToOtherCatalogContract>(info, 0);
 				// The local lists change before the cache event fires, so handlers read the moved
 				// state. The catalog add, remove and rename below follow the same order.
-				this.context.GetTalkDirectory().GetCurrentUser().MoveFriend(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
+				this.context.GetTalkDirectory().GetSelf().MoveFriend(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
 				this.context.GetTalkDirectory().OnFriendMoved(moveContract.FriendID, moveContract.OldCatalog, moveContract.NewCatalog);
 			}
 			else if (informationType == this.context.GetInfoType().AddFriendCatalog)
 			{
 				string catalogName = Encoding.UTF8.GetString(info);
-				this.context.GetTalkDirectory().GetCurrentUser().AddFriendCatalog(catalogName);
+				this.context.GetTalkDirectory().GetSelf().AddFriendCatalog(catalogName);
 				this.context.GetTalkDirectory().OnFriendCatalogAdded(catalogName);
 			}
 			else if (informationType == this.context.GetInfoType().RemoveFriendCatalog)
 			{
 				string catalogName = Encoding.UTF8.GetString(info);
-				this.context.GetTalkDirectory().GetCurrentUser().RemvoeFriendCatalog(catalogName);
+				this.context.GetTalkDirectory().GetSelf().RemvoeFriendCatalog(catalogName);
 				this.context.GetTalkDirectory().OnFriendCatalogRemoved(catalogName);
 			}
 			else if (informationType == this.context.GetInfoType().ChangeFriendCatalogName)
 			{
 				ChangeCatalogContract catalogContract = CompactPropertySerializer.Default.Deserialize<ChangeCatalogContract>(info, 0);
-				this.context.GetTalkDirectory().GetCurrentUser().ChangeFriendCatalogName(catalogContract.OldName, catalogContract.NewName);
+				this.context.GetTalkDirectory().GetSelf().ChangeFriendCatalogName(catalogContract.OldName, catalogContract.NewName);
 				this.context.GetTalkDirectory().OnFriendCatalogNameChanged(catalogContract.OldName, catalogContract.NewName);
 			}
 			else if (informationType == this.context.GetInfoType().HandleAddFriendRequest)
@@ -142,20 +142,20 @@ namespace TalkClient.Customize
 				// Quitting and deleting a group on another device are handled alike: both remove
 				// the group locally, with destUserID as the operator.
 				string groupID = Encoding.UTF8.GetString(info);
-				this.context.GetTalkDirectory().OnGroupDeleted(groupID, destUserID);
+				this.context.GetTalkDirectory().QuitGroup3(groupID, destUserID);
 			}
 			else if (informationType == this.context.GetInfoType().DeleteGroup)
 			{
 				string groupID = Encoding.UTF8.GetString(info);
-				this.context.GetTalkDirectory().OnGroupDeleted(groupID, destUserID);
+				this.context.GetTalkDirectory().QuitGroup3(groupID, destUserID);
 			}
 			else if (informationType == this.context.GetInfoType().RemoveFriend)
 			{
 				string friendID = Encoding.UTF8.GetString(info);
 				// Here the removal event fires before the friend leaves the current user's list,
 				// so handlers can still see the friend. The opposite order is used for catalogs.
-				this.context.GetTalkDirectory().OnFriendRemoved(friendID);
-				this.context.GetTalkDirectory().GetCurrentUser().RemoveFriend(friendID);
+				this.context.GetTalkDirectory().DeleteUser(friendID);
+				this.context.GetTalkDirectory().GetSelf().RemoveFriend(friendID);
 			}
 			else
 			{
@@ -164,16 +164,16 @@ namespace TalkClient.Customize
 				if (informationType == this.context.GetInfoType().NotDisturb)
 				{
 					SetNotDisturbOrTopChatContract notDisturbContract = CompactPropertySerializer.Default.Deserialize<SetNotDisturbOrTopChatContract>(info, 0);
-					this.context.GetTalkDirectory().GetCurrentUser().SetNotDisturb(notDisturbContract.IsAddOperation, notDisturbContract.TargetID);
+					this.context.GetTalkDirectory().GetSelf().SetNotDisturb(notDisturbContract.IsAddOperation, notDisturbContract.TargetID);
 					// The main window is updated through DelegateRunner, not called directly from
 					// this network callback.
-					global::Invocation.DelegateRunner.RunAction<string>(global::Login.LoginWindow.MainWindow.OnNotDisturbChanged, notDisturbContract.TargetID);
+					global::Invocation.DelegateRunner.RunAction1<string>(global::Login.LoginWindow.mainWin.UpdateNotDisturb, notDisturbContract.TargetID);
 				}
 				if (informationType == this.context.GetInfoType().TopChat)
 				{
 					SetNotDisturbOrTopChatContract topChatContract = CompactPropertySerializer.Default.Deserialize<SetNotDisturbOrTopChatContract>(info, 0);
-					this.context.GetTalkDirectory().GetCurrentUser().SetTopChat(topChatContract.IsAddOperation, topChatContract.TargetID);
-				    global::Invocation.DelegateRunner.RunAction<string>(global::Login.LoginWindow.MainWindow.OnTopChatChanged, topChatContract.TargetID);
+					this.context.GetTalkDirectory().GetSelf().SetTopChat(topChatContract.IsAddOperation, topChatContract.TargetID);
+				    global::Invocation.DelegateRunner.RunAction1<string>(global::Login.LoginWindow.mainWin.UpdateTopChat, topChatContract.TargetID);
 				}
 			}
 		}
@@ -225,13 +225,13 @@ namespace TalkClient.Customize
                             {
                                 return ;
                             }
-                            if (user.UserStatus == TalkBase.UserStatus.Offline || user.UserStatus == TalkBase.UserStatus.Invisible)
+                            if (user.UserStatus == TalkBase.UserStatus.OffLine || user.UserStatus == TalkBase.UserStatus.Hide)
                             {
                                 //强制将其上线, 解决下列场景下用户离线的问题:
                                 //用户A通过认证服务上线；
                                 //A注销后，重启客户端，此时发送给用户的消息都会被认为是离线消息，引擎对于离线消息会跳过。------------------【故意如此】
                                 //此处强制将其上线，解决用户无法又线的问题.
-                                this.context.GetTalkDirectory().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
+                                this.context.GetTalkDirectory().SetUserStatus(sourceUserID, TalkBase.UserStatus.Online);
                             }
                         }
                         else
@@ -277,18 +277,18 @@ namespace TalkClient.Customize
             else if (informationType == this.context.GetInfoType().UserHeadImageChanged)
             {
                 ChangeHeadImageContract headImageContract = CompactPropertySerializer.Default.Deserialize<ChangeHeadImageContract>(info, 0);
-                this.context.GetTalkDirectory().OnUserHeadImageChanged(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
+                this.context.GetTalkDirectory().UpdateUserHeadImage(headImageContract.UserID, headImageContract.HeadImageIndex, headImageContract.HeadImage, headImageContract.UserLatestVersion);
             }
             else if (informationType == this.context.GetInfoType().UserBusinessInfoChanged)
             {
                 UserBusinessInfoChangedNotifyContract businessInfoContract = CompactPropertySerializer.Default.Deserialize<UserBusinessInfoChangedNotifyContract>(info, 0);
-                this.context.GetTalkDirectory().OnUserBusinessInfoChanged(businessInfoContract.UserID, businessInfoContract.BusinessInfo, businessInfoContract.LatestVersion);
+                this.context.GetTalkDirectory().UpdateUserBusinessInfo(businessInfoContract.UserID, businessInfoContract.BusinessInfo, businessInfoContract.LatestVersion);
             }
             else if (informationType == 24) //电话号
             {
                 //处理来自好友的“手机号码已更改通知”
                 PhoneChangedContract phoneContract = CompactPropertySerializer.Default.Deserialize<PhoneChangedContract>(info, 0);
-                this.context.GetTalkDirectory().OnUserPhoneChanged(phoneContract.UserID, phoneContract.NewPhone);
+                this.context.GetTalkDirectory().UpdateUserPhone(phoneContract.UserID, phoneContract.NewPhone);
             }
             else if (informationType == this.context.GetInfoType().SystemMessage)
             {
@@ -348,7 +348,7 @@ namespace TalkClient.Customize
                 }
                 // The friend view is refreshed for the tag's user whether the refusal was queued
                 // or handed to the client.
-                global::Login.LoginWindow.MainWindow.RefreshFriend(tag);
+                global::Login.LoginWindow.mainWin.RefreshUserDisplay(tag);
             }
             else if (informationType == this.context.GetInfoType().GetAddFriendPage)
             {
@@ -362,9 +362,9 @@ namespace TalkClient.Customize
                 string catalogName = string.IsNullOrEmpty(tag) ? global::Resources.StringDecryptor.GetStringAt(624) : tag;
                 // The friend is added to the current user's lists before the event fires, so
                 // listeners already see the new friend.
-                this.context.GetTalkDirectory().GetCurrentUser().AddFriend(friend.ID, catalogName);
-                this.context.GetTalkDirectory().OnFriendAdded(friend);
-                global::Login.LoginWindow.MainWindow.RefreshFriend(friend.ID);
+                this.context.GetTalkDirectory().GetSelf().AddFriend(friend.ID, catalogName);
+                this.context.GetTalkDirectory().AddUser(friend);
+                global::Login.LoginWindow.mainWin.RefreshUserDisplay(friend.ID);
             }
             else if (informationType == this.context.GetInfoType().RequestAddGroup)
             {
@@ -424,22 +424,22 @@ namespace TalkClient.Customize
                 // The tag must hold the numeric state. A non-numeric tag throws FormatException,
                 // and a number outside the enum is stored as is.
                 TalkBase.UserState userState = (TalkBase.UserState)int.Parse(tag);
-                this.context.GetTalkDirectory().GetCurrentUser().UserState = userState;
+                this.context.GetTalkDirectory().GetSelf().UserState = userState;
             }
             else if (informationType == this.context.GetInfoType().AddOrgItem)
             {
                 TOrgItem orgItem = CompactPropertySerializer.Default.Deserialize<TOrgItem>(info, 0);
-                this.context.GetTalkDirectory().GetOrgManager().AddOrgItem(orgItem);
+                this.context.GetTalkDirectory().GetOrganizationManager().AddOrgItem(orgItem);
             }
             else if (informationType == this.context.GetInfoType().UpdateOrgItem)
             {
                 TOrgItem orgItem = CompactPropertySerializer.Default.Deserialize<TOrgItem>(info, 0);
-                this.context.GetTalkDirectory().GetOrgManager().UpdateOrgItem(orgItem);
+                this.context.GetTalkDirectory().GetOrganizationManager().UpdateOrgItem(orgItem);
             }
             else if (informationType == this.context.GetInfoType().DeleteOrgItem)
             {
                 string orgItemID = Encoding.UTF8.GetString(info);
-                this.context.GetTalkDirectory().GetOrgManager().DeleteOrgItem(orgItemID);
+                this.context.GetTalkDirectory().GetOrganizationManager().DeleteOrgItem(orgItemID);
             }
         }
         
@@ -517,13 +517,13 @@ namespace TalkClient.Customize
 									{
 										return ;
 									}
-									if (user.UserStatus == TalkBase.UserStatus.Offline || user.UserStatus == TalkBase.UserStatus.Invisible)
+									if (user.UserStatus == TalkBase.UserStatus.OffLine || user.UserStatus == TalkBase.UserStatus.Hide)
 									{
 										//强制将其上线, 解决下列场景下用户离线的问题:
 										//用户A通过认证服务上线；
 										//A注销后，重启客户端，此时发送给用户的消息都会被认为是离线消息，引擎对于离线消息会跳过。------------------【故意如此】
 										//此处强制将其上线，解决用户无法又线的问题.
-										this.context.GetTalkDirectory().ChangeUserStatus(sourceUserID, TalkBase.UserStatus.Online);
+										this.context.GetTalkDirectory().SetUserStatus(sourceUserID, TalkBase.UserStatus.Online);
 									}
 								}
 								else
@@ -611,12 +611,12 @@ namespace TalkClient.Customize
 				else if (informationType == this.context.GetInfoType().SomeoneRegisteredNotify)
 				{
 					TUser newUser = CompactPropertySerializer.Default.Deserialize<TUser>(info, 0);
-					this.context.GetTalkDirectory().OnUserRegistered(newUser);
+					this.context.GetTalkDirectory().RegisterUser(newUser);
 				}
 				else if (informationType == this.context.GetInfoType().SomeoneDeletedNotify)
 				{
 					OperateContract operateContract = CompactPropertySerializer.Default.Deserialize<OperateContract>(info, 0);
-					this.context.GetTalkDirectory().OnUserDeleted(operateContract.TargetUserID, operateContract.OperatorUserID);
+					this.context.GetTalkDirectory().RemoveUser(operateContract.TargetUserID, operateContract.OperatorUserID);
 				}
 				else if (informationType == this.context.GetInfoType().InputingNotify)
 				{
@@ -625,18 +625,18 @@ namespace TalkClient.Customize
 				else if (informationType == this.context.GetInfoType().FriendRemovedNotify)
 				{
 					string friendID = Encoding.UTF8.GetString(info);
-					this.context.GetTalkDirectory().OnFriendRemoved(friendID);
-					this.context.GetTalkDirectory().GetCurrentUser().RemoveFriend(friendID);
+					this.context.GetTalkDirectory().DeleteUser(friendID);
+					this.context.GetTalkDirectory().GetSelf().RemoveFriend(friendID);
 				}
 				else if (informationType == this.context.GetInfoType().UserBaseInfoChanged)
 				{
 					ChangeUserBaseInfoContract baseInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeUserBaseInfoContract>(info, 0);
-					this.context.GetTalkDirectory().OnUserBaseInfoChanged(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
+					this.context.GetTalkDirectory().UpdateUserInfo(baseInfoContract.UserID, baseInfoContract.Name, baseInfoContract.Signature, baseInfoContract.OrgID, baseInfoContract.Position, baseInfoContract.UserLatestVersion, null);
 				}
 				else if (informationType == this.context.GetInfoType().UserStatusChanged)
 				{
 					UserStatusChangedContract statusContract = CompactPropertySerializer.Default.Deserialize<UserStatusChangedContract>(info, 0);
-					this.context.GetTalkDirectory().ChangeUserStatus(statusContract.UserID, (TalkBase.UserStatus)statusContract.NewStatus);
+					this.context.GetTalkDirectory().SetUserStatus(statusContract.UserID, (TalkBase.UserStatus)statusContract.NewStatus);
 				}
 				else if (informationType == this.context.GetInfoType().Vibration)
 				{
@@ -692,12 +692,12 @@ namespace TalkClient.Customize
 			else if (broadcastType == this.context.GetInfoType().SomeoneJoinGroup)
 			{
 				string memberID = Encoding.UTF8.GetString(content);
-				this.context.GetTalkDirectory().OnSomeoneJoinGroup(groupID, memberID);
+				this.context.GetTalkDirectory().AddGroupMember(groupID, memberID);
 			}
 			else if (broadcastType == this.context.GetInfoType().SomeoneQuitGroup)
 			{
 				string memberID = Encoding.UTF8.GetString(content);
-				this.context.GetTalkDirectory().OnSomeoneQuitGroup(groupID, memberID);
+				this.context.GetTalkDirectory().RemoveGroupMember(groupID, memberID);
 			}
 			else if (broadcastType == this.context.GetInfoType().GroupDeleted)
 			{
@@ -708,14 +708,14 @@ namespace TalkClient.Customize
 				{
 					operatorID = Encoding.UTF8.GetString(content);
 				}
-				this.context.GetTalkDirectory().OnGroupDeleted(groupID, operatorID);
+				this.context.GetTalkDirectory().QuitGroup3(groupID, operatorID);
 			}
 			else if (broadcastType == this.context.GetInfoType().GroupInfoChanged)
 			{
 				ChangeGroupInfoContract groupInfoContract = CompactPropertySerializer.Default.Deserialize<ChangeGroupInfoContract>(content, 0);
 				// Changes for a group not in the cache are ignored, and no changed event is
 				// raised.
-				TGroup group = this.context.GetTalkDirectory().GetGroup(groupID, false);
+				TGroup group = this.context.GetTalkDirectory().GetOrLoadGroup(groupID, false);
 				if (group != null)
 				{
 					// The cached group is updated in place before the event, so listeners read the
@@ -728,12 +728,12 @@ namespace TalkClient.Customize
 			else if (broadcastType == this.context.GetInfoType().PulledIntoGroupNotify)
 			{
 				ManageGroupMembersNotifyContract membersContract = CompactPropertySerializer.Default.Deserialize<ManageGroupMembersNotifyContract>(content, 0);
-				this.context.GetTalkDirectory().OnMembersPulledIntoGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
+				this.context.GetTalkDirectory().AddGroupMembers(groupID, membersContract.OperatorID, membersContract.GuestList);
 			}
 			else if (broadcastType == this.context.GetInfoType().RemovedFromGroupNotify)
 			{
 				ManageGroupMembersNotifyContract membersContract = CompactPropertySerializer.Default.Deserialize<ManageGroupMembersNotifyContract>(content, 0);
-				this.context.GetTalkDirectory().OnMembersRemovedFromGroup(groupID, membersContract.OperatorID, membersContract.GuestList);
+				this.context.GetTalkDirectory().RemoveGroupMembers(groupID, membersContract.OperatorID, membersContract.GuestList);
 			}
 			else if (broadcastType == this.context.GetInfoType().GroupBan4Group)
 			{

@@ -28,7 +28,7 @@ namespace App.Chat.ContactList {
                     TextBlock Name = this.FindPresenterByName<TextBlock>("PART_Name");
                     Name.Text = "我的电脑";
                 } else {
-                    if (!AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(getIndex.ID)) {
+                    if (!AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(getIndex.ID)) {
                         TextBlock Name = this.FindPresenterByName<TextBlock>("Signature");
                         Name.Text = "临时好友";
                     }

@@ -18,7 +18,7 @@ namespace App.Chat.Contacts {
     using ChatInfo.Views;
     using ChatRecords2;
     using ChatHistoryWindows;
-    using Imaging;
+    using global::Imaging;
     using EvteMex.Flat.Linux.Views;
 
     /// <summary>
@@ -114,7 +114,7 @@ namespace App.Chat.Contacts {
             } else {
                 CydebexUser friend = AppServices.GetChatContext().GetTalkDirectory().GetUser(user.ID);//获得联系人实例
                 MemberItem friendDetail = new MemberItem(friend);
-                LoginWindow.MainView.ShowUserDetail(friendDetail);
+                LoginWindow.mainWin.ShowReceivedUser(friendDetail);
                 this.Focus();
             }
         }
@@ -137,7 +137,7 @@ namespace App.Chat.Contacts {
             ContactModel p = this.DataContext as ContactModel;
             if (p == null) {
             } else {
-                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(p.ID);
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(p.ID);
                 ChatInfoPanel chatInfoPanel = new ChatInfoPanel();
 
                 ChatSummary item = chatInfoPanel.ToListItem(unit);
@@ -164,13 +164,13 @@ namespace App.Chat.Contacts {
                     item.SpeakTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 }
 
-                LoginWindow.MainView.OpenUserChat(item, true);//打开聊天窗口
+                LoginWindow.mainWin.OpenUserChat(item, true);//打开聊天窗口
             }
         }        
 
         private void Friend_ChateFile_Fast(object sender) {
             ContactModel p = this.DataContext as ContactModel;
-            MainWindow main = LoginWindow.MainView;
+            MainWindow main = LoginWindow.mainWin;
 
             if (p == null) {
                 return;

@@ -18,17 +18,17 @@ namespace App.Grid.Header
             var tag = Column.Tag.ToString();
             if (tag == "Group")
             {
-                LoginWindow.Current.GetGroupTransferWindow().ckGroups = this.FindPresenterByName<CheckBox>("ckSelectedAll");
+                LoginWindow.mainWin.GetCurrentUserProfile().autoSaveCheck = this.FindPresenterByName<CheckBox>("ckSelectedAll");
             }
             else if (tag == "Friend")
             {
-                LoginWindow.Current.GetGroupTransferWindow().ckFriends = this.FindPresenterByName<CheckBox>("ckSelectedAll");
+                LoginWindow.mainWin.GetCurrentUserProfile().showHintsCheck = this.FindPresenterByName<CheckBox>("ckSelectedAll");
             }
             else
             {
                 // Any tag other than "Group" or "Friend" lands here, so an unset or mistyped tag
-                // registers as ckApps.
-                LoginWindow.Current.GetGroupTransferWindow().ckApps = this.FindPresenterByName<CheckBox>("ckSelectedAll");
+                // registers as the organisation view's box.
+                LoginWindow.mainWin.GetCurrentUserProfile().enableLoggingCheck = this.FindPresenterByName<CheckBox>("ckSelectedAll");
             }
             
         }

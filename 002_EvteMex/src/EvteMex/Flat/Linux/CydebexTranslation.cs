@@ -9,6 +9,13 @@ namespace EvteMex.Flat.Linux
     {
         public static Dictionary<string, object> Translations = new Dictionary<string, object>
         {
+            { "Label_ChatMessage_SendAudio", "[语音]" },
+            { "Label_ChatMessage_SendPhoto", "[图片]" },
+            { "Label_ChatMessage_SendRich", "[图文]" },
+            { "Label_ChatMessage_SendVideo", "[视频]" },
+            { "Label_ChatMessage_SnapChat", "[阅后即焚]" },
+            { "Label_ctInfo_ChatMessage_SelfName", "我" },
+            { "Label_ctInfo_LastwordsFormat", "{0}: {1}" },
             { "cancle", "取消" },
             { "close", "关闭" },
             { "confirm", "确定" },

@@ -38,7 +38,7 @@ namespace Ui.GridCells.Actions
 
         protected override void InitializeComponent()
         {
-            this.CommandContext = LoginWindow.Current.GetMainWindow().GetOrganizationView();
+            this.CommandContext = LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter();
             this.Width = 30;
             this.Height = StringDecryptor.GetStringAt(47748);
 
@@ -57,7 +57,7 @@ namespace Ui.GridCells.Actions
             button.Width = 40;
             button.Classes = "addBtns";
             button.Content = "＋";
-            button.Commands.Add(StringDecryptor.GetStringAt(3344), new Action<CPF.CpfObject, object>((sender, e) => LoginWindow.Current.GetMainWindow().GetOrganizationView().DispatchButtonClick(sender, (MouseEventArgs)e)));
+            button.Commands.Add(StringDecryptor.GetStringAt(3344), new Action<CPF.CpfObject, object>((sender, e) => LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().DispatchButtonClick(sender, (MouseEventArgs)e)));
             children_wrapPanel.Add(button);
 
             wrapPanel.Children.Add(new TextBlock { MarginLeft = 2, Text = "", MarginTop = 12, FontSize = 14 });
@@ -69,7 +69,7 @@ namespace Ui.GridCells.Actions
             button2.Width = 40;
             button2.Classes = "addBtns";
             button2.PresenterFor = this;
-            button2.Commands.Add(StringDecryptor.GetStringAt(3344), new Action<CPF.CpfObject, object>((sender, e) => LoginWindow.Current.GetMainWindow().GetOrganizationView().ToggleUserStateAsync(sender, (MouseEventArgs)e)));
+            button2.Commands.Add(StringDecryptor.GetStringAt(3344), new Action<CPF.CpfObject, object>((sender, e) => LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().ToggleUserStateAsync(sender, (MouseEventArgs)e)));
             button2.Commands.Add(StringDecryptor.GetStringAt(16824), new Action<CPF.CpfObject, object>((sender, e) =>
             {
                 OnSubButtonPropertyChanged(sender, (CPFPropertyChangedEventArgs)e);

@@ -117,7 +117,7 @@ namespace EvteMex.Flat.Linux.Controls
         {
             base.OnRender(dc);
             // The base draws first, so the bubbles are painted over it.
-            _ChatIBubbleHost.Render(dc);
+            _ChatIBubbleHost.DrawItems(dc);
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)

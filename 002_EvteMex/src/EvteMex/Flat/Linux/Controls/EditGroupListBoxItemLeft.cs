@@ -30,7 +30,7 @@ namespace EvteMex.Flat.Linux.Controls
                 this.Width = 267f;
             }
             this.Height = 62f;
-            this.Children.Add(new WrapPanel { IsAntiAlias = true, Size = SizeField.Fill, Children = { new Picture { MarginTop = 13, MarginLeft = 26, Height = 34, Width = 34, Stretch = Stretch.Fill, Bindings = { { nameof(Picture.Source), nameof(MemberItem.Header), null, BindingMode.OneWay } } } ,new Grid { IsAntiAlias=true, Width=206f, Children= {
+            this.Children.Add(new WrapPanel { IsAntiAlias = true, Size = SizeField.Fill, Children = { new Picture { MarginTop = 13, MarginLeft = 26, Height = 34, Width = 34, Stretch = Stretch.Fill, Bindings = { { nameof(Picture.Source), nameof(MemberItem.HeadImage), null, BindingMode.OneWay } } } ,new Grid { IsAntiAlias=true, Width=206f, Children= {
                            
                             new TextBlock { FontSize=14f, MarginLeft = 4, MarginTop = 10, Text="awaaaaaa", Bindings = { { nameof(TextBlock.Text), nameof(MemberItem.Name), null, BindingMode.OneWay } }, MaxWidth = 150, Height = 15, TextTrimming = CPF.Drawing.TextTrimming.CharacterEllipsis } ,
                             new Picture { IsAntiAlias=true,Name="homeowner",PresenterFor=this, Width = 22, Height = 22, Stretch = Stretch.Fill,MarginTop=10.0f,MarginRight=20.0f, Source="/Resources/无对话窗口.png" }

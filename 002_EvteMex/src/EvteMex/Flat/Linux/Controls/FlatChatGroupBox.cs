@@ -54,7 +54,7 @@ namespace EvteMex.Flat.Linux.Controls
 
 		private MainWindow GetMainWindow()
 		{
-			return LoginWindow.MainWindowInstance;
+			return LoginWindow.mainWin;
 		}
 
 		internal string GetGroupId()
@@ -79,7 +79,7 @@ namespace EvteMex.Flat.Linux.Controls
 			try
 			{
 				viewModel.UserList = new Collection<MemberItem>();
-				group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupID, needMemberLoaded: false);
+				group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupID, false);
 			}
 			catch (Exception ex)
 			{
@@ -165,7 +165,7 @@ namespace EvteMex.Flat.Linux.Controls
 			float value = 0f;
 			float value2 = 1f;
 			float value3 = 0f;
-			chatPanel2.BorderThickness = new Thickness(ref num, ref value, ref value2, ref value3);
+			chatPanel2.BorderThickness = new Thickness(num, value, value2, value3);
 			chatPanel.BorderType = BorderType.BorderThickness;
 			chatPanel.BorderFill = StringDecryptor.GetStringAt(7364);
 			((CpfObject)chatPanel).Attacheds.Add<int>(Grid.RowIndex, 1);
@@ -180,7 +180,7 @@ namespace EvteMex.Flat.Linux.Controls
 				filePanel.SetUnit(group);
 				recentChatPanel = GetMainWindow().GetMessageHistory();
 				nameBlock.MouseDown += GetMainWindow().OnOpenDetailsClick;
-				fileTransferViewer = filePanel.GetChatContent().GetFileTransferViewer();
+				fileTransferViewer = filePanel.GetChatContent().GetRenderer();
 				fileTransferViewer.InitializeFileController(AppServices.GetChatContext(), AppServices.GetChatContext().RapidEngine().FileOutter, IsProjectForThisGroup);
 				fileTransferViewer.FileTransDisruptted += OnFileTransDisruptted;
 				fileTransferViewer.AddTransferCompletedHandler(OnTransferCompleted);
@@ -260,7 +260,7 @@ namespace EvteMex.Flat.Linux.Controls
 				}
 				else
 				{
-					Task<string[]> selectFiles = ResourceDialogs.ShowOpenFileDialog(GetMainWindow(), StringDecryptor.GetStringAt(50928), false);
+					Task<string[]> selectFiles = ResourceDialogs.ShowOpenDialog(GetMainWindow(), StringDecryptor.GetStringAt(50928), false);
 					// ConfigureAwait(true) resumes on the captured context, so the panel and
 					// dialog calls after the await run back on that context.
 					await selectFiles.ConfigureAwait(true);
@@ -345,7 +345,7 @@ namespace EvteMex.Flat.Linux.Controls
 			}
 			string sessionID = Comment4OfflineFile.ParseUserID(transferingProject.Comment);
 			string userID = UiResources.GetSegmentAfterHash(transferingProject.SenderID);
-			IUnit obj = AppServices.GetChatContext().GetTalkDirectory().GetUnit(sessionID);
+			IUnit obj = AppServices.GetChatContext().GetTalkDirectory().FindUnit(sessionID);
 			bool isGroup = obj != null && obj.UnitType == UnitType.Group;
 			// The record takes the chat session ID from the transfer comment. It is marked as a
 			// group chat only if the cache resolves that ID to a group unit.
@@ -355,7 +355,7 @@ namespace EvteMex.Flat.Linux.Controls
 			chatMessageRecord.SourceFileSize = (long)transferingProject.TotalSize;
 			// The record is persisted before it is added to the main window's chat view.
 			AppServices.GetChatContext().ChatRecordPersister().InsertChatMessageRecord(chatMessageRecord);
-			LoginWindow.MainWindowInstance.AddChatMessage(GetGroupId(), chatMessageRecord);
+			LoginWindow.mainWin.AddChatMessage(GetGroupId(), chatMessageRecord);
 		}
 
 		private void UpdateRecentChat(IUnit unit)
@@ -422,7 +422,7 @@ namespace EvteMex.Flat.Linux.Controls
 		/// </summary>
 		internal void OnGroupChanged(GroupChangedType changedType, string operatorID, string param)
 		{
-			if (changedType == GroupChangedType.GroupMemberAdded)
+			if (changedType == GroupChangedType.MemberAdd)
 			{
 				if (string.IsNullOrEmpty(param))
 					return;
@@ -436,14 +436,14 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				ShowRejectedOrExitedTip(operatorID, param, isOperatorReject: true);
 			}
-			else if (changedType == GroupChangedType.Renamed)
+			else if (changedType == GroupChangedType.ChangeName)
 			{
 				// On rename, the group is fetched again from the cache and rebound, so the data
 				// context shows the new name.
-				group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(((GroupBase)group).ID, needMemberLoaded: false);
+				group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(((GroupBase)group).ID, false);
 				BindDataContext();
 			}
-			else if (changedType == GroupChangedType.DissolveByCreator)
+			else if (changedType == GroupChangedType.Dissolve)
 			{
 				// On dissolve by the creator, the recent-contact entry is removed as well.
 				// Dissolve by an administrator only refreshes the user display and clears the chat
@@ -459,18 +459,18 @@ namespace EvteMex.Flat.Linux.Controls
 				GetMainWindow().RefreshUserDisplay(((GroupBase)group).ID);
 				GetMainWindow().ClearChatContent();
 			}
-			else if (changedType == GroupChangedType.GroupMemberInvited)
+			else if (changedType == GroupChangedType.MemberInvite)
 			{
 				ShowRejectedOrExitedTip(operatorID, param, isOperatorReject: false);
 			}
-			else if (changedType == GroupChangedType.GroupMemberExited)
+			else if (changedType == GroupChangedType.MemberQuit)
 			{
-				IUnit unit2 = AppServices.GetChatContext().GetTalkDirectory().GetUnit(param);
+				IUnit unit2 = AppServices.GetChatContext().GetTalkDirectory().FindUnit(param);
 				ShowRejectedOrExitedTip(operatorID, param, isOperatorReject: false);
 			}
-			else if (changedType == GroupChangedType.GroupMemberKicked)
+			else if (changedType == GroupChangedType.MemberKick)
 			{
-				IUnit unit3 = AppServices.GetChatContext().GetTalkDirectory().GetUnit(param);
+				IUnit unit3 = AppServices.GetChatContext().GetTalkDirectory().FindUnit(param);
 				ShowRefusedOrKickedTip(operatorID, param, isGroupOperator: false);
 			}
 		}
@@ -524,7 +524,7 @@ namespace EvteMex.Flat.Linux.Controls
 				((UIElement)chatHistoryWindow).Focus();
 				return;
 			}
-			chatHistoryWindow2 = new ChatHistoryWindow(((GroupBase)group).ID, isSetting: false);
+			chatHistoryWindow2 = new ChatHistoryWindow(((GroupBase)group).ID, isPrivate: false);
 			GetMainWindow().SessionMap.Add(((GroupBase)group).ID, chatHistoryWindow2);
 			ControlExtensions.ShowTopmost(chatHistoryWindow2);
 			chatHistoryWindow2.ScrollToBottom();
@@ -538,7 +538,7 @@ namespace EvteMex.Flat.Linux.Controls
 		{
 			if (!queryCydebexID)
 			{
-				filePanel.ApplyLastWords(sessionID, isGroup: false, showCompleteMessage: false);
+				filePanel.ApplyLastWords(sessionID, isRecalled: false, byPeer: false);
 			}
 			else
 			{

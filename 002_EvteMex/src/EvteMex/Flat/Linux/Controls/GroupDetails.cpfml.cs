@@ -23,6 +23,7 @@ using App.Toolbox;
 using ChatRegistry;
 using TextUtilities;
 using Dialogs3;
+using DialogResults;
 using UserListModels;
 using Contacts;
 using Utilities;
@@ -95,11 +96,11 @@ namespace EvteMex.Flat.Linux.Controls
             this._refreshCount    =   0;
             _announceEmpty          = false;
             _timerTicks          =          1;
-            __MainWindow            = LoginWindow.MainForm;
+            __MainWindow            = LoginWindow.mainWin;
             // The group id is taken from the main window's PendingMessage when the panel is
             // created, so that value must already hold this group's id.
             _groupId      = __MainWindow.PendingMessage;
-            _group              = AppServices.GetChatContext().GetTalkDirectory().GetGroup(_groupId, false);
+            _group              = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(_groupId, false);
         }
 
         /// <summary>
@@ -508,8 +509,8 @@ namespace EvteMex.Flat.Linux.Controls
         /// </summary>
         internal void RefreshToggleStates()
         {
-            ((ToggleButton) this.__GroupChatSwitch).IsChecked = LoginWindow.MainForm.GetSelectedUserIds().Contains(this._groupId);
-            ((ToggleButton) this.__TryChatSwitch).IsChecked = LoginWindow.MainForm.GetPendingFilePaths().Contains(this._groupId);
+            ((ToggleButton) this.__GroupChatSwitch).IsChecked = LoginWindow.mainWin.GetSelectedUserIds().Contains(this._groupId);
+            ((ToggleButton) this.__TryChatSwitch).IsChecked = LoginWindow.mainWin.GetPendingFilePaths().Contains(this._groupId);
         }
 
         /// <summary>
@@ -534,8 +535,8 @@ namespace EvteMex.Flat.Linux.Controls
             if (contains)
             {
                 mainWindow.GetPendingFilePaths().Remove(this._group.ID);
-                AppServices.GetChatContext().Session().RemoveGroupReminder(this._group.ID);
-                LoginWindow.MainForm.GetMessageHistory().SetReminderIcon(this._group.ID, Visibility.Collapsed);
+                AppServices.GetChatContext().Session().CancelNotDisturb(this._group.ID);
+                LoginWindow.mainWin.GetMessageHistory().SetDontDisturb(this._group.ID, Visibility.Collapsed);
             }
         }
 
@@ -546,8 +547,8 @@ namespace EvteMex.Flat.Linux.Controls
             if (!contains)
             {
                 mainWindow.GetPendingFilePaths().Add(this._group.ID);
-                AppServices.GetChatContext().Session().AddGroupReminder(this._group.ID);
-                LoginWindow.MainForm.GetMessageHistory().SetReminderIcon(this._group.ID, Visibility.Visible);
+                AppServices.GetChatContext().Session().SetNotDisturb2(this._group.ID);
+                LoginWindow.mainWin.GetMessageHistory().SetDontDisturb(this._group.ID, Visibility.Visible);
             }
         }
 
@@ -557,9 +558,9 @@ namespace EvteMex.Flat.Linux.Controls
             // unchanged.
             List<String> stringList = this.__MainWindow.GetSelectedUserIds();
             stringList.Remove(this._groupId);
-            LoginWindow.MainForm.GetMessageHistory().RoamingIds.Remove(this._groupId);
-            AppServices.GetChatContext().Session().RemoveRoamingGroup(this._groupId);
-            LoginWindow.MainForm.GetMessageHistory().RefreshItem(this._groupId);
+            LoginWindow.mainWin.GetSelectedUserIds().Remove(this._groupId);
+            AppServices.GetChatContext().Session().CancelTopChat(this._groupId);
+            LoginWindow.mainWin.GetMessageHistory().RefreshUserItem(this._group);
         }
 
         private void OnGroupChatSwitchChecked(Object sender, EventArgs args)
@@ -616,7 +617,7 @@ namespace EvteMex.Flat.Linux.Controls
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            this.RefreshMembers(GroupChangedType.NewTalk, null);
+            this.RefreshMembers(GroupChangedType.Create, null);
             // An empty announcement shows "暂未设置", and _announceEmpty marks that this is
             // placeholder text.
             if (String.IsNullOrEmpty(this._group.Announce))
@@ -625,7 +626,7 @@ namespace EvteMex.Flat.Linux.Controls
                 this._announceEmpty = true;
             }
             // The creator's display name is shown in the "群聊" row.
-            IUnit iunit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(this._group.CreatorID);
+            IUnit iunit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(this._group.CreatorID);
             ((TextBlock) this.__GroupChatTextBlock).Text = iunit.DisplayName;
             // The toggle states are read after a short delay instead of here during
             // initialization.
@@ -655,18 +656,18 @@ namespace EvteMex.Flat.Linux.Controls
             this._previewMembers = new Collection<MemberItem>();
             Collection<MemberItem> members = new Collection<MemberItem>();
             // Skips the main-window refresh on the first call from OnInitialized, which would
-            // otherwise reload the details while they are still being built. Later NewTalk
+            // otherwise reload the details while they are still being built. Later Create
             // refreshes do reload.
-            if (this._refreshCount > 0 && changeType == GroupChangedType.NewTalk)
+            if (this._refreshCount > 0 && changeType == GroupChangedType.Create)
             {
-                this.__MainWindow.RefreshGroupDetails();
+                this.__MainWindow.GroupDetsils();
             }
             UserListModel userListModel   =
                 (UserListModel) this.DataContext;
             // This is the model's own list, not a copy, so the Add and Remove calls below change
             // DataContext.UserList itself.
             members = userListModel.UserList;
-            if (changeType == GroupChangedType.SubmitUser)
+            if (changeType == GroupChangedType.MemberAdd)
             {
                 CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userId);
                 if (cydebexUser != null)
@@ -674,7 +675,7 @@ namespace EvteMex.Flat.Linux.Controls
                     members.Add(new MemberItem(cydebexUser));
                 }
             }
-            else if (changeType == GroupChangedType.UserExit)
+            else if (changeType == GroupChangedType.MemberQuit)
             {
                 // When the user id is not in the list, nothing is removed. The same holds for
                 // InviteUser below.
@@ -684,11 +685,11 @@ namespace EvteMex.Flat.Linux.Controls
                     members.Remove(member);
                 }
             }
-            else if (changeType == GroupChangedType.GroupRemove)
+            else if (changeType == GroupChangedType.Dissolve)
             {
-                LoginWindow.MainForm.TogglePanels();
+                LoginWindow.mainWin.TogglePanels();
             }
-            else if (changeType == GroupChangedType.InviteUser)
+            else if (changeType == GroupChangedType.MemberKick)
             {
                 MemberItem member = members.Find(e=>e.ID ==   userId);
                 if (member != null)
@@ -907,17 +908,17 @@ namespace EvteMex.Flat.Linux.Controls
             try
             {
                 // A locked user gets no dialog and no message; the action simply ends.
-                if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Locked)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.Locked)
                 {
                     return;
                 }
                 Task<ConfirmResult> confirmTask = Notifier.ConfirmAsync(this.__MainWindow, String.Format("您确认要退出群{0}吗?", this._group.Name));
                 if (await confirmTask == ConfirmResult.Yes)
                 {
-                    AppServices.GetChatContext().Session().QuitGroup(this._group.ID);
+                    AppServices.GetChatContext().Session().QuitGroup2(this._group.ID);
                     MainWindow mainWindow = this.__MainWindow;
-                    mainWindow.GetDataService().RemoveConversation(this._group.ID);
-                    mainWindow.GetMessageHistory().RemoveItem(this._group.ID);
+                    mainWindow.GetSessionHost().RemoveGroup(this._group.ID);
+                    mainWindow.GetMessageHistory().RemoveChatItem(this._group.ID);
                     // When the group being left is the chat currently open, the chat container's
                     // second child is removed.
                     if (mainWindow.PendingMessage == this._group.ID)
@@ -940,11 +941,11 @@ namespace EvteMex.Flat.Linux.Controls
         {
             try
             {
-                if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Locked)
+                if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.Locked)
                 {
                     return;
                 }
-                CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().GetGroup(this._group.ID, true);
+                CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(this._group.ID, true);
                 // Deletion goes ahead only when the freshly fetched group exists, has members and
                 // includes the current user. In any other case nothing is shown.
                 if (!(cydebexGroup == null || cydebexGroup.MemberList.Count == 0) && cydebexGroup.MemberList.Contains(AppServices.GetChatContext().AccountId()))
@@ -962,8 +963,8 @@ namespace EvteMex.Flat.Linux.Controls
                         {
                             MainWindow mainWindow = this.__MainWindow;
                             AppServices.GetChatContext().Session().DeleteGroup(cydebexGroup.ID);
-                            mainWindow.GetDataService().RemoveConversation(cydebexGroup.ID);
-                            mainWindow.GetMessageHistory().RemoveItem(cydebexGroup.ID);
+                            mainWindow.GetSessionHost().RemoveGroup(cydebexGroup.ID);
+                            mainWindow.GetMessageHistory().RemoveChatItem(cydebexGroup.ID);
                             if (mainWindow.PendingMessage == this._group.ID)
                             {
                                 ((Panel) mainWindow.ChatContainer).Children.RemoveAt(1);
@@ -974,7 +975,7 @@ namespace EvteMex.Flat.Linux.Controls
                             {
                                 mainWindow.GetGroupChatBoxes().Remove(cydebexGroup.ID);
                             }
-                            mainWindow.GetMessageHistory().RemoveItem(cydebexGroup.ID);
+                            mainWindow.GetMessageHistory().RemoveChatItem(cydebexGroup.ID);
                             mainWindow.HideClosedChat(this._group.ID, false);
                             Notifier.ShowMessage(String.Format("您删除了群{0}", cydebexGroup.Name));
                             mainWindow.RefreshUserDisplay(this._group.ID);

@@ -287,7 +287,7 @@ namespace EvteMex.Flat.Linux.Views
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnWindowClosing(object e, ClosingEventArgs g)
         {
-            LoginWindow.Session.SetCurrent(null);
+            LoginWindow.mainWin.SetGroupCreator(null);
         }
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -388,7 +388,7 @@ namespace EvteMex.Flat.Linux.Views
         public CreateGroup()
         {
             this.initialMemberId = string.Empty;
-            this.HasPendingChanges = false;
+            this.RefreshOnClose = false;
         }
         
         internal string initialMemberId;
@@ -417,7 +417,7 @@ namespace EvteMex.Flat.Linux.Views
             this.searchResults = new Collection<MemberItem>();
             // The current user is taken out of the contact list because SureBtnDown always adds
             // the creator as a member.
-            List<CydebexUser> list = LoginWindow.Session.GetCurrent().GetFriends();
+            List<CydebexUser> list = LoginWindow.mainWin.GetSession().GetAllUsers();
             CydebexUser cydebex = list.Find(delegate(CydebexUser user)
             {
                 return (user.ID == AppServices.GetChatContext().AccountId());
@@ -488,7 +488,7 @@ namespace EvteMex.Flat.Linux.Views
                         }
                         if (this.RefreshOnClose)
                         {
-                            LoginWindow.Session.RefreshGroups();
+                            LoginWindow.mainWin.GetSessionHost().LoadGroups();
                         }
                     }
                     catch (Exception exp)
@@ -695,7 +695,7 @@ namespace EvteMex.Flat.Linux.Views
         {
             if (this.RefreshOnClose)
             {
-                LoginWindow.Session.RefreshGroups();
+                LoginWindow.mainWin.GetSessionHost().LoadGroups();
             }
             base.Close();
         }

@@ -151,7 +151,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private void DeleteMsg()
         {
-            AppServices.GetChatContext().ChatRecordPersister().DeleteChatRecord(this.chatContent.Title());
+            AppServices.GetChatContext().ChatRecordPersister().DeleteChatRecord4GUID(this.chatContent.Title());
             // A target with a one-to-one chat session has its message removed from that session's
             // chat panel. Any other target id is looked up as a group box, and the message is
             // removed from that box's file panel.

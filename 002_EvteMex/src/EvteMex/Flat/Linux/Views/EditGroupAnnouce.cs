@@ -53,8 +53,8 @@ namespace EvteMex.Flat.Linux.Views
             // The date line is fixed when the dialog is built, not when the text is saved.
             this.announce_1 = DateTime.Now.ToString(StringDecryptor.GetStringAt(1244));
 
-            this.user = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser());
-            this._group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupID, false);
+            this.user = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetSelf());
+            this._group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupID, false);
         }
 
         protected override void OnInitialized()
@@ -81,12 +81,12 @@ namespace EvteMex.Flat.Linux.Views
 
         void btn_Save_Click(object sender, MouseButtonEventArgs e)
         {
-            AppServices.GetChatContext().Session().EditAnnouce(this._group.ID, this._group.Name, txtAnnouce.Text);
+            AppServices.GetChatContext().Session().ChangeGroupInfo(this._group.ID, this._group.Name, txtAnnouce.Text);
             // IsEdit and newAnnounce let the caller read the saved text after the dialog closes.
             this.IsEdit = true;
             this.newAnnounce = txtAnnouce.Text;
             Notifier.ShowMessage(StringDecryptor.GetStringAt(6310));
-            LoginWindow.Instance.MainView.Focus();
+            LoginWindow.mainWin.Focus();
             base.Close();
         }
 

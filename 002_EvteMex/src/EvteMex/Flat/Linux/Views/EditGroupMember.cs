@@ -245,7 +245,7 @@ namespace EvteMex.Flat.Linux.Views
                                         MarginTop = 50, Width = 273, Height = 370,
                                         Name="QxL8XrCD4K",
                                         PresenterFor=this,
-                                        ItemTemplate=typeof(Controls.EditGroupMemberListBoxItem)
+                                        ItemTemplate=typeof(EditGroupMemberListBoxItem)
                                     },
                                     new Panel
                                     {
@@ -434,8 +434,8 @@ namespace EvteMex.Flat.Linux.Views
             if (string.IsNullOrEmpty(GroupId))
                 GroupId = FallbackGroupId;
 
-            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(GroupId, false);//群组的信息
-            // Assumes GetGroup returned a group. A null here throws before the list is filled.
+            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(GroupId, false);//群组的信息
+            // Assumes GetOrLoadGroup returned a group. A null here throws before the list is filled.
             creatorId = group.CreatorID;
 
             // In add mode the candidates are all users who are not yet members. In remove mode
@@ -446,7 +446,7 @@ namespace EvteMex.Flat.Linux.Views
                 // Keeps the same list reference as group.MemberList. SureBtnDown sends it to the
                 // server together with the new IDs.
                 currentMemberIds = memberList;//讨论组当前成员列表
-                List<CydebexUser> allUserList = LoginWindow.MainWindowInstance.GetSession().GetAllUsers();
+                List<CydebexUser> allUserList = LoginWindow.mainWin.GetSession().GetAllUsers();
 
                 foreach (CydebexUser eb in allUserList)
                 {
@@ -496,7 +496,7 @@ namespace EvteMex.Flat.Linux.Views
                     // The server receives the full member list, not a change list. The IDs the
                     // user picked go first, then every ID that was already in the group.
                     allMemberIdList.AddRange(currentMemberIds); //讨论组以前的成员也要传给后端
-                    AppServices.GetChatContext().GetTalkDirectory().UpdateGroup(GroupId, allMemberIdList);
+                    AppServices.GetChatContext().Session().ChangeGroupMembers(GroupId, allMemberIdList);
                 }
                 else                               //更新讨论组参与成员
                 {
@@ -514,7 +514,7 @@ namespace EvteMex.Flat.Linux.Views
                     // The creator is added back after the removals, so the creator stays in the
                     // group even when the creator's ID was in SelectedMembers.
                     memberIdList.Add(creatorId);
-                    AppServices.GetChatContext().GetTalkDirectory().UpdateGroup(GroupId, memberIdList);
+                    AppServices.GetChatContext().Session().ChangeGroupMembers(GroupId, memberIdList);
                 }
 
                 UiResources.ShowMessage(UserAccountManager.Instance.Schinese ? "保存成功!" : "Save successfully!", "Tip");

@@ -103,7 +103,7 @@ namespace EvteMex.Flat.Linux.Views {
             this.recentItems = new CPF.Collection<ChatSummary>();
 
             // Only the first recent list group is read.
-            CPF.Collection<ChatSummary> e = LoginWindow.Instance.GetRecentChatPanel().AllChatListModel.RecentListModels[0].RecentList;
+            CPF.Collection<ChatSummary> e = LoginWindow.mainWin.GetMessageHistory().AllChatListModel.RecentListModels[0].RecentList;
             foreach (var s in e) {
                 if (s.ID == this.currentChatId) {
                     continue;
@@ -562,12 +562,12 @@ namespace EvteMex.Flat.Linux.Views {
                     this.searchGroupItems = new CPF.Collection<ChatSummary>();
                     this.recentList.Visibility = CPF.Visibility.Collapsed;
                     this.searchResultViewer.Visibility = CPF.Visibility.Visible;
-                    var searchUserList = AppServices.GetChatContext().GetTalkDirectory().SearchUsers(s);
+                    var searchUserList = AppServices.GetChatContext().GetTalkDirectory().FindUserOrFriends(s);
                     var temp = searchUserList.Find(u => u.ID == this.currentChatId);
                     if (temp != null)
                         searchUserList.Remove(temp);
 
-                    var searchGroupList = AppServices.GetChatContext().Session().SearchGroups(s);
+                    var searchGroupList = AppServices.GetChatContext().Session().SearchGroupList(s);
 
                     var tempg = searchGroupList.Find(g => g.ID == this.currentChatId);
                     if (tempg != null)
@@ -713,7 +713,7 @@ namespace EvteMex.Flat.Linux.Views {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SureBtnDown() {
-            CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser();
+            CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
             DateTime now = DateTime.Now;
             List<string> recipientList = new List<string>();
             foreach (ChatSummary temp in this.selectedItems) {
@@ -723,7 +723,7 @@ namespace EvteMex.Flat.Linux.Views {
             // Content forwarding takes priority over messageId forwarding. The content constructor
             // also sets messageId, but only as the id shown in the local chat panels.
             if (this.content != null) {
-                AppServices.GetChatContext().Session().ForwardChatContent(recipientList, this.content);
+                AppServices.GetChatContext().Session().ForwardMessages(recipientList, this.content);
 
                 foreach (string targetId in recipientList) {
                     ChatPanel tar = this.FindChatPanel(targetId);
@@ -732,7 +732,7 @@ namespace EvteMex.Flat.Linux.Views {
                     }
                 }
             } else if (this.includeSelf == true || this.isPersonalCard == false) {
-                AppServices.GetChatContext().Session().ForwardChatMessage(recipientList, this.messageId);
+                AppServices.GetChatContext().Session().ForwardChatRecordByGuid(recipientList, this.messageId);
 
                 var sourceMsg = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
                 // The source record's ChatMessageType decides how the copy is drawn locally: 1 as
@@ -759,10 +759,10 @@ namespace EvteMex.Flat.Linux.Views {
                             // The item list is changed under syncLock, the same lock that
                             // AddFriendUser takes from the background catalog load.
                             lock (this.syncLock) {
-                                tar.chatContent.GetMessageHost().GetMessageItems().Add(message);
+                                tar.chatContent.GetRenderer().GetItems().Add(message);
                             }
-                            tar.chatContent.GetMessageHost().MessageItemMap.Add(message.Title(), message);
-                            tar.chatContent.GetMessageHost().RefreshLayout();
+                            tar.chatContent.GetRenderer().projectItems.Add(message.Title(), message);
+                            tar.chatContent.GetRenderer().RelayoutItems();
                         }
                     }
                 } else if (sourceMsg.ChatMessageType == 4) {
@@ -774,11 +774,11 @@ namespace EvteMex.Flat.Linux.Views {
                     }
                 }
             } else {
-                // Each recipient gets its own SendBusinessCard call, and the local panel is tagged
+                // Each recipient gets its own SendPersonCard call, and the local panel is tagged
                 // with the GUID of the message that comes back. The messageId forwarding branches
                 // reuse the original id instead.
                 foreach (string targetId in recipientList) {
-                    var theMsg = AppServices.GetChatContext().Session().SendBusinessCard(targetId, this.cardId);
+                    var theMsg = AppServices.GetChatContext().Session().SendPersonCard(targetId, this.cardId);
                     ChatPanel tar = this.FindChatPanel(targetId);
                     if (tar != null) {
                         tar.AddUserMessage(true, currentUser.ID, this.cardId, DateTime.Now, theMsg.GUID);
@@ -886,7 +886,7 @@ namespace EvteMex.Flat.Linux.Views {
                 // The comparers must be assigned before AddCatalog sorts with them.
                 this.catalogComparison = this.CompareCatalogs;
                 this.memberComparison = this.CompareFriendUsers;
-                List<string> catalogNames = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetFriendCatalogList();
+                List<string> catalogNames = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalogList();
                 // The default catalog is added first. Friends without a catalog are placed there
                 // by GetCatalogUsers.
                 this.AddCatalog(GetStringAt(624), false);
@@ -900,9 +900,9 @@ namespace EvteMex.Flat.Linux.Views {
                     this.AddCatalog(catalogName, false);
                 }
 
-                var friendIds = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetAllFriendList();
+                var friendIds = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetAllFriendList();
                 foreach (var friendId in friendIds) {
-                    if (friendId == AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserID) {
+                    if (friendId == AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserID) {
                         continue;
                     } else {
                         var user = AppServices.GetChatContext().GetTalkDirectory().GetUser(friendId);
@@ -975,7 +975,7 @@ namespace EvteMex.Flat.Linux.Views {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private CPF.Collection<MemberItem> GetCatalogUsers(IUser user) {
             // A friend with no catalog falls back to the default catalog name.
-            string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().GetFriendCatalog(user.ID) ?? GetStringAt(624);
+            string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(user.ID) ?? GetStringAt(624);
 
             if (System.String.IsNullOrEmpty(catalogName) || this.CatalogExists(catalogName) == false) {
                 return null;
@@ -994,7 +994,7 @@ namespace EvteMex.Flat.Linux.Views {
         internal void AddCatalog(string catalogName, bool notify) {
             // While the current user's status is Hide, no catalog is ever added. Every friend then
             // fails the catalog lookup and the tree stays empty.
-            if (AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus == UserStatus.Hide) {
+            if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.Hide) {
                 return;
             }
 
@@ -1020,7 +1020,7 @@ namespace EvteMex.Flat.Linux.Views {
             // With notify set, the server is also told about the new catalog. The friend load
             // always passes false.
             if (notify == true) {
-                AppServices.GetChatContext().Session().AddFriendCatalog(catalogName);
+                AppServices.GetChatContext().Session().AddFriendCatalog2(catalogName);
             }
         }
 

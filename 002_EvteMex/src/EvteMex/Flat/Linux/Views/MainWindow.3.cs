@@ -48,7 +48,7 @@ namespace EvteMex.Flat.Linux.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnWindowLoaded(object sender, EventArgs e)
         {
-            StartLoadingAsync();
+            InvokeSubscribeEvents();
         }
 
         //OK: 程序退出
@@ -71,9 +71,9 @@ namespace EvteMex.Flat.Linux.Views
 
             // Saves the top 20 item IDs from the message history together with the name index
             // before shutdown, so this has to run before the services are closed below.
-            AppServices.GetChatContext().GetTalkDirectory().BgrYrnHdjy(MessageHistory.GetTopItemIds(20), NameIndex);
+            AppServices.GetChatContext().GetTalkDirectory().SaveLocalState(MessageHistory.GetTopItemIds(20), NameIndex);
 
-            pCWG4orffy()?.v3R6MLnAUWK();
+            GetSharedThemeSet()?.CloseAllWindows();
 
             AppServices.GetRapidPassiveEngine().Close();
             // Killing the process ends the client at once, so nothing after this line runs and no
@@ -217,8 +217,8 @@ namespace EvteMex.Flat.Linux.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void RefreshUserDisplay(string myID)
         {
-            CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(myID);
-            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(myID, true);
+            CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(myID);
+            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(myID, true);
 
             bool isUserObject = user != null;
             // An empty MemberItem is the fallback when no user is found. In that case the
@@ -234,7 +234,7 @@ namespace EvteMex.Flat.Linux.Views
                 if (findResult != null && findResult.IsInitialized)
                 {
                     findResult.nameBlock.Text = ((UserBase)loginTime).DisplayName;
-                    string orgName = AppServices.GetChatContext().GetTalkDirectory().D8eNH0QwYD().GetOrgFullName(((UserBase)loginTime).OrgID);
+                    string orgName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(((UserBase)loginTime).OrgID);
 
                     // Position is trimmed before the check, so a position made only of whitespace
                     // adds no separator. Position must not be null here.
@@ -368,8 +368,8 @@ namespace EvteMex.Flat.Linux.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void ElTextBoxGotFocus()
         {
-            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(3522);
-            UcoxMTfeSi.BorderFill = StringDecryptor.GetStringAt(5566);
+            InputBorder.Background = StringDecryptor.GetStringAt(3522);
+            InputBorder.BorderFill = StringDecryptor.GetStringAt(5566);
             AttachButton.Visibility = CPF.Visibility.Visible;
             ContactGrid.Visibility = CPF.Visibility.Visible;
         }
@@ -377,21 +377,21 @@ namespace EvteMex.Flat.Linux.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void ElTextBoxLoseFocus()
         {
-            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(5566);
-            UcoxMTfeSi.BorderFill = null;
+            InputBorder.Background = StringDecryptor.GetStringAt(5566);
+            InputBorder.BorderFill = null;
             AttachButton.Visibility = CPF.Visibility.Collapsed;
             // Leaving the box clears the search text as well as collapsing the result grid.
-            Ftex9SBX2T.Text = "";
+            InputTextBox.Text = "";
             ContactGrid.Visibility = CPF.Visibility.Collapsed;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void ButtonCloseEL()
         {
-            UcoxMTfeSi.Background = StringDecryptor.GetStringAt(5566);
-            UcoxMTfeSi.BorderFill = null;
+            InputBorder.Background = StringDecryptor.GetStringAt(5566);
+            InputBorder.BorderFill = null;
             AttachButton.Visibility = CPF.Visibility.Collapsed;
-            Ftex9SBX2T.Text = "";
+            InputTextBox.Text = "";
             ContactGrid.Visibility = CPF.Visibility.Collapsed;
 
             // The result list is replaced only when it already exists, so a null list stays null.

@@ -261,7 +261,7 @@ namespace EvteMex.Flat.Linux.Views
                 {
                     // The group is fetched again from the cache so the member list reflects
                     // current membership rather than the state when the chat was opened.
-                    groupbox.group = AppServices.GetChatContext().GetTalkDirectory().GetGroup(groupbox.group.ID, false);
+                    groupbox.group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupbox.group.ID, false);
                     var group = groupbox.group;
                     IsTrayMinimized = IsGroupCreator(group);
                     groupbox.viewModel.UserList = new Collection<MemberItem>();
@@ -304,7 +304,7 @@ namespace EvteMex.Flat.Linux.Views
         {
             CydebexUser user = new CydebexUser();
             var bg = Image.FromFile(paths);
-            var a = ImageConverter.ImageToBytes(bg);
+            var a = ImageHelper.ImageToBytes(bg);
             user.UserID = tag;
             // A HeadImageIndex of -1 together with HeadImageData makes the entry use the loaded
             // image instead of a built-in avatar.
@@ -412,7 +412,7 @@ namespace EvteMex.Flat.Linux.Views
             EmojiPicture = FindPresenterByName<Picture>(StringDecryptor.GetStringAt(15680));
             FacePicture = FindPresenterByName<Picture>(StringDecryptor.GetStringAt(15534));
             InputBorder = FindPresenterByName<Border>(StringDecryptor.GetStringAt(16744));
-            InputBox = FindPresenterByName<TextBox>(StringDecryptor.GetStringAt(16772));
+            InputTextBox = FindPresenterByName<TextBox>(StringDecryptor.GetStringAt(16772));
             AttachButton = FindPresenterByName<Button>(StringDecryptor.GetStringAt(16876));
             AttachIcon = FindPresenterByName<Picture>(StringDecryptor.GetStringAt(17038));
             ScreenshotButton = FindPresenterByName<Button>(StringDecryptor.GetStringAt(16172));

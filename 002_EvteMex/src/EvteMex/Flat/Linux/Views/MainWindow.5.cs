@@ -54,27 +54,27 @@ namespace EvteMex.Flat.Linux.Views
 
             // Cache callbacks are registered before StartLoading so that no progress, change or
             // loaded event is missed.
-            AppServices.GetChatContext().GetTalkDirectory().HandleLogonProgress(new CbGeneric<int, int>(OnDownloadProgress));
-            AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus = status;
-            AppServices.GetChatContext().GetTalkDirectory().HandleUserChanged(new CbGeneric<CydebexUser>(OnUserChanged));
-            AppServices.GetChatContext().GetTalkDirectory().HandleUnitRemoved(new CbGeneric<string>(RunAsync));
-            AppServices.GetChatContext().GetTalkDirectory().HandleGroupChanged(new CbGeneric<CydebexGroup, GroupChangedType, string, string>(HandleGroupChangeAsync));
+            AppServices.GetChatContext().GetTalkDirectory().AddServerVersionChangedHandler(new CbGeneric<int, int>(OnDownloadProgress));
+            AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus = status;
+            AppServices.GetChatContext().GetTalkDirectory().AddUserInfoChangedHandler(new CbGeneric<CydebexUser>(OnUserChanged));
+            AppServices.GetChatContext().GetTalkDirectory().AddUserDeletedHandler(new CbGeneric<string>(RunAsync));
+            AppServices.GetChatContext().GetTalkDirectory().AddGroupMemberChangedHandler(new CbGeneric<CydebexGroup, GroupChangedType, string, string>(HandleGroupChangeAsync));
 
             // The status bar is initialized only after the resource center, because it needs the
             // client outter and info types created there.
-            statusBar.Initialize(this, (ClientBase)(object)AppServices.GetChatContext().Session(), AppServices.GetChatContext().GetInfoType());
+            statusBar.Initialize(this, (Clients.ClientBase)(object)AppServices.GetChatContext().Session(), AppServices.GetChatContext().GetInfoType());
 
             statusBar.UnhandleMessageOccured += new CbGeneric<string, UnitType>(AcceptRequest);
             statusBar.UnhandleMessagePickedOut += new CbGeneric<string, UnitType>(DenyRequest);
             statusBar.UnhandleNotifyMessageOccured += new CbGeneric<string, int, byte[]>(HandleRequestNotification);
             statusBar.UnhandleNotifyMessagePickedOut += new CbGeneric(ScheduleRefresh);
 
-            AppServices.GetChatContext().GetTalkDirectory().HandleCacheLoaded(new CbGeneric(LoadChatSession));
-            AppServices.GetChatContext().GetTalkDirectory().HandleMyInfoChanged(new CbGeneric(ReloadUserProfile));
-            AppServices.GetChatContext().GetTalkDirectory().HandleMyStatusChanged(new CbGeneric(CacheUserStatus));
+            AppServices.GetChatContext().GetTalkDirectory().AddDataRefreshedHandler(new CbGeneric(LoadChatSession));
+            AppServices.GetChatContext().GetTalkDirectory().AddSelfInfoChangedHandler(new CbGeneric(ReloadUserProfile));
+            AppServices.GetChatContext().GetTalkDirectory().AddSelfStatusChangedHandler(new CbGeneric(CacheUserStatus));
             // Loading starts last; LoadChatSession runs from the cache-loaded callback registered
             // just above.
-            AppServices.GetChatContext().GetTalkDirectory().StartLoading();
+            AppServices.GetChatContext().GetTalkDirectory().StartSync();
 
             SharedThemeSet = new CydebexWindowRegistry(AppServices.GetChatContext());
             OrgDirectory = new TalkPresenter<CydebexUser, CydebexGroup, CydebexOrganization>(AppServices.GetChatContext());
@@ -142,7 +142,7 @@ namespace EvteMex.Flat.Linux.Views
             var recentList = MessageHistory.AllChatListModel.RecentListModels[0].RecentList;
             // Only one notice entry exists in the first recent list; it is built the first time it
             // is needed.
-            ChatSummary summary = recentList.Find(MenuHandlerCache.Instance.IsNotifyItem);
+            ChatSummary summary = recentList.Find(MenuHandlerCache.Instance.MatchesDefaultId);
             if (summary == null)
             {
                 CydebexUser user = new CydebexUser();
@@ -165,7 +165,7 @@ namespace EvteMex.Flat.Linux.Views
             // written.
             if (infoType != -1)
             {
-                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
                 if (unit != null)
                 {
                     summary.LastWords = unit.DisplayName + suffix;
@@ -202,11 +202,11 @@ namespace EvteMex.Flat.Linux.Views
 
         private void RefreshUserProfile()
         {
-            MemberItem member = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser());
+            MemberItem member = new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetSelf());
             this.DataContext = member;
 
             this.LogoPicture.Source = member.HeadImage;
-            this.LastSelectedUser = StringDecryptor.GetStringAt(19782) + AppServices.GetRapidPassiveEngine().CurrentUserID + StringDecryptor.GetStringAt(19792) + AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().Name;
+            this.LastSelectedUser = StringDecryptor.GetStringAt(19782) + AppServices.GetRapidPassiveEngine().CurrentUserID + StringDecryptor.GetStringAt(19792) + AppServices.GetChatContext().GetTalkDirectory().GetSelf().Name;
             this.LogoPicture.ToolTip = LastSelectedUser;
 
             this.NotDisturbIds = member.NotDisturbList;
@@ -223,7 +223,7 @@ namespace EvteMex.Flat.Linux.Views
 
         private void CacheUserStatus()
         {
-            LoginUserStatus = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus;
+            LoginUserStatus = AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus;
         }
 
         private void LoadChatSession()
@@ -243,9 +243,9 @@ namespace EvteMex.Flat.Linux.Views
 
             // Offline messages and files are fetched only after the local view is built, and the
             // status is pushed to the server after that.
-            AppServices.GetChatContext().Session().FetchOfflineMessages();
-            AppServices.GetChatContext().Session().FetchOfflineFiles();
-            AppServices.GetChatContext().Session().ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserStatus);
+            AppServices.GetChatContext().Session().RequestOfflineMessagesWithoutRecord();
+            AppServices.GetChatContext().Session().RequestOfflineFiles();
+            AppServices.GetChatContext().Session().ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus);
         }
 
         /// <summary>
@@ -267,8 +267,8 @@ namespace EvteMex.Flat.Linux.Views
                 // and unsilence records below are shown.
                 if (!AppServices.GetChatContext().IsRecordFileMissing)
                 {
-                    List<ChatMessageRecord> sliSelfChatRecords = AppServices.GetChatContext().Session().LoadSilenceChatMessageRecords();
-                    List<ChatMessageRecord> sliReceChatRecords = AppServices.GetChatContext().Session().LoadSilenceReceivedRecords();
+                    List<ChatMessageRecord> sliSelfChatRecords = AppServices.GetChatContext().Session().LoadFirstChatRecords();
+                    List<ChatMessageRecord> sliReceChatRecords = AppServices.GetChatContext().Session().LoadFirstGroupChatRecords();
                     if (sliReceChatRecords.Count > 0)
                     {
                         silRecords.AddRange(sliReceChatRecords);
@@ -293,11 +293,11 @@ namespace EvteMex.Flat.Linux.Views
                         {
                             audID = item.AudienceID;//要取得被聊天者ID 
                         }
-                        var chatWith = AppServices.GetChatContext().GetTalkDirectory().GetUnit(audID);
+                        var chatWith = AppServices.GetChatContext().GetTalkDirectory().FindUnit(audID);
 
                         // Unless friendship is ignored, a one-to-one record with a user who is not
                         // my friend is left out of the recent list.
-                        if (!AppServices.IgnoreFriendship && chatWith != null && chatWith.IsUser && AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(audID) == false) //2.0特殊处理 单发的消息是非好友，要显示在睡眠框
+                        if (!AppServices.IgnoreFriendship && chatWith != null && chatWith.IsUser && AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(audID) == false) //2.0特殊处理 单发的消息是非好友，要显示在睡眠框
                         {
                             continue;
                         }
@@ -313,8 +313,8 @@ namespace EvteMex.Flat.Linux.Views
                     }
                 }
 
-                List<ChatMessageRecord> silencList = AppServices.GetChatContext().Session().LoadSilenceMessageRecords();
-                List<ChatMessageRecord> unSliList = AppServices.GetChatContext().Session().LoadUnsilenceMessageRecords();
+                List<ChatMessageRecord> silencList = AppServices.GetChatContext().Session().LoadOfflineMessages();
+                List<ChatMessageRecord> unSliList = AppServices.GetChatContext().Session().LoadGroupOfflineMessages();
                 if (unSliList.Count > 0)
                 {
                     silencList.AddRange(unSliList);
@@ -349,7 +349,7 @@ namespace EvteMex.Flat.Linux.Views
                     // appear in both the silence set and the unsilence set.
                     if (replaceList.Contains(item.GUID)) continue;
                     replaceList.Add(item.GUID);
-                    AppServices.GetChatContext().Session().SaveMessageRecord(item.SpeakerID, item);
+                    AppServices.GetChatContext().ChatRecordPersister().InsertChatMessageRecord(item);
                 }
 
                 //置顶的UI IDList
@@ -365,7 +365,7 @@ namespace EvteMex.Flat.Linux.Views
                         UnitContext unitContext = new UnitContext();
                         unitContext.Owner = this;
                         var id = uItopIDList[i];
-                        unitContext.TargetUnit = AppServices.GetChatContext().GetTalkDirectory().GetUnit(id);
+                        unitContext.TargetUnit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(id);
                         if (unitContext.TargetUnit == null) continue;
 
                         UnitNameContext nameContext = new UnitNameContext();
@@ -403,7 +403,7 @@ namespace EvteMex.Flat.Linux.Views
                     // is skipped only after the count is updated.
                     UpdateUnreadCount(unitID, true, false);
 
-                    removalContext.Member = AppServices.GetChatContext().GetTalkDirectory().GetUnit(unitID);
+                    removalContext.Member = AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
                     if (removalContext.Member == null) continue;
 
                     MemberRemovalContext memberContext = new MemberRemovalContext();
@@ -426,15 +426,216 @@ namespace EvteMex.Flat.Linux.Views
         }
 
         /// <summary>
-        /// The contact is removed from the top and do-not-disturb lists in memory, and its sequence
-        /// and last-chat entries are deleted from storage.
+        /// The contact is removed from the top and do-not-disturb lists in memory, and the server
+        /// is told that it is neither pinned nor muted any more.
         /// </summary>
         internal void RemoveRecentContact(string str)
         {
             SelectedUserIds.Remove(str);
             NotDisturbIds.Remove(str);
-            AppServices.GetChatContext().Session().RemoveSequenceRecord(str);
-            AppServices.GetChatContext().Session().DeleteLastChatList(str);
+            AppServices.GetChatContext().Session().CancelTopChat(str);
+            AppServices.GetChatContext().Session().CancelNotDisturb(str);
+        }
+
+        /// <summary>
+        /// Runs on the UI thread once the contacts are loaded: fills the friend, group and
+        /// organisation lists; from here on the tray icon may bring the window back.
+        /// </summary>
+        private void Initialize(bool hasRecord)
+        {
+            GetSession().LoadFriends();
+            SessionHost.LoadGroups();
+            if (Configuration.AppConfiguration.Options.OrgEnabled)
+            {
+                StartupSettings.LoadOrganizations(true);
+            }
+            IsSessionActive = true;
+            Cursor = Cursors.Arrow;
+            ApplyMyStatus(LoginUserStatus);
+            if (hasRecord)
+            {
+                MessageHistory.RefreshView();
+            }
+        }
+
+        private void ResetChatList()
+        {
+            MessageHistory.AllChatListModel.RecentListModels[0].RecentList.Clear();
+        }
+
+        /// <summary>
+        /// Adds one unread message to the unit, or clears its count; the message indicator shows
+        /// while any count is above zero.
+        /// </summary>
+        internal void UpdateUnreadCount(string unitID, bool add, bool clear)
+        {
+            ObjectManager<string, int> counts = MessageHistory.GetUnreadCounts();
+            counts.Add(unitID, clear ? 0 : counts.Get(unitID) + (add ? 1 : 0));
+            int total = 0;
+            foreach (int count in counts.GetAll())
+            {
+                total += count;
+            }
+            OnlineStatusDot.Visibility = total > 0 ? Visibility.Visible : Visibility.Collapsed;
+            MessageHistory.RefreshView();
+        }
+
+        /// <summary>
+        /// A message came for a unit: it counts as unread unless its chat is the one on show.
+        /// </summary>
+        private void AcceptRequest(string unitID, UnitType unitType)
+        {
+            bool shown = PendingMessage == unitID && Visibility == Visibility.Visible;
+            DelegateRunner.RunAction3<string, bool, bool>(new Action<string, bool, bool>(UpdateUnreadCount), unitID, !shown, shown);
+        }
+
+        private void DenyRequest(string unitID, UnitType unitType)
+        {
+            DelegateRunner.RunAction3<string, bool, bool>(new Action<string, bool, bool>(UpdateUnreadCount), unitID, false, true);
+        }
+
+        /// <summary>
+        /// A friend or group request: the notice entry gets one more unread message and the
+        /// requester's name. A handled friend request adds nothing, as in UpdateRecentList.
+        /// </summary>
+        private void HandleRequestNotification(string unitID, int infoType, byte[] info)
+        {
+            if (infoType == AppServices.GetChatContext().GetInfoType().HandleAddFriendRequest) return;
+            DelegateRunner.RunAction(new Action(() =>
+            {
+                UpdateUnreadCount(StringDecryptor.GetStringAt(198), true, false);
+                UpdateRecentList(false, unitID, infoType);
+            }));
+        }
+
+        private void ScheduleRefresh()
+        {
+            DelegateRunner.RunAction3<string, bool, bool>(new Action<string, bool, bool>(UpdateUnreadCount), StringDecryptor.GetStringAt(198), false, true);
+        }
+
+        private void OnUserChanged(CydebexUser user)
+        {
+            DelegateRunner.RunAction1<string>(new Action<string>(RefreshUserDisplay), user.ID);
+        }
+
+        private void RunAsync(string userID)
+        {
+            FriendClosure closure = new FriendClosure();
+            closure.Owner = this;
+            closure.Message = userID;
+            DelegateRunner.RunAction(new Action(closure.ShowStringMessage));
+        }
+
+        /// <summary>
+        /// A friend who is gone leaves the friend list, the recent list and the chat views.
+        /// </summary>
+        private void RemoveFriend(string userID)
+        {
+            GetSession().RemoveFriendById(userID);
+            MessageHistory.RemoveChatItem(userID);
+            ChatBoxes.Remove(userID);
+            if (PendingMessage == userID && ChatContainer.Children.Count > 1)
+            {
+                ClearChatContent();
+            }
+        }
+
+        private void HandleGroupChangeAsync(CydebexGroup group, GroupChangedType changeType, string operatorID, string targetID)
+        {
+            GroupChangeClosure closure = new GroupChangeClosure();
+            closure.Owner = this;
+            closure.Group = group;
+            closure.ChangeType = changeType;
+            closure.GroupName = operatorID;
+            closure.Description = targetID;
+            DelegateRunner.RunAction(new Action(closure.ApplyGroupChange));
+        }
+
+        /// <summary>
+        /// A group the user no longer belongs to leaves the recent list and the chat views; for any
+        /// other change the open group's member list and details are rebuilt.
+        /// </summary>
+        private void HandleGroupChanged(CydebexGroup group, GroupChangedType changeType, string operatorID, string targetID)
+        {
+            bool gone = changeType == GroupChangedType.Dissolve || changeType == GroupChangedType.Kick
+                || (changeType == GroupChangedType.MemberQuit && targetID == AppServices.GetChatContext().AccountId());
+            if (gone)
+            {
+                MessageHistory.RemoveChatItem(group.ID);
+                GroupChatBoxes.Remove(group.ID);
+                if (PendingMessage == group.ID && ChatContainer.Children.Count > 1)
+                {
+                    ClearChatContent();
+                }
+            }
+            else if (PendingMessage == group.ID)
+            {
+                GroupDetsils();
+                RefreshDetails();
+            }
+        }
+
+        /// <summary>
+        /// Started once the window is shown: a friend who deletes the user leaves the lists.
+        /// </summary>
+        private void SubscribeEvents()
+        {
+            AppServices.GetChatContext().Session().SubscribeFriendDeleteNotified(new CbGeneric<string>(RunAsync));
+        }
+
+        private void InvokeStatusUpdate()
+        {
+            statusBar.ChangeMyStatus(UserStatus.OffLine);
+        }
+
+        /// <summary>
+        /// Relogged on after a break: the status chosen before is shown and sent again, and what
+        /// came meanwhile is fetched.
+        /// </summary>
+        private void OnLogonResponse(LogonResponse response)
+        {
+            if (response.LogonResult != LogonResult.Succeed)
+            {
+                return;
+            }
+            AppServices.GetChatContext().Session().ChangeMyStatus(LoginUserStatus);
+            statusBar.ChangeMyStatus(LoginUserStatus);
+            AppServices.GetChatContext().Session().RequestOfflineMessages();
+        }
+
+        /// <summary>
+        /// The same account logged on elsewhere: the user is told, then the program ends.
+        /// </summary>
+        private void ShowWarning()
+        {
+            DelegateRunner.RunAction(new Action(() =>
+            {
+                UiResources.ShowMessage("您的账号已在其它地方登录，本程序将退出。");
+                ForceClose();
+            }));
+        }
+
+        /// <summary>
+        /// The server or an administrator removed this logon: the user is told, then the program
+        /// ends.
+        /// </summary>
+        private void ShowNotice()
+        {
+            DelegateRunner.RunAction(new Action(() =>
+            {
+                UiResources.ShowMessage("您已被服务器强制下线，本程序将退出。");
+                ForceClose();
+            }));
+        }
+
+        private void OnClientOffline(ClientType clientType)
+        {
+            statusBar.ChangeText(string.Format("{0} - {1} offline", AvatarCache.SoftwareName, clientType));
+        }
+
+        private void OnClientOnline(ClientType clientType)
+        {
+            statusBar.ChangeText(string.Format("{0} - {1} online", AvatarCache.SoftwareName, clientType));
         }
     }
 }

@@ -44,6 +44,11 @@ namespace EvteMex.Flat.Linux.Views
             this.ShellHost = value;
         }
 
+        internal GroupTree.GroupTreeControl GetSessionHost()
+        {
+            return this.SessionHost;
+        }
+
         public Image GetStatusIcon(UserStatus status)
         {
             return AvatarCache.GetStatusImage(status);
@@ -53,12 +58,12 @@ namespace EvteMex.Flat.Linux.Views
             // The new status is stored locally, stored on the current user object, and sent to the
             // service, then the status bar is redrawn from the stored value.
             this.LoginUserStatus = e;
-            AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus = e;
+            AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus = e;
             AppServices.GetChatContext().Session().ChangeMyStatus(e);
 
-            statusBar.ChangeText(string.Format(StringDecryptor.GetStringAt(20512), AvatarCache.SoftwareName, AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().Name,
-             AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserID, AvatarCache.GetStatusText(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus)));
-            statusBar.ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().UserStatus);
+            statusBar.ChangeText(string.Format(StringDecryptor.GetStringAt(20512), AvatarCache.SoftwareName, AppServices.GetChatContext().GetTalkDirectory().GetSelf().Name,
+             AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserID, AvatarCache.GetStatusText(AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus)));
+            statusBar.ChangeMyStatus(AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus);
         }
 
         #region 退出
@@ -125,7 +130,7 @@ namespace EvteMex.Flat.Linux.Views
                     this.ChatContainer.Children.RemoveAt(1);
                 }
                 this.ChatContainer.Children.Add(select);
-                LoginWindow.FTP3BekifG.UpdateUnreadCount(this.PendingMessage, false, true);
+                LoginWindow.mainWin.UpdateUnreadCount(this.PendingMessage, false, true);
 
             }
 
@@ -152,7 +157,7 @@ namespace EvteMex.Flat.Linux.Views
                     this.ChatContainer.Children.RemoveAt(1);
                 }
                 this.ChatContainer.Children.Add(groupBox);
-                LoginWindow.FTP3BekifG.UpdateUnreadCount(this.PendingMessage, false, true);
+                LoginWindow.mainWin.UpdateUnreadCount(this.PendingMessage, false, true);
 
 
             }
@@ -197,27 +202,35 @@ namespace EvteMex.Flat.Linux.Views
             }
             return true;
         }
+
+        /// <summary>
+        /// A group that still has a chat view here but that the logged-in user no longer belongs to
+        /// has been dissolved (or left).
+        /// </summary>
+        internal bool IsDissolvedGroup(string groupId)
+        {
+            return this.GetGroupChatBoxes().Get(groupId) != null && !AppServices.GetChatContext().GetTalkDirectory().GetSelf().GroupList.Contains(groupId);
+        }
         #region 收到消息,更新会话界面
         /// <summary>
-        /// Routes a received message control to the view for CreatorID. The session is first marked
-        /// through the service call, then the control is appended to the user view or the group
-        /// view.
+        /// Recalls the message SessionId sent to CreatorID: the service tells the peer, then the
+        /// control is turned into a notice in the user view or the group view.
         /// </summary>
-        internal void AddReceivedMessage(string CreatorID, string SessionId, ChatControlBase hide)
+        internal void SendRecallMessage(string CreatorID, string SessionId, ChatControlBase hide)
         {
-            AppServices.GetChatContext().Session().qdt6nZshdIG(CreatorID, SessionId);
+            AppServices.GetChatContext().Session().RecallMessage(CreatorID, SessionId);
             ChatSession user = this.GetChatBoxes().Get(CreatorID);
             bool isUser = user != null;
             if (isUser)
             {
-                user.GetChatPanel().lRRpBF6oO9(hide, "");
+                user.GetChatPanel().ReplaceMessage(hide, "");
             }
             else
             {
                 // If no one-to-one view exists, the ID is taken to be a group, and the group view
                 // must already exist. A null lookup here throws NullReferenceException.
                 FlatChatGroupBox groupView = this.GetGroupChatBoxes().Get(CreatorID);
-                groupView.filePanel.lRRpBF6oO9(hide, "");
+                groupView.filePanel.ReplaceMessage(hide, "");
             }
         }
         #endregion
@@ -244,13 +257,13 @@ namespace EvteMex.Flat.Linux.Views
             }
             else
             {
-                FocusEditorScope editorScope = new FocusEditorScope();
+                FocusContext editorScope = new FocusContext();
                 FlatChatGroupBox groupBox = this.GetGroupChatBoxes().Get(sessionId);
-                editorScope.Target = groupBox.filePanel;
-                editorScope.Target.quoteInfo = e;
-                editorScope.Target.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
-                editorScope.Target.quoteGrid.Visibility = Visibility.Visible;
-                NoArgDispatcher helper = new NoArgDispatcher(new Action(editorScope.FocusEditor));
+                editorScope.Content = groupBox.filePanel;
+                editorScope.Content.quoteInfo = e;
+                editorScope.Content.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
+                editorScope.Content.quoteGrid.Visibility = Visibility.Visible;
+                NoArgDispatcher helper = new NoArgDispatcher(new Action(editorScope.FocusContent));
                 helper.Post();
             }
         }
@@ -264,24 +277,24 @@ namespace EvteMex.Flat.Linux.Views
             bool isNull = provView != null;
             if (isNull)
             {
-                ActiveUserPopupContext popupContext = new ActiveUserPopupContext();
+                FocusContext popupContext = new FocusContext();
                 provView = this.GetChatBoxes().Get(sessionId);
-                popupContext.Target = provView.GetChatPanel();
-                popupContext.Target.quoteInfo = e;
-                popupContext.Target.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
-                popupContext.Target.quoteGrid.Visibility = Visibility.Visible;
-                NoArgDispatcher helper = new NoArgDispatcher(new Action(popupContext.FocusInput));
+                popupContext.Content = provView.GetChatPanel();
+                popupContext.Content.quoteInfo = e;
+                popupContext.Content.previewContent.GetRenderer().AddChatMessage(false, e.GetRecordGuid(), null, System.DateTime.Now, null, null, null, e, false, false);
+                popupContext.Content.quoteGrid.Visibility = Visibility.Visible;
+                NoArgDispatcher helper = new NoArgDispatcher(new Action(popupContext.FocusContent));
                 helper.Post();
             }
             else
             {
-                FocusSearchScope searchScope = new FocusSearchScope();
+                FocusContext searchScope = new FocusContext();
                 FlatChatGroupBox groupBox = this.GetGroupChatBoxes().Get(sessionId);
-                searchScope.Target = groupBox.filePanel;
-                searchScope.Target.quoteInfo = e;
-                searchScope.Target.GetInputBox().Text = e.GetMessageText();
-                searchScope.Target.quoteGrid.Visibility = Visibility.Visible;
-                NoArgDispatcher helper = new NoArgDispatcher(new Action(searchScope.FocusSearch));
+                searchScope.Content = groupBox.filePanel;
+                searchScope.Content.quoteInfo = e;
+                searchScope.Content.GetInputBox().Text = e.GetMessageText();
+                searchScope.Content.quoteGrid.Visibility = Visibility.Visible;
+                NoArgDispatcher helper = new NoArgDispatcher(new Action(searchScope.FocusContent));
                 helper.Post();
             }
         }
@@ -297,10 +310,10 @@ namespace EvteMex.Flat.Linux.Views
             {
                 return false;
             }
-            bool isFuction = provView.GetChatPanel().KhhER35Fk4;
-            if (provView.GetChatPanel().KhhER35Fk4)
+            bool isFuction = provView.GetChatPanel().lastInputEmpty;
+            if (provView.GetChatPanel().lastInputEmpty)
             {
-                provView.GetChatPanel().KhhER35Fk4 = false;
+                provView.GetChatPanel().lastInputEmpty = false;
             }
             return isFuction;
         }
@@ -337,7 +350,7 @@ namespace EvteMex.Flat.Linux.Views
 
             try
             {
-                string keyWord = this.Ftex9SBX2T.Text.Trim();
+                string keyWord = this.InputTextBox.Text.Trim();
 
                 if (!string.IsNullOrEmpty(keyWord))
                 {
@@ -351,18 +364,18 @@ namespace EvteMex.Flat.Linux.Views
                     // In these three states, users are searched; otherwise groups are searched.
                     // isStatus picks the source: every known user when true, or only the friend
                     // list when false.
-                    if (hHSGvEunt7() || IsLoginState() || IsSettingsState())
+                    if (IsInitialState() || IsLoginState() || IsSettingsState())
                     {
                         if (isStatus)
                         {
-                            nodes = LoginWindow.FTP3BekifG.GetSession().GetAllUsers();
+                            nodes = LoginWindow.mainWin.GetSession().GetAllUsers();
                         }
                         else
                         {
-                            List<string> orderUsers = AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().GetAllFriendList();
+                            List<string> orderUsers = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetAllFriendList();
                             foreach (string item in orderUsers)
                             {
-                                CydebexUser enterprisePersonnel = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item);
+                                CydebexUser enterprisePersonnel = AppServices.GetChatContext().GetTalkDirectory().GetUser(item);
                                 nodes.Add(enterprisePersonnel);
                             }
                         }
@@ -390,11 +403,11 @@ namespace EvteMex.Flat.Linux.Views
                     }
                     else
                     {
-                        List<string> nodeIds = AppServices.GetChatContext().Session().b5n6k1q2qpJ();
+                        List<string> nodeIds = AppServices.GetChatContext().Session().GetAllGroupIds();
                         List<CydebexGroup> groups = new List<CydebexGroup>();
                         foreach (string item in nodeIds)
                         {
-                            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().uSeN2SK9Sv(item, false);
+                            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(item, false);
                             if (group.ID.Contains(keyWord) || group.Name.Contains(keyWord) || group.DisplayName.Contains(keyWord))
                             {
                                 cydebexGroups.Add(group);
@@ -410,7 +423,7 @@ namespace EvteMex.Flat.Linux.Views
                     {
                         foreach (IUser item in users)
                         {
-                            CydebexUser nw = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.ID);
+                            CydebexUser nw = AppServices.GetChatContext().GetTalkDirectory().GetUser(item.ID);
                             nw.Tag = "搜索用户";
                             knowMans.Add(new MemberItem(nw));
                         }
@@ -424,7 +437,7 @@ namespace EvteMex.Flat.Linux.Views
                             MemberItem groupItem = new MemberItem();
                             groupItem.UserID = item.ID;
                             groupItem.Name = item.Name;
-                            CydebexUser creatorUser = AppServices.GetChatContext().GetTalkDirectory().k0sYZI5sZJ(item.CreatorID);
+                            CydebexUser creatorUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(item.CreatorID);
                             groupItem.Phone = creatorUser.Name;
                             // OrgFullName is reused to carry the member count as text. For
                             // example, 12 members gives "12". Phone is reused to carry the
@@ -528,7 +541,7 @@ namespace EvteMex.Flat.Linux.Views
             // The do-not-disturb and pinned lists are reloaded from the current user before they
             // are checked, so the marker reflects the latest server-side list and not a stale
             // copy.
-            this.SetPendingFilePaths(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().NotDisturbList);
+            this.SetPendingFilePaths(AppServices.GetChatContext().GetTalkDirectory().GetSelf().NotDisturbList);
             bool isDisturb = this.NotDisturbIds.Contains(container);
             this.GetMessageHistory().SetDontDisturb(container, ControlExtensions.ToVisibility(isDisturb));
             // The detail panel is refreshed only when the changed session is the one currently
@@ -541,7 +554,7 @@ namespace EvteMex.Flat.Linux.Views
 
         internal void UpdateTopChat(string userId)
         {
-            this.SetSelectedUserIds(AppServices.GetChatContext().GetTalkDirectory().uWZN8Z1D7a().TopChatList);
+            this.SetSelectedUserIds(AppServices.GetChatContext().GetTalkDirectory().GetSelf().TopChatList);
             this.GetMessageHistory().MoveRecentItem(userId);
             if (this.PendingMessage == userId)
             {

@@ -53,7 +53,7 @@ namespace EvteMex.Flat.Linux.Views
 				}
 				// Other open panels are toggled before the popup is built so the menu does not
 				// appear on top of them.
-				LoginWindow.CurrentMainWindow.TogglePanels();
+				LoginWindow.mainWin.TogglePanels();
 				string currentUserID = AppServices.GetRapidPassiveEngine().CurrentUserID;
 				CydebexUser user = AppServices.GetChatContext().GetTalkDirectory().GetUser(currentUserID);
 				UserInfoPopup = new UserInfoMenu(new MemberItem(user));
@@ -73,7 +73,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void HandleTitleMouseDown(CpfObject e, object g)
 		{
-			SelectTab(e, (MouseEventArgs)g);
+			OnTabButtonClick(e, (MouseEventArgs)g);
 		}
 
 		private void HandleTitleMouseUp(CpfObject e, object g)
@@ -88,7 +88,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void HandleLogoMouseDown(CpfObject e, object g)
 		{
-			SelectTab(e, (MouseEventArgs)g);
+			OnTabButtonClick(e, (MouseEventArgs)g);
 		}
 
 		private void HandleLogoMouseUp(CpfObject e, object g)
@@ -103,7 +103,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void HandleSearchMouseDown(CpfObject e, object g)
 		{
-			SelectTab(e, (MouseEventArgs)g);
+			OnTabButtonClick(e, (MouseEventArgs)g);
 		}
 
 		private void HandleSearchMouseUp(CpfObject e, object g)
@@ -118,7 +118,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void HandleStatusMouseDown(CpfObject e, object g)
 		{
-			SelectTab(e, (MouseEventArgs)g);
+			OnTabButtonClick(e, (MouseEventArgs)g);
 		}
 
 		private void HandleStatusMouseUp(CpfObject e, object g)
@@ -254,11 +254,11 @@ namespace EvteMex.Flat.Linux.Views
 		{
 			TogglePanels();
 			// The dialog instance is created once and reused, so later openings keep its state;
-			// HasPendingChanges is set only on first creation.
+			// RefreshOnClose is set only on first creation.
 			if (GroupCreator == null)
 			{
 				GroupCreator = new CreateGroup();
-				GroupCreator.HasPendingChanges = true;
+				GroupCreator.RefreshOnClose = true;
 			}
 			GroupCreator.ShowDialog((Window)null);
 		}
@@ -280,7 +280,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void SetStatusOption3(CpfObject e, object g)
 		{
-			ApplyMyStatus(UserStatus.Away);
+			ApplyMyStatus(UserStatus.Leave);
 		}
 
 		private void SetStatusOption4(CpfObject e, object g)
@@ -290,7 +290,7 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void SetStatusOption5(CpfObject e, object g)
 		{
-			ApplyMyStatus(UserStatus.DontDisturb);
+			ApplyMyStatus(UserStatus.NotDisturb);
 		}
 
 		private void SetStatusOption7(CpfObject e, object g)
@@ -316,11 +316,11 @@ namespace EvteMex.Flat.Linux.Views
 
 		private void ProcessSelectedGroup(CpfObject e, object g)
 		{
-			// A throwaway button carries only the name that SelectTab looks at, so the tab can be
+			// A throwaway button carries only the name that OnTabButtonClick looks at, so the tab can be
 			// switched without a real click.
 			Button button = new Button();
 			button.Name = StringDecryptor.GetStringAt(15080);
-			SelectTab(button, null);
+			OnTabButtonClick(button, null);
 			// The recent list is refreshed only when PendingMessage differs from the value held at
 			// entry 198; an empty filter and -1 are passed through unchanged.
 			if (PendingMessage != StringDecryptor.GetStringAt(198))

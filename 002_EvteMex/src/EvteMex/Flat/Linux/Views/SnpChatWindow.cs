@@ -51,10 +51,10 @@ namespace EvteMex.Flat.Linux.Views
             base.OnInitialized();
             if (isReceived)
             {
-                AppServices.GetChatContext().Session().OnSnapMessageRead(AppServices.GetRapidPassiveEngine().CurrentUserID, messageGuid);
+                AppServices.GetChatContext().Session().ReadSnapchatMessage(AppServices.GetRapidPassiveEngine().CurrentUserID, new SnapchatMessageRead() { GUID = messageGuid, SourceCreatorID = friendID });
                 // Assumes a chat session for friendID already exists; FindChatSession is
                 // dereferenced without a check.
-                ChatSessionCache.FindChatSession(friendID).GetChatPanel().MarkSnapMessageRead(messageGuid, true, true);
+                ChatSessionCache.FindChatSession(friendID).GetChatPanel().ApplyLastWords(messageGuid, true, true);
                 var secText = FindPresenterByName<TextBlock>(StringDecryptor.GetStringAt(22842));
                 // Starts at 9 so the first tick shows 9 over the initial text.
                 int sec = 9;

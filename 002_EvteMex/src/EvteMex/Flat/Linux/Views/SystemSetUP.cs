@@ -137,7 +137,7 @@ namespace EvteMex.Flat.Linux.Views
                                                     Height = 28,
                                                     ToolTip = "关闭",
                                                     IsAntiAlias = true,
-                                                    Commands = {{ "Click",()=>Close()}, {"MouseEnter",()=>TopButtonEnter() }, {"MouseLeave",()=>TopButtonLeave()} },
+                                                    Commands = {{ "Click",(s,e)=>Close()}, {"MouseEnter",(s,e)=>TopButtonEnter() }, {"MouseLeave",(s,e)=>TopButtonLeave()} },
                                                     Content = new Picture{Name= "topClose",
                                                                         PresenterFor=this,
                                                                         Width =  20,
@@ -322,7 +322,7 @@ namespace EvteMex.Flat.Linux.Views
                                                                                     Width = 68,
                                                                                     MarginLeft = 8,
                                                                                     Content = "改密码",
-                                                                                    Commands = {{ "Click",()=>ChangePhone() }}
+                                                                                    Commands = {{ "Click",(s,e)=>ChangePhone() }}
                                                                                 }
                                                          }
                                                     },
@@ -497,7 +497,7 @@ namespace EvteMex.Flat.Linux.Views
                                                             {
                                                                 try
                                                                 {
-                                                                    UiResources.OpenPath(AvatarCache.GetHomePageUrl(), true);
+                                                                    UiResources.OpenPath(AvatarCache.EasyUrl, true);
                                                                 }
                                                                 catch (Exception ex)
                                                                 {
@@ -653,8 +653,8 @@ namespace EvteMex.Flat.Linux.Views
             {
                 var pn = userPost.Text.Trim();
 
-                AppServices.GetChatContext().GetTalkDirectory()
-                   .ModifyUserInfo(userText.Text, userSign.Text, currentUser.OrgID, pn);
+                AppServices.GetChatContext().Session()
+                   .ChangeMyBaseInfo(userText.Text, userSign.Text, currentUser.OrgID, pn);
             }else
             {
                 // RadioButtonMenuStart holds the "rbStart" radio button. When it is checked,

@@ -15,7 +15,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             this.IsAntiAlias = true;
             this.Width = 274f;
             this.Height = 20f;
-            this.Background = CPF.Resource.GetResource<CPF.Drawing.IBrush>("GroupManageListBoxItemHoverStyle");
+            this.Background = CPF.Resource.GetResource<ViewFill>("GroupManageListBoxItemHoverStyle");
             this.Children.Add(new StackPanel()
             {
                 Width = 154,
@@ -54,8 +54,8 @@ namespace EvteMex.Flat.Linux.Controls.Templates
                 }
             });
 
-            this.Triggers.Add(nameof(ListBoxItem.IsMouseOver), CPF.Relation.Me, null, ("Background", Resource.GetResource<CPF.Drawing.IBrush>("GroupManageListBoxItemHoverStyle")));
-            this.Triggers.Add(nameof(ListBoxItem.IsSelected), CPF.Relation.Me, null, ("Background", Resource.GetResource<CPF.Drawing.IBrush>("GroupManageListBoxItemSelectedStyle")));
+            this.Triggers.Add(nameof(ListBoxItem.IsMouseOver), CPF.Relation.Me, null, ("Background", Resource.GetResource<ViewFill>("GroupManageListBoxItemHoverStyle")));
+            this.Triggers.Add(nameof(ListBoxItem.IsSelected), CPF.Relation.Me, null, ("Background", Resource.GetResource<ViewFill>("GroupManageListBoxItemSelectedStyle")));
 
         }
     }

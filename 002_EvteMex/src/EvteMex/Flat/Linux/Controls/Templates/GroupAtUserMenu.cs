@@ -161,7 +161,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         /// </summary>
         internal void RefreshMembers(string groupID, string filterText)
         {
-            this.backgroundGroup = Client2.AppServices.GetChatContext().GetTalkDirectory().GetGroupByID(groupID, false);
+            this.backgroundGroup = Client2.AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(groupID, false);
             listForListBox = new List<Contacts.MemberItem>();
             foreach (var item in this.backgroundGroup.MemberList)
             {
@@ -169,7 +169,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
                 {
                     continue;
                 }
-                CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUserByAccount(item);
+                CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(item);
                 if (user != null)
                 {
                     // A null or empty filter keeps every member; otherwise the name must begin
@@ -226,7 +226,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         {
             if (check)
             {
-                var user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUserByAccount(accout);
+                var user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(accout);
                 listForListBox.Add(new Contacts.MemberItem(user));
             }
             else

@@ -44,10 +44,10 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             {
                 user = _cydebex;
                 time = DateTime.Now.ToString("yyyy-MM-dd");
-                orgFullName = AppServices.GetChatContext().GetTalkDirectory().GetOrgCache().GetOrgFullName(user.OrgID);
+                orgFullName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(user.OrgID);
                 _cydebex.Phone = _cydebex.Phone;
 
-                isFriend = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(_cydebex.ID);
+                isFriend = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(_cydebex.ID);
                 isMe = _cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID;
 
                 // Friends and the current user get the edit icon set; DelClick uses the same test
@@ -269,7 +269,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
 
         /// <summary>
         /// Friends and self refresh their chat summary; anyone else starts a new chat. Either way
-        /// the menu closes and the chat selection is cleared.
+        /// the menu closes and the main window lets go of it, so the next click opens a new one.
         /// </summary>
         private void DelClick()
         {
@@ -279,11 +279,11 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             }
             else 
             {
-                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetChatContext(), user.ID);
+                FriendChatLauncher.StartChat(LoginWindow.mainWin, AppServices.GetChatContext(), user.ID);
             }
           
             this.IsOpen = false;
-            LoginWindow.Instance.SelectChat(null);
+            LoginWindow.mainWin.SetUserInfoPopup(null);
         }
         /// <summary>
         /// Adapts the CPF Click command signature to the parameterless handler.
