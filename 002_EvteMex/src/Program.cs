@@ -22,7 +22,8 @@ namespace EvteMex
             Directory.CreateDirectory(SystemSettings.SystemSettingsDir);
             Assets.AvatarCache.Initialize();
             IRapidPassiveEngine engine = RapidEngineFactory.CreatePassiveEngine();
-            ICustomizeHandler customizeHandler = new CustomizeHandling.CustomizeHandler();
+            // The business handler and the chat core's handler, each taking the types it accepts.
+            ICustomizeHandler customizeHandler = new CombinedCustomizeHandler(new CustomizeHandling.CustomizeHandler(), Client2.AppServices.GetChatContext().GetOrgTreeLoader());
             NDiskPassiveHandler nDiskPassiveHandler = new NDiskPassiveHandler();
             DynamicGroupOutter dynamicGroupOutter = new DynamicGroupOutter();
             Client2.AppServices.Initialize(engine, customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);

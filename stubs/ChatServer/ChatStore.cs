@@ -43,6 +43,9 @@ namespace ChatServer
         public List<GroupRecord> Groups { get; set; } = new List<GroupRecord>();
         public List<OrgRecord> Organization { get; set; } = new List<OrgRecord>();
 
+        /// <summary>The organisation tree's version; a client holding it is current.</summary>
+        public int OrganizationVersion { get; set; }
+
         public static ChatStore Load(string path)
         {
             return JsonConvert.DeserializeObject<ChatStore>(File.ReadAllText(path));
@@ -56,6 +59,11 @@ namespace ChatServer
         public GroupRecord GetGroup(string groupID)
         {
             return this.Groups.FirstOrDefault(g => g.GroupID == groupID);
+        }
+
+        public OrgRecord GetOrgItem(string id)
+        {
+            return this.Organization.FirstOrDefault(o => o.ID == id);
         }
 
         /// <summary>Whether the hash is the client's hash (SecurityHelper.MD5String2) of the user's stored password.</summary>

@@ -27,6 +27,7 @@ namespace ChatServer
                 }
             }
             Server server = new Server(ChatStore.Load(Path.Combine(dir, dataFile)));
+            new TalkHandlers(server);
             server.Start(port);
             Console.WriteLine("Chat server stand-in listening on 127.0.0.1:{0}.", server.Port);
             Thread.Sleep(Timeout.Infinite);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace ESBasic.Helpers
@@ -49,10 +50,10 @@ namespace ESBasic.Helpers
             return (ulong)new FileInfo(filePath).Length;
         }
 
-        /// <summary>Every file under the directory, in all its subdirectories.</summary>
+        /// <summary>Every file under the directory, in all its subdirectories, as paths relative to the directory.</summary>
         public static List<string> GetOffspringFiles(string dirPath)
         {
-            return new List<string>(Directory.GetFiles(dirPath, "*", SearchOption.AllDirectories));
+            return new List<string>(Directory.GetFiles(dirPath, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(dirPath, f)));
         }
     }
 

@@ -1,0 +1,165 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ChatServer;
+using Client2;
+using CPF;
+using CPF.Controls;
+using ESBasic.Security;
+using ESPlus.Rapid;
+using EvteMex.Flat.Linux;
+using TalkBase;
+using Xunit;
+
+namespace EvteMex.Tests
+{
+    /// <summary>
+    /// Logging in through the program's own login window against the server stand-in, started on
+    /// a free loopback port that the program's settings are pointed at.
+    /// </summary>
+    public class LoginTests : IDisposable
+    {
+        private readonly Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
+        private readonly TalkHandlers talkHandlers;
+
+        public LoginTests()
+        {
+            this.talkHandlers = new TalkHandlers(this.server);
+            this.server.Start(0);
+            // The program's App.config (EvteMex.Tests.dll.config here) copied into the settings the
+            // test host reads, with the port of this server.
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(LoginTests).Assembly.Location + ".config" };
+            System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
+            {
+                config.AppSettings.Settings.Remove(setting.Key);
+                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? this.server.Port.ToString() : setting.Value);
+            }
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+            File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
+            SystemSettings.Singleton.AutoLogin = false;
+            SystemSettings.Singleton.RememberPwd = false;
+            global::Login.LoginWindow.mainWin = null;
+        }
+
+        public void Dispose()
+        {
+            this.StopProgram();
+            this.server.Stop();
+        }
+
+        private void StopProgram()
+        {
+            ProgramHost.Stop();
+            if (AppServices.GetRapidPassiveEngine() != null)
+            {
+                AppServices.GetRapidPassiveEngine().Close();
+            }
+        }
+
+        /// <summary>Types the ID and password into the window and presses its login button.</summary>
+        private static void Login(global::Login.LoginWindow window, string userID, string password)
+        {
+            ProgramHost.OnUi(() =>
+            {
+                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_ID").Text = userID;
+                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_PWD").Text = password;
+                window.FindPresenterByName<Button>("btn_Login").PerformClick();
+            });
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            DateTime deadline = DateTime.UtcNow + ProgramHost.Timeout;
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "Timed out.");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Waits until the main window is shown and the user's contacts are loaded from the server.</summary>
+        private static void WaitForMainWindow(string contactID)
+        {
+            WaitFor(() => global::Login.LoginWindow.mainWin != null && AppServices.GetChatContext().GetTalkDirectory().GetUser(contactID) != null);
+            ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
+        }
+
+        [Fact]
+        public void GoodPassword_OpensTheMainWindowForThatUser_AndTheServersPushesReachItsChatCore()
+        {
+            global::Login.LoginWindow window = ProgramHost.Start();
+            Login(window, "10001", "alice123");
+
+            WaitForMainWindow("10003");
+            ProgramHost.OnUi(() => Assert.NotEqual(Visibility.Visible, window.Visibility));
+            Assert.Equal("Alice", AppServices.GetChatContext().GetTalkDirectory().GetSelf().Name);
+            Assert.Equal(new[] { "G001" }, AppServices.GetChatContext().GetTalkDirectory().GetAllGroups().Select(g => g.ID));
+
+            // A friend changes status: the server's push goes through the program's handler to its contacts.
+            IRapidPassiveEngine bob = RapidEngineFactory.CreatePassiveEngine();
+            bob.Initialize("10002", SecurityHelper.MD5String2("bob123"), "127.0.0.1", this.server.Port, null);
+            bob.CustomizeOutter.Send(this.talkHandlers.InfoTypes.ChangeStatus, BitConverter.GetBytes((int)UserStatus.Busy));
+            WaitFor(() => AppServices.GetChatContext().GetTalkDirectory().GetUser("10002").UserStatus == UserStatus.Busy);
+            bob.Close();
+        }
+
+        [Fact]
+        public void WrongPassword_ShowsTheServersFailureText_AndOpensNothing()
+        {
+            global::Login.LoginWindow window = ProgramHost.Start();
+            Window[] before = CPF.Platform.Application.Windows.ToArray();
+            Login(window, "10002", "alice123");
+
+            Window dialog = null;
+            WaitFor(() => (dialog = CPF.Platform.Application.Windows.OfType<MessageDialogs.MessageDialog>().Except(before).FirstOrDefault()) != null);
+            ProgramHost.OnUi(() =>
+            {
+                Assert.Equal("Wrong user ID or password.", dialog.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738)).Text);
+                Assert.Equal(Visibility.Visible, window.Visibility);
+                dialog.Close();
+            });
+            Assert.Null(global::Login.LoginWindow.mainWin);
+            Assert.False(this.server.IsOnline("10002"));
+        }
+
+        [Fact]
+        public void EmptyID_IsRefusedBeforeAnythingIsSent()
+        {
+            global::Login.LoginWindow window = ProgramHost.Start();
+            Window[] before = CPF.Platform.Application.Windows.ToArray();
+            Login(window, "  ", "alice123");
+
+            ProgramHost.OnUi(() => { });
+            Assert.False(AppServices.GetRapidPassiveEngine().Connected);
+            Assert.Empty(CPF.Platform.Application.Windows.Except(before));
+            Assert.Null(global::Login.LoginWindow.mainWin);
+        }
+
+        [Fact]
+        public void RememberPasswordAndAutoLogin_AreSaved_AndTheNextStartLogsInByItself()
+        {
+            global::Login.LoginWindow window = ProgramHost.Start();
+            ProgramHost.OnUi(() => window.FindPresenterByName<CheckBox>("cb_AutoLogin").IsChecked = true);
+            Login(window, "10003", "carol123");
+            WaitForMainWindow("10001");
+
+            SystemSettings saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SystemSettings>(File.ReadAllText(SystemSettings.SystemSettingsDir + "SystemSettings.json"));
+            Assert.Equal("10003", saved.LastLoginUserID);
+            Assert.Equal(SecurityHelper.MD5String2("carol123"), saved.LastLoginPwdMD5);
+            Assert.True(saved.RememberPwd);
+            Assert.True(saved.AutoLogin);
+
+            this.StopProgram();
+            WaitFor(() => !this.server.IsOnline("10003"));
+            global::Login.LoginWindow.mainWin = null;
+            ProgramHost.Start();
+            WaitForMainWindow("10001");
+            Assert.True(this.server.IsOnline("10003"));
+        }
+    }
+}
