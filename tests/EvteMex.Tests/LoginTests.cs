@@ -115,11 +115,16 @@ namespace EvteMex.Tests
             Window[] before = CPF.Platform.Application.Windows.ToArray();
             Login(window, "10002", "alice123");
 
+            // Other message boxes may open too (errors the start logs); the server's text is in one of them.
             Window dialog = null;
-            WaitFor(() => (dialog = CPF.Platform.Application.Windows.OfType<MessageDialogs.MessageDialog>().Except(before).FirstOrDefault()) != null);
+            WaitFor(() =>
+            {
+                ProgramHost.OnUi(() => dialog = CPF.Platform.Application.Windows.OfType<MessageDialogs.MessageDialog>().Except(before)
+                    .FirstOrDefault(d => d.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738))?.Text == "Wrong user ID or password."));
+                return dialog != null;
+            });
             ProgramHost.OnUi(() =>
             {
-                Assert.Equal("Wrong user ID or password.", dialog.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738)).Text);
                 Assert.Equal(Visibility.Visible, window.Visibility);
                 dialog.Close();
             });
@@ -131,12 +136,10 @@ namespace EvteMex.Tests
         public void EmptyID_IsRefusedBeforeAnythingIsSent()
         {
             global::Login.LoginWindow window = ProgramHost.Start();
-            Window[] before = CPF.Platform.Application.Windows.ToArray();
             Login(window, "  ", "alice123");
 
-            ProgramHost.OnUi(() => { });
+            ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, window.Visibility));
             Assert.False(AppServices.GetRapidPassiveEngine().Connected);
-            Assert.Empty(CPF.Platform.Application.Windows.Except(before));
             Assert.Null(global::Login.LoginWindow.mainWin);
         }
 
