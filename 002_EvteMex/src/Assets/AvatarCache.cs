@@ -35,9 +35,8 @@ namespace Assets
         {
             try
             {
-                // The log file lives in the settings directory and uses a backslash separator,
-                // unlike the forward-slash paths below.
-                string outputPath = SystemSettings.SystemSettingsDir + @"\System.Log";
+                // The log file lives in the settings directory.
+                string outputPath = Path.Combine(SystemSettings.SystemSettingsDir, "System.Log");
                 _logger = new FileAgileLogger(outputPath);
                 softwareName = ConfigurationManager.AppSettings["SoftwarePathName"];
                 _companyUrl = ConfigurationManager.AppSettings["CompanyUrl"];
