@@ -21,8 +21,8 @@ namespace EvteMex.Tests
     /// </summary>
     public class LoginTests : IDisposable
     {
-        private readonly Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
-        private readonly TalkHandlers talkHandlers;
+        private Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
+        private TalkHandlers talkHandlers;
 
         public LoginTests()
         {
@@ -40,7 +40,10 @@ namespace EvteMex.Tests
             }
             config.Save();
             ConfigurationManager.RefreshSection("appSettings");
-            File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
+            if (File.Exists(SystemSettings.SystemSettingsDir + "SystemSettings.json"))
+            {
+                File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
+            }
             SystemSettings.Singleton.AutoLogin = false;
             SystemSettings.Singleton.RememberPwd = false;
             global::Login.LoginWindow.mainWin = null;
@@ -163,6 +166,32 @@ namespace EvteMex.Tests
             ProgramHost.Start();
             WaitForMainWindow("10001");
             Assert.True(this.server.IsOnline("10003"));
+        }
+    
+        [Fact]
+        public void ServerGoneAway_LeavesTheProgramRunningOffline_AndItsRelogonTellsTheServerAgain()
+        {
+            global::Login.LoginWindow window = ProgramHost.Start();
+            Login(window, "10001", "alice123");
+            WaitForMainWindow("10003");
+
+            // The server stops: the main window's connection-lost handler shows the user offline.
+            this.server.Stop();
+            WaitFor(() => !AppServices.GetRapidPassiveEngine().Connected);
+            Thread.Sleep(200);
+
+            // A new server on the same port: the engine logs on again and the relogon handler sends the status chosen at login.
+            int port = this.server.Port;
+            this.server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            this.talkHandlers = new TalkHandlers(this.server);
+            this.server.Start(port);
+            using (Peer bob = new Peer(port, "10002", "bob123"))
+            {
+                UserStatusChangedContract changed = bob.WaitFor<UserStatusChangedContract>(this.talkHandlers.InfoTypes.UserStatusChanged, c => c.UserID == "10001");
+                Assert.Equal((int)UserStatus.Online, changed.NewStatus);
+            }
+            Assert.True(this.server.IsOnline("10001"));
+            ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
         }
     }
 }

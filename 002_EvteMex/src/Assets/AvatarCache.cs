@@ -124,6 +124,7 @@ namespace Assets
                 tmp.Add(TalkBase.UserStatus.NotDisturb, ResourceDialogs.LoadResourceBitmap("TrayIcon.notdisturb.png"));
                 tmp.Add(TalkBase.UserStatus.Interview, ResourceDialogs.LoadResourceBitmap("TrayIcon.interview.png"));
                 tmp.Add(TalkBase.UserStatus.Hide, ResourceDialogs.LoadResourceBitmap("TrayIcon.hidden.png"));
+                tmp.Add(TalkBase.UserStatus.OffLine, ResourceDialogs.LoadResourceBitmap("TrayIcon.offline.png"));
 
 
                 _messageAudioPath = dir + @"dhls-eclient.1.linux";
@@ -298,6 +299,9 @@ namespace Assets
            
             //hidden
             _statusImages.Add(TalkBase.UserStatus.Hide, GetHiddenStatusImage());
+
+            //offline
+            _statusImages.Add(TalkBase.UserStatus.OffLine, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.OffLine]));
         }
 
         private static Bitmap ConvertToGrayUseMask(Image sourceBitmap,Image mask)
