@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -16,82 +15,10 @@ using Xunit;
 namespace EvteMex.Tests
 {
     /// <summary>
-    /// Logging in through the program's own login window against the server stand-in, started on
-    /// a free loopback port that the program's settings are pointed at.
+    /// Logging in through the program's own login window against the server stand-in.
     /// </summary>
-    public class LoginTests : IDisposable
+    public class LoginTests : ProgramTest
     {
-        private Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
-        private TalkHandlers talkHandlers;
-
-        public LoginTests()
-        {
-            this.talkHandlers = new TalkHandlers(this.server);
-            this.server.Start(0);
-            // The program's App.config (EvteMex.Tests.dll.config here) copied into the settings the
-            // test host reads, with the port of this server.
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(LoginTests).Assembly.Location + ".config" };
-            System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
-            {
-                config.AppSettings.Settings.Remove(setting.Key);
-                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? this.server.Port.ToString() : setting.Value);
-            }
-            config.Save();
-            ConfigurationManager.RefreshSection("appSettings");
-            if (File.Exists(SystemSettings.SystemSettingsDir + "SystemSettings.json"))
-            {
-                File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
-            }
-            SystemSettings.Singleton.AutoLogin = false;
-            SystemSettings.Singleton.RememberPwd = false;
-            global::Login.LoginWindow.mainWin = null;
-        }
-
-        public void Dispose()
-        {
-            this.StopProgram();
-            this.server.Stop();
-        }
-
-        private void StopProgram()
-        {
-            ProgramHost.Stop();
-            if (AppServices.GetRapidPassiveEngine() != null)
-            {
-                AppServices.GetRapidPassiveEngine().Close();
-            }
-        }
-
-        /// <summary>Types the ID and password into the window and presses its login button.</summary>
-        private static void Login(global::Login.LoginWindow window, string userID, string password)
-        {
-            ProgramHost.OnUi(() =>
-            {
-                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_ID").Text = userID;
-                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_PWD").Text = password;
-                window.FindPresenterByName<Button>("btn_Login").PerformClick();
-            });
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            DateTime deadline = DateTime.UtcNow + ProgramHost.Timeout;
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out.");
-                Thread.Sleep(20);
-            }
-        }
-
-        /// <summary>Waits until the main window is shown and the user's contacts are loaded from the server.</summary>
-        private static void WaitForMainWindow(string contactID)
-        {
-            WaitFor(() => global::Login.LoginWindow.mainWin != null && AppServices.GetChatContext().GetTalkDirectory().GetUser(contactID) != null);
-            ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
-        }
-
         [Fact]
         public void GoodPassword_OpensTheMainWindowForThatUser_AndTheServersPushesReachItsChatCore()
         {

@@ -1,0 +1,117 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ChatServer;
+using Client2;
+using CPF;
+using CPF.Controls;
+using ESBasic.Security;
+using ESPlus.Rapid;
+using EvteMex.Flat.Linux;
+using TalkBase;
+using Xunit;
+
+namespace EvteMex.Tests
+{
+    /// <summary>
+    /// A test of the program against the server stand-in, started on a free loopback port that the
+    /// program's settings are pointed at.
+    /// </summary>
+    public abstract class ProgramTest : IDisposable
+    {
+        protected Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
+        protected TalkHandlers talkHandlers;
+
+        protected ProgramTest()
+        {
+            this.talkHandlers = new TalkHandlers(this.server);
+            this.server.Start(0);
+            // The program's App.config (EvteMex.Tests.dll.config here) copied into the settings the
+            // test host reads, with the port of this server.
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(ProgramTest).Assembly.Location + ".config" };
+            System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
+            {
+                config.AppSettings.Settings.Remove(setting.Key);
+                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? this.server.Port.ToString() : setting.Value);
+            }
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+            if (File.Exists(SystemSettings.SystemSettingsDir + "SystemSettings.json"))
+            {
+                File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
+            }
+            SystemSettings.Singleton.AutoLogin = false;
+            SystemSettings.Singleton.RememberPwd = false;
+            global::Login.LoginWindow.mainWin = null;
+        }
+
+        public void Dispose()
+        {
+            this.StopProgram();
+            this.server.Stop();
+        }
+
+        protected void StopProgram()
+        {
+            ProgramHost.Stop();
+            if (AppServices.GetRapidPassiveEngine() != null)
+            {
+                AppServices.GetRapidPassiveEngine().Close();
+            }
+        }
+
+        /// <summary>Types the ID and password into the window and presses its login button.</summary>
+        private protected static void Login(global::Login.LoginWindow window, string userID, string password)
+        {
+            ProgramHost.OnUi(() =>
+            {
+                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_ID").Text = userID;
+                window.FindPresenterByName<global::Controls.PlaceholderTextBox>("txb_PWD").Text = password;
+                window.FindPresenterByName<Button>("btn_Login").PerformClick();
+            });
+        }
+
+        protected static void WaitFor(Func<bool> condition)
+        {
+            DateTime deadline = DateTime.UtcNow + ProgramHost.Timeout;
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "Timed out.");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Waits until the main window is shown and the user's contacts are loaded from the server.</summary>
+        protected static void WaitForMainWindow(string contactID)
+        {
+            WaitFor(() => global::Login.LoginWindow.mainWin != null && AppServices.GetChatContext().GetTalkDirectory().GetUser(contactID) != null);
+            ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
+        }
+
+        /// <summary>Starts the program, logs the user in and waits until the main window has the user's contacts.</summary>
+        private protected EvteMex.Flat.Linux.Views.MainWindow LogIn(string userID, string password, string contactID)
+        {
+            Login(ProgramHost.Start(), userID, password);
+            WaitForMainWindow(contactID);
+            return global::Login.LoginWindow.mainWin;
+        }
+
+        /// <summary>Calls a method of the program that only a hidden binding or name reaches.</summary>
+        protected static object Call(object target, string method, params object[] args)
+        {
+            System.Reflection.MethodInfo info = target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                .Single(m => m.Name == method && m.GetParameters().Length == args.Length);
+            return info.Invoke(target, args);
+        }
+
+        /// <summary>A field of the program's object that a hidden name leaves unset or that only the program reads.</summary>
+        protected static T Field<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        }
+    }
+}
