@@ -16,6 +16,15 @@ namespace ChatServer
         public bool IsAdmin { get; set; }
         public bool OrgEnabled { get; set; }
         public string OrgID { get; set; }
+        public string Signature { get; set; }
+        public string Position { get; set; }
+        public string Phone { get; set; }
+        public int HeadImageIndex { get; set; }
+        public byte[] HeadImageData { get; set; }
+        public Dictionary<string, string> BusinessInfo { get; set; } = new Dictionary<string, string>();
+
+        /// <summary>Goes up with each change of the user's data, so that a client can tell its copy is old.</summary>
+        public int Version { get; set; }
 
         /// <summary>Friend IDs by catalog name.</summary>
         public Dictionary<string, List<string>> Friends { get; set; } = new Dictionary<string, List<string>>();

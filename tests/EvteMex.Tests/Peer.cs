@@ -51,6 +51,14 @@ namespace EvteMex.Tests
             }
         }
 
+        /// <summary>Sends a text as the chat core does (TalkService.SendChatMessage / SendGroupChatMessage) and hands back the record.</summary>
+        public TalkBase.ChatMessageRecord SendChat(TalkBase.TalkBaseInfoTypes types, string audienceID, string text, bool isGroupChat)
+        {
+            TalkBase.ChatMessageRecord record = new TalkBase.ChatMessageRecord(this.Engine.CurrentUserID, audienceID, new TalkBase.ChatBoxContent2(text), isGroupChat);
+            this.Engine.SendMessage(null, isGroupChat ? types.GroupChat : types.Chat, CompactPropertySerializer.Default.Serialize(record), audienceID, false, null);
+            return record;
+        }
+
         public void Dispose()
         {
             this.Engine.Close();

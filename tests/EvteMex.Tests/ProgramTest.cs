@@ -28,18 +28,7 @@ namespace EvteMex.Tests
         {
             this.talkHandlers = new TalkHandlers(this.server);
             this.server.Start(0);
-            // The program's App.config (EvteMex.Tests.dll.config here) copied into the settings the
-            // test host reads, with the port of this server.
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(ProgramTest).Assembly.Location + ".config" };
-            System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
-            {
-                config.AppSettings.Settings.Remove(setting.Key);
-                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? this.server.Port.ToString() : setting.Value);
-            }
-            config.Save();
-            ConfigurationManager.RefreshSection("appSettings");
+            PointProgramAt(this.server.Port);
             if (File.Exists(SystemSettings.SystemSettingsDir + "SystemSettings.json"))
             {
                 File.Delete(SystemSettings.SystemSettingsDir + "SystemSettings.json");
@@ -47,6 +36,24 @@ namespace EvteMex.Tests
             SystemSettings.Singleton.AutoLogin = false;
             SystemSettings.Singleton.RememberPwd = false;
             global::Login.LoginWindow.mainWin = null;
+        }
+
+        /// <summary>
+        /// Copies the program's App.config (EvteMex.Tests.dll.config here) into the settings that
+        /// the running process reads, with the port of the server.
+        /// </summary>
+        internal static void PointProgramAt(int port)
+        {
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(ProgramTest).Assembly.Location + ".config" };
+            System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
+            {
+                config.AppSettings.Settings.Remove(setting.Key);
+                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? port.ToString() : setting.Value);
+            }
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         public void Dispose()

@@ -124,6 +124,7 @@ namespace Assets
                 tmp.Add(TalkBase.UserStatus.NotDisturb, ResourceDialogs.LoadResourceBitmap("TrayIcon.notdisturb.png"));
                 tmp.Add(TalkBase.UserStatus.Interview, ResourceDialogs.LoadResourceBitmap("TrayIcon.interview.png"));
                 tmp.Add(TalkBase.UserStatus.Hide, ResourceDialogs.LoadResourceBitmap("TrayIcon.hidden.png"));
+                tmp.Add(TalkBase.UserStatus.Busy, ResourceDialogs.LoadResourceBitmap("TrayIcon.busy.png"));
                 tmp.Add(TalkBase.UserStatus.OffLine, ResourceDialogs.LoadResourceBitmap("TrayIcon.offline.png"));
 
 
@@ -290,6 +291,9 @@ namespace Assets
 
             //leave
             _statusImages.Add(TalkBase.UserStatus.Leave, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.Leave]));
+
+            //busy
+            _statusImages.Add(TalkBase.UserStatus.Busy, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.Busy]));
 
             //notDisturb
             _statusImages.Add(TalkBase.UserStatus.NotDisturb, (Image)ConvertToGrayUseMask(_onlineImage, _statusOverlays[TalkBase.UserStatus.NotDisturb]));

@@ -444,6 +444,7 @@ namespace EvteMex.Flat.Linux.Views
             SignatureText = FindPresenterByName<TextBlock>(StringDecryptor.GetStringAt(17536));
             DepartmentText = FindPresenterByName<TextBlock>(StringDecryptor.GetStringAt(17610));
             TitleText = FindPresenterByName<TextBlock>(StringDecryptor.GetStringAt(17688));
+            CreateMessageContextMenu();
         }
     }
 }

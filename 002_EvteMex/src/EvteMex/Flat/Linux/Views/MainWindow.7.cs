@@ -131,6 +131,29 @@ namespace EvteMex.Flat.Linux.Views
 			ResetTopTabIcon(e, (MouseEventArgs)g);
 		}
 
+		/// <summary>
+		/// The menu that ToggleFlatMenu opens: the user's status, the settings, the password, the
+		/// organisation window and the exit. Its commands use the handlers MenuHandlerCache keeps.
+		/// </summary>
+		private void CreateMessageContextMenu()
+		{
+			MessageContextMenu = new FlatContextMenu
+			{
+				Items = new UIElement[]
+				{
+					new FlatMenuItem { Header = "在线", Commands = { { "Click", SetStatusOption2 } } },
+					new FlatMenuItem { Header = "离开", Commands = { { "Click", SetStatusOption3 } } },
+					new FlatMenuItem { Header = "忙碌", Commands = { { "Click", SetStatusOption4 } } },
+					new FlatMenuItem { Header = "请勿打扰", Commands = { { "Click", SetStatusOption5 } } },
+					new FlatMenuItem { Header = "隐身", Commands = { { "Click", SetStatusOption7 } } },
+					new FlatMenuItem { Header = "系统设置", Commands = { { "Click", MenuHandlerCache.OpenSettingsHandler ?? (MenuHandlerCache.OpenSettingsHandler = MenuHandlerCache.Instance.OpenSystemSettings) } } },
+					new FlatMenuItem { Header = "修改密码", Commands = { { "Click", MenuHandlerCache.OpenAboutHandler ?? (MenuHandlerCache.OpenAboutHandler = MenuHandlerCache.Instance.OpenAboutDialog) } } },
+					new FlatMenuItem { Header = "组织管理", Commands = { { "Click", ShowContactDialog } } },
+					new FlatMenuItem { Header = "退出", Commands = { { "Click", HandleMenuToggle } } },
+				}
+			};
+		}
+
 		private void ToggleFlatMenu(CpfObject e, object g)
 		{
 			// IsDropEnabled mirrors whether the context menu is open, so both are flipped together
