@@ -59,6 +59,12 @@ namespace EvteMex.Tests
             return record;
         }
 
+        /// <summary>Waits until the server has taken what this peer sent before (it reads a connection's frames in order).</summary>
+        public void Flush(TalkBase.TalkBaseInfoTypes types)
+        {
+            this.Engine.CustomizeOutter.Query(types.GetAllGroupIDs, null);
+        }
+
         public void Dispose()
         {
             this.Engine.Close();

@@ -51,6 +51,13 @@ namespace EvteMex.Tests
             Dispatcher.MainThread.Invoke(action);
         }
 
+        public static T Invoke<T>(Func<T> func)
+        {
+            T result = default(T);
+            OnUi(() => result = func());
+            return result;
+        }
+
         /// <summary>Ends CPF's loop and waits until Main returns.</summary>
         public static void Stop()
         {
