@@ -111,6 +111,11 @@ namespace EvteMex.Tests
                 Assert.Equal("G001", group.UserID);
                 Assert.Equal("Alice", group.Phone);
                 Assert.Equal("3", group.OrgFullName);
+
+                // An empty keyword clears the results.
+                main.InputTextBox.Text = "  ";
+                Call(main, "OnKeyDown", main.InputTextBox, new KeyEventArgs(Keys.Enter));
+                Assert.Empty(results.MemberListBox.Items);
             });
         }
 
