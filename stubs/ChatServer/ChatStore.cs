@@ -28,6 +28,9 @@ namespace ChatServer
 
         /// <summary>Friend IDs by catalog name.</summary>
         public Dictionary<string, List<string>> Friends { get; set; } = new Dictionary<string, List<string>>();
+
+        /// <summary>The names the user gave other users and groups, by their ID.</summary>
+        public Dictionary<string, string> UnitCommentNames { get; set; } = new Dictionary<string, string>();
     }
 
     public class GroupRecord

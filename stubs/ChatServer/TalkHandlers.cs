@@ -58,6 +58,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyBaseInfo, (s, frame) => this.ChangeBaseInfo(s.UserID, this.Deserialize<ChangeUserBaseInfoContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyHeadImage, (s, frame) => this.ChangeHeadImage(s.UserID, this.Deserialize<ChangeHeadImageContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
+            this.RegisterFriends();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -92,6 +93,7 @@ namespace ChatServer
                 BusinessInfo = new Dictionary<string, string>(record.BusinessInfo),
                 Version = record.Version,
                 Friends = record.Friends.ToDictionary(p => p.Key, p => p.Value.ToList()),
+                UnitCommentNames = new Dictionary<string, string>(record.UnitCommentNames),
                 GroupList = this.server.Store.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList(),
             };
             user.UserStatus = this.GetStatus(userID);

@@ -163,12 +163,12 @@ namespace FriendDialogs
 
         private void LeftButton_Click(CPF.CpfObject e, object g)
         {
-            Cancel();
+            Confirm();
         }
 
         private void RightButton_Click(CPF.CpfObject e, object g)
         {
-            Confirm();
+            Cancel();
         }
         #endregion
     }

@@ -306,8 +306,8 @@ namespace App.Requests
             if (this.requesttype == TalkBase.NotifyType.User)
             {
                 // The accept path also goes through HandleAddFriendRequest; the final flag true marks
-                // it as an acceptance, and the text goes where the catalog name is asked for.
-                AppServices.GetChatContext().Session().HandleAddFriendRequest(this.friendId, "我通过了你的朋友验证请求，现在我们可以开始聊天了", true);
+                // it as an acceptance, and the new friend goes into the friend list's default catalog.
+                AppServices.GetChatContext().Session().HandleAddFriendRequest(this.friendId, "默认分组", true);
             }
             else if (this.requesttype == TalkBase.NotifyType.Group)
             {

@@ -25,9 +25,17 @@ namespace EvteMex.Flat.Linux.Views
             this.Children.Add(new ScrollViewer { Width = "100%", Height = "100%", Content = this.requestList });
         }
 
+        /// <summary>
+        /// Shown, the page asks the server for the user's friend requests; they come back as a
+        /// page (OnAddFriendRequestPageReceived).
+        /// </summary>
         public void SetVisibility(Visibility visibility)
         {
             this.Visibility = visibility;
+            if (visibility == Visibility.Visible)
+            {
+                AppServices.GetChatContext().Session().GetAddFriendPage();
+            }
         }
 
         public void OnAddFriendRequestPageReceived(AddFriendRequestPage page)
