@@ -302,5 +302,34 @@ namespace EvteMex.Tests
                 WaitFor(() => !Members(list, "My friends").Contains("10002"));
             }
         }
+
+        [Fact]
+        public void SendCard_TheFriendsCardReachesTheChosenFriend()
+        {
+            using (Peer carol = new Peer(this.server.Port, "10003", "carol123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ForwardMsg dialog = null;
+                ProgramHost.OnUi(() =>
+                {
+                    // The dialog lists the recent chats, which the window finds by a hidden name: the test hands it the list its tree made.
+                    main.SetMessageHistory(main.FindPresenterByName<RecentChats.RecentChatPanel>("PART_RecentAccountGrid"));
+                    // The friend list's send-card menu reads the selected row, which the tree never has: the test makes the dialog as SendCard does.
+                    dialog = new ForwardMsg("10002", true, null);
+                    dialog.ShowDialog(null);
+                    Field<Controls.PlaceholderTextBox>(dialog, "searchBox").Text = "10003";
+                    // The found row's and the send button's commands are bound to hidden names: the test calls their handlers.
+                    ListBoxItem row = Field<ListBox>(dialog, "userResultList").ItemElements().Single();
+                    row.IsSelected = true;
+                    Call(dialog, "OnUserResultClick", row, new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left));
+                    Call(dialog, "SureBtnDown");
+                    Assert.True(dialog.IsClosed);
+                });
+
+                ChatMessageRecord card = carol.WaitFor<ChatMessageRecord>(this.Types.PersonCardMessage);
+                Assert.Equal(new object[] { "10001", "10003", 4, "10002" }, new object[] { card.SpeakerID, card.AudienceID, card.ChatMessageType, card.ContentString });
+                Assert.NotNull(AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(card.GUID));
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for CPF's item controls (CPF is a UI framework served by no registry): an items
 // control makes one element per item (from its ItemTemplate, with the item as DataContext) in
-// its ItemsHost, and remakes them when the item list changes. Nothing is drawn.
+// its ItemsHost, and remakes them when the item list changes; a list box's ItemsHost sits in the
+// scroll viewer of its template. Nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -113,13 +114,24 @@ namespace CPF.Controls
         {
             get
             {
-                if (itemsHost == null)
-                {
-                    itemsHost = ItemsPanel.CreateElement();
-                    Children.Add(itemsHost);
-                }
+                MakeItemsHost();
                 return itemsHost;
             }
+        }
+
+        protected void MakeItemsHost()
+        {
+            if (itemsHost == null)
+            {
+                itemsHost = ItemsPanel.CreateElement();
+                PlaceItemsHost(itemsHost);
+            }
+        }
+
+        /// <summary>Puts the items panel into the control's template: by default it is the control's child.</summary>
+        protected virtual void PlaceItemsHost(Panel host)
+        {
+            Children.Add(host);
         }
 
         /// <summary>The element made for each item, in order.</summary>
@@ -141,7 +153,7 @@ namespace CPF.Controls
 
         private void MakeItems()
         {
-            IList items = GetValue<IList>();
+            IList items = GetValue<IList>(nameof(Items));
             Panel host = ItemsHost;
             host.Children.Clear();
             if (items == null) return;
@@ -201,6 +213,21 @@ namespace CPF.Controls
 
     public class ListBox : MultiSelector<ListBoxItem>
     {
+        public ListBox()
+        {
+            // The template is there from the start, as CPF's is once the control is made.
+            MakeItemsHost();
+        }
+
+        /// <summary>CPF's list box template: a scroll viewer holding a grid of the items panel and a scroll bar.</summary>
+        protected override void PlaceItemsHost(Panel host)
+        {
+            Grid grid = new Grid();
+            grid.Children.Add(host);
+            grid.Children.Add(new ScrollBar());
+            Children.Add(new ScrollViewer { Content = grid });
+        }
+
         public SelectionMode SelectionMode { get { return GetValue<SelectionMode>(); } set { SetValue(value); } }
         public bool IsVirtualizing { get { return GetValue<bool>(); } set { SetValue(value); } }
     }
