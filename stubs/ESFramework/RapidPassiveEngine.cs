@@ -56,6 +56,7 @@ namespace ESPlus.Rapid
         private readonly RapidBasicOutter basicOutter;
         private readonly RapidContactsOutter contactsOutter;
         private readonly RapidFileOutter fileOutter;
+        private readonly BlockingCollection<Frame> received = new BlockingCollection<Frame>();
 
         public RapidPassiveEngine()
         {
@@ -63,6 +64,7 @@ namespace ESPlus.Rapid
             this.basicOutter = new RapidBasicOutter(this);
             this.contactsOutter = new RapidContactsOutter(this);
             this.fileOutter = new RapidFileOutter(this);
+            new Thread(this.DispatchLoop) { IsBackground = true, Name = "RapidPassiveEngine dispatch" }.Start();
         }
 
         public string CurrentUserID { get; private set; }
@@ -151,13 +153,13 @@ namespace ESPlus.Rapid
                 {
                     break;
                 }
-                try
+                if (frame.Kind == FrameKind.QueryReply)
                 {
                     this.Dispatch(frame);
                 }
-                catch (Exception ee)
+                else
                 {
-                    Console.Error.WriteLine("RapidPassiveEngine: handling {0} {1} failed: {2}", frame.Kind, frame.InfoType, ee);
+                    this.received.Add(frame);
                 }
             }
             if (readStream != this.stream)
@@ -173,6 +175,23 @@ namespace ESPlus.Rapid
             }
             this.ConnectionInterrupted?.Invoke();
             this.Relogon();
+        }
+
+        // What the server sends is handed on in order on a thread of its own, so that a handler may
+        // query the server: the replies go on coming in on the reading thread.
+        private void DispatchLoop()
+        {
+            foreach (Frame frame in this.received.GetConsumingEnumerable())
+            {
+                try
+                {
+                    this.Dispatch(frame);
+                }
+                catch (Exception ee)
+                {
+                    Console.Error.WriteLine("RapidPassiveEngine: handling {0} {1} failed: {2}", frame.Kind, frame.InfoType, ee);
+                }
+            }
         }
 
         // Tries again every two seconds until the server answers the logon or the engine is closed.

@@ -91,7 +91,7 @@ namespace EvteMex.Tests
         }
 
         [Fact]
-        public void AskToAdd_TheGreetingAndCatalogReachTheOtherUser_AndTheServerKeepsTheRequest()
+        public void AskToAdd_TheRequestReachesTheOtherUser_WhoseAgreementPutsHimInTheChosenCatalog()
         {
             using (Peer dave = new Peer(this.server.Port, "10004", "dave123"))
             {
@@ -109,6 +109,13 @@ namespace EvteMex.Tests
                 ProgramHost.OnUi(() => Assert.True(dialog.IsClosed));
                 AddFriendRequest kept = Field<List<AddFriendRequest>>(this.talkHandlers, "friendRequests").Single();
                 Assert.Equal(new object[] { "10001", "10004", (int)RequsetType.N }, new object[] { kept.RequesterID, kept.AccepterID, kept.State });
+
+                // Dave agrees as the client does: Alice's chat core gets him in the catalog she chose.
+                HandleAddFriendRequestContract answer = new HandleAddFriendRequestContract("10001", "10004", "Colleagues", true);
+                dave.Engine.SendMessage(null, this.Types.HandleAddFriendRequest, CompactPropertySerializer.Default.Serialize(answer), "10001", true, null);
+                WaitFor(() => AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog("10004") == "My friends");
+                Assert.Contains("10004", this.Stored("10001").Friends["My friends"]);
+                Assert.Contains("10001", this.Stored("10004").Friends["Colleagues"]);
             }
         }
 
@@ -330,6 +337,32 @@ namespace EvteMex.Tests
                 Assert.Equal(new object[] { "10001", "10003", 4, "10002" }, new object[] { card.SpeakerID, card.AudienceID, card.ChatMessageType, card.ContentString });
                 Assert.NotNull(AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(card.GUID));
             }
+        }
+
+        [Fact]
+        public void Profile_TheCardAndTheProfileWindowShowTheUsersDataAsTheServerHasIt()
+        {
+            UserRecord carol = this.Stored("10003");
+            carol.Signature = "Sales first";
+            carol.Phone = "13800138000";
+            carol.Position = "Manager";
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            ProgramHost.OnUi(() =>
+            {
+                // A chat member's head button opens the card; the test hands it a button to stand by.
+                main.ShowUserInfoMenu("10003", new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), new Button());
+                EvteMex.Flat.Linux.Controls.Templates.UserInfoMenu card = Field<EvteMex.Flat.Linux.Controls.Templates.UserInfoMenu>(main, "UserInfoPopup");
+                List<string> texts = card.Find<TextBlock>().Select(t => t.Text).ToList();
+                Assert.Equal(new[] { "Carol", "10003", "13800138000", "Manager", "Head office/Sales" }, texts.Where(t => new[] { "Carol", "10003", "13800138000", "Manager", "Head office/Sales" }.Contains(t)));
+
+                // The organisation view opens the profile window for a user of its tree so.
+                UserProfileDialogs.UserProfileWindow profile = new UserProfileDialogs.UserProfileWindow(AppServices.GetChatContext().GetTalkDirectory().GetUser("10003"), null);
+                profile.ShowDialog();
+                Assert.Equal(new[] { "10003", "Carol", "Sales first", "13800138000", "Manager" },
+                    new[] { "edt_uni_id", "edt_uni_name", "edt_uni_signature", "P17", "edt_user_post" }.Select(n => profile.FindPresenterByName<Controls.PlaceholderTextBox>(n).Text));
+                profile.Find<Button>().Single(b => b.Content as string == "取消").PerformClick();
+                Assert.True(profile.IsClosed);
+            });
         }
     }
 }
