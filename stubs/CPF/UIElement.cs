@@ -250,7 +250,13 @@ namespace CPF
             Commands.Invoke(eventName, e);
         }
 
-        protected internal virtual void OnMouseDown(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseDown)); }
+        /// <summary>A press: MouseDown, then the callers' MouseLeftButtonDown or MouseRightButtonDown for that button.</summary>
+        protected internal virtual void OnMouseDown(MouseButtonEventArgs e)
+        {
+            RaiseEvent(e, nameof(MouseDown));
+            if (e.MouseButton == MouseButton.Left) RaiseEvent(e, "MouseLeftButtonDown");
+            if (e.MouseButton == MouseButton.Right) RaiseEvent(e, "MouseRightButtonDown");
+        }
         protected internal virtual void OnMouseUp(MouseButtonEventArgs e) { RaiseEvent(e, nameof(MouseUp)); }
         protected internal virtual void OnPreviewMouseUp(MouseButtonEventArgs e) { }
         protected internal virtual void OnMouseMove(MouseEventArgs e) { RaiseEvent(e, "MouseMove"); }

@@ -26,6 +26,10 @@ namespace ChatServer
         /// <summary>Goes up with each change of the user's data, so that a client can tell its copy is old.</summary>
         public int Version { get; set; }
 
+        /// <summary>The users and groups whose messages the user is not disturbed by, and those the user pins to the top.</summary>
+        public List<string> NotDisturbList { get; set; } = new List<string>();
+        public List<string> TopChatList { get; set; } = new List<string>();
+
         /// <summary>Friend IDs by catalog name.</summary>
         public Dictionary<string, List<string>> Friends { get; set; } = new Dictionary<string, List<string>>();
     }

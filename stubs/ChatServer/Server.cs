@@ -100,6 +100,9 @@ namespace ChatServer
             new Thread(this.AcceptLoop) { IsBackground = true, Name = "ChatServer accept" }.Start();
         }
 
+        /// <summary>Raised when the server stops, for what was started with it.</summary>
+        public event Action Stopped;
+
         public void Stop()
         {
             this.listener.Stop();
@@ -110,6 +113,7 @@ namespace ChatServer
                     session.Close();
                 }
             }
+            this.Stopped?.Invoke();
         }
 
         private void AcceptLoop()

@@ -58,6 +58,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyBaseInfo, (s, frame) => this.ChangeBaseInfo(s.UserID, this.Deserialize<ChangeUserBaseInfoContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyHeadImage, (s, frame) => this.ChangeHeadImage(s.UserID, this.Deserialize<ChangeHeadImageContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
+            this.RegisterChat();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -93,6 +94,8 @@ namespace ChatServer
                 Version = record.Version,
                 Friends = record.Friends.ToDictionary(p => p.Key, p => p.Value.ToList()),
                 GroupList = this.server.Store.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList(),
+                NotDisturbList = record.NotDisturbList.ToList(),
+                TopChatList = record.TopChatList.ToList(),
             };
             user.UserStatus = this.GetStatus(userID);
             return user;

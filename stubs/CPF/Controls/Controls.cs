@@ -254,26 +254,63 @@ namespace CPF.Controls
         public void ScrollToTop() { }
     }
 
-    /// <summary>The part of a text box that shows its text.</summary>
+    /// <summary>
+    /// The part of a text box that shows its text. It holds the caret, a Line, in the layers the
+    /// callers walk down to it (text layer, line, caret panel); nothing measures the text, so the
+    /// caret stays at the view's origin.
+    /// </summary>
     public class TextBoxView : UIElement
     {
+        public TextBoxView()
+        {
+            Children.Add(new Panel { Children = { new Panel { Children = { new Panel { Children = { new CPF.Shapes.Line() } } } } } });
+        }
     }
 
+    /// <summary>A text box whose text is its document: typed or inserted text becomes characters at the caret, and the text is the document's characters.</summary>
     public class TextBox : Control
     {
         private TextBoxView view;
+        private bool syncing;
+
+        public TextBox()
+        {
+            Document.Children.CollectionChanged += (s, e) => { if (!syncing) SetText(DocumentText(), false); };
+        }
 
         public event EventHandler TextChanged { add { AddHandler(nameof(TextChanged), value); } remove { RemoveHandler(nameof(TextChanged), value); } }
 
         public string Text
         {
             get { return GetValue<string>() ?? ""; }
-            set
+            set { SetText(value ?? "", true); }
+        }
+
+        private void SetText(string value, bool toDocument)
+        {
+            string old = Text;
+            SetValue(value, nameof(Text));
+            if (toDocument && DocumentText() != value)
             {
-                string old = Text;
-                SetValue(value);
-                if (old != (value ?? "")) RaiseEvent(EventArgs.Empty, nameof(TextChanged));
+                syncing = true;
+                Document.Children.Clear();
+                foreach (char c in value) Document.Children.Add(new CPF.Documents.DocumentChar(c));
+                syncing = false;
+                CaretIndex.Clear();
+                CaretIndex.Add((uint)Document.Children.Count);
             }
+            if (old != value) RaiseEvent(EventArgs.Empty, nameof(TextChanged));
+        }
+
+        private string DocumentText()
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            foreach (CPF.Documents.IDocumentElement e in Document.Children)
+            {
+                CPF.Documents.DocumentChar c = e as CPF.Documents.DocumentChar;
+                if (c != null) text.Append(c.Char);
+            }
+            return text.ToString();
         }
 
         protected TextBoxView TextBoxView { get { return view ?? (view = new TextBoxView()); } }
@@ -307,20 +344,23 @@ namespace CPF.Controls
             if (!e.Handled && !IsReadOnly) InsertText(e.Text);
         }
 
+        /// <summary>Inserts the characters at the document index (at the caret, or the end, when out of range); the caret moves after them.</summary>
         public void InsertText(string text, int index = -1, short styleId = -1)
         {
-            string t = Text;
-            if (index < 0 || index > t.Length) index = t.Length;
-            Text = t.Insert(index, text ?? "");
+            if (index < 0 || index > Document.Children.Count) index = CaretIndex.Count > 0 && CaretIndex[0] <= Document.Children.Count ? (int)CaretIndex[0] : Document.Children.Count;
+            foreach (char c in text ?? "") Document.Children.Insert(index++, new CPF.Documents.DocumentChar(c));
+            CaretIndex.Clear();
+            CaretIndex.Add((uint)index);
         }
 
         public void ScrollToEnd() { }
 
         public void ScrollToCaret() { }
 
+        /// <summary>The template: a scroll viewer holding the view.</summary>
         protected override void InitializeComponent()
         {
-            Children.Add(TextBoxView);
+            Children.Add(new ScrollViewer { Content = TextBoxView });
         }
     }
 }

@@ -50,10 +50,13 @@ namespace CPF.Controls
             this.element = element;
         }
 
+        /// <summary>A new element of the type, or a copy of the element given (its values and commands).</summary>
         public UIElement CreateElement()
         {
-            if (element != null) return element;
-            return (UIElement)Activator.CreateInstance(type, true);
+            if (element == null) return (UIElement)Activator.CreateInstance(type, true);
+            UIElement copy = (UIElement)Activator.CreateInstance(element.GetType(), true);
+            copy.CopyFrom(element);
+            return copy;
         }
 
         public static implicit operator UIElementTemplate(Type type) { return new UIElementTemplate(type); }
@@ -141,7 +144,7 @@ namespace CPF.Controls
 
         private void MakeItems()
         {
-            IList items = GetValue<IList>();
+            IList items = GetValue<IList>(nameof(Items));
             Panel host = ItemsHost;
             host.Children.Clear();
             if (items == null) return;
@@ -232,7 +235,16 @@ namespace CPF.Controls
 
     public class ContextMenu : ItemsControl<MenuItem>
     {
-        public bool IsOpen { get { return GetValue<bool>(); } set { SetValue(value); } }
+        /// <summary>Opening the menu shows it: it builds itself the first time.</summary>
+        public bool IsOpen
+        {
+            get { return GetValue<bool>(); }
+            set
+            {
+                SetValue(value);
+                if (value) InitializeTree();
+            }
+        }
         public UIElement PlacementTarget { get { return GetValue<UIElement>(); } set { SetValue(value); } }
         public PlacementMode Placement { get { return GetValue<PlacementMode>(); } set { SetValue(value); } }
         public FloatField PopupMarginLeft { get { return GetValue<FloatField>(); } set { SetValue(value); } }

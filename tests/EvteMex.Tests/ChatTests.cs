@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Client2;
+using CPF;
+using CPF.Controls;
+using CPF.Input;
+using ChatMentionInput;
+using ChatMessageBubbles;
+using ChatPanels;
+using DrawableSurface;
+using EvteMex.Flat.Linux.Controls;
+using EvteMex.Flat.Linux.Controls.Templates;
+using EvteMex.Flat.Linux.Views;
+using TalkBase;
+using Xunit;
+
+namespace EvteMex.Tests
+{
+    /// <summary>
+    /// One-to-one and group chat between the program and a second user. A chat opens through
+    /// MainWindow.OpenUserChat/OpenGroupChat, whose ShowChatPage and ChatContainer are found by
+    /// hidden names (the tree has no plain-named part for ChatContainer): the test calls them with
+    /// isShow false, so the view is made and cached as they make it, and puts the view into the
+    /// window's tree in ChatContainer's place.
+    /// </summary>
+    public class ChatTests : ProgramTest
+    {
+        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
+
+        private static ChatPanel OpenChat(MainWindow main, string unitID)
+        {
+            Control view = null;
+            ProgramHost.OnUi(() =>
+            {
+                // The recent-chat list is found by a hidden name: the window gets its tree's own list.
+                main.SetMessageHistory(main.FindPresenterByName<RecentChats.RecentChatPanel>("PART_RecentAccountGrid"));
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
+                ChatRecords2.ChatSummary summary = new ChatInfo.Views.ChatInfoPanel().ToListItem(unit);
+                if (unit.IsUser)
+                {
+                    main.OpenUserChat(summary, false);
+                    view = main.GetChatBoxes().Get(unitID);
+                }
+                else
+                {
+                    main.OpenGroupChat(summary, false);
+                    view = main.GetGroupChatBoxes().Get(unitID);
+                }
+                main.Children.Add(view);
+            });
+            ChatPanel panel = view is FlatChatGroupBox ? ((FlatChatGroupBox)view).filePanel : ((ChatSessions.ChatSession)view).GetChatPanel();
+            WaitFor(() => Field<bool>(panel, "isReady"));
+            return panel;
+        }
+
+        private static void Type(MentionTextBox input, string text)
+        {
+            foreach (char c in text)
+            {
+                Call(input, "OnTextInput", new TextInputEventArgs(c.ToString()));
+            }
+        }
+
+        private static void PressEnter(MentionTextBox input)
+        {
+            Call(input, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        }
+
+        private static void Press(UIElement element)
+        {
+            Call(element, "OnMouseDown", new MouseButtonEventArgs(MouseButton.Left));
+        }
+
+        private static T Item<T>(ChatPanel panel, string guid) where T : class, ChatControlBase
+        {
+            T item = null;
+            WaitFor(() => (item = panel.GetMessageList().OfType<T>().FirstOrDefault(i => i.Title() == guid)) != null);
+            return item;
+        }
+
+        /// <summary>The characters of a shown message, each emotion as "[n]".</summary>
+        private static string Shown(ChatMessageBubble bubble)
+        {
+            return string.Concat(Field<List<ICydebexChatInputItem>>(bubble, "inputItems").Select(i => i is Emotions.EmotionItem ? "[" + ((Emotions.EmotionItem)i).Index + "]" : i.Content));
+        }
+
+        [Fact]
+        public void Text_WithAnEmotion_GoesToTheFriend_AndTheFriendsReplyIsShown()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ProgramHost.OnUi(() =>
+                {
+                    Type(panel.GetInputBox(), "hi");
+                    // The emotion button's command is bound to a hidden event name; the gallery it shows meets its lookup by the same hidden name.
+                    Press(Field<Gallery2.ImageGallery>(panel, "emojiGallery").wrapPanel.Children.First());
+                    PressEnter(panel.GetInputBox());
+                });
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.Chat);
+                Assert.Equal("hi ", sent.ContentString);
+                Assert.Equal(new Dictionary<uint, uint> { { 2, 0 } }, sent.GetEmotionDic());
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal("hi[0]", Shown(Item<ChatMessageBubble>(panel, sent.GUID)));
+                    Assert.Equal("", panel.GetInputBox().Text);
+                });
+
+                ChatMessageRecord reply = bob.SendChat(this.Types, "10001", "hello", false);
+                ChatMessageBubble shown = Item<ChatMessageBubble>(panel, reply.GUID);
+                ProgramHost.OnUi(() => Assert.Equal("hello", Shown(shown)));
+            }
+        }
+
+        [Fact]
+        public void GroupText_MentionsTheMemberPickedFromTheAtMenu_AndAMentionOfTheUserIsCounted()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "G001");
+                MentionTextBox input = panel.GetInputBox();
+                ProgramHost.OnUi(() => Type(input, "@"));
+                ProgramHost.OnUi(() =>
+                {
+                    GroupAtUserMenu menu = Field<GroupAtUserMenu>(input, "atUserMenu");
+                    Assert.True(menu.IsOpen);
+                    ListBox members = Field<ListBox>(menu, "listBox");
+                    Assert.Equal(new[] { "10002", "10003" }, members.ItemElements().Select(r => ((Contacts.MemberItem)r.DataContext).ID));
+                    Press(members.ItemElements().First());
+                });
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.False(Field<GroupAtUserMenu>(input, "atUserMenu").IsOpen);
+                    Assert.Equal("Bob", input.GetMentionNames().Get("10002"));
+                    Type(input, "see you");
+                    PressEnter(input);
+                });
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.GroupChat);
+                Assert.Equal("@Bob see you", sent.ContentString);
+                Assert.Equal("G001", sent.AudienceID);
+
+                // Bob's message names Alice among its mentioned members, joined as the client joins them.
+                ChatMessageRecord mention = new ChatMessageRecord("10002", "G001", new ChatBoxContent2("@Alice look"), true) { AtMemberIDs = "10001" + Resources.StringDecryptor.GetStringAt(1068) };
+                bob.Engine.SendMessage(null, this.Types.GroupChat, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(mention), "G001", false, null);
+                ChatMessageBubble shown = Item<ChatMessageBubble>(panel, mention.GUID);
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal("@Alice look", Shown(shown));
+                    Assert.Equal(Visibility.Visible, panel.newMessageGrid.Visibility);
+                    Assert.Equal(1, Field<int>(panel, "unreadCount"));
+                });
+            }
+        }
+    }
+}
