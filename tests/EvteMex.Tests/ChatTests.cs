@@ -154,5 +154,109 @@ namespace EvteMex.Tests
                 });
             }
         }
+        private static byte[] Download(string url)
+        {
+            using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+            {
+                return client.GetByteArrayAsync(url).Result;
+            }
+        }
+
+        private static ChatMessageRecord LocalRecord(string guid)
+        {
+            return AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(guid);
+        }
+
+        [Fact]
+        public void Image_SentInTheGroup_IsServedToTheMembers_AndAFriendsImageIsDownloadedAndShown()
+        {
+            string picture = System.IO.Path.Combine(AppContext.BaseDirectory, "DefHead", "0.png");
+            byte[] bytes = System.IO.File.ReadAllBytes(picture);
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel group = OpenChat(main, "G001");
+                // The image button's command is bound to a hidden event name, and the preview window that
+                // confirms the chosen file finds its picture and binds its buttons by hidden names: the
+                // panel sends the file as the confirmed preview makes it.
+                ProgramHost.OnUi(() => group.SendFile(picture));
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.GroupImageMessage);
+                Assert.Equal(1, sent.ChatMessageType);
+                Assert.Equal("G001", sent.AudienceID);
+                Assert.StartsWith(this.talkHandlers.FileUrl, sent.SourceFileUrl);
+                Assert.Equal(bytes, Download(sent.SourceFileUrl));
+                Item<ChatMessageViews.ChatMessageItem>(group, sent.GUID);
+                Assert.Equal(bytes, System.IO.File.ReadAllBytes(LocalRecord(sent.GUID).SourceFileUrl));
+
+                ChatPanel panel = OpenChat(main, "10002");
+                MultiMediaChatMessageContract image = new MultiMediaChatMessageContract("10001", bytes) { GUID = Guid.NewGuid().ToString("N"), ImageWidth = 1, ImageHeight = 1 };
+                bob.Engine.SendMessage(null, this.Types.ImageMessage, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(image), "png", false, null);
+                ChatMessageViews.ChatMessageItem shown = Item<ChatMessageViews.ChatMessageItem>(panel, image.GUID);
+                // The full image replaces the thumbnail once it is downloaded, and the local record then names the file.
+                WaitFor(() => System.IO.File.Exists(LocalRecord(image.GUID).SourceFileUrl));
+                Assert.Equal(bytes, System.IO.File.ReadAllBytes(LocalRecord(image.GUID).SourceFileUrl));
+                ProgramHost.OnUi(() => Assert.Equal(1, shown.GetContentImage().Width));
+            }
+        }
+        [Fact]
+        public void ScreenCapture_ThePictureCutFromTheScreenIsSentAsAnImage()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                // The capture button's command is bound to a hidden event name and the capture window
+                // needs a screen: the panel sends the picture the capture cuts out of a 200x100
+                // selection (10 pixels in on each side), as CaptureScreen hands it on.
+                CPF.Drawing.Bitmap cut = new CPF.Drawing.Bitmap(180, 80);
+                ProgramHost.OnUi(() => panel.SendImage(cut));
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.ImageMessage);
+                CPF.Drawing.Image served = CPF.Drawing.Image.FromStream(new System.IO.MemoryStream(Download(sent.SourceFileUrl)));
+                Assert.Equal(new[] { 180, 80 }, new[] { served.Width, served.Height });
+                ChatMessageViews.ChatMessageItem shown = Item<ChatMessageViews.ChatMessageItem>(panel, sent.GUID);
+                ProgramHost.OnUi(() => Assert.Same(cut, shown.GetContentImage()));
+            }
+        }
+
+        [Fact]
+        public void BurnAfterReading_ReadOnce_ThenGoneOnBothSides()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ProgramHost.OnUi(() =>
+                {
+                    // The burn-after-reading button's command is bound to a hidden event name; the button meets its handler's check by the same hidden name.
+                    Call(panel, "OnSnapchatButtonPressed", panel.FindPresenterByName<Button>(Resources.StringDecryptor.GetStringAt(32230)), new MouseButtonEventArgs(MouseButton.Left));
+                    Type(panel.GetInputBox(), "secret");
+                    PressEnter(panel.GetInputBox());
+                });
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.Chat);
+                Assert.True(sent.IsSnapchat2);
+                Item<ChatMessageBubble>(panel, sent.GUID);
+                Assert.NotNull(LocalRecord(sent.GUID));
+
+                // Bob reads it: his client tells the sender.
+                bob.Engine.SendMessage(null, this.Types.SnapchatRead, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(new SnapchatMessageRead { GUID = sent.GUID, SourceCreatorID = "10001" }), "10001", true, null);
+                WaitFor(() => LocalRecord(sent.GUID) == null && !panel.GetMessageList().Any(i => i.Title() == sent.GUID));
+                Assert.DoesNotContain(Field<List<ChatMessageRecord>>(this.talkHandlers, "chatRecords"), r => r.GUID == sent.GUID);
+
+                // Bob's burn-after-reading message is read by Alice.
+                ChatMessageRecord secret = new ChatMessageRecord("10002", "10001", new ChatBoxContent2("read me"), false) { IsSnapchat = 1 };
+                bob.Engine.SendMessage(null, this.Types.Chat, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(secret), "10001", false, null);
+                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, secret.GUID);
+                // Nothing is drawn, so no item has bounds for the content box's hit test: the bubble is pressed itself.
+                ProgramHost.OnUi(() => bubble.OnMouseDown(new CPF.Drawing.Point(-100, -100)));
+                SnapchatMessageRead read = bob.WaitFor<SnapchatMessageRead>(this.Types.SnapchatRead);
+                Assert.Equal(secret.GUID, read.GUID);
+                SnpChatWindow window = CPF.Platform.Application.Windows.OfType<SnpChatWindow>().Single();
+                ProgramHost.OnUi(() => Assert.Equal("read me", window.FindPresenterByName<TextBox>(Resources.StringDecryptor.GetStringAt(22904)).Text));
+                Assert.Null(LocalRecord(secret.GUID));
+                Assert.DoesNotContain(panel.GetMessageList(), i => i.Title() == secret.GUID);
+                Assert.DoesNotContain(Field<List<ChatMessageRecord>>(this.talkHandlers, "chatRecords"), r => r.GUID == secret.GUID);
+                ProgramHost.OnUi(() => window.Close());
+            }
+        }
     }
 }

@@ -2286,7 +2286,7 @@ namespace ChatPanels
                     return;
                 }
                 this.Panel.chatContent.GetRenderer().UpdateItemImage(this.Record.GUID, Image.FromFile(text));
-                ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordGetter()).UpdateRecordSourceFileUrl(this.Record.GUID, text);
+                AppServices.GetChatContext().ChatRecordPersister().UpdateRecordSourceFileUrl(this.Record.GUID, text);
             }
 
             public ChatMessageRecord Record;

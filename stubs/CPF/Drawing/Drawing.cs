@@ -212,14 +212,15 @@ namespace CPF.Drawing
             return new Bitmap(ms.ToArray());
         }
 
+        /// <summary>The image's own bytes (no format is converted); a bitmap made in memory is saved as a blank PNG of its size.</summary>
         public Stream SaveToStream(ImageFormat format)
         {
-            return new MemoryStream(data ?? new byte[0]);
+            return new MemoryStream(data ?? ImageHeader.BlankPng(Width, Height));
         }
 
         public void SaveToFile(string path)
         {
-            File.WriteAllBytes(path, data ?? new byte[0]);
+            File.WriteAllBytes(path, data ?? ImageHeader.BlankPng(Width, Height));
         }
 
         public virtual void Dispose() { }
@@ -253,6 +254,46 @@ namespace CPF.Drawing
 
     internal static class ImageHeader
     {
+        /// <summary>A transparent PNG of the size: header, zlib-packed rows of zeros, end.</summary>
+        public static byte[] BlankPng(int w, int h)
+        {
+            if (w <= 0 || h <= 0) return new byte[0];
+            MemoryStream png = new MemoryStream();
+            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, 0, 8);
+            byte[] ihdr = new byte[13];
+            ihdr[0] = (byte)(w >> 24); ihdr[1] = (byte)(w >> 16); ihdr[2] = (byte)(w >> 8); ihdr[3] = (byte)w;
+            ihdr[4] = (byte)(h >> 24); ihdr[5] = (byte)(h >> 16); ihdr[6] = (byte)(h >> 8); ihdr[7] = (byte)h;
+            ihdr[8] = 8;
+            ihdr[9] = 6;
+            WriteChunk(png, "IHDR", ihdr);
+            MemoryStream rows = new MemoryStream();
+            using (System.IO.Compression.ZLibStream z = new System.IO.Compression.ZLibStream(rows, System.IO.Compression.CompressionLevel.Optimal, true))
+            {
+                byte[] row = new byte[1 + 4 * w];
+                for (int y = 0; y < h; y++) z.Write(row, 0, row.Length);
+            }
+            WriteChunk(png, "IDAT", rows.ToArray());
+            WriteChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        private static void WriteChunk(Stream s, string type, byte[] body)
+        {
+            byte[] chunk = new byte[8 + body.Length];
+            chunk[0] = (byte)(body.Length >> 24); chunk[1] = (byte)(body.Length >> 16); chunk[2] = (byte)(body.Length >> 8); chunk[3] = (byte)body.Length;
+            for (int i = 0; i < 4; i++) chunk[4 + i] = (byte)type[i];
+            Array.Copy(body, 0, chunk, 8, body.Length);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < chunk.Length; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            crc = ~crc;
+            s.Write(chunk, 0, chunk.Length);
+            s.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc }, 0, 4);
+        }
+
         public static void Read(byte[] d, out int w, out int h)
         {
             w = h = 0;
