@@ -258,5 +258,147 @@ namespace EvteMex.Tests
                 ProgramHost.OnUi(() => window.Close());
             }
         }
+        private static T Deserialize<T>(byte[] body)
+        {
+            return ESPlus.Serialization.CompactPropertySerializer.Default.Deserialize<T>(body, 0);
+        }
+
+        private static byte[] Serialize<T>(T obj)
+        {
+            return ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(obj);
+        }
+
+        [Fact]
+        public void VoiceMessage_SentInTheGroupAndToAFriend_IsServedToTheReceiverWhoKeepsIt()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                LogIn("10001", "alice123", "10003");
+                OMCS.Passive.ShortMessages.AudioMessage voice = new OMCS.Passive.ShortMessages.AudioMessage { CreatorID = "10001", CreateTime = DateTime.Now, AudioData = new byte[] { 1, 2, 3, 4 }, SpanInMSecs = 2500 };
+                // The chat panel has no button that records a voice message: the chat core sends it.
+                ChatMessageRecord mine = null;
+                ProgramHost.OnUi(() => mine = AppServices.GetChatContext().Session().SendGroupAudioMessage("G001", voice));
+                ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.GroupAudioMessage);
+                Assert.Equal(new object[] { mine.GUID, 3, "G001" }, new object[] { sent.GUID, sent.ChatMessageType, sent.AudienceID });
+                Assert.Equal(voice.AudioData, Deserialize<OMCS.Passive.ShortMessages.AudioMessage>(Download(sent.SourceFileUrl)).AudioData);
+                Assert.NotNull(LocalRecord(mine.GUID));
+
+                OMCS.Passive.ShortMessages.AudioMessage reply = new OMCS.Passive.ShortMessages.AudioMessage { CreatorID = "10002", CreateTime = DateTime.Now, AudioData = new byte[] { 9, 8, 7 }, SpanInMSecs = 1000 };
+                MultiMediaChatMessageContract contract = new MultiMediaChatMessageContract("10001", Serialize(reply)) { GUID = Guid.NewGuid().ToString("N") };
+                bob.Engine.SendMessage(null, this.Types.AudioMessage, Serialize(contract), "10001", false, null);
+                WaitFor(() => LocalRecord(contract.GUID) != null);
+                ChatMessageRecord kept = LocalRecord(contract.GUID);
+                Assert.Equal(3, kept.ChatMessageType);
+                Assert.Equal(reply.AudioData, Deserialize<OMCS.Passive.ShortMessages.AudioMessage>(System.IO.File.ReadAllBytes(kept.SourceFileUrl)).AudioData);
+            }
+        }
+
+        [Fact]
+        public void PersonCard_GoesToTheFriend_AndAFriendsCardIsShown()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                // The card is sent from the forward window (friends' jobs); the chat core sends it the same way.
+                ProgramHost.OnUi(() => AppServices.GetChatContext().Session().SendPersonCard("10002", "10003"));
+                ChatMessageRecord card = bob.WaitFor<ChatMessageRecord>(this.Types.PersonCardMessage);
+                Assert.Equal(new object[] { 4, "10003", "10002" }, new object[] { card.ChatMessageType, card.ContentString, card.AudienceID });
+
+                ChatMessageRecord bobs = new ChatMessageRecord("10002", "10001", false, 4, "", "") { ContentString = "10003" };
+                bob.Engine.SendMessage(null, this.Types.PersonCardMessage, Serialize(bobs), null, false, null);
+                Messaging.Chat.ChatMessageItem shown = Item<Messaging.Chat.ChatMessageItem>(panel, bobs.GUID);
+                Assert.Equal("10003", Field<string>(shown, "_CARDID"));
+            }
+        }
+
+        [Fact]
+        public void VibrationAndTypingNotice_ReachTheOtherSide()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                LogIn("10001", "alice123", "10003");
+                ChatClient.TalkService<CydebexUser, CydebexGroup, CydebexOrganization> session = AppServices.GetChatContext().Session();
+                List<string> shaken = new List<string>(), typing = new List<string>();
+                session.SubscribeUserIdNotified(id => shaken.Add(id));
+                session.SubscribeChatIdNotified(id => typing.Add(id));
+                session.SendVibration("10002");
+                session.SendInputingNotify("10002");
+                Peer.WaitUntil(() => bob.Received.Any(r => r.Item2 == this.Types.Vibration && r.Item1 == "10001") && bob.Received.Any(r => r.Item2 == this.Types.InputingNotify && r.Item1 == "10001"));
+
+                bob.Engine.SendMessage(null, this.Types.Vibration, null, "10001", false, null);
+                bob.Engine.CustomizeOutter.Send("10001", this.Types.InputingNotify, null);
+                WaitFor(() => shaken.Contains("10002") && typing.Contains("10002"));
+            }
+        }
+
+        [Fact]
+        public void OrganisationChat_ReachesTheUsersOfTheUnitAndBelow()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            using (Peer carol = new Peer(this.server.Port, "10003", "carol123"))
+            {
+                LogIn("10001", "alice123", "10003");
+                ProgramHost.OnUi(() => AppServices.GetChatContext().Session().SendOrgChatMessage("0101", new ChatBoxContent2("to development"), null));
+                ChatMessageRecord got = bob.WaitFor<ChatMessageRecord>(this.Types.OrgChat);
+                Assert.Equal("to development", got.ContentString);
+                Assert.DoesNotContain(carol.Received, r => r.Item2 == this.Types.OrgChat);
+
+                ChatMessageRecord all = new ChatMessageRecord("10003", "01", new ChatBoxContent2("to everyone"), true);
+                carol.Engine.SendMessage(null, this.Types.OrgChat, Serialize(all), "01", false, null);
+                bob.WaitFor<ChatMessageRecord>(this.Types.OrgChat, r => r.GUID == all.GUID);
+                WaitFor(() => LocalRecord(all.GUID) != null);
+                IUnit unit = (IUnit)AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().Get("01");
+                WaitFor(() => unit.LastWordsRecord != null && unit.LastWordsRecord.ChatContentString == "to everyone");
+            }
+        }
+
+        [Fact]
+        public void NotDisturbAndTopChat_AreKeptByTheServer_ForTheNextLogin()
+        {
+            LogIn("10001", "alice123", "10003");
+            ChatClient.TalkService<CydebexUser, CydebexGroup, CydebexOrganization> session = AppServices.GetChatContext().Session();
+            session.SetNotDisturb2("10002");
+            session.SetTopChat2("G001");
+            session.SetTopChat2("10003");
+            session.CancelTopChat("G001");
+            Assert.Equal(new[] { "10002" }, AppServices.GetChatContext().GetTalkDirectory().GetSelf().NotDisturbList);
+            WaitFor(() => this.server.Store.GetUser("10001").TopChatList.SequenceEqual(new[] { "10003" }) && this.server.Store.GetUser("10001").NotDisturbList.Contains("10002"));
+
+            StopProgram();
+            LogIn("10001", "alice123", "10003");
+            Assert.Equal(new[] { "10002" }, AppServices.GetChatContext().GetTalkDirectory().GetSelf().NotDisturbList);
+            Assert.Equal(new[] { "10003" }, AppServices.GetChatContext().GetTalkDirectory().GetSelf().TopChatList);
+        }
+
+        [Fact]
+        public void Records_AreKeptLocallyAndOnTheServer_AndMessagesToAnOfflineUserWaitForTheNextLogin()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                ChatMessageRecord away = bob.SendChat(this.Types, "10001", "while you were away", false);
+                ChatMessageRecord news = bob.SendChat(this.Types, "G001", "group news", true);
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                WaitFor(() => LocalRecord(away.GUID) != null && LocalRecord(news.GUID) != null);
+
+                ChatClient.TalkService<CydebexUser, CydebexGroup, CydebexOrganization> session = AppServices.GetChatContext().Session();
+                Assert.Contains(session.LoadFirstChatRecords(), r => r.GUID == away.GUID);
+                Assert.Contains(session.LoadFirstGroupChatRecords(), r => r.GUID == news.GUID);
+                Assert.Equal(new[] { news.GUID }, session.GetChatRecordList4Load("G001", null).Select(r => r.GUID));
+
+                // An opened chat shows its history from the server.
+                ChatPanel panel = OpenChat(main, "10002");
+                ProgramHost.OnUi(() => Assert.Equal("while you were away", Shown(Item<ChatMessageBubble>(panel, away.GUID))));
+                ProgramHost.OnUi(() =>
+                {
+                    Type(panel.GetInputBox(), "back");
+                    PressEnter(panel.GetInputBox());
+                });
+                ChatMessageRecord back = bob.WaitFor<ChatMessageRecord>(this.Types.Chat);
+                Assert.Equal("back", LocalRecord(back.GUID).ContentString);
+                Assert.Equal(new[] { away.GUID, back.GUID }, session.GetChatRecordList4Load("10002", null).Select(r => r.GUID));
+                Assert.Equal(new[] { away.GUID }, session.GetChatRecordList4Load("10002", back.GUID).Select(r => r.GUID));
+            }
+        }
     }
 }
