@@ -400,5 +400,24 @@ namespace EvteMex.Tests
                 Assert.Equal(new[] { away.GUID }, session.GetChatRecordList4Load("10002", back.GUID).Select(r => r.GUID));
             }
         }
+        [Fact]
+        public void EmptyInput_IsNotSent()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ProgramHost.OnUi(() => PressEnter(panel.GetInputBox()));
+                Assert.True(panel.lastInputEmpty);
+                ProgramHost.OnUi(() =>
+                {
+                    Type(panel.GetInputBox(), "x");
+                    PressEnter(panel.GetInputBox());
+                });
+                Assert.Equal("x", bob.WaitFor<ChatMessageRecord>(this.Types.Chat).ContentString);
+                Assert.Single(bob.Received, r => r.Item2 == this.Types.Chat);
+                Assert.False(panel.lastInputEmpty);
+            }
+        }
     }
 }
