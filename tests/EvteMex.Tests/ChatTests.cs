@@ -366,6 +366,8 @@ namespace EvteMex.Tests
             WaitFor(() => this.server.Store.GetUser("10001").TopChatList.SequenceEqual(new[] { "10003" }) && this.server.Store.GetUser("10001").NotDisturbList.Contains("10002"));
 
             StopProgram();
+            WaitFor(() => !this.server.IsOnline("10001"));
+            global::Login.LoginWindow.mainWin = null;
             LogIn("10001", "alice123", "10003");
             Assert.Equal(new[] { "10002" }, AppServices.GetChatContext().GetTalkDirectory().GetSelf().NotDisturbList);
             Assert.Equal(new[] { "10003" }, AppServices.GetChatContext().GetTalkDirectory().GetSelf().TopChatList);
