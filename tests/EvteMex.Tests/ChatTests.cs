@@ -47,6 +47,7 @@ namespace EvteMex.Tests
                     main.OpenGroupChat(summary, false);
                     view = main.GetGroupChatBoxes().Get(unitID);
                 }
+                // ChatContainer is found by a hidden name and named nowhere in the tree: the view joins the window in its place.
                 main.Children.Add(view);
             });
             ChatPanel panel = view is FlatChatGroupBox ? ((FlatChatGroupBox)view).filePanel : ((ChatSessions.ChatSession)view).GetChatPanel();
@@ -322,6 +323,7 @@ namespace EvteMex.Tests
                 List<string> shaken = new List<string>(), typing = new List<string>();
                 session.SubscribeUserIdNotified(id => shaken.Add(id));
                 session.SubscribeChatIdNotified(id => typing.Add(id));
+                // No button calls these: the chat core sends them.
                 session.SendVibration("10002");
                 session.SendInputingNotify("10002");
                 Peer.WaitUntil(() => bob.Received.Any(r => r.Item2 == this.Types.Vibration && r.Item1 == "10001") && bob.Received.Any(r => r.Item2 == this.Types.InputingNotify && r.Item1 == "10001"));
@@ -339,6 +341,7 @@ namespace EvteMex.Tests
             using (Peer carol = new Peer(this.server.Port, "10003", "carol123"))
             {
                 LogIn("10001", "alice123", "10003");
+                // A panel sends an organisation chat for an organisation unit, but only users' and groups' views make a panel: the chat core sends it.
                 ProgramHost.OnUi(() => AppServices.GetChatContext().Session().SendOrgChatMessage("0101", new ChatBoxContent2("to development"), null));
                 ChatMessageRecord got = bob.WaitFor<ChatMessageRecord>(this.Types.OrgChat);
                 Assert.Equal("to development", got.ContentString);
@@ -358,6 +361,7 @@ namespace EvteMex.Tests
         {
             LogIn("10001", "alice123", "10003");
             ChatClient.TalkService<CydebexUser, CydebexGroup, CydebexOrganization> session = AppServices.GetChatContext().Session();
+            // The switches that make these calls (UserDetails) sit in main-window parts found by hidden names.
             session.SetNotDisturb2("10002");
             session.SetTopChat2("G001");
             session.SetTopChat2("10003");
