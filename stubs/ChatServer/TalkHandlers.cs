@@ -60,6 +60,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyHeadImage, (s, frame) => this.ChangeHeadImage(s.UserID, this.Deserialize<ChangeHeadImageContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
             this.RegisterFriends();
+            this.RegisterChat();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -96,6 +97,8 @@ namespace ChatServer
                 Friends = record.Friends.ToDictionary(p => p.Key, p => p.Value.ToList()),
                 UnitCommentNames = new Dictionary<string, string>(record.UnitCommentNames),
                 GroupList = this.server.Store.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList(),
+                NotDisturbList = record.NotDisturbList.ToList(),
+                TopChatList = record.TopChatList.ToList(),
             };
             user.UserStatus = this.GetStatus(userID);
             return user;

@@ -51,10 +51,13 @@ namespace CPF.Controls
             this.element = element;
         }
 
+        /// <summary>A new element of the type, or a copy of the element given (its values and commands).</summary>
         public UIElement CreateElement()
         {
-            if (element != null) return element;
-            return (UIElement)Activator.CreateInstance(type, true);
+            if (element == null) return (UIElement)Activator.CreateInstance(type, true);
+            UIElement copy = (UIElement)Activator.CreateInstance(element.GetType(), true);
+            copy.CopyFrom(element);
+            return copy;
         }
 
         public static implicit operator UIElementTemplate(Type type) { return new UIElementTemplate(type); }
