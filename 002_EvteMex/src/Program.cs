@@ -27,6 +27,8 @@ namespace EvteMex
             NDiskPassiveHandler nDiskPassiveHandler = new NDiskPassiveHandler();
             DynamicGroupOutter dynamicGroupOutter = new DynamicGroupOutter();
             Client2.AppServices.Initialize(engine, customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
+            // The business queries (SMS codes, phone, the admin's changes to users) go out on the same engine.
+            AccountServices.ApiClient.GetInstance().SetEngine(engine);
             Login.LoginWindow loginWindow = new Login.LoginWindow(customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
             loginWindow.Show();
             CPF.Platform.Application.Run();

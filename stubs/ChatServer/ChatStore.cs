@@ -13,6 +13,12 @@ namespace ChatServer
         public string UserID { get; set; }
         public string Name { get; set; }
         public string Password { get; set; }
+
+        /// <summary>The client's hash of the password, for a user registered or changed by the admin (who sends only the hash); it stands before Password.</summary>
+        public string PasswordMD5 { get; set; }
+
+        /// <summary>The account's state as the admin sets it; Inactive (disabled) and IsHidden (deleted) log on no more.</summary>
+        public TalkBase.UserState State { get; set; }
         public bool IsAdmin { get; set; }
         public bool OrgEnabled { get; set; }
         public string OrgID { get; set; }
@@ -78,7 +84,7 @@ namespace ChatServer
         /// <summary>Whether the hash is the client's hash (SecurityHelper.MD5String2) of the user's stored password.</summary>
         public bool CheckPassword(UserRecord user, string passwordHash)
         {
-            return user != null && SecurityHelper.MD5String2(user.Password) == passwordHash;
+            return user != null && (user.PasswordMD5 ?? SecurityHelper.MD5String2(user.Password)) == passwordHash;
         }
 
         /// <summary>The user's friends and the members of the user's groups, the user left out.</summary>

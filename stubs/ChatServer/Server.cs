@@ -164,6 +164,11 @@ namespace ChatServer
                 session.Send(new Frame { Kind = FrameKind.LogonReply, InfoType = (int)LogonResult.Failure, Tag = "Wrong user ID or password." });
                 return false;
             }
+            if (user.State == TalkBase.UserState.Inactive || user.State == TalkBase.UserState.IsHidden)
+            {
+                session.Send(new Frame { Kind = FrameKind.LogonReply, InfoType = (int)LogonResult.Failure, Tag = "This account is disabled." });
+                return false;
+            }
             session.UserID = user.UserID;
             session.ClientType = logon.ClientType;
             List<Session> others;

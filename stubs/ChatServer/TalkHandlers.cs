@@ -58,6 +58,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyBaseInfo, (s, frame) => this.ChangeBaseInfo(s.UserID, this.Deserialize<ChangeUserBaseInfoContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyHeadImage, (s, frame) => this.ChangeHeadImage(s.UserID, this.Deserialize<ChangeHeadImageContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
+            this.RegisterAdmin();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -91,6 +92,7 @@ namespace ChatServer
                 HeadImageData = record.HeadImageData,
                 BusinessInfo = new Dictionary<string, string>(record.BusinessInfo),
                 Version = record.Version,
+                UserState = record.State,
                 Friends = record.Friends.ToDictionary(p => p.Key, p => p.Value.ToList()),
                 GroupList = this.server.Store.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList(),
             };

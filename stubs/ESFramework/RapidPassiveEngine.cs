@@ -136,6 +136,16 @@ namespace ESPlus.Rapid
 
         private void ReadLoop(NetworkStream readStream)
         {
+            // Replies to queries are taken here; the rest goes, in order, to a thread of its own, so
+            // that a handler may itself query the server and wait for the reply.
+            BlockingCollection<Frame> inbox = new BlockingCollection<Frame>();
+            new Thread(() =>
+            {
+                foreach (Frame received in inbox.GetConsumingEnumerable())
+                {
+                    this.Handle(received);
+                }
+            }) { IsBackground = true, Name = "RapidPassiveEngine handlers " + this.CurrentUserID }.Start();
             while (true)
             {
                 Frame frame;
@@ -151,15 +161,16 @@ namespace ESPlus.Rapid
                 {
                     break;
                 }
-                try
+                if (frame.Kind == FrameKind.QueryReply)
                 {
-                    this.Dispatch(frame);
+                    this.Handle(frame);
                 }
-                catch (Exception ee)
+                else
                 {
-                    Console.Error.WriteLine("RapidPassiveEngine: handling {0} {1} failed: {2}", frame.Kind, frame.InfoType, ee);
+                    inbox.Add(frame);
                 }
             }
+            inbox.CompleteAdding();
             if (readStream != this.stream)
             {
                 return;
@@ -192,6 +203,18 @@ namespace ESPlus.Rapid
                     this.RelogonCompleted?.Invoke(response);
                     return;
                 }
+            }
+        }
+
+        private void Handle(Frame frame)
+        {
+            try
+            {
+                this.Dispatch(frame);
+            }
+            catch (Exception ee)
+            {
+                Console.Error.WriteLine("RapidPassiveEngine: handling {0} {1} failed: {2}", frame.Kind, frame.InfoType, ee);
             }
         }
 

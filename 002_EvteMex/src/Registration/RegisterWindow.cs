@@ -142,7 +142,7 @@ namespace Registration
     CPF.UIElementCollection _30_16 = _30_15.Children;
     Button _30_17 = new Button() { Classes="downbutton", MarginRight=22, MarginBottom=10, Width=52, Height=32, BorderFill="#3a9cd2", BorderThickness = new Thickness(1, 1, 1, 1), BorderType = BorderType.BorderThickness, Content="确定", CornerRadius = "6", Background="#32a1de"
     };
-                _30_17.Commands.Add("_MouseDown", "Confirm_Click");
+                _30_17.Commands.Add("MouseDown", "Confirm_Click");
                 _30_16.Add(_30_17);
                 CPF.UIElementCollection _30_18 = _30_15.Children;
                 Button _30_19 = new Button() { Classes="downbutton", MarginRight=84, MarginBottom=10, Width=52, Height=32, BorderFill="#3a9cd2", BorderThickness = new Thickness(1, 1, 1, 1), BorderType = BorderType.BorderThickness, Content="取消", CornerRadius = "6", Background="#32a1de"

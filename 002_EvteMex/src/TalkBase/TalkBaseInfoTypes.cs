@@ -17,6 +17,7 @@ namespace TalkBase
             this.Chat = key++;
             this.GroupChat = key++;
             this.OrgChat = key++;
+            this.GetOrganization = key++; // 1003 from 1000: OrganizationView.LoadOrganizations asks for it by that number
             this.ImageMessage = key++;
             this.GroupImageMessage = key++;
             this.AudioMessage = key++;
@@ -93,7 +94,6 @@ namespace TalkBase
             this.ExistAllGroupBan = key++;
             this.GroupBan4Group = key++;
             this.RemoveGroupBan4Group = key++;
-            this.GetOrganization = key++;
             this.AddOrgItem = key++;
             this.UpdateOrgItem = key++;
             this.DeleteOrgItem = key++;

@@ -419,7 +419,7 @@ namespace UserProfileDialogs
             confirmButton.Content = @"确认";
             confirmButton.CornerRadius = "4,4,4,4";
             confirmButton.Background = StringDecryptor.GetStringAt(3522);
-            confirmButton.Commands.Add("Click", @"ConfirmClick");
+            confirmButton.Commands.Add("Click", @"Confirm_Click");
             buttonChildren.Add(confirmButton);
 
             var cancelButton = new Button();

@@ -1,5 +1,5 @@
 // Stand-in for CPF's data grid (CPF is a UI framework served by no registry): columns with their
-// bindings and templates, a row per item. Nothing is drawn.
+// bindings and templates, a header per column from its template, a row per item. Nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,5 +108,18 @@ namespace CPF.Controls
         }
 
         public DataGridSelectionMode SelectionMode { get { return GetValue<DataGridSelectionMode>(); } set { SetValue(value); } }
+
+        /// <summary>Makes each column's header from its HeaderTemplate, with the column and its Header as Content.</summary>
+        protected override void InitializeComponent()
+        {
+            foreach (DataGridColumn c in Columns)
+            {
+                if (c.HeaderTemplate == null) continue;
+                DataGridColumnTemplate header = c.HeaderTemplate.CreateElement();
+                header.Column = c;
+                header.Content = c.Header;
+                Children.Add(header);
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for CPF's item controls (CPF is a UI framework served by no registry): an items
 // control makes one element per item (from its ItemTemplate, with the item as DataContext) in
-// its ItemsHost, and remakes them when the item list changes. Nothing is drawn.
+// its ItemsHost, and remakes them when the item list changes; a tree's item elements hold the
+// item's own items (ItemsMemberPath). Nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -139,9 +140,12 @@ namespace CPF.Controls
             return t != null ? t.CreateElement() : (T)Activator.CreateInstance(typeof(T), true);
         }
 
+        /// <summary>Called for each element made for an item, once its DataContext is the item.</summary>
+        protected virtual void PrepareItemElement(T element, object item) { }
+
         private void MakeItems()
         {
-            IList items = GetValue<IList>();
+            IList items = GetValue<IList>(nameof(Items));
             Panel host = ItemsHost;
             host.Children.Clear();
             if (items == null) return;
@@ -152,6 +156,7 @@ namespace CPF.Controls
                 {
                     e = CreateItemElement();
                     e.DataContext = item;
+                    PrepareItemElement(e, item);
                     ContentControl cc = e as ContentControl;
                     if (cc != null && DisplayMemberPath != null) cc.Content = PropertyAccess.Get(item, DisplayMemberPath);
                 }
@@ -265,6 +270,21 @@ namespace CPF.Controls
             IsExpanded = true;
             foreach (TreeViewItem i in ItemElements()) i.ExpandSubtree();
         }
+
+        protected override void PrepareItemElement(TreeViewItem element, object item)
+        {
+            Nest(element, item, ItemsMemberPath, ItemTemplate);
+        }
+
+        /// <summary>An item's element holds the item's own items (its property named by ItemsMemberPath), made with the same template.</summary>
+        internal static void Nest(TreeViewItem element, object item, string path, UIElementTemplate<TreeViewItem> template)
+        {
+            IList items = string.IsNullOrEmpty(path) ? null : PropertyAccess.Get(item, path) as IList;
+            if (items == null) return;
+            element.ItemsMemberPath = path;
+            if (element.ItemTemplate == null) element.ItemTemplate = template;
+            element.Items = items;
+        }
     }
 
     public class TreeView : ItemsControl<TreeViewItem>
@@ -284,6 +304,11 @@ namespace CPF.Controls
         public IEnumerable<TreeViewItem> AllItems()
         {
             return Find<TreeViewItem>();
+        }
+
+        protected override void PrepareItemElement(TreeViewItem element, object item)
+        {
+            TreeViewItem.Nest(element, item, ItemsMemberPath, ItemTemplate);
         }
     }
 

@@ -37,15 +37,15 @@ namespace CPF.Drawing
         public static Color LightSkyBlue { get { return FromRgb(135, 206, 250); } }
         public static Color FloralWhite { get { return FromRgb(255, 250, 240); } }
 
-        /// <summary>"#rgb", "#rrggbb", "#aarrggbb" or one of the colour names above.</summary>
+        /// <summary>"#rgb", "#rrggbb", "#aarrggbb" (or "0x" in place of "#") or one of the colour names above.</summary>
         public static bool TryParse(string s, out Color color)
         {
             color = default(Color);
             if (string.IsNullOrWhiteSpace(s)) return false;
             s = s.Trim();
-            if (s.StartsWith("#"))
+            if (s.StartsWith("#") || s.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
             {
-                string h = s.Substring(1);
+                string h = s.Substring(s[0] == '#' ? 1 : 2);
                 if (h.Length == 3) h = "" + h[0] + h[0] + h[1] + h[1] + h[2] + h[2];
                 if (h.Length == 6) h = "ff" + h;
                 uint v;

@@ -767,7 +767,7 @@ namespace EvteMex.Organization
             string[] strUserIDandState = 
             UiResources.SplitLines(btn.Tag.ToString());
 
-            // Element 1 of the Tag is the account. This relies on the "icon|ID" layout written
+            // Element 1 of the Tag is the account. This relies on the "icon;ID" layout written
             // into cell 7.
             string userAccount = 
             strUserIDandState[1];
@@ -1615,7 +1615,7 @@ namespace EvteMex.Organization
                 dataTable.NewRow();
 
                 // The cell order is fixed. Cells 0 and 1 hold the ID, 2 the name, 4 the position,
-                // 5 the phone, 6 the state icon, and 7 "icon|ID". Cell 6 must be filled before
+                // 5 the phone, 6 the state icon, and 7 "icon;ID". Cell 6 must be filled before
                 // cell 7 because it sets iconName, which cell 7 uses.
                 for (int i = 0; i < 8; i++)
                 {
@@ -1658,10 +1658,10 @@ namespace EvteMex.Organization
                     }
                     else if (i == 7)
                     {
-                        // This "icon|ID" string becomes the button Tag. ShowUserDialog and
+                        // This "icon;ID" string becomes the button Tag. ShowUserDialog and
                         // ToggleUserStateAsync split it and read element 0 as the icon name and
                         // element 1 as the ID.
-                        dataRow[7] = (iconName + "|" + stateWraper.ID);
+                        dataRow[7] = (iconName + ";" + stateWraper.ID);
                     }
                     else
                     {
