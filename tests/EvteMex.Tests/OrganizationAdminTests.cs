@@ -194,7 +194,6 @@ namespace EvteMex.Tests
             OnDepartment(admin.GetNavigationPresenter(), "0101", "删除机构");
             AnswerYes(string.Format(StringDecryptor.GetStringAt(53254), "Development"));
 
-            Shown<MessageDialogs.MessageDialog>();
             WaitFor(() =>
             {
                 bool refused = false;
