@@ -174,6 +174,7 @@ namespace EvteMex.Tests
         [Fact]
         public void DeletingAnEmptyDepartment_RemovesIt_AndTellsTheOtherClients()
         {
+            this.server.Store.Organization.Add(new OrgRecord { ID = "0103", Name = "Support", ParentID = "01" });
             using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
             {
                 MainWindow2 admin = OpenAdminWindow();
