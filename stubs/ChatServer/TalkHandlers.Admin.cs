@@ -17,7 +17,7 @@ namespace ChatServer
     public partial class TalkHandlers
     {
         /// <summary>The admin's registration of a user (RegisterWindow opened from the user list).</summary>
-        public const int RegisterUserByAdmin = 21;
+        public const int AdminRegisterUser = 21;
 
         private void RegisterAdmin()
         {
@@ -25,7 +25,7 @@ namespace ChatServer
             this.server.RegisterMessage(t.AddOrgItem, (s, frame) => this.ChangeOrganization(s, frame, o => this.server.Store.Organization.Add(new OrgRecord { ID = o.ID, Name = o.Name, ParentID = o.ParentID })));
             this.server.RegisterMessage(t.UpdateOrgItem, (s, frame) => this.ChangeOrganization(s, frame, o => this.server.Store.GetOrgItem(o.ID).Name = o.Name));
             this.server.RegisterMessage(t.DeleteOrgItem, (s, frame) => this.ChangeOrganization(s, frame, null));
-            this.server.Register(RegisterUserByAdmin, (s, body) => BitConverter.GetBytes((int)this.RegisterUser(this.Deserialize<RegisterUserContract>(body))));
+            this.server.Register(AdminRegisterUser, (s, body) => BitConverter.GetBytes((int)this.RegisterUserByAdmin(this.Deserialize<RegisterUserContract>(body))));
             this.server.Register(BusinessInfoTypes.ChangeUserInfo4Admin, (s, body) => this.Serialize(this.ChangeUserInfo(this.Deserialize<ChangeUserInfo4Admin>(body))));
             this.server.RegisterMessage(t.ChangeUserState, (s, frame) => this.ChangeUserState(s, this.Deserialize<ChangeUserStateContract>(frame.Body)));
             this.server.RegisterMessage(t.SystemMessage, (s, frame) => this.SendSystemMessage(s, frame, this.server.Store.Users));
@@ -53,7 +53,7 @@ namespace ChatServer
             }
         }
 
-        private RegisterResult RegisterUser(RegisterUserContract contract)
+        private RegisterResult RegisterUserByAdmin(RegisterUserContract contract)
         {
             UserRecord user = new UserRecord { UserID = contract.UserID, Name = contract.Name, PasswordMD5 = contract.PasswordMD5, OrgID = contract.OrgID, OrgEnabled = true };
             lock (this.locker)
