@@ -61,6 +61,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
             this.RegisterFriends();
             this.RegisterChat();
+            this.RegisterAdmin();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -94,6 +95,7 @@ namespace ChatServer
                 HeadImageData = record.HeadImageData,
                 BusinessInfo = new Dictionary<string, string>(record.BusinessInfo),
                 Version = record.Version,
+                UserState = record.State,
                 Friends = record.Friends.ToDictionary(p => p.Key, p => p.Value.ToList()),
                 UnitCommentNames = new Dictionary<string, string>(record.UnitCommentNames),
                 GroupList = this.server.Store.Groups.Where(g => g.Members.Contains(userID)).Select(g => g.GroupID).ToList(),
