@@ -12,8 +12,8 @@ namespace EvteMex
     {
         /// <summary>
         /// Sets CPF up, creates the settings directory, the Rapid passive engine and the handlers
-        /// the login window takes, shows the login window and turns CPF's loop until the program
-        /// ends.
+        /// the login window takes (the engine also goes to the account queries' ApiClient), shows
+        /// the login window and turns CPF's loop until the program ends.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
@@ -27,6 +27,7 @@ namespace EvteMex
             NDiskPassiveHandler nDiskPassiveHandler = new NDiskPassiveHandler();
             DynamicGroupOutter dynamicGroupOutter = new DynamicGroupOutter();
             Client2.AppServices.Initialize(engine, customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
+            AccountServices.ApiClient.GetInstance().SetEngine(engine);
             Login.LoginWindow loginWindow = new Login.LoginWindow(customizeHandler, nDiskPassiveHandler, dynamicGroupOutter);
             loginWindow.Show();
             CPF.Platform.Application.Run();

@@ -13,12 +13,15 @@ namespace ChatServer
         public string UserID { get; set; }
         public string Name { get; set; }
         public string Password { get; set; }
+
+        /// <summary>The client's hash of a password set through the client (change, reset, registration); it takes the place of Password.</summary>
+        public string PasswordMD5 { get; set; }
         public bool IsAdmin { get; set; }
         public bool OrgEnabled { get; set; }
         public string OrgID { get; set; }
         public string Signature { get; set; }
         public string Position { get; set; }
-        public string Phone { get; set; }
+        public string Phone { get; set; } = "";
         public int HeadImageIndex { get; set; }
         public byte[] HeadImageData { get; set; }
         public Dictionary<string, string> BusinessInfo { get; set; } = new Dictionary<string, string>();
@@ -78,7 +81,7 @@ namespace ChatServer
         /// <summary>Whether the hash is the client's hash (SecurityHelper.MD5String2) of the user's stored password.</summary>
         public bool CheckPassword(UserRecord user, string passwordHash)
         {
-            return user != null && SecurityHelper.MD5String2(user.Password) == passwordHash;
+            return user != null && (user.PasswordMD5 ?? SecurityHelper.MD5String2(user.Password)) == passwordHash;
         }
 
         /// <summary>The user's friends and the members of the user's groups, the user left out.</summary>

@@ -71,6 +71,12 @@ namespace ChatServer
 
         public ChatStore Store { get; private set; }
 
+        /// <summary>
+        /// Answers a logon whose password is a command (the client's SMS-code and password-reset
+        /// logons): the text given back as the failure cause, or null for an ordinary logon.
+        /// </summary>
+        public Func<string, string, string> CommandLogon { get; set; }
+
         /// <summary>The port listened on (the one the system chose when started on 0).</summary>
         public int Port { get; private set; }
 
@@ -158,6 +164,12 @@ namespace ChatServer
 
         private bool Logon(Session session, Frame logon)
         {
+            string answer = this.CommandLogon == null ? null : this.CommandLogon(logon.SourceUserID, logon.Tag);
+            if (answer != null)
+            {
+                session.Send(new Frame { Kind = FrameKind.LogonReply, InfoType = (int)LogonResult.Failure, Tag = answer });
+                return false;
+            }
             UserRecord user = this.Store.GetUser(logon.SourceUserID);
             if (!this.Store.CheckPassword(user, logon.Tag))
             {

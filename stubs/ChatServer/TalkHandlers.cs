@@ -58,6 +58,7 @@ namespace ChatServer
             server.RegisterMessage(t.ChangeMyBaseInfo, (s, frame) => this.ChangeBaseInfo(s.UserID, this.Deserialize<ChangeUserBaseInfoContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyHeadImage, (s, frame) => this.ChangeHeadImage(s.UserID, this.Deserialize<ChangeHeadImageContract>(frame.Body)));
             server.RegisterMessage(t.ChangeMyBusinessInfo, (s, frame) => this.ChangeBusinessInfo(s.UserID, this.Deserialize<ChangeUserBusinessInfoContract>(frame.Body)));
+            this.RegisterAccount();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }

@@ -40,17 +40,19 @@ namespace EvteMex.Tests
 
         /// <summary>
         /// Copies the program's App.config (EvteMex.Tests.dll.config here) into the settings that
-        /// the running process reads, with the port of the server.
+        /// the running process reads, with the port of the server wherever it names the server's
+        /// port (the login's, and the SMS-code and password-reset logons').
         /// </summary>
         internal static void PointProgramAt(int port)
         {
             ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(ProgramTest).Assembly.Location + ".config" };
             System.Configuration.Configuration program = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
             System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            string serverPort = program.AppSettings.Settings["Port"].Value;
             foreach (KeyValueConfigurationElement setting in program.AppSettings.Settings)
             {
                 config.AppSettings.Settings.Remove(setting.Key);
-                config.AppSettings.Settings.Add(setting.Key, setting.Key == "Port" ? port.ToString() : setting.Value);
+                config.AppSettings.Settings.Add(setting.Key, setting.Value == serverPort ? port.ToString() : setting.Value);
             }
             config.Save();
             ConfigurationManager.RefreshSection("appSettings");

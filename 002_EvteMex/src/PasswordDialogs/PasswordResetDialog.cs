@@ -221,7 +221,7 @@ namespace PasswordDialogs
                             new Button
                             {
                                 Classes="WWW6H96",MarginLeft=192,MarginTop=135f,Width=64,Height=24,BorderThickness=1,BorderFill=StringDecryptor.GetStringAt(4230),BorderType=BorderType.BorderStroke,
-                                Content="Confirm",
+                                Content="Cancel",
                                 Background=$"MainColor",
                                 Commands=
                                 {
@@ -231,7 +231,7 @@ namespace PasswordDialogs
                             new Button
                             {
                                 Classes="WWW6H96",Name="kzENdRVgA2AZpw4MNBK",PresenterFor=this,MarginLeft=271,MarginTop=135f,Width=64,Height=24,BorderThickness=1,BorderFill=StringDecryptor.GetStringAt(4230),BorderType=BorderType.BorderStroke,
-                                Content="Cancel",
+                                Content="Confirm",
                                 Background=$"MainColor",
                                 Commands=
                                 {

@@ -333,7 +333,7 @@ namespace PhoneBinding
 						Notifier.ShowMessage(StringDecryptor.GetStringAt(4796));
 						return;
 					}
-					if (!UiResources.IsMatchingPattern(newPhone))
+					if (!UiResources.IsPhoneNumber(newPhone))
 					{
 						Notifier.ShowMessage(StringDecryptor.GetStringAt(4816));
 						phoneTextBox.ScrollToEnd();

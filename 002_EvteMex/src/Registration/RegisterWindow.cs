@@ -87,11 +87,11 @@ namespace Registration
                     IsAntiAlias=true, 
                     Content=new Picture(){Name="ClosePicture", PresenterFor=this, Width=20, Height=20, Source="resource/login/叉.png"},
                 };
-    _28_5.Commands.Add("_MouseEnter", "TopButtonEnter");
-                _28_5.Commands.Add("_MouseLeave", "TopButtonLeave"); 
-                _28_5.Commands.Add("_MouseDown", "Btn_close_Click");
+    _28_5.Commands.Add("MouseEnter", "TopButtonEnter");
+                _28_5.Commands.Add("MouseLeave", "TopButtonLeave"); 
+                _28_5.Commands.Add("MouseDown", "Btn_close_Click");
                 _28_4.Add(_28_5);
-                _26_3.Commands.Add("_MouseDown", new Action<CpfObject,object>(Form1_MouseDown));
+                _26_3.Commands.Add("MouseDown", new Action<CpfObject,object>(Form1_MouseDown));
                 _26_2.Add(_26_3);
                 CPF.UIElementCollection _30_6 = _26_1.Children;
                 Panel _30_7 = new Panel() 
@@ -117,7 +117,7 @@ namespace Registration
                 };
     CPF.UIElementCollection _30_12 = _30_11.Children;
     Picture _30_13 = new Picture() { Name = "picture", PresenterFor = this, Margin = "120", Width = 86, Height = 86, Source = "resource/login/face/0.png", Cursor = Cursors.Hand, ToolTip = StringTable.RegisterPictureTip};
-                _30_13.Commands.Add("_MouseDown", new Action<CpfObject,object>(picture_MouseDown));
+                _30_13.Commands.Add("MouseDown", new Action<CpfObject,object>(picture_MouseDown));
                 _30_12.Add(_30_13);
                 _30_11.Children.Add(new TextBlock() { Text = StringTable.EMail, Foreground = "#333333", FontSize = 14, MarginTop = 24, MarginLeft = 163 });
                 _30_11.Children.Add(new PlaceholderTextBox() { Name = "TextBox_userName", PresenterFor = this, TopOffset = 5, Classes = "register", FontSize = 18, FontFamily = "Microsoft Yahei", FontStyle = FontStyles.Regular, Width = "314", Height = "40", MarginTop = 16, MarginLeft = 220, BorderThickness = "1", BorderType = BorderType.BorderThickness, AcceptsReturn = false, MaxLength=19});
@@ -142,12 +142,12 @@ namespace Registration
     CPF.UIElementCollection _30_16 = _30_15.Children;
     Button _30_17 = new Button() { Classes="downbutton", MarginRight=22, MarginBottom=10, Width=52, Height=32, BorderFill="#3a9cd2", BorderThickness = new Thickness(1, 1, 1, 1), BorderType = BorderType.BorderThickness, Content="确定", CornerRadius = "6", Background="#32a1de"
     };
-                _30_17.Commands.Add("_MouseDown", "Confirm_Click");
+                _30_17.Commands.Add("MouseDown", "Confirm_Click");
                 _30_16.Add(_30_17);
                 CPF.UIElementCollection _30_18 = _30_15.Children;
                 Button _30_19 = new Button() { Classes="downbutton", MarginRight=84, MarginBottom=10, Width=52, Height=32, BorderFill="#3a9cd2", BorderThickness = new Thickness(1, 1, 1, 1), BorderType = BorderType.BorderThickness, Content="取消", CornerRadius = "6", Background="#32a1de"
     };
-                _30_19.Commands.Add("_MouseDown", "Cancel_Click");
+                _30_19.Commands.Add("MouseDown", "Cancel_Click");
                 _30_18.Add(_30_19);
                 _30_14.Add(_30_15);
                 _30_6.Add(_30_7);

@@ -68,7 +68,7 @@ namespace SmsVerification
                 return;
             }
 
-            if(!UiResources.IsMatchingPattern(PhoneNumber))
+            if(!UiResources.IsPhoneNumber(PhoneNumber))
             {
                 Notifier.ShowMessage("手机号格式不正确");
                 this.IsEnabled = true;

@@ -430,6 +430,14 @@ namespace Utilities
             return reg.IsMatch(vStr);
         }
 
+        /// <summary>
+        /// A mobile phone number: 11 digits, the first a 1.
+        /// </summary>
+        public static bool IsPhoneNumber(string vStr)
+        {
+            return !string.IsNullOrEmpty(vStr) && Regex.IsMatch(vStr, @"^1\d{10}$");
+        }
+
 
         /// <summary>
         /// 判断字符串是不是“系统消息”

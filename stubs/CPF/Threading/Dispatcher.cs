@@ -45,7 +45,7 @@ namespace CPF.Threading
                 });
                 done.Wait();
             }
-            if (error != null) throw error;
+            if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         public T Invoke<T>(Func<T> callback)

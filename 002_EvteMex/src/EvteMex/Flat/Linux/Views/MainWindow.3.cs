@@ -270,9 +270,9 @@ namespace EvteMex.Flat.Linux.Views
                 ReceivedNotices.ShowUser(loginTime);
             }
 
-            // This panel compares its Tag instead of its Text, and Tag must not be null. It is
-            // refreshed only when the group was found.
-            if (SentNotices.CreateTimeLabel.Tag.ToString() == myID)
+            // This panel compares its Tag instead of its Text; the Tag is empty until the panel
+            // has shown a group. It is refreshed only when the group was found.
+            if (SentNotices.CreateTimeLabel.Tag?.ToString() == myID)
             {
                 if (group != null)
                 {
