@@ -35,6 +35,7 @@ namespace EvteMex.Tests
             }
             SystemSettings.Singleton.AutoLogin = false;
             SystemSettings.Singleton.RememberPwd = false;
+            SystemSettings.Singleton.ExitWhenCloseMainForm = false;
             global::Login.LoginWindow.mainWin = null;
         }
 

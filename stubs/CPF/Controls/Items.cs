@@ -232,7 +232,8 @@ namespace CPF.Controls
 
     public class ContextMenu : ItemsControl<MenuItem>
     {
-        public bool IsOpen { get { return GetValue<bool>(); } set { SetValue(value); } }
+        /// <summary>Opening the menu builds it, as a popup that shows.</summary>
+        public bool IsOpen { get { return GetValue<bool>(); } set { SetValue(value); if (value) InitializeTree(); } }
         public UIElement PlacementTarget { get { return GetValue<UIElement>(); } set { SetValue(value); } }
         public PlacementMode Placement { get { return GetValue<PlacementMode>(); } set { SetValue(value); } }
         public FloatField PopupMarginLeft { get { return GetValue<FloatField>(); } set { SetValue(value); } }
