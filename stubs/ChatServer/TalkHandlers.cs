@@ -121,6 +121,16 @@ namespace ChatServer
             }
         }
 
+        /// <summary>The status the user last sent with ChangeStatus; null before the first.</summary>
+        public UserStatus? ReportedStatus(string userID)
+        {
+            lock (this.locker)
+            {
+                UserStatus status;
+                return this.statuses.TryGetValue(userID, out status) ? status : (UserStatus?)null;
+            }
+        }
+
         private ContactsRTDataContract GetContactsRTData(string userID)
         {
             ContactsRTDataContract data = new ContactsRTDataContract();

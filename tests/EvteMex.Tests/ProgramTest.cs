@@ -107,6 +107,10 @@ namespace EvteMex.Tests
         {
             Login(ProgramHost.Start(), userID, password);
             WaitForMainWindow(contactID);
+            // The main window's start ends when the contacts are loaded and the status is sent; what
+            // it hands the UI thread before that has run once the thread answers.
+            WaitFor(() => this.talkHandlers.ReportedStatus(userID) != null);
+            ProgramHost.OnUi(() => { });
             return global::Login.LoginWindow.mainWin;
         }
 
