@@ -232,8 +232,16 @@ namespace CPF.Controls
 
     public class ContextMenu : ItemsControl<MenuItem>
     {
-        /// <summary>Opening the menu builds it, as a popup that shows.</summary>
-        public bool IsOpen { get { return GetValue<bool>(); } set { SetValue(value); if (value) InitializeTree(); } }
+        /// <summary>Opened, the menu builds itself once, as a window does when it is shown.</summary>
+        public bool IsOpen
+        {
+            get { return GetValue<bool>(); }
+            set
+            {
+                SetValue(value);
+                if (value) InitializeTree();
+            }
+        }
         public UIElement PlacementTarget { get { return GetValue<UIElement>(); } set { SetValue(value); } }
         public PlacementMode Placement { get { return GetValue<PlacementMode>(); } set { SetValue(value); } }
         public FloatField PopupMarginLeft { get { return GetValue<FloatField>(); } set { SetValue(value); } }
