@@ -12,8 +12,8 @@ namespace EvteMex
     {
         /// <summary>
         /// Sets CPF up, creates the settings directory, the Rapid passive engine and the handlers
-        /// the login window takes, shows the login window and turns CPF's loop until the program
-        /// ends.
+        /// the login window takes (the engine also goes to the account queries' ApiClient), shows
+        /// the login window and turns CPF's loop until the program ends.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)

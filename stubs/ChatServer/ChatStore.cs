@@ -14,7 +14,7 @@ namespace ChatServer
         public string Name { get; set; }
         public string Password { get; set; }
 
-        /// <summary>The client's hash of the password, for a user registered or changed by the admin (who sends only the hash); it stands before Password.</summary>
+        /// <summary>The client's hash of a password set through the client (change, reset, registration by the user or the admin); it takes the place of Password.</summary>
         public string PasswordMD5 { get; set; }
 
         /// <summary>The account's state as the admin sets it; Inactive (disabled) and IsHidden (deleted) log on no more.</summary>
@@ -24,7 +24,7 @@ namespace ChatServer
         public string OrgID { get; set; }
         public string Signature { get; set; }
         public string Position { get; set; }
-        public string Phone { get; set; }
+        public string Phone { get; set; } = "";
         public int HeadImageIndex { get; set; }
         public byte[] HeadImageData { get; set; }
         public Dictionary<string, string> BusinessInfo { get; set; } = new Dictionary<string, string>();

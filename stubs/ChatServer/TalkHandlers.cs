@@ -62,6 +62,7 @@ namespace ChatServer
             this.RegisterFriends();
             this.RegisterChat();
             this.RegisterAdmin();
+            this.RegisterAccount();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
