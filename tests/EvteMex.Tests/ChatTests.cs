@@ -28,58 +28,6 @@ namespace EvteMex.Tests
     {
         private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
 
-        private static ChatPanel OpenChat(MainWindow main, string unitID)
-        {
-            Control view = null;
-            ProgramHost.OnUi(() =>
-            {
-                // The recent-chat list is found by a hidden name: the window gets its tree's own list.
-                main.SetMessageHistory(main.FindPresenterByName<RecentChats.RecentChatPanel>("PART_RecentAccountGrid"));
-                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
-                ChatRecords2.ChatSummary summary = new ChatInfo.Views.ChatInfoPanel().ToListItem(unit);
-                if (unit.IsUser)
-                {
-                    main.OpenUserChat(summary, false);
-                    view = main.GetChatBoxes().Get(unitID);
-                }
-                else
-                {
-                    main.OpenGroupChat(summary, false);
-                    view = main.GetGroupChatBoxes().Get(unitID);
-                }
-                // ChatContainer is found by a hidden name and named nowhere in the tree: the view joins the window in its place.
-                main.Children.Add(view);
-            });
-            ChatPanel panel = view is FlatChatGroupBox ? ((FlatChatGroupBox)view).filePanel : ((ChatSessions.ChatSession)view).GetChatPanel();
-            WaitFor(() => Field<bool>(panel, "isReady"));
-            return panel;
-        }
-
-        private static void Type(MentionTextBox input, string text)
-        {
-            foreach (char c in text)
-            {
-                Call(input, "OnTextInput", new TextInputEventArgs(c.ToString()));
-            }
-        }
-
-        private static void PressEnter(MentionTextBox input)
-        {
-            Call(input, "OnKeyDown", new KeyEventArgs(Keys.Enter));
-        }
-
-        private static void Press(UIElement element)
-        {
-            Call(element, "OnMouseDown", new MouseButtonEventArgs(MouseButton.Left));
-        }
-
-        private static T Item<T>(ChatPanel panel, string guid) where T : class, ChatControlBase
-        {
-            T item = null;
-            WaitFor(() => (item = panel.GetMessageList().OfType<T>().FirstOrDefault(i => i.Title() == guid)) != null);
-            return item;
-        }
-
         /// <summary>The characters of a shown message, each emotion as "[n]".</summary>
         private static string Shown(ChatMessageBubble bubble)
         {

@@ -7,6 +7,12 @@ using ChatServer;
 using Client2;
 using CPF;
 using CPF.Controls;
+using CPF.Input;
+using ChatMentionInput;
+using ChatPanels;
+using DrawableSurface;
+using EvteMex.Flat.Linux.Controls;
+using EvteMex.Flat.Linux.Views;
 using ESBasic.Security;
 using ESPlus.Rapid;
 using EvteMex.Flat.Linux;
@@ -127,6 +133,63 @@ namespace EvteMex.Tests
         protected static T Field<T>(object target, string field)
         {
             return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>
+        /// Opens a chat as the recent list does (OpenUserChat / OpenGroupChat), the window holding its
+        /// tree's recent list, and puts the view into the window (ChatContainer is a hidden name named
+        /// nowhere in the tree); waits until the view is ready.
+        /// </summary>
+        private protected static ChatPanel OpenChat(MainWindow main, string unitID)
+        {
+            Control view = null;
+            ProgramHost.OnUi(() =>
+            {
+                // The recent-chat list is found by a hidden name: the window gets its tree's own list.
+                main.SetMessageHistory(main.FindPresenterByName<RecentChats.RecentChatPanel>("PART_RecentAccountGrid"));
+                IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(unitID);
+                ChatRecords2.ChatSummary summary = new ChatInfo.Views.ChatInfoPanel().ToListItem(unit);
+                if (unit.IsUser)
+                {
+                    main.OpenUserChat(summary, false);
+                    view = main.GetChatBoxes().Get(unitID);
+                }
+                else
+                {
+                    main.OpenGroupChat(summary, false);
+                    view = main.GetGroupChatBoxes().Get(unitID);
+                }
+                // ChatContainer is found by a hidden name and named nowhere in the tree: the view joins the window in its place.
+                main.Children.Add(view);
+            });
+            ChatPanel panel = view is FlatChatGroupBox ? ((FlatChatGroupBox)view).filePanel : ((ChatSessions.ChatSession)view).GetChatPanel();
+            WaitFor(() => Field<bool>(panel, "isReady"));
+            return panel;
+        }
+
+        private protected static void Type(MentionTextBox input, string text)
+        {
+            foreach (char c in text)
+            {
+                Call(input, "OnTextInput", new TextInputEventArgs(c.ToString()));
+            }
+        }
+
+        private protected static void PressEnter(MentionTextBox input)
+        {
+            Call(input, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        }
+
+        private protected static void Press(UIElement element)
+        {
+            Call(element, "OnMouseDown", new MouseButtonEventArgs(MouseButton.Left));
+        }
+
+        private protected static T Item<T>(ChatPanel panel, string guid) where T : class, ChatControlBase
+        {
+            T item = null;
+            WaitFor(() => (item = panel.GetMessageList().OfType<T>().FirstOrDefault(i => i.Title() == guid)) != null);
+            return item;
         }
     }
 }
