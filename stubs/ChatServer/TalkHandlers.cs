@@ -63,6 +63,7 @@ namespace ChatServer
             this.RegisterChat();
             this.RegisterAdmin();
             this.RegisterAccount();
+            this.RegisterGroups();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
@@ -276,7 +277,8 @@ namespace ChatServer
         private void RelayGroupChat(Session session, Frame frame)
         {
             GroupRecord group = this.server.Store.GetGroup(frame.Tag);
-            if (group == null || !group.Members.Contains(session.UserID))
+            // A member banned in the group (GroupBan4User, GroupBan4Group) is not heard.
+            if (group == null || !group.Members.Contains(session.UserID) || this.IsBanned(group, session.UserID))
             {
                 return;
             }

@@ -287,7 +287,7 @@ namespace GroupJoinDialogs
                             float uniThickness = 1F;
                             btn_OK.BorderThickness = new CPF.Thickness(uniThickness);
                             btn_OK.BorderType = CPF.Controls.BorderType.BorderThickness;
-                            btn_OK.Commands.Add("Click", new Action<CPF.CpfObject, Object>((sender, e) => Cancel()));
+                            btn_OK.Commands.Add("Click", new Action<CPF.CpfObject, Object>((sender, e) => MakeSure()));
                             PanelContent.Children.Add(btn_OK);
                         }
                         {
@@ -305,7 +305,7 @@ namespace GroupJoinDialogs
                             float uniThickness = 1F;
                             btn_Cancel.BorderThickness = new CPF.Thickness(uniThickness);
                             btn_Cancel.BorderType = CPF.Controls.BorderType.BorderThickness;
-                            btn_Cancel.Commands.Add("Click", new Action<CPF.CpfObject, Object>((sender, e) => MakeSure()));
+                            btn_Cancel.Commands.Add("Click", new Action<CPF.CpfObject, Object>((sender, e) => Cancel()));
                             PanelContent.Children.Add(btn_Cancel);
                         }
                         PanelMain.Children.Add(PanelContent);

@@ -693,11 +693,9 @@ namespace EvteMex.Flat.Linux.Views
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnOkClick(CpfObject e, object g)
         {
-            if (this.RefreshOnClose)
-            {
-                LoginWindow.mainWin.GetSessionHost().LoadGroups();
-            }
-            base.Close();
+            // SureBtnDown creates the group, refreshes the group tree when RefreshOnClose is set
+            // and closes the dialog.
+            this.SureBtnDown();
         }
     }
 }

@@ -26,8 +26,8 @@ namespace EvteMex.Flat.Linux.Views
         }
 
         /// <summary>
-        /// Shown, the page asks the server for the user's friend requests; they come back as a
-        /// page (OnAddFriendRequestPageReceived).
+        /// Shown, the page asks the server for the user's friend and group requests; they come
+        /// back as pages (OnAddFriendRequestPageReceived, OnAddGroupRequestPageReceived).
         /// </summary>
         public void SetVisibility(Visibility visibility)
         {
@@ -35,6 +35,7 @@ namespace EvteMex.Flat.Linux.Views
             if (visibility == Visibility.Visible)
             {
                 AppServices.GetChatContext().Session().GetAddFriendPage();
+                AppServices.GetChatContext().Session().GetAddGroupPage();
             }
         }
 
