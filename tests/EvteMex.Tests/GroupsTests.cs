@@ -5,6 +5,7 @@ using System.Text;
 using ChatServer;
 using Client2;
 using Contacts;
+using EvteMex;
 using CPF;
 using CPF.Controls;
 using ESPlus.Serialization;
@@ -124,6 +125,100 @@ namespace EvteMex.Tests
             Shown<MessageDialogs.MessageDialog>(d => d.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738))?.Text == Resources.StringDecryptor.GetStringAt(5504));
             ProgramHost.OnUi(() => Assert.False(dialog.IsClosed));
             Assert.Null(this.Stored("G100"));
+        }
+
+        [Fact]
+        public void Details_TheInfoWindowThePanelAndTheSidePanel_ShowTheGroupAsTheServerHasIt()
+        {
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false);
+            ProgramHost.OnUi(() =>
+            {
+                // As the admin's group list and a request row open it.
+                GroupInfo.GroupInfoWindow info = new GroupInfo.GroupInfoWindow(group);
+                info.ShowDialog(null);
+                Assert.Equal(new[] { "G001", "Project team", "Alice", "Welcome to the team." }, new[] { "groupIdText", "groupNameText", "creatorNameText", "announceText" }.Select(f => Field<TextBlock>(info, f).Text));
+                // The member list binds its items through hidden names, so it shows none; the members are in its data.
+                Assert.Equal(new[] { "10001", "10002", "10003" }, ((UserListModels.UserListModel)info.DataContext).UserList.Select(m => m.ID));
+
+                ChatInfo.Views.ChatInfoPanel panel = ShowGroupInfo(main, group);
+                Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice", "3" }, new[] { "nameText", "signatureText", "phoneText", "orgText" }.Select(f => Field<TextBlock>(panel, f).Text));
+            });
+
+            OpenChat(main, "G001");
+            EvteMex.Flat.Linux.Controls.GroupDetails details = null;
+            ProgramHost.OnUi(() =>
+            {
+                // The group name's click (OnOpenDetailsClick) stops at the chat panel, a hidden name, and GroupDetsils at ChatContainer
+                // and at its extra entries' images (hidden paths): the side panel is made as they make it, with the members GroupDetsils lists.
+                main.PendingMessage = "G001";
+                EvteMex.Flat.Linux.Controls.FlatChatGroupBox box = main.GetGroupChatBoxes().Get("G001");
+                box.viewModel.UserList = new Collection<MemberItem>();
+                box.viewModel.UserList.AddRange(group.MemberList.Select(id => new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetUser(id))));
+                MainWindow.AppConfig = box.viewModel;
+                details = new EvteMex.Flat.Linux.Controls.GroupDetails { Width = 250, DataContext = MainWindow.AppConfig, IsOwner = MainWindow.IsGroupCreator(group), IsCompact = true };
+                main.Children.Add(details);
+            });
+            ProgramHost.OnUi(() =>
+            {
+                Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice" }, new[] { "__CreateName", "__AnnouceTextBlock", "__GroupChatTextBlock" }.Select(f => Field<TextBlock>(details, f).Text));
+                Assert.Equal(new[] { "10001", "10002", "10003" }, Field<App.Layout.WrapListBox>(details, "__ShowMemberList").Items.Cast<MemberItem>().Select(m => m.ID));
+            });
+        }
+
+        /// <summary>The group page's detail panel is found by a hidden name: the window gets its tree's own and shows the group in it.</summary>
+        private static ChatInfo.Views.ChatInfoPanel ShowGroupInfo(MainWindow main, CydebexGroup group)
+        {
+            main.SentNotices = main.FindPresenterByName<ChatInfo.Views.ChatInfoPanel>("PART_LoadingRightGrid");
+            main.ShowGroupInfo(group);
+            return main.SentNotices;
+        }
+
+        [Fact]
+        public void RenameAndAnnouncement_AreKeptByTheServer_AndReachTheMembers()
+        {
+            using (Peer bob = this.Member("10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ProgramHost.OnUi(() =>
+                {
+                    // The admin's group list, in the organisation window that the main window's menu opens (the menu button's command is a
+                    // hidden event name; the window's users come through its friend list, a hidden name: it gets its tree's own).
+                    main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                    Call(main, "ToggleFlatMenu", null, null);
+                    MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
+                    item.RaiseEvent(new RoutedEventArgs(item), "Click");
+                    // A row's edit button opens the dialog; the stand-in grid makes no cells, so the handler gets a button holding the row's ID.
+                    main.GetCurrentUserProfile().GetSettingsHost().OpenGroupDialog(new Button { Tag = "G001" }, null);
+                });
+                GroupDialogs.GroupEditDialog edit = this.Shown<GroupDialogs.GroupEditDialog>();
+                ProgramHost.OnUi(() =>
+                {
+                    Field<TextBox>(edit, "groupNameTextBox").Text = "Release team ";
+                    // The save button's command is bound to a hidden event name: its handler is called.
+                    Call(edit, "SaveButton_Click", null, null);
+                    Assert.True(edit.IsClosed);
+                });
+                ChangeGroupInfoContract renamed = bob.WaitFor<ChangeGroupInfoContract>(this.Types.GroupInfoChanged);
+                Assert.Equal(new[] { "G001", "Release team", "Welcome to the team.", "10001" }, new[] { renamed.GroupID, renamed.GroupName, renamed.Announce, renamed.OperatorID });
+                Assert.Equal("Release team", this.Stored("G001").Name);
+
+                ProgramHost.OnUi(() =>
+                {
+                    // The group page's announcement: its click is bound to a hidden event name, and so is the dialog's edit button.
+                    Call(ShowGroupInfo(main, AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false)), "SignatureText_Click", null, null);
+                });
+                EditGroupAnnouce announce = this.Shown<EditGroupAnnouce>();
+                ProgramHost.OnUi(() =>
+                {
+                    Field<TextBox>(announce, "txtAnnouce").Text = "Ship on Friday.";
+                    Field<Button>(announce, "btn_Del").RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+                    Assert.True(announce.IsClosed);
+                });
+                bob.WaitFor<ChangeGroupInfoContract>(this.Types.GroupInfoChanged, c => c.Announce == "Ship on Friday." && c.GroupName == "Release team");
+                Assert.Equal("Ship on Friday.", this.Stored("G001").Announce);
+                Assert.Equal("Ship on Friday.", AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false).Announce);
+            }
         }
     }
 }

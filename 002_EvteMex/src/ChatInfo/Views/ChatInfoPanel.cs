@@ -921,7 +921,8 @@ namespace ChatInfo.Views
             if ((this.isGroup == true))
             {
                 this.announceEditing = true;
-                EvteMex.Flat.Linux.Views.EditGroupAnnouce editWindow = new EvteMex.Flat.Linux.Views.EditGroupAnnouce(this.CreateTimeLabel.Text);
+                // ShowGroup keeps the group ID in the label's Tag (its Text is the creation time).
+                EvteMex.Flat.Linux.Views.EditGroupAnnouce editWindow = new EvteMex.Flat.Linux.Views.EditGroupAnnouce(this.CreateTimeLabel.Tag.ToString());
                 Imaging.ControlExtensions.ShowTopmost(editWindow);
                 editWindow.Focus();
             }
