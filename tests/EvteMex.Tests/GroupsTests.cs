@@ -220,5 +220,58 @@ namespace EvteMex.Tests
                 Assert.Equal("Ship on Friday.", AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false).Announce);
             }
         }
+
+        /// <summary>
+        /// Opens the member dialog from the group's info window (its add and remove pictures are bound to hidden event names: their
+        /// handlers are called), picks the member and confirms. The dialog lists the users through the main window's friend list,
+        /// a hidden name: the window gets its tree's own.
+        /// </summary>
+        private void EditMembers(MainWindow main, GroupInfo.GroupInfoWindow info, bool adding, string memberID)
+        {
+            EditGroupMember dialog = null;
+            ProgramHost.OnUi(() =>
+            {
+                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                Call(info, adding ? "AddMembersPicture_Click" : "RemoveMembersPicture_Click", null, null);
+                dialog = CPF.Platform.Application.Windows.OfType<EditGroupMember>().Single(w => !w.IsClosed);
+                ListBox candidates = Field<ListBox>(dialog, "candidateListBox");
+                candidates.SelectedIndexs.Add(dialog.AllCandidates.IndexOf(dialog.AllCandidates.Find(m => m.ID == memberID)));
+                candidates.RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+                Button confirm = dialog.Find<Button>().Single(b => b.Content as string == "确定" && b.Name != "EMC8Bts9l4");
+                confirm.RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseDown");
+                Assert.True(dialog.IsClosed);
+            });
+        }
+
+        [Fact]
+        public void Members_RemovedAndAdded_AreKeptByTheServer_AndTheMembersAreTold()
+        {
+            using (Peer bob = this.Member("10002", "bob123"))
+            using (Peer carol = this.Member("10003", "carol123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                GroupInfo.GroupInfoWindow info = null;
+                ProgramHost.OnUi(() =>
+                {
+                    info = new GroupInfo.GroupInfoWindow(AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false));
+                    info.ShowDialog(null);
+                });
+
+                this.EditMembers(main, info, false, "10003");
+                ManageGroupMembersNotifyContract removed = carol.WaitFor<ManageGroupMembersNotifyContract>(this.Types.RemovedFromGroupNotify);
+                Assert.Equal(new[] { "G001", "10001", "10003" }, new[] { removed.GroupID, removed.OperatorID, removed.GuestList.Single() });
+                bob.WaitFor<ManageGroupMembersNotifyContract>(this.Types.RemovedFromGroupNotify);
+                Assert.Equal(new[] { "10001", "10002" }, this.Stored("G001").Members);
+                // Closed, the member dialog has the info window reload the group from the server.
+                ProgramHost.OnUi(() => Assert.Equal(new[] { "10001", "10002" }, ((UserListModels.UserListModel)info.DataContext).UserList.Select(m => m.ID)));
+
+                this.EditMembers(main, info, true, "10003");
+                ManageGroupMembersNotifyContract pulled = carol.WaitFor<ManageGroupMembersNotifyContract>(this.Types.PulledIntoGroupNotify);
+                Assert.Equal(new[] { "G001", "10001", "10003" }, new[] { pulled.GroupID, pulled.OperatorID, pulled.GuestList.Single() });
+                bob.WaitFor<ManageGroupMembersNotifyContract>(this.Types.PulledIntoGroupNotify);
+                Assert.Equal(new[] { "10001", "10002", "10003" }, this.Stored("G001").Members);
+                ProgramHost.OnUi(() => Assert.Equal(new[] { "10001", "10002", "10003" }, ((UserListModels.UserListModel)info.DataContext).UserList.Select(m => m.ID)));
+            }
+        }
     }
 }

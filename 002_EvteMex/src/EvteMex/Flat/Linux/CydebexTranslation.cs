@@ -22,6 +22,7 @@ namespace EvteMex.Flat.Linux
             { "editing_group_member", "编辑群成员" },
             { "friend_symbol", "搜索好友" },
             { "participating_in_discussions", "参与讨论" },
+            { "participating_in_discussions2", "已选" },
             { "people", "人" },
             { "theme_color", "#1E90FF" },
             { "white", "#FFFFFF" },
