@@ -127,6 +127,44 @@ namespace EvteMex.Tests
             Assert.Null(this.Stored("G100"));
         }
 
+        /// <summary>
+        /// Opens the group's chat and its side panel. The group name's click (OnOpenDetailsClick) stops at the chat panel, a hidden
+        /// name, and GroupDetsils at ChatContainer and at its extra entries' images (hidden paths): the panel is made as they make
+        /// it, with the members GroupDetsils lists, for the chat the window has open (PendingMessage, as OpenGroupChat sets it).
+        /// </summary>
+        private static EvteMex.Flat.Linux.Controls.GroupDetails OpenDetails(MainWindow main, string groupID)
+        {
+            OpenChat(main, groupID);
+            EvteMex.Flat.Linux.Controls.GroupDetails details = null;
+            ProgramHost.OnUi(() =>
+            {
+                main.PendingMessage = groupID;
+                EvteMex.Flat.Linux.Controls.FlatChatGroupBox box = main.GetGroupChatBoxes().Get(groupID);
+                box.viewModel.UserList = new Collection<MemberItem>();
+                box.viewModel.UserList.AddRange(box.group.MemberList.Select(id => new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetUser(id))));
+                MainWindow.AppConfig = box.viewModel;
+                details = new EvteMex.Flat.Linux.Controls.GroupDetails { Width = 250, DataContext = MainWindow.AppConfig, IsOwner = MainWindow.IsGroupCreator(box.group), IsCompact = true };
+                main.Children.Add(details);
+            });
+            return details;
+        }
+
+        /// <summary>
+        /// Presses the side panel's quit or delete button and answers yes (the question's yes button is bound to a hidden event
+        /// name: its handler is called). The button's handler goes on, before the answer, to TogglePanels, which stops at the
+        /// footer grid, a hidden name; the question it asked first goes on once answered.
+        /// </summary>
+        private void QuitOrDelete(EvteMex.Flat.Linux.Controls.GroupDetails details, string text)
+        {
+            ProgramHost.OnUi(() =>
+            {
+                Button button = details.Find<Button>().Single(b => b.Content as string == text);
+                Assert.IsType<NullReferenceException>(Record.Exception(() => button.RaiseEvent(new RoutedEventArgs(button), "Click")));
+            });
+            MessageDialogs.MessageDialog confirm = this.Shown<MessageDialogs.MessageDialog>(d => Field<object>(d, "dialogKind").ToString() == "yesNo");
+            ProgramHost.OnUi(() => Call(confirm, "CancelButton_Click"));
+        }
+
         [Fact]
         public void Details_TheInfoWindowThePanelAndTheSidePanel_ShowTheGroupAsTheServerHasIt()
         {
@@ -145,20 +183,7 @@ namespace EvteMex.Tests
                 Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice", "3" }, new[] { "nameText", "signatureText", "phoneText", "orgText" }.Select(f => Field<TextBlock>(panel, f).Text));
             });
 
-            OpenChat(main, "G001");
-            EvteMex.Flat.Linux.Controls.GroupDetails details = null;
-            ProgramHost.OnUi(() =>
-            {
-                // The group name's click (OnOpenDetailsClick) stops at the chat panel, a hidden name, and GroupDetsils at ChatContainer
-                // and at its extra entries' images (hidden paths): the side panel is made as they make it, with the members GroupDetsils lists.
-                main.PendingMessage = "G001";
-                EvteMex.Flat.Linux.Controls.FlatChatGroupBox box = main.GetGroupChatBoxes().Get("G001");
-                box.viewModel.UserList = new Collection<MemberItem>();
-                box.viewModel.UserList.AddRange(group.MemberList.Select(id => new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetUser(id))));
-                MainWindow.AppConfig = box.viewModel;
-                details = new EvteMex.Flat.Linux.Controls.GroupDetails { Width = 250, DataContext = MainWindow.AppConfig, IsOwner = MainWindow.IsGroupCreator(group), IsCompact = true };
-                main.Children.Add(details);
-            });
+            EvteMex.Flat.Linux.Controls.GroupDetails details = OpenDetails(main, "G001");
             ProgramHost.OnUi(() =>
             {
                 Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice" }, new[] { "__CreateName", "__AnnouceTextBlock", "__GroupChatTextBlock" }.Select(f => Field<TextBlock>(details, f).Text));
@@ -271,6 +296,37 @@ namespace EvteMex.Tests
                 bob.WaitFor<ManageGroupMembersNotifyContract>(this.Types.PulledIntoGroupNotify);
                 Assert.Equal(new[] { "10001", "10002", "10003" }, this.Stored("G001").Members);
                 ProgramHost.OnUi(() => Assert.Equal(new[] { "10001", "10002", "10003" }, ((UserListModels.UserListModel)info.DataContext).UserList.Select(m => m.ID)));
+            }
+        }
+
+        [Fact]
+        public void Quit_TheCreatorLeavesTheGroup_AndTheMembersLeftAreTold()
+        {
+            using (Peer bob = this.Member("10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                this.QuitOrDelete(OpenDetails(main, "G001"), "退出群组");
+
+                Peer.WaitUntil(() => bob.Received.Any(r => r.Item2 == this.Types.SomeoneQuitGroup && Encoding.UTF8.GetString(r.Item3) == "10001"));
+                Assert.Equal(new[] { "10002", "10003" }, this.Stored("G001").Members);
+                Assert.DoesNotContain("G001", AppServices.GetChatContext().GetTalkDirectory().GetSelf().GroupList);
+                Assert.DoesNotContain(AppServices.GetChatContext().GetTalkDirectory().GetAllGroups(), g => g.ID == "G001");
+                ProgramHost.OnUi(() => Assert.DoesNotContain(main.GetSessionHost().groupTree.Items.Cast<GroupModels.GroupModel>().SelectMany(m => m.GroupList), g => g.GroupID == "G001"));
+            }
+        }
+
+        [Fact]
+        public void Dissolve_AMembersDeleteEndsTheGroup_AndTheOthersAreTold()
+        {
+            using (Peer alice = this.Member("10001", "alice123"))
+            {
+                MainWindow main = LogIn("10002", "bob123", "10001");
+                this.QuitOrDelete(OpenDetails(main, "G001"), "删除群组");
+
+                Peer.WaitUntil(() => alice.Received.Any(r => r.Item2 == this.Types.GroupDeleted && Encoding.UTF8.GetString(r.Item3) == "10002"));
+                Assert.Null(this.Stored("G001"));
+                // Its chat is still open here while the user belongs to the group no more.
+                ProgramHost.OnUi(() => Assert.True(main.IsDissolvedGroup("G001")));
             }
         }
     }
