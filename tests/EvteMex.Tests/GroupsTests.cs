@@ -329,5 +329,75 @@ namespace EvteMex.Tests
                 ProgramHost.OnUi(() => Assert.True(main.IsDissolvedGroup("G001")));
             }
         }
+
+        [Fact]
+        public void Join_AskedFromTheGroupPage_TheRequestReachesTheCreator()
+        {
+            // A group of Dave's friend Bob that Dave is not in, on this test's own server (a group's creator must be known to the asker).
+            this.server.Store.Groups.Add(new GroupRecord { GroupID = "G002", Name = "Sales chat", CreatorID = "10002", Announce = "", Members = new List<string> { "10002", "10003" } });
+            using (Peer bob = this.Member("10002", "bob123"))
+            {
+                MainWindow main = LogIn("10004", "dave123", "10002");
+                ProgramHost.OnUi(() =>
+                {
+                    // A group found by the search shows on the group page as the search list's pick shows it; the panel's
+                    // button, bound to a hidden event name, offers to join a group the user is not in.
+                    ChatInfo.Views.ChatInfoPanel panel = ShowGroupInfo(main, AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G002", false));
+                    Assert.Equal(Resources.StringDecryptor.GetStringAt(45952), Field<Button>(panel, "sendButton").Content);
+                    Call(panel, "SendButton_Click", null, null);
+                });
+                GroupJoinDialogs.GroupJoinDialog dialog = this.Shown<GroupJoinDialogs.GroupJoinDialog>();
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal(new[] { "Sales chat", "Bob" }, new[] { "lb_Name", "tb_Mastername" }.Select(f => Field<TextBox>(dialog, f).Text));
+                    Field<TextBox>(dialog, "tb_title").Text = "Dave from sales";
+                    Button ask = dialog.Find<Button>().Single(b => b.Content as string == "修改");
+                    ask.RaiseEvent(new RoutedEventArgs(ask), "Click");
+                    Assert.True(dialog.IsClosed);
+                });
+
+                RequestAddGroupContract request = bob.WaitFor<RequestAddGroupContract>(this.Types.RequestAddGroup);
+                Assert.Equal(new[] { "10004", "G002", "Dave from sales" }, new[] { request.RequesterID, request.GroupID, request.Comment });
+                AddGroupRequest kept = Field<List<AddGroupRequest>>(this.talkHandlers, "groupRequests").Single();
+                Assert.Equal(new object[] { "10004", "G002", "10002", (int)RequsetType.N }, new object[] { kept.RequesterID, kept.GroupID, kept.AccepterID, kept.State });
+            }
+        }
+
+        [Fact]
+        public void Join_TheCreatorAcceptsOnTheRequestsPage_AndTheAskerJoins()
+        {
+            using (Peer dave = this.Member("10004", "dave123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                // Dave asks as the client does (TalkService.RequestAddGroup).
+                dave.Engine.SendMessage(null, this.Types.RequestAddGroup, CompactPropertySerializer.Default.Serialize(new RequestAddGroupContract("10004", "G001", "Let me in")), null, true, null);
+                WaitFor(() => Field<List<AddGroupRequest>>(this.talkHandlers, "groupRequests").Count == 1);
+                App.Requests.ContactRequestItem row = null;
+                ProgramHost.OnUi(() =>
+                {
+                    // UpdateRecentList, which opens the page, stops first at the recent list the window finds by a hidden name: the test
+                    // makes and shows the page as it does.
+                    if (main.GetVerificationPanel() == null) main.SetVerificationPanel(new VerifyMsg());
+                    main.GetVerificationPanel().SetVisibility(Visibility.Visible);
+                });
+                WaitFor(() =>
+                {
+                    ProgramHost.OnUi(() => Field<Dictionary<string, App.Requests.ContactRequestItem>>(main.GetVerificationPanel(), "items").TryGetValue("10004" + "G001", out row));
+                    return row != null;
+                });
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal("Let me in", Field<TextBlock>(row, "lblMsg").Text);
+                    Field<Button>(row, "btnAccept").PerformClick();
+                    Assert.Equal("已同意", Field<TextBlock>(row, "lblTips").Text);
+                });
+
+                HandleAddGroupRequestContract answer = dave.WaitFor<HandleAddGroupRequestContract>(this.Types.HandleAddGroupRequest);
+                Assert.Equal(new object[] { "10004", "G001", true }, new object[] { answer.RequesterID, answer.GroupID, answer.IsAgreed });
+                Assert.Equal(new[] { "10001", "10002", "10003", "10004" }, this.Stored("G001").Members);
+                Assert.Equal((int)RequsetType.Y, Field<List<AddGroupRequest>>(this.talkHandlers, "groupRequests").Single().State);
+                WaitFor(() => AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false).MemberList.Contains("10004"));
+            }
+        }
     }
 }
