@@ -399,5 +399,53 @@ namespace EvteMex.Tests
                 WaitFor(() => AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false).MemberList.Contains("10004"));
             }
         }
+
+        private static List<string> Heard(Peer peer, TalkBaseInfoTypes types)
+        {
+            return peer.Received.Where(r => r.Item2 == types.GroupChat).Select(r => CompactPropertySerializer.Default.Deserialize<ChatMessageRecord>(r.Item3, 0).ContentString).ToList();
+        }
+
+        [Fact]
+        public void Bans_ABannedMemberOrAWholeBannedGroupIsNotHeard_UntilTheBanIsLifted()
+        {
+            using (Peer bob = this.Member("10002", "bob123"))
+            using (Peer carol = this.Member("10003", "carol123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                // Nothing in the program's windows calls the bans: the chat core's own calls are made, as the group's creator.
+                ChatClient.TalkService<CydebexUser, CydebexGroup, CydebexOrganization> session = AppServices.GetChatContext().Session();
+                session.BanGroupUser("G001", "10002", "Too loud", 10);
+                GroupBan4UserContract ban = bob.WaitFor<GroupBan4UserContract>(this.Types.GroupBan4User);
+                Assert.Equal(new object[] { "G001", "10001", "10002", 10.0 }, new object[] { ban.GroupID, ban.OperatorID, ban.UserID, ban.Minutes });
+                Assert.Equal(new[] { "10002" }, session.GetGroupBans("G001").Select(b => b.UserID));
+                // The banned member's client asks again when it opens the group, and is told again.
+                bob.Engine.SendMessage(null, this.Types.CheckGroupBan4CurrentUser, null, "G001", false, null);
+                Peer.WaitUntil(() => bob.Received.Count(r => r.Item2 == this.Types.GroupBan4User) == 2);
+                bob.SendChat(this.Types, "G001", "banned", true);
+                bob.Flush(this.Types);
+
+                session.RemoveGroupBanForUser("G001", "10002");
+                Assert.Equal("10002", bob.WaitFor<RemoveGroupBan4UserContract>(this.Types.RemoveGroupBan4User).UserID);
+                Assert.Empty(session.GetGroupBans("G001"));
+                bob.SendChat(this.Types, "G001", "heard", true);
+                carol.WaitFor<ChatMessageRecord>(this.Types.GroupChat, r => r.ContentString == "heard");
+
+                session.BanGroup("G001");
+                Peer.WaitUntil(() => carol.Received.Any(r => r.Item2 == this.Types.GroupBan4Group && r.Item1 == "10001"));
+                Assert.True(session.IsAllGroupBanned("G001"));
+                bob.SendChat(this.Types, "G001", "group banned", true);
+                bob.Flush(this.Types);
+                // The creator is still heard.
+                ProgramHost.OnUi(() => session.SendGroupChatMessage("G001", new ChatBoxContent2("creator"), ""));
+                carol.WaitFor<ChatMessageRecord>(this.Types.GroupChat, r => r.ContentString == "creator");
+
+                session.RemoveGroupBan("G001");
+                Peer.WaitUntil(() => carol.Received.Any(r => r.Item2 == this.Types.RemoveGroupBan4Group));
+                Assert.False(session.IsAllGroupBanned("G001"));
+                bob.SendChat(this.Types, "G001", "heard again", true);
+                carol.WaitFor<ChatMessageRecord>(this.Types.GroupChat, r => r.ContentString == "heard again");
+                Assert.Equal(new[] { "heard", "creator", "heard again" }, Heard(carol, this.Types));
+            }
+        }
     }
 }
