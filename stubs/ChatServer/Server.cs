@@ -77,6 +77,9 @@ namespace ChatServer
         /// </summary>
         public Func<string, string, string> CommandLogon { get; set; }
 
+        /// <summary>Takes the file frames meant for the server, or for a user who is offline.</summary>
+        public Action<Session, Frame> FileHandler { get; set; }
+
         /// <summary>The port listened on (the one the system chose when started on 0).</summary>
         public int Port { get; private set; }
 
@@ -286,12 +289,17 @@ namespace ChatServer
                 case FrameKind.FileResponse:
                 case FrameKind.FileData:
                 case FrameKind.FileCancel:
-                    // A transfer between two users goes through as it is; offline files (no target) are not kept yet.
-                    if (frame.TargetID != null)
+                    // A transfer between two online users goes through as it is; the rest (offline files,
+                    // the network disk, a file for a user who is offline) is the FileHandler's.
+                    if (frame.TargetID != null && this.IsOnline(frame.TargetID))
                     {
                         frame.SourceUserID = session.UserID;
                         frame.ClientType = session.ClientType;
                         this.SendTo(frame.TargetID, null, frame);
+                    }
+                    else
+                    {
+                        this.FileHandler?.Invoke(session, frame);
                     }
                     break;
             }

@@ -63,6 +63,7 @@ namespace ChatServer
             this.RegisterChat();
             this.RegisterAdmin();
             this.RegisterAccount();
+            this.RegisterFiles();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }

@@ -196,6 +196,11 @@ namespace ESFramework.Boost.NetworkDisk.Passive
         }
     }
 
+    /// <summary>A browser of a network disk (the client's control implements it); nothing calls it through this interface.</summary>
+    public interface INDiskBrowser
+    {
+    }
+
     /// <summary>Takes the network-disk files the server sends (downloads) into the local path their comment names.</summary>
     public class NDiskPassiveHandler
     {

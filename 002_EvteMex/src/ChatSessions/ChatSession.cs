@@ -194,8 +194,9 @@ namespace ChatSessions
         /// <summary>
         /// Nothing is sent while the client is disconnected. The text after the last separator
         /// picks the chat panel's image sender; any other file is offered to the user directly, so
-        /// the viewer's filter (destination equals this user) shows it, and the recent-chat entry
-        /// gets the file notice as last words.
+        /// the viewer's filter (destination equals this user) shows it, with the comment the group
+        /// box gives its files (the receiver, the sender and a new GUID, by which the viewer keys
+        /// the file's item), and the recent-chat entry gets the file notice as last words.
         /// </summary>
         private void SendPath(string filePath)
         {
@@ -212,7 +213,7 @@ namespace ChatSessions
                     chatPanel.SendFilesAsync(new string[1] { filePath });
                     return;
                 }
-                AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(user.ID, filePath, null, new SendingFileParas(20480, 0), out string _);
+                AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(user.ID, filePath, Comment4OfflineFile.BuildComment(user.ID, AppServices.GetChatContext().AccountId(), Guid.NewGuid().ToString()), new SendingFileParas(20480, 0), out string _);
                 user.LastWordsRecord = new LastWordsRecord(AppServices.GetRapidPassiveEngine().CurrentUserID, user.ID, false, StringDecryptor.GetStringAt(52));
                 DelegateRunner.RunAction1<IUnit>(UpdateRecentChat, user);
             }

@@ -56,7 +56,15 @@ namespace ClientCore
 
         public void PushGroupMessage(string userID, string groupID, int informationType, byte[] info, string tag)
         {
-            this.client.ReceiveChatMessage(userID, groupID, info, tag, true);
+            if (informationType == this.infoTypes.GroupFileUploadedNotify)
+            {
+                // The broadcast carries the uploaded file's name, not a chat record.
+                this.client.RaiseAtMemberNotified(userID, groupID, System.Text.Encoding.UTF8.GetString(info));
+            }
+            else
+            {
+                this.client.ReceiveChatMessage(userID, groupID, info, tag, true);
+            }
             this.OnMessageOccured(groupID, UnitType.Group);
         }
 

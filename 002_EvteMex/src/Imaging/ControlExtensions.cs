@@ -31,6 +31,15 @@ namespace Imaging
 			}
 		}
 
+		/// <summary>
+		/// Selects the whole text of the box; a box not made yet (the name dialog calls it from
+		/// its constructor, before its tree) has nothing to select.
+		/// </summary>
+		public static void SelectAllText(TextBox box)
+		{
+			box?.SelectAll();
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void ShowTopmost(this Window win)
 		{

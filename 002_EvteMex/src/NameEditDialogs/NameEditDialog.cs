@@ -193,7 +193,7 @@ namespace NameEditDialogs
             button.BorderType = BorderType.BorderThickness;
             button.Content = "确定";
             button.Background = viewFill;
-            button.Commands.Add("Click", CancelCommand);
+            button.Commands.Add("Click", ConfirmCommand);
             children8.Add(button);
             UIElementCollection children9 = panel4.Children;
             CPF.Controls.Button button2 = new CPF.Controls.Button();
@@ -208,7 +208,7 @@ namespace NameEditDialogs
             button2.BorderType = BorderType.BorderThickness;
             button2.Content = "取消";
             button2.Background = viewFill;
-            button2.Commands.Add("Click", ConfirmCommand);
+            button2.Commands.Add("Click", CancelCommand);
             children9.Add(button2);
             children6.Add(panel4);
             children.Add(panel);

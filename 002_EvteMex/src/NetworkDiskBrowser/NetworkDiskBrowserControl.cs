@@ -11,12 +11,12 @@ using FileEntries;
 using FileTransferUi;
 using MemberListUi;
 using NameEditDialogs;
-using Prompts;
+using DialogResults;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using TagModels;
-using WrapListUi;
+using WrapListBoxes;
 
 namespace NetworkDiskBrowser
 {
@@ -419,11 +419,11 @@ namespace NetworkDiskBrowser
                     deleteButton.Click += DeleteButton_Click;
                     ShowTransferPanel(false);
                     fileTransferPanel = FindPresenterByName<FileTransferPanel>(Resources.StringDecryptor.GetStringAt(7952));
-                    fileTransferPanel.XmTSe1RetH(OnTransferStarted);
-                    fileTransferPanel.pvJSEi2Ijk(OnAllTransfersFinished);
-                    fileTransferPanel.uDcSopo3Hd(OnTransferUpdated);
-                    fileTransferPanel.Ob3SQ0QWu6(OnTransferCompleted);
-                    fileTransferPanel.oIlSfQcyo1(OnTransferDisruptted);
+                    fileTransferPanel.FileTransStarted += OnTransferStarted;
+                    fileTransferPanel.AllTaskFinished += OnAllTransfersFinished;
+                    fileTransferPanel.FileResumedTransStarted += OnTransferUpdated;
+                    fileTransferPanel.FileTransCompleted += OnTransferCompleted;
+                    fileTransferPanel.FileTransDisruptted += OnTransferDisruptted;
                 }
 
                 componentLoaded = true;
@@ -469,7 +469,7 @@ namespace NetworkDiskBrowser
             try
             {
                 // Only the first chosen file is uploaded.
-                string[] fileList = await AppResources.ResourceDialogs.SU2orbep3s(ownerWindow, Resources.StringDecryptor.GetStringAt(52620), false);
+                string[] fileList = await AppResources.ResourceDialogs.ShowOpenDialog(ownerWindow, Resources.StringDecryptor.GetStringAt(52620), false);
                 if ((fileList == null) || (fileList.Length == 0))
                 {
                     return;
@@ -1015,7 +1015,7 @@ namespace NetworkDiskBrowser
 
         public bool IsFileTransfering
         {
-            get { return fileTransferPanel.AmQSuPaSKK(); }
+            get { return fileTransferPanel.IsFileTransfering; }
         }
 
         public bool IsServiceReady() => initialized;
@@ -1038,7 +1038,7 @@ namespace NetworkDiskBrowser
             this.ndiskOutter = ndiskOutter;
             // This must come after both service references are assigned, because the transfer
             // panel receives fileOutter here.
-            fileTransferPanel.Hd2StInnYT(this.fileOutter, FilterTransferingProject, ownerWindow);
+            fileTransferPanel.Initialize(this.fileOutter, FilterTransferingProject, ownerWindow);
 
             // A locked root hides the path and the navigation buttons, and the disk ID itself is
             // then loaded as the starting path.

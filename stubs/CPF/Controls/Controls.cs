@@ -320,6 +320,11 @@ namespace CPF.Controls
         /// <summary>The caret position, as indexes into the document.</summary>
         public IList<uint> CaretIndex { get; } = new List<uint>();
 
+        /// <summary>Nothing is drawn, so no selection is kept.</summary>
+        public void SelectAll()
+        {
+        }
+
         public void InsertImage(object img, int index = -1)
         {
             Document.Add(new CPF.Documents.InlineUIContainer { UIElement = new Picture { Source = img } });

@@ -35,6 +35,12 @@ namespace CPF.Controls
         Right,
         Bottom,
     }
+}
+
+// CPF keeps its templates in its own namespace.
+namespace CPF
+{
+    using CPF.Controls;
 
     /// <summary>Makes an element: from a type, or by handing on an element given as the template.</summary>
     public class UIElementTemplate
@@ -75,7 +81,10 @@ namespace CPF.Controls
         public static implicit operator UIElementTemplate<T>(Type type) { return new UIElementTemplate<T>(type); }
         public static implicit operator UIElementTemplate<T>(T element) { return new UIElementTemplate<T>(element); }
     }
+}
 
+namespace CPF.Controls
+{
     /// <summary>The item controls' property names, for Bind.</summary>
     public static class ItemsControl
     {

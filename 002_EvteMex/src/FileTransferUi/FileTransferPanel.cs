@@ -1,0 +1,150 @@
+using System.Collections.Generic;
+using CPF.Controls;
+using ESBasic;
+using ESFramework;
+using ESFramework.Boost.Controls;
+using ESPlus.Application.FileTransfering;
+using ESPlus.Application.FileTransfering.Passive;
+using ESPlus.FileTransceiver;
+using Invocation;
+
+namespace FileTransferUi
+{
+    /// <summary>
+    /// The transfer list: one TransferItemControl for each file its filter takes, from the file's
+    /// offer (the receiver picks where to save it, or refuses it) or from its start, showing its
+    /// progress until it ends. The owner hears of each start, end and stop, and when the last
+    /// transfer of the list has ended.
+    /// </summary>
+    internal class FileTransferPanel : Control, IFileTransferingViewer
+    {
+        private StackPanel itemsPanel;
+        private IFileOutter fileOutter;
+        private ESBasic.Func<ITransferingProject, bool> projectFilter;
+        private Window ownerWindow;
+        private readonly Dictionary<string, TransferItemControl> items = new Dictionary<string, TransferItemControl>();
+        private bool initialized;
+
+        public event CbGeneric<string, bool> FileResumedTransStarted;
+        public event CbGeneric<string, bool, string, bool> FileTransCompleted;
+        public event CbGeneric<string, bool, FileTransDisrupttedType, string> FileTransDisruptted;
+        public event CbGeneric<string, bool> FileTransStarted;
+        public event CbSimple AllTaskFinished;
+
+        public FileTransferPanel()
+        {
+            this.InitializeComponent();
+        }
+
+        protected override void InitializeComponent()
+        {
+            if (this.initialized)
+            {
+                return;
+            }
+            this.initialized = true;
+            this.itemsPanel = new StackPanel { Width = 220f };
+            this.Children.Add(new ScrollViewer { Size = CPF.SizeField.Fill, Content = this.itemsPanel });
+        }
+
+        public bool IsFileTransfering
+        {
+            get { return this.items.Count > 0; }
+        }
+
+        public List<string> GetTransferingProjectIDsInCurrentViewer()
+        {
+            return new List<string>(this.items.Keys);
+        }
+
+        /// <summary>The list shows the transfers of the outter that the filter takes; owner is the window its dialogs belong to.</summary>
+        public void Initialize(IFileOutter outter, ESBasic.Func<ITransferingProject, bool> filter, Window owner)
+        {
+            this.fileOutter = outter;
+            this.projectFilter = filter;
+            this.ownerWindow = owner;
+            this.fileOutter.FileRequestReceived += project => this.OnUI(project, () => this.AddItem(project, false));
+            foreach (IFileTransferingEvents events in new[] { this.fileOutter.FileSendingEvents, this.fileOutter.FileReceivingEvents })
+            {
+                events.FileTransStarted += project => this.OnUI(project, () =>
+                {
+                    this.AddItem((TransferingProject)project, true);
+                    this.FileTransStarted?.Invoke(project.ProjectName, project.IsSender);
+                });
+                events.FileResumedTransStarted += project => this.OnUI(project, () => this.FileResumedTransStarted?.Invoke(project.ProjectName, project.IsSender));
+                events.FileTransProgress += (projectID, total, transferred) => this.GetItem(projectID)?.ReportProgress(total, transferred);
+                events.FileTransCompleted += project => this.OnUI(project, () =>
+                {
+                    TransferingProject done = (TransferingProject)project;
+                    this.RemoveItem(project);
+                    this.FileTransCompleted?.Invoke(done.ProjectName, done.IsSender, done.IsSender ? done.OriginPath : done.LocalSavePath, NetServer.IsServerUser(done.IsSender ? done.DestUserID : done.SenderID));
+                    this.OnItemEnded();
+                });
+                events.FileTransDisruptted += (project, type, cause) => this.OnUI(project, () =>
+                {
+                    this.RemoveItem(project);
+                    this.FileTransDisruptted?.Invoke(project.ProjectName, project.IsSender, type, cause);
+                    this.OnItemEnded();
+                });
+            }
+        }
+
+        /// <summary>What the outter reports runs on the UI thread, for the projects the filter takes.</summary>
+        private void OnUI(ITransferingProject project, System.Action action)
+        {
+            if (this.projectFilter == null || this.projectFilter(project))
+            {
+                DelegateRunner.RunAction(action);
+            }
+        }
+
+        private TransferItemControl GetItem(string projectID)
+        {
+            lock (this.items)
+            {
+                TransferItemControl item;
+                return this.items.TryGetValue(projectID, out item) ? item : null;
+            }
+        }
+
+        /// <summary>An offered file (not yet accepted) gets its receive and refuse buttons; a started one only its cancel button.</summary>
+        private void AddItem(TransferingProject project, bool accepted)
+        {
+            if (this.GetItem(project.ProjectID) != null)
+            {
+                return;
+            }
+            TransferItemControl item = new TransferItemControl();
+            item.BindProject(project, false, accepted, this.ownerWindow);
+            item.AddPathChosen((control, projectID, isSend, savePath) => this.fileOutter.BeginReceiveFile(projectID, savePath));
+            item.AddCancelRequested(projectID => this.fileOutter.RejectFile(projectID));
+            item.AddActionRequested((control, projectID, isSend) => this.fileOutter.CancelTransfering(projectID));
+            lock (this.items)
+            {
+                this.items[project.ProjectID] = item;
+            }
+            this.itemsPanel.Children.Add(item);
+        }
+
+        private void RemoveItem(ITransferingProject project)
+        {
+            TransferItemControl item = this.GetItem(project.ProjectID);
+            if (item != null)
+            {
+                lock (this.items)
+                {
+                    this.items.Remove(project.ProjectID);
+                }
+                this.itemsPanel.Children.Remove(item);
+            }
+        }
+
+        private void OnItemEnded()
+        {
+            if (this.items.Count == 0)
+            {
+                this.AllTaskFinished?.Invoke();
+            }
+        }
+    }
+}
