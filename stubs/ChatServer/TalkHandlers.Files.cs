@@ -53,7 +53,13 @@ namespace ChatServer
         {
             this.ndiskRoot = Path.Combine(Path.GetTempPath(), "ChatServer-ndisk-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(this.ndiskRoot);
-            this.server.Stopped += () => Directory.Delete(this.ndiskRoot, true);
+            this.server.Stopped += () =>
+            {
+                if (Directory.Exists(this.ndiskRoot))
+                {
+                    Directory.Delete(this.ndiskRoot, true);
+                }
+            };
             this.server.FileHandler = this.OnFileFrame;
             this.server.RegisterInformation(this.InfoTypes.GetOfflineFile, (s, body) => this.OfferOfflineFiles(s));
             this.server.Register(NDiskInfoTypes.GetSharedDirectory, (s, body) => this.Serialize(this.GetSharedDirectory(s.UserID, this.Deserialize<NDiskContract>(body).Path)));

@@ -11,10 +11,9 @@ using Invocation;
 namespace FileTransferUi
 {
     /// <summary>
-    /// The transfer list: one TransferItemControl for each file its filter takes, from the file's
-    /// offer (the receiver picks where to save it, or refuses it) or from its start, showing its
-    /// progress until it ends. The owner hears of each start, end and stop, and when the last
-    /// transfer of the list has ended.
+    /// The transfer list: one TransferItemControl for each transfer its filter takes, from its
+    /// start, showing its progress (and a cancel button) until it ends. The owner hears of each
+    /// start, end and stop, and when the last transfer of the list has ended.
     /// </summary>
     internal class FileTransferPanel : Control, IFileTransferingViewer
     {
@@ -63,12 +62,11 @@ namespace FileTransferUi
             this.fileOutter = outter;
             this.projectFilter = filter;
             this.ownerWindow = owner;
-            this.fileOutter.FileRequestReceived += project => this.OnUI(project, () => this.AddItem(project, false));
             foreach (IFileTransferingEvents events in new[] { this.fileOutter.FileSendingEvents, this.fileOutter.FileReceivingEvents })
             {
                 events.FileTransStarted += project => this.OnUI(project, () =>
                 {
-                    this.AddItem((TransferingProject)project, true);
+                    this.AddItem((TransferingProject)project);
                     this.FileTransStarted?.Invoke(project.ProjectName, project.IsSender);
                 });
                 events.FileResumedTransStarted += project => this.OnUI(project, () => this.FileResumedTransStarted?.Invoke(project.ProjectName, project.IsSender));
@@ -107,17 +105,11 @@ namespace FileTransferUi
             }
         }
 
-        /// <summary>An offered file (not yet accepted) gets its receive and refuse buttons; a started one only its cancel button.</summary>
-        private void AddItem(TransferingProject project, bool accepted)
+        /// <summary>A started transfer (a received one counts as accepted) with its cancel button.</summary>
+        private void AddItem(TransferingProject project)
         {
-            if (this.GetItem(project.ProjectID) != null)
-            {
-                return;
-            }
             TransferItemControl item = new TransferItemControl();
-            item.BindProject(project, false, accepted, this.ownerWindow);
-            item.AddPathChosen((control, projectID, isSend, savePath) => this.fileOutter.BeginReceiveFile(projectID, savePath));
-            item.AddCancelRequested(projectID => this.fileOutter.RejectFile(projectID));
+            item.BindProject(project, false, true, this.ownerWindow);
             item.AddActionRequested((control, projectID, isSend) => this.fileOutter.CancelTransfering(projectID));
             lock (this.items)
             {
