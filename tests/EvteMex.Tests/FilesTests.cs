@@ -88,7 +88,7 @@ namespace EvteMex.Tests
                 ConcurrentQueue<string> ended = new ConcurrentQueue<string>();
                 bob.Engine.FileOutter.FileReceivingEvents.FileTransCompleted += p => ended.Enqueue(p.ProjectName + " completed");
                 bob.Engine.FileOutter.FileReceivingEvents.FileTransDisruptted += (p, type, cause) => ended.Enqueue(p.ProjectName + " " + type);
-                // Bob takes every file but the one named refused.txt.
+                // Bob takes every file but the one named refused.txt (and throws large.bin's bytes away).
                 bob.Engine.FileOutter.FileRequestReceived += p =>
                 {
                     if (p.ProjectName == "refused.txt")
@@ -97,7 +97,7 @@ namespace EvteMex.Tests
                     }
                     else
                     {
-                        bob.Engine.FileOutter.BeginReceiveFile(p.ProjectID, received);
+                        bob.Engine.FileOutter.BeginReceiveFile(p.ProjectID, p.ProjectName == "large.bin" ? "/dev/null" : received);
                     }
                 };
 
