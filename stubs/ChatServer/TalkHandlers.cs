@@ -64,6 +64,7 @@ namespace ChatServer
             this.RegisterAdmin();
             this.RegisterAccount();
             this.RegisterGroups();
+            this.RegisterFiles();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
