@@ -174,6 +174,8 @@ namespace CPF
         public bool IsFocused { get { return GetValue<bool>(); } private set { SetValue(value); } }
         public bool IsMouseOver { get { return GetValue<bool>(); } private set { SetValue(value); } }
         public const string IsMouseOverProperty = nameof(IsMouseOver);
+        /// <summary>The pointer (the mouse) is over the element.</summary>
+        public bool IsPointerOver { get { return IsMouseOver; } }
 
         /// <summary>The size the element has: its set width and height, 0 where they are not numbers.</summary>
         public Size ActualSize

@@ -11,7 +11,7 @@ namespace ContactNotifications
 
         private static AppShell.MainWindow2 GetMainWindow()
         {
-            return LoginWindow.FTP3BekifG.BJ8GN89NlW();
+            return LoginWindow.mainWin.GetCurrentUserProfile();
         }
         #endregion
 
@@ -26,12 +26,12 @@ namespace ContactNotifications
             {
                 if (GetMainWindow().GetNavigationPresenter() != null)
                 {
-                    GetMainWindow().GetNavigationPresenter().DwMY0k0RmoZ(peerIDList);
+                    GetMainWindow().GetNavigationPresenter().ReplaceUsers(peerIDList);
                 }
 
                 if (GetMainWindow().GetGuestPresenter() != null)
                 {
-                    GetMainWindow().GetGuestPresenter().uHmY0Jr4hmt(peerIDList);
+                    GetMainWindow().GetGuestPresenter().ReloadUsersByIds(peerIDList);
                 }
             }
         }
@@ -45,7 +45,7 @@ namespace ContactNotifications
             {
                 if (GetMainWindow().GetSettingsHost() != null)
                 {
-                    GetMainWindow().GetSettingsHost().msNYy4BhUMJ(peerIDList, isAddingOrRemoving);
+                    GetMainWindow().GetSettingsHost().ReplaceGroups(peerIDList, isAddingOrRemoving);
                 }
             }
         }

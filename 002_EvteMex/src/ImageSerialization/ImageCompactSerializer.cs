@@ -39,7 +39,7 @@ namespace ImageSerialization
 					}
 					byte[] array = new byte[length];
 					Buffer.BlockCopy(data, startIndex, array, 0, length);
-					img = ImageCodec.BytesToImage(array);
+					img = e2KfFTeZx89GM2qPQ4b.ImageHelper.BytesToImage(array);
 					startIndex += length;
 				}
 				objValue = img;
@@ -69,7 +69,7 @@ namespace ImageSerialization
 				}
 				else
 				{
-					byte[] b = ImageCodec.ImageToBytes((global::CPF.Drawing.Image)objValue);
+					byte[] b = e2KfFTeZx89GM2qPQ4b.ImageHelper.ImageToBytes((global::CPF.Drawing.Image)objValue);
 					byte[] bytes = ByteConverter.ToBytes<int>(b.Length);
 					ms.Write(bytes, 0, bytes.Length);
 					// One false byte that the reader skips; it must stay so both sides agree on

@@ -78,6 +78,12 @@ namespace CPF.Controls
         public TextDecoration TextDecoration { get { return GetValue<TextDecoration>(); } set { SetValue(value); } }
         public Thickness Padding { get { return GetValue<Thickness>(); } set { SetValue(value); } }
 
+        /// <summary>A binding to a property of this control, for the parts its template makes.</summary>
+        protected BindingDescribe TemplateBinding(string propertyName)
+        {
+            return new BindingDescribe(propertyName) { Source = this };
+        }
+
         /// <summary>Builds the control's own parts. Called once, when the control's window is shown.</summary>
         protected virtual void InitializeComponent() { }
 
@@ -105,6 +111,13 @@ namespace CPF.Controls
 
     public class ContentControl : Control
     {
+        public const string ContentProperty = nameof(Content);
+        public const string ContentTemplateProperty = nameof(ContentTemplate);
+
+        /// <summary>How the content is shown; kept, not applied, as nothing is drawn.</summary>
+        public UIElementTemplate<UIElement> ContentTemplate { get { return GetValue<UIElementTemplate<UIElement>>(); } set { SetValue(value); } }
+        public UIElementTemplate<UIElement> Template { get { return GetValue<UIElementTemplate<UIElement>>(); } set { SetValue(value); } }
+
         public object Content
         {
             get { return GetValue<object>(); }

@@ -271,6 +271,7 @@ namespace CPF.Controls
     {
         public object Header { get { return GetValue<object>(); } set { SetValue(value); } }
         public object Icon { get { return GetValue<object>(); } set { SetValue(value); } }
+        public UIElementTemplate<UIElement> IconTemplate { get { return GetValue<UIElementTemplate<UIElement>>(); } set { SetValue(value); } }
         public Panel PopupPanel { get { return ItemsHost; } }
     }
 
@@ -371,7 +372,11 @@ namespace CPF.Controls
 
     public class TabItem : ContentControl
     {
+        public const string HeaderProperty = nameof(Header);
+        public const string HeaderTemplateProperty = nameof(HeaderTemplate);
+
         public object Header { get { return GetValue<object>(); } set { SetValue(value); } }
+        public UIElementTemplate<UIElement> HeaderTemplate { get { return GetValue<UIElementTemplate<UIElement>>(); } set { SetValue(value); } }
     }
 
     public class TabControl : Control

@@ -1,8 +1,5 @@
 using Client2;
 using EvteMex.Flat.Linux.CBackManagement;
-using EvteMex.Flat.Linux.ClientManager;
-using EvteMex.Flat.Linux.OBManager;
-using OMCS.Network;
 using System;
 using System.Collections.Generic;
 
@@ -13,7 +10,7 @@ namespace EvteMex.Flat.Linux.CBackManagement
         //检查同一节点下是否存在同名机构
         public static Boolean CheckSameName(String parentOrgID,String newName)
         {
-            List<CydebexOrganization> organizationList = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationCacheList().GetItems();
+            List<CydebexOrganization> organizationList = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetItems();
             foreach (CydebexOrganization org in organizationList)
             {
                 // Ordinal, case-sensitive match on the raw name; orgs under a different parent may
