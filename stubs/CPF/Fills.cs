@@ -100,6 +100,8 @@ namespace CPF.Drawing
         public float Width { get; set; }
         public DashStyles DashStyle { get; set; }
         public LineJoins LineJoin { get; set; }
+        public LineCaps LineCap { get; set; }
+        public float MiterLimit { get; set; }
 
         public static implicit operator Stroke(string s)
         {

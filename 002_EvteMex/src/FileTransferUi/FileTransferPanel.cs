@@ -23,12 +23,17 @@ namespace FileTransferUi
         private Window ownerWindow;
         private readonly Dictionary<string, TransferItemControl> items = new Dictionary<string, TransferItemControl>();
         private bool initialized;
+        private bool closed;
 
         public event CbGeneric<string, bool> FileResumedTransStarted;
         public event CbGeneric<string, bool, string, bool> FileTransCompleted;
         public event CbGeneric<string, bool, FileTransDisrupttedType, string> FileTransDisruptted;
         public event CbGeneric<string, bool> FileTransStarted;
         public event CbSimple AllTaskFinished;
+        /// <summary>A transfer of the list has ended whole (the project, for the owner's notice).</summary>
+        public event CbGeneric<ITransferingProject> CreatFileTransEvent;
+        /// <summary>The user asked to hand a direct send over to the server (an item's accept button).</summary>
+        public event CbGeneric<ITransferingProject> BeginSendFileEvent;
 
         public FileTransferPanel()
         {
@@ -76,6 +81,7 @@ namespace FileTransferUi
                     TransferingProject done = (TransferingProject)project;
                     this.RemoveItem(project);
                     this.FileTransCompleted?.Invoke(done.ProjectName, done.IsSender, done.IsSender ? done.OriginPath : done.LocalSavePath, NetServer.IsServerUser(done.IsSender ? done.DestUserID : done.SenderID));
+                    this.CreatFileTransEvent?.Invoke(done);
                     this.OnItemEnded();
                 });
                 events.FileTransDisruptted += (project, type, cause) => this.OnUI(project, () =>
@@ -90,7 +96,7 @@ namespace FileTransferUi
         /// <summary>What the outter reports runs on the UI thread, for the projects the filter takes.</summary>
         private void OnUI(ITransferingProject project, System.Action action)
         {
-            if (this.projectFilter == null || this.projectFilter(project))
+            if (!this.closed && (this.projectFilter == null || this.projectFilter(project)))
             {
                 DelegateRunner.RunAction(action);
             }
@@ -108,14 +114,35 @@ namespace FileTransferUi
         /// <summary>A started transfer (a received one counts as accepted) with its cancel button.</summary>
         private void AddItem(TransferingProject project)
         {
+            if (this.GetItem(project.ProjectID) != null)
+            {
+                return;
+            }
             TransferItemControl item = new TransferItemControl();
             item.BindProject(project, false, true, this.ownerWindow);
             item.AddActionRequested((control, projectID, isSend) => this.fileOutter.CancelTransfering(projectID));
+            item.AddAcceptRequested((sent, control) => this.BeginSendFileEvent?.Invoke(sent));
             lock (this.items)
             {
                 this.items[project.ProjectID] = item;
             }
             this.itemsPanel.Children.Add(item);
+        }
+
+        /// <summary>Lists a transfer the owner has just begun (or restored), before the outter reports its start.</summary>
+        public void AddFileProjectTransfering(string screenKey, string projectID, bool isHistory, bool dockToBottom)
+        {
+            TransferingProject project = this.fileOutter.GetTransferingProject(projectID);
+            if (project != null)
+            {
+                this.AddItem(project);
+            }
+        }
+
+        /// <summary>The owner is closing: what the outter reports is no longer shown.</summary>
+        public void Close()
+        {
+            this.closed = true;
         }
 
         private void RemoveItem(ITransferingProject project)

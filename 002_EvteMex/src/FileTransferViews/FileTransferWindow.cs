@@ -6,15 +6,14 @@ using CPF.Drawing;
 using CPF.Input;
 using CPF.Shapes;
 using CPF.Styling;
-using Telrorix.CpfStoreforLinux;
-using Telrorix.CpfStores;
 using Assets;
 using AppResources;
+using FileTransferUi;
 using ChatMessageHandling;
 using ChatPanels;
 using Client2;
 using Dialogs3;
-using yNX1AGX6LqOpTq1RFGw;
+using Resources;
 
 namespace FileTransferViews
 {
@@ -84,7 +83,7 @@ namespace FileTransferViews
                                 Children =
                                 {
                                     // 图标
-                                    new Picture(){ Stretch = Stretch.Fill, MarginTop = 6, MarginLeft = 5, Width = 20, Height = 20, Source = StorageManager.Current.GetResourceBitmap(AvatarCache.LogoPic) },
+                                    new Picture(){ Stretch = Stretch.Fill, MarginTop = 6, MarginLeft = 5, Width = 20, Height = 20, Source = AvatarCache.GetAppIcon() },
                                     new TextBlock(){ Text = "EvteMex", MarginLeft = 30, MarginTop = 8 },
                                     // 最小化、最大化、关闭、切回小屏
                                     new Panel()
@@ -103,7 +102,7 @@ namespace FileTransferViews
                                                 MarginTop = 2,
                                                 StartPoint = new Point(1f, 13f),
                                                 EndPoint = new Point(14f, 13f),
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid, LineJoin = LineJoin.Round, MiterLimit =10f, LineCap = LineCap.Round, Thickness = 1f },
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid, LineJoin = LineJoins.Round, MiterLimit =10f, LineCap = LineCaps.Round, Width = 1f },
                                                 IsAntiAlias = true,// 平滑
                                                 StrokeFill = backColorWhite
                                             }
@@ -129,7 +128,7 @@ namespace FileTransferViews
                                             {
                                                 Width = 14,
                                                 Height = 12,
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid, LineJoin = LineJoin.Round, MiterLimit =10f, LineCap = LineCap.Round, Thickness = 1f },
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid, LineJoin = LineJoins.Round, MiterLimit =10f, LineCap = LineCaps.Round, Width = 1f },
                                                 StrokeFill = backColorWhite
                                             },
                                         },
@@ -157,7 +156,7 @@ namespace FileTransferViews
                                                  MarginLeft = 8,
                                                 Width = 11,
                                                 Height = 8,
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid, LineJoin = LineJoin.Round, MiterLimit =10f, LineCap = LineCap.Round, Thickness = 1f },
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid, LineJoin = LineJoins.Round, MiterLimit =10f, LineCap = LineCaps.Round, Width = 1f },
                                                 StrokeFill = backColorWhite
                                             },
                                             new Polyline()
@@ -166,7 +165,7 @@ namespace FileTransferViews
                                                 Points = { new Point( 0f, 3f), new Point( 0, 0 ),
                                                 new Point( 9f, 0 ), new Point( 9f, 7f ),new Point( 6f, 7f ) },
                                                 StrokeFill = backColorWhite,
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid, LineJoin = LineJoin.Round, MiterLimit =10f, LineCap = LineCap.Round, Thickness = 1f }
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid, LineJoin = LineJoins.Round, MiterLimit =10f, LineCap = LineCaps.Round, Width = 1f }
                                             }
                                         },
                                         Commands = { { "MouseLeftDown", new Action<CpfObject,object>(OnRestoreClick) } },
@@ -193,7 +192,7 @@ namespace FileTransferViews
                                                 MarginLeft = 8,
                                                 StartPoint = new Point(1f, 1f),
                                                 EndPoint = new Point(14f, 13f),
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid,  LineJoin = LineJoin.Round, MiterLimit = 10f, LineCap = LineCap.Round, Thickness = 1f },
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid,  LineJoin = LineJoins.Round, MiterLimit = 10f, LineCap = LineCaps.Round, Width = 1f },
                                                 IsAntiAlias = true,// 平滑
                                                 StrokeFill = backColorWhite
                                             },
@@ -203,7 +202,7 @@ namespace FileTransferViews
                                                 MarginLeft = 8,
                                                 StartPoint = new Point(14f, 1f),
                                                 EndPoint = new Point(1f, 13f),
-                                                StrokeStyle = new Stroke(){ DashStyle = DashStyle.Solid, LineJoin = LineJoin.Round, MiterLimit = 10f, LineCap = LineCap.Round, Thickness = 1f },
+                                                StrokeStyle = new Stroke(){ DashStyle = DashStyles.Solid, LineJoin = LineJoins.Round, MiterLimit = 10f, LineCap = LineCaps.Round, Width = 1f },
                                                 IsAntiAlias = true,// 平滑
                                                 StrokeFill = backColorWhite
                                             }
@@ -215,7 +214,7 @@ namespace FileTransferViews
                                                 Setters = { {"Background",changeBackColorForButtonEnter} }}
                                         }
                                     },// 鼠标经过时，背景色变换(悬浮)
-                                    new Button(){ Classes = "closebtn", MarginLeft = 10, MarginBottom = 3, Width = 29, Height = 26,Background = Color.Transparent, BorderThickness = new Thickness(0f), BorderType = BorderType.BorderThickness, Content = new Picture(){Stretch = Stretch.Fill, Source = StorageManager.Current.GetResourceBitmap("switch_basic") },
+                                    new Button(){ Classes = "closebtn", MarginLeft = 10, MarginBottom = 3, Width = 29, Height = 26,Background = Color.Transparent, BorderThickness = new Thickness(0f), BorderType = BorderType.BorderThickness, Content = new Picture(){Stretch = Stretch.Fill, Source = ResourceDialogs.LoadResourceBitmap("switch_basic") },
                                         Commands = { { "MouseLeftDown", new Action<CpfObject,object>(OnSendFileClick)} }
                                     }
                                 },
@@ -265,13 +264,12 @@ namespace FileTransferViews
                 this.chatPanel = this.FindPresenterByName<ChatPanel>("ctrl_talkRecord");
                 this.tabLeft = this.FindPresenterByName<TabControl>("tab_left");
                 this.fileTransferPanel = this.FindPresenterByName<FileTransferPanel>("ctrl_fileTransList");
-                chatPanel.SetUnit(AppServices.GetChatContext().GetTalkDirectory().GetCurrentUnit());
+                chatPanel.SetUnit(AppServices.GetChatContext().GetTalkDirectory().GetSelf());
                 chatPanel.AddLoaded(new System.Action(OnRequireClose));
                 fileTransferPanel.Initialize(AppServices.GetChatContext().RapidEngine().FileOutter, new ESBasic.Func<ESPlus.FileTransceiver.ITransferingProject, bool>(IsOwnTransfer), this);
-                fileTransferPanel.DisruptEvent += new ESBasic.CbGeneric<string, bool, ESPlus.FileTransceiver.FileTransDisrupttedType, string>(OnFileTransDisrupted);
+                fileTransferPanel.FileTransDisruptted += new ESBasic.CbGeneric<string, bool, ESPlus.FileTransceiver.FileTransDisrupttedType, string>(OnFileTransDisrupted);
                 fileTransferPanel.CreatFileTransEvent += new ESBasic.CbGeneric<ESPlus.FileTransceiver.ITransferingProject>(OnFileTransCreated);
-                fileTransferPanel.AutoAcceptUpdateEvent += new ESBasic.CbGeneric<string, bool>(OnAutoAcceptUpdate);
-                fileTransferPanel.ShowTransEvent += new ESBasic.CbSimple(HideFilePanel);
+                fileTransferPanel.AllTaskFinished += new ESBasic.CbSimple(HideFilePanel);
                 fileTransferPanel.BeginSendFileEvent += new ESBasic.CbGeneric<ESPlus.FileTransceiver.ITransferingProject>(ResendFile);
             }
         }
@@ -322,7 +320,7 @@ namespace FileTransferViews
                     }
                     else
                     {
-                        Task<string[]> filesTask = ResourceDialogs.ShowOpenFilesDialog(this, "选择文件", false);
+                        Task<string[]> filesTask = ResourceDialogs.ShowOpenDialog(this, "选择文件", false);
                         await filesTask.ConfigureAwait(true);
                         // Multi-select is disabled, so only the first selected path is sent; a
                         // cancelled dialog yields null or an empty array and ends the method.
@@ -410,11 +408,11 @@ namespace FileTransferViews
             ESPlus.FileTransceiver.TransferingProject t = (ESPlus.FileTransceiver.TransferingProject)e;
             // The prefix is set only when the comment carries an offline-file user ID; the folder
             // suffix is appended only when that prefix is set.
-            string pre = TalkBase.Comment4OfflineFile.ParseUserID(t.Comment) == null ? string.Empty : Store.Current.ActiveLanguage.GetValue("FaceRpc_Common_003", AvatarCache.FaceRpc_Common_003);
+            string pre = TalkBase.Comment4OfflineFile.ParseUserID(t.Comment) == null ? string.Empty : StringDecryptor.GetStringAt(8014);
             if (t.IsFolder && string.IsNullOrEmpty(pre) == false)
                 pre += "(文件夹)";
-            string title = string.Format(Store.Current.ActiveLanguage.GetValue("FaceRpc_Common_004", AvatarCache.FaceRpc_Common_004), t.ProjectName,
-                (t.IsSender ? Store.Current.ActiveLanguage.GetValue("FaceRpc_Common_001", AvatarCache.FaceRpc_Common_001) : Store.Current.ActiveLanguage.GetValue("FaceRpc_Common_002", AvatarCache.FaceRpc_Common_002)));
+            string title = string.Format(StringDecryptor.GetStringAt(8076), t.ProjectName,
+                (t.IsSender ? StringDecryptor.GetStringAt(8068) : StringDecryptor.GetStringAt(8060)));
 
             // A sender's notice points to the source file and a receiver's to the save location.
             if (t.IsSender)

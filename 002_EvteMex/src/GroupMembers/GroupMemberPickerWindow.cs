@@ -60,7 +60,7 @@ namespace GroupMembers
 
         public void LoadMembers()
         {
-            friendListControl.ShowAllFriends();
+            friendListControl.LoadAllFriends();
 
             if (!showSelf)
             {
@@ -75,7 +75,7 @@ namespace GroupMembers
             {
                 // The current user is never added to the chosen list, so they are not among the
                 // IDs returned.
-                if (memberId == Client2.AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().UserID)
+                if (memberId == Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserID)
                 {
                     continue;
                 }
@@ -459,9 +459,6 @@ namespace GroupMembers
         {
             if (g.Key == CPF.Input.Keys.Enter)
             {
-                // Commits the pending edit so Text holds what was typed before the search reads
-                // it.
-                Imaging.ControlExtensions.CommitInput(searchTextBox);
                 SearchUsers();
             }
         }
@@ -470,14 +467,14 @@ namespace GroupMembers
         {
             // Trimmed so surrounding spaces do not change the search.
             String searchText = searchTextBox.Text.Trim();
-            List<EvteMex.CydebexUser> foundUsers = Client2.AppServices.GetChatContext().GetTalkDirectory().SearchUsers(searchText);
+            List<EvteMex.CydebexUser> foundUsers = Client2.AppServices.GetChatContext().GetTalkDirectory().FindUserOrFriends(searchText);
             friendListControl.ShowFriends(StringDecryptor.GetStringAt(25584), foundUsers);
         }
 
         private void ClearSearch()
         {
             searchTextBox.Text = string.Empty;
-            friendListControl.ShowAllFriends();
+            friendListControl.LoadAllFriends();
         }
 
         private void OnClearSearchClick(CPF.CpfObject e, object g)

@@ -135,4 +135,11 @@ namespace CPF.Drawing
         Round,
         Bevel,
     }
+
+    public enum LineCaps
+    {
+        Flat,
+        Round,
+        Square,
+    }
 }

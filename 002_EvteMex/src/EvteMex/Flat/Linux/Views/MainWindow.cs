@@ -397,15 +397,40 @@ public partial class MainWindow : Window, ContactDisplay.IContactDisplayProvider
                         var path = filePath[0];
                         if (userChatBox != null)
                         {
-                            userChatBox.DropSendFiles(path);
+                            SendFileToChatBox(path, userChatBox);
                         }
                         else
                         {
-                            groupChatBox.DropSendFiles(path);
+                            SendFileToGroupBox(path, groupChatBox);
                         }
                         IsFileDropped = true;
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A file dropped on the open one-to-one chat: DragFileSelWindows asks first, with the
+        /// friend's name and head image, and only its OK sends the file.
+        /// </summary>
+        private async void SendFileToChatBox(string path, ChatSessions.ChatSession chatBox)
+        {
+            DragFileSelWindows ask = new DragFileSelWindows(chatBox.user.DisplayName, Assets.AvatarCache.GetHeadImage(chatBox.user), System.IO.Path.GetFileName(path));
+            if (Convert.ToBoolean(await ask.ShowDialog(this)))
+            {
+                chatBox.DropSendFiles(path);
+            }
+        }
+
+        /// <summary>
+        /// The same question for a file dropped on the open group chat, with the group's name.
+        /// </summary>
+        private async void SendFileToGroupBox(string path, FlatChatGroupBox groupBox)
+        {
+            DragFileSelWindows ask = new DragFileSelWindows(groupBox.group.Name, null, System.IO.Path.GetFileName(path));
+            if (Convert.ToBoolean(await ask.ShowDialog(this)))
+            {
+                groupBox.DropSendFiles(path);
             }
         }
     }

@@ -11,7 +11,7 @@ using Client2;
 using HeadImageSelection;
 using Login;
 using Contacts;
-using WebApi;
+using AccountServices;
 
 namespace EvteMex.Flat.Linux.Views
 {
@@ -39,11 +39,11 @@ namespace EvteMex.Flat.Linux.Views
             this.LostFocus += talk_personaldata_LostFocus;
             this.user = _cydebex;
             time = System.DateTime.Now.ToString("yyyyMMdd");
-            org = AppServices.GetChatContext().GetTalkDirectory().GetOrgManager().GetOrgFullName(_cydebex.OrgID);//转换成单位全称
+            org = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(_cydebex.OrgID);//转换成单位全称
             // Overwrites the phone on the passed member object itself, so the caller's item
             // carries the fetched value afterwards.
-            user.Phone = ApiClient.GetInstance().GetTelephoneStr(user.ID);
-            isFried = AppServices.GetChatContext().GetTalkDirectory().GetCurrentUser().IsFriend(_cydebex.ID);
+            user.Phone = ApiClient.GetInstance().QueryText(user.ID);
+            isFried = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(_cydebex.ID);
             isMe = (_cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID);
             // Friends and the current user get the remove-style icons; everyone else gets the
             // blacklist icons. The click action in addOrRemove branches on the same test, not on
@@ -71,7 +71,7 @@ namespace EvteMex.Flat.Linux.Views
         /// </summary>
         private void talk_personaldata_LostFocus(object e, RoutedEventArgs g)
         {
-            LoginWindow.Instance.SetPopupWindow(null);
+            LoginWindow.mainWin.SetUserInfoPopup(null);
             this.Close();
         }
         protected override void InitializeComponent()
@@ -261,15 +261,15 @@ namespace EvteMex.Flat.Linux.Views
                 if (item != null && item.Content.Count > 0)
                 {
                     ChatMessageRecord content = item.Content[0];
-                    if (content.ChatMessageType == ChatMessageType.word)
+                    if (content.ChatMessageType == 0)
                     {
                         recent.LastWords = content.ContentString;
                     }
-                    if (content.ChatMessageType == ChatMessageType.picture)
+                    if (content.ChatMessageType == 1)
                     {
                         recent.LastWords = "图片";
                     }
-                    if (content.ChatMessageType == ChatMessageType.voice)
+                    if (content.ChatMessageType == 3)
                     {
                         recent.LastWords = "图片"; 
                     }
@@ -280,15 +280,15 @@ namespace EvteMex.Flat.Linux.Views
                 {
                     recent.SpeakTime = System.DateTime.Now.ToString("HH:mm");
                 }
-                LoginWindow.Instance.AddRecentItem(recent, true);
+                LoginWindow.mainWin.OpenUserChat(recent, true);
             }
             else
             {
-                FriendChatLauncher.StartChat(LoginWindow.Instance, AppServices.GetChatContext(), user.ID);
+                FriendChatLauncher.StartChat(LoginWindow.mainWin, AppServices.GetChatContext(), user.ID);
             }
             // Both branches end by clearing the popup registration and closing, like the
             // focus-loss handler.
-            LoginWindow.Instance.SetPopupWindow(null);
+            LoginWindow.mainWin.SetUserInfoPopup(null);
             this.Close();
         }
     }
