@@ -21,7 +21,8 @@ namespace EvteMex.Tests
     /// Files in chats: sent to a friend who takes them, kept by the server for a receiver who is
     /// offline, sent to a group. A file reaches a chat by being dragged onto it: MainWindow.OnDragOver
     /// finds the open chat in ChatContainer, a hidden name, so the test hands the chat view the
-    /// dropped path as OnDragOver does (DropSendFiles).
+    /// dropped path as the question OnDragOver asks does once answered OK (DropSendFiles; the
+    /// question itself is in ScreensTests).
     /// </summary>
     public class FilesTests : ProgramTest, IDisposable
     {
