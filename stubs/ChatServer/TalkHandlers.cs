@@ -63,6 +63,7 @@ namespace ChatServer
             this.RegisterChat();
             this.RegisterAdmin();
             this.RegisterAccount();
+            this.RegisterMessages();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
