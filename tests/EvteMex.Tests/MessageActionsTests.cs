@@ -44,6 +44,57 @@ namespace EvteMex.Tests
             return friend.WaitFor<ChatMessageRecord>(this.Types.Chat, r => r.ContentString == text);
         }
 
+        /// <summary>Picks each target found by the forward window's search, and sends.</summary>
+        private static void Forward(ForwardMsg dialog, params string[] targets)
+        {
+            ProgramHost.OnUi(() =>
+            {
+                foreach (string target in targets)
+                {
+                    Field<Controls.PlaceholderTextBox>(dialog, "searchBox").Text = target;
+                    // The found rows' and the send button's commands are bound to hidden names: the test calls their handlers.
+                    string list = AppServices.GetChatContext().GetTalkDirectory().GetUser(target) != null ? "userResultList" : "groupResultList";
+                    ListBoxItem row = Field<ListBox>(dialog, list).ItemElements().Single(r => ((ChatRecords2.ChatSummary)r.DataContext).ID == target);
+                    row.IsSelected = true;
+                    Call(dialog, list == "userResultList" ? "OnUserResultClick" : "OnGroupResultClick", row, new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left));
+                }
+                Call(dialog, "SureBtnDown");
+            });
+            Assert.True(dialog.IsClosed);
+        }
+
+        [Fact]
+        public void Forward_ATextToAFriendAndAGroup_AndAnImageToAFriend()
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppContext.BaseDirectory, "DefHead", "0.png"));
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            using (Peer carol = new Peer(this.server.Port, "10003", "carol123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ChatMessageRecord hello = bob.SendChat(this.Types, "10001", "pass it on", false);
+                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, hello.GUID);
+                WaitFor(() => LocalRecord(hello.GUID) != null);
+                ProgramHost.OnUi(() => bubble.ExecuteThirdAction());
+                Forward(Window<ForwardMsg>(), "10003", "G001");
+                Assert.Equal("pass it on", carol.WaitFor<ChatMessageRecord>(this.Types.Chat).ContentString);
+                ChatMessageRecord inGroup = carol.WaitFor<ChatMessageRecord>(this.Types.GroupChat);
+                Assert.Equal(new object[] { "10001", "G001", "pass it on" }, new object[] { inGroup.SpeakerID, inGroup.AudienceID, inGroup.ContentString });
+                bob.WaitFor<ChatMessageRecord>(this.Types.GroupChat, r => r.GUID == inGroup.GUID);
+
+                MultiMediaChatMessageContract image = new MultiMediaChatMessageContract("10001", bytes) { GUID = Guid.NewGuid().ToString("N"), ImageWidth = 1, ImageHeight = 1 };
+                bob.Engine.SendMessage(null, this.Types.ImageMessage, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(image), "png", false, null);
+                ChatMessageViews.ChatMessageItem shown = Item<ChatMessageViews.ChatMessageItem>(panel, image.GUID);
+                WaitFor(() => LocalRecord(image.GUID) != null);
+                ProgramHost.OnUi(() => shown.ExecuteThirdAction());
+                Forward(Window<ForwardMsg>(), "10003");
+                ChatMessageRecord copy = carol.WaitFor<ChatMessageRecord>(this.Types.ImageMessage);
+                Assert.Equal(new object[] { "10001", "10003", 1 }, new object[] { copy.SpeakerID, copy.AudienceID, copy.ChatMessageType });
+                Assert.Equal(bytes, new System.Net.Http.HttpClient().GetByteArrayAsync(copy.SourceFileUrl).Result);
+                Assert.NotNull(LocalRecord(copy.GUID));
+            }
+        }
+
         [Fact]
         public void Delete_TheMessageIsGoneFromTheViewAndTheLocalRecords()
         {

@@ -820,7 +820,7 @@ namespace ChatClient
         public void ForwardMessages(List<string> targetIds, TalkBase.ChatBoxContent2 content)
         {
             foreach (var userId in targetIds) {
-                if (userId.StartsWith("SAssitant:")) {
+                if (contactStore.FindUnitAndLoad(userId).UnitType == UnitType.Group) {
                     SendGroupChatMessage(userId, content, string.Empty, null);
                 } else if (userId.StartsWith("Org_")) {
                     SendOrgChatMessage(userId, content, null);
