@@ -141,6 +141,36 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void Reply_TheAnswerQuotesTheMessage()
+        {
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ChatMessageRecord question = bob.SendChat(this.Types, "10001", "lunch?", false);
+                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, question.GUID);
+                WaitFor(() => LocalRecord(question.GUID) != null);
+                ProgramHost.OnUi(() => bubble.ExecuteFourthAction());
+                // The quote shows above the input, with the quoted message's items.
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal(CPF.Visibility.Visible, panel.quoteGrid.Visibility);
+                    Assert.Equal(question.GUID, panel.GetPreviewContent().GetRenderer().GetItems().Single().Title());
+                });
+                ChatMessageRecord answer = Say(panel, bob, "yes");
+                string sep1 = Resources.StringDecryptor.GetStringAt(1474), sep2 = Resources.StringDecryptor.GetStringAt(6208);
+                Assert.Equal(question.GUID + sep1 + "10002" + sep2, answer.QuoteMessage);
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal(CPF.Visibility.Collapsed, panel.quoteGrid.Visibility);
+                    List<DrawableSurface.ChatControlBase> items = panel.GetMessageList();
+                    int mine = items.FindIndex(i => i.Title() == answer.GUID);
+                    Assert.Equal(question.GUID, ((ChatInputPanels.ChatInputRowPanel)items[mine + 1]).Title());
+                });
+            }
+        }
+
+        [Fact]
         public void Copy_PutsTheMessagesTextOnTheClipboard()
         {
             using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
