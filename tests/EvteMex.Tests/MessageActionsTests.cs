@@ -184,5 +184,62 @@ namespace EvteMex.Tests
                 Assert.Equal("copy me", CPF.Input.Clipboard.GetData(CPF.Input.DataFormat.Text));
             }
         }
+
+        /// <summary>A part of the item menu (a static class).</summary>
+        private static T MenuPart<T>(string field)
+        {
+            return (T)typeof(ContextMenus.EditorContextMenu).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        }
+
+        /// <summary>
+        /// Makes a folder of the test's own and points the user's documents folder, where the file
+        /// picker opens, at it.
+        /// </summary>
+        private static string Documents()
+        {
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "evtemex-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", folder);
+            return folder;
+        }
+
+        /// <summary>Names the file in the save picker and saves.</summary>
+        private static void SaveAs(FilePicker.FilePickerWindow picker, string name)
+        {
+            ProgramHost.OnUi(() =>
+            {
+                Field<TextBox>(picker, "fileNameTextBox").Text = name;
+                Field<Button>(picker, "confirmButton").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void SaveImage_ThePictureIsWrittenWhereThePickerPoints()
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppContext.BaseDirectory, "DefHead", "0.png"));
+            string folder = Documents();
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                MultiMediaChatMessageContract image = new MultiMediaChatMessageContract("10001", bytes) { GUID = Guid.NewGuid().ToString("N"), ImageWidth = 1, ImageHeight = 1 };
+                bob.Engine.SendMessage(null, this.Types.ImageMessage, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(image), "png", false, null);
+                ChatMessageViews.ChatMessageItem shown = Item<ChatMessageViews.ChatMessageItem>(panel, image.GUID);
+                WaitFor(() => LocalRecord(image.GUID) != null && System.IO.File.Exists(LocalRecord(image.GUID).SourceFileUrl));
+                ProgramHost.OnUi(() =>
+                {
+                    // A right click away from the head picture opens the item's menu, with its save entry.
+                    shown.OnMouseDown(new CPF.Drawing.Point(-100, -100));
+                    Assert.True(ContextMenus.EditorContextMenu.IsShowing());
+                    Assert.Contains(MenuPart<CPF.UIElement>("fifthItem"), MenuPart<CPF.Controls.ContextMenu>("menu").Items.Cast<CPF.UIElement>());
+                    shown.ExecuteFifthAction();
+                });
+                SaveAs(Window<FilePicker.FilePickerWindow>(), "saved.png");
+                string saved = System.IO.Path.Combine(folder, "saved.png");
+                WaitFor(() => System.IO.File.Exists(saved) && new System.IO.FileInfo(saved).Length == bytes.Length);
+                Assert.Equal(bytes, System.IO.File.ReadAllBytes(saved));
+            }
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+            System.IO.Directory.Delete(folder, true);
+        }
     }
 }

@@ -86,7 +86,8 @@ namespace ContextMenus
             }
          } ;
          // Each Insert goes to index 0, so these run in reverse of the shown order. The result is
-         // first, third, second, fourth, then the entry from the Items array.
+         // first, third, second, fourth, fifth, then the entry from the Items array.
+         menu .Items .Insert ( 0 , fifthItem ) ;
          menu .Items .Insert ( 0 , fourthItem ) ;
          menu .Items .Insert ( 0 , secondItem ) ;
          menu .Items .Insert ( 0 , thirdItem ) ;

@@ -102,6 +102,13 @@ namespace CPF.Controls
             set
             {
                 if (watched != null) watched.CollectionChanged -= OnItemsChanged;
+                if (value != null && value.IsFixedSize)
+                {
+                    // An array set as the items becomes a list of them, to which items may be added.
+                    Collection<object> copy = new Collection<object>();
+                    copy.AddRange(value.Cast<object>());
+                    value = copy;
+                }
                 SetValue(value);
                 watched = value as INotifyCollectionChanged;
                 if (watched != null) watched.CollectionChanged += OnItemsChanged;
