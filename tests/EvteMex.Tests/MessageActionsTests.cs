@@ -241,5 +241,70 @@ namespace EvteMex.Tests
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
             System.IO.Directory.Delete(folder, true);
         }
+
+        /// <summary>The characters of a history row's message.</summary>
+        private static string Text(FileItems.FileItem row)
+        {
+            return string.Concat(row.GetBlocks().SelectMany(b => b.Children.OfType<CPF.Documents.Block>()).SelectMany(b => b.Children.OfType<CPF.Documents.DocumentChar>()).Select(c => c.Char));
+        }
+
+        [Fact]
+        public void History_PagesOfLocalRecordsThenOfTheServers_AndItsSearch()
+        {
+            List<string> early = new List<string>();
+            // Alice's messages from another device: the server keeps them, the program's local file only the last (the first records fetched after login).
+            using (Peer elsewhere = new Peer(this.server.Port, "10001", "alice123"))
+            {
+                for (int i = 0; i < 12; i++)
+                {
+                    early.Add(elsewhere.SendChat(this.Types, "10002", "e" + i, false).GUID);
+                }
+                elsewhere.Flush(this.Types);
+            }
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                // The chat's local records start empty: earlier tests leave theirs in the file.
+                ISqliteChatRecordPersister records = AppServices.GetChatContext().ChatRecordPersister();
+                records.GetChatRecordPage4Type(100, "10001", "10002", int.MaxValue, 0, null).Content.ForEach(r => records.DeleteChatRecord4GUID(r.GUID));
+                List<string> late = Enumerable.Range(0, 10).Select(i => bob.SendChat(this.Types, "10001", "m" + i, false).GUID).ToList();
+                WaitFor(() => late.All(g => LocalRecord(g) != null));
+                string[] all = early.Concat(late).ToArray();
+
+                // The open chat shows the server's newest page (20 records) and, scrolled up at the top, the page before it.
+                ChatPanel panel = OpenChat(main, "10002");
+                WaitFor(() => panel.GetMessageList().Any(i => i.Title() == late[9]));
+                Assert.Equal(all.Skip(2), panel.GetMessageList().Select(i => i.Title()).Where(all.Contains));
+                ProgramHost.OnUi(() => panel.GetChatScroll().RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel"));
+                Assert.Equal(all, panel.GetMessageList().Select(i => i.Title()).Where(all.Contains));
+
+                // The history button's command is bound to a hidden event name: its handler opens the window.
+                ProgramHost.OnUi(() => Call(panel, "OnDetailButtonClick", null, null));
+                ChatHistoryWindows.ChatHistoryWindow history = Window<ChatHistoryWindows.ChatHistoryWindow>();
+                ListBox rows = Field<ListBox>(history, "allListBox");
+                Func<int, int, IEnumerable<string>> texts = (from, count) => Enumerable.Range(from, count).Select(i => i < 12 ? "e" + i : "m" + (i - 12));
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Equal(texts(12, 10), rows.Items.Cast<FileItems.FileItem>().Select(Text));
+                    Assert.Equal(new[] { "Bob", "m0" }, new[] { rows.ItemElements().First().Find<TextBlock>().First().Text, Text((FileItems.FileItem)rows.ItemElements().First().DataContext) });
+                    // Scrolled up at the top: the local file has no older page, so the server gives the ten before the oldest shown, then the two before those.
+                    ScrollViewer scroll = Field<ScrollViewer>(history, "allScrollViewer");
+                    scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
+                    scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
+                    Assert.Equal(texts(0, 22), rows.Items.Cast<FileItems.FileItem>().Select(Text));
+                });
+                Assert.All(early, g => Assert.NotNull(LocalRecord(g)));
+
+                ProgramHost.OnUi(() =>
+                {
+                    Controls.PlaceholderTextBox search = Field<Controls.PlaceholderTextBox>(history, "searchTextBox");
+                    search.Text = "e1";
+                    // Found records are listed newest first.
+                    Assert.Equal(new[] { "e11", "e10", "e1" }, rows.Items.Cast<FileItems.FileItem>().Select(Text));
+                    search.Text = "";
+                    Assert.Equal(22, rows.Items.Count);
+                });
+            }
+        }
     }
 }

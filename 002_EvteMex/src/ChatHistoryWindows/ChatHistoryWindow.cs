@@ -675,7 +675,7 @@ namespace ChatHistoryWindows
                                     IsAntiAlias = true,
                                     Bindings =
                                     {
-                                        {"flatAllLists","FlatAllListSrc"},
+                                        {nameof(CPF.Controls.ListBox.Items), "flatAllLists"},
                                     }
                                 }
                             },

@@ -67,7 +67,7 @@ namespace ChatItems
 			nameText.FontSize = 14;
 			nameText.Foreground = CPF.Drawing.Color.FromRgb((byte)185, (byte)169, (byte)200);
 			nameText.MarginLeft = 43;
-			nameText.Bindings.Add(nameof(CPF.Controls.TextBlock.Text), "Name");
+			nameText.Bindings.Add(nameof(CPF.Controls.TextBlock.Text), nameof(FileItem.mainStr));
 			nameText.MaxWidth = 350;
 			nameText.Height = 14;
 			nameText.TextTrimming = CPF.Drawing.TextTrimming.Character;
@@ -77,7 +77,7 @@ namespace ChatItems
 			timeText.FontSize = 14;
 			timeText.Foreground = CPF.Drawing.Color.FromRgb((byte)185, (byte)169, (byte)200);
 			timeText.MarginRight = 0;
-			timeText.Bindings.Add(nameof(CPF.Controls.TextBlock.Text), "Time");
+			timeText.Bindings.Add(nameof(CPF.Controls.TextBlock.Text), nameof(FileItem.dateStr));
 			timeText.MaxWidth = 90;
 			timeText.TextTrimming = CPF.Drawing.TextTrimming.Character;
 			headerGrid.Children.Add(timeText);
@@ -106,7 +106,7 @@ namespace ChatItems
 			picture.Height = pictureHeight;
 			picture.Cursor = CPF.Cursors.Hand;
 			picture.Stretch = CPF.Controls.Stretch.Uniform;
-			picture.Bindings.Add(nameof(CPF.Controls.Picture.Source), "Content");
+			picture.Bindings.Add(nameof(CPF.Controls.Picture.Source), nameof(FileItem.contentImg));
 			picture.Commands.Add("Click", OpenImagePreview);
 			contentPanel.Children.Add(picture);
 
@@ -206,7 +206,7 @@ namespace ChatItems
 			avatar.IsAntiAlias = true;
 			avatar.Stretch = CPF.Controls.Stretch.Fill;
 			avatar.Margin = new CPF.Thickness(9, 15, 0, 0);
-			avatar.Bindings.Add(nameof(CPF.Controls.Picture.Source), "Avatar");
+			avatar.Bindings.Add(nameof(CPF.Controls.Picture.Source), nameof(FileItem.Picture));
 			this.Children.Add(avatar);
 			#endregion
 		}

@@ -9,7 +9,8 @@ namespace TalkBase
 {
     /// <summary>
     /// The chat records of the logged-in user in a SQLite file, through DataRabbit: one table of
-    /// ChatMessageRecord keyed by GUID, created with the file. Pages come newest first.
+    /// ChatMessageRecord keyed by GUID, created with the file. Page 0 holds the newest records; each
+    /// page is oldest first, as the history window shows it.
     /// </summary>
     public class SqliteChatRecordPersister2 : ISqliteChatRecordPersister
     {
@@ -107,6 +108,7 @@ namespace TalkBase
         {
             int count;
             ChatMessageRecord[] records = this.NewAccesser().GetPage(tree, Math.Max(pageSize, 1), pageIndex, "OccureTime", false, out count);
+            Array.Reverse(records);
             return new ChatRecordPage(count, pageIndex, new List<ChatMessageRecord>(records));
         }
     }
