@@ -33,7 +33,7 @@ namespace ChatServer
                 this.chatRecords.RemoveAll(r => r.GUID == guid);
                 foreach (List<OfflineMessage> waiting in this.offlineMessages.Values.Concat(this.groupOfflineMessages.Values))
                 {
-                    waiting.RemoveAll(m => m.InformationType != this.InfoTypes.RecallMessage && m.Information != null && this.IsRecord(m.Information, guid));
+                    waiting.RemoveAll(m => m.Information != null && this.IsRecord(m.Information, guid));
                 }
             }
             GroupRecord group = this.server.Store.GetGroup(frame.Tag);
@@ -48,6 +48,7 @@ namespace ChatServer
             }
         }
 
+        /// <summary>Whether a kept body is the record with this GUID (a body of another kind is not).</summary>
         private bool IsRecord(byte[] body, string guid)
         {
             try

@@ -242,6 +242,66 @@ namespace EvteMex.Tests
             System.IO.Directory.Delete(folder, true);
         }
 
+        [Fact]
+        public void SaveAttachment_AFileOnTheServerIsDownloadedIntoTheUsersFiles()
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes("minutes of the meeting");
+            string name = "notes-" + Guid.NewGuid().ToString("N") + ".txt";
+            // The server keeps the bytes of an offline file (as an upload would leave them) and serves them.
+            Field<Dictionary<string, byte[]>>(this.talkHandlers, "files")[name] = bytes;
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                ChatMessageRecord file = new ChatMessageRecord("10002", "10001", false, 2, this.talkHandlers.FileUrl + name, null) { ContentString = name, SourceFileSize = bytes.Length };
+                // The offline file's record goes to Alice as the server would hand it on (sender in the tag).
+                bob.Engine.SendMessage("10001", this.Types.OfflineFileMessage, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(file), "10002", false, null);
+                App.ChatFileTransfer.FileMessageItem item = Item<App.ChatFileTransfer.FileMessageItem>(panel, file.GUID);
+                WaitFor(() => LocalRecord(file.GUID) != null);
+                // The item's download label is hit-tested against bounds that only drawing sets: the test calls its handler.
+                ProgramHost.OnUi(() => Call(item, "HandleSecondaryAction"));
+                string saved = EvteMex.Flat.Linux.SystemSettings.PersonalFileStoragePath + name;
+                WaitFor(() => LocalRecord(file.GUID).SourceFileUrl == saved);
+                Assert.Equal(bytes, System.IO.File.ReadAllBytes(saved));
+                System.IO.File.Delete(saved);
+            }
+        }
+
+        [Fact]
+        public void ImagePreview_AChatImageAndAHistoryPictureOpenInThePreviewWindow()
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppContext.BaseDirectory, "DefHead", "0.png"));
+            using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
+            {
+                MainWindow main = LogIn("10001", "alice123", "10003");
+                ChatPanel panel = OpenChat(main, "10002");
+                MultiMediaChatMessageContract image = new MultiMediaChatMessageContract("10001", bytes) { GUID = Guid.NewGuid().ToString("N"), ImageWidth = 1, ImageHeight = 1 };
+                bob.Engine.SendMessage(null, this.Types.ImageMessage, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize(image), "png", false, null);
+                ChatMessageViews.ChatMessageItem shown = Item<ChatMessageViews.ChatMessageItem>(panel, image.GUID);
+                WaitFor(() => LocalRecord(image.GUID) != null && System.IO.File.Exists(LocalRecord(image.GUID).SourceFileUrl));
+                // A left click on an image asks the panel for its preview; nothing is drawn, so no item has bounds
+                // for the content box's hit test: the test calls the handler the click reaches.
+                ProgramHost.OnUi(() => Call(panel, "ShowImagePreview", shown.GetContentImage()));
+                ImagePreview.ImagePreviewWindow preview = Window<ImagePreview.ImagePreviewWindow>();
+                ProgramHost.OnUi(() =>
+                {
+                    Assert.Same(shown.GetContentImage(), Field<Picture>(preview, "imgX").Source);
+                    preview.Close();
+                });
+
+                ProgramHost.OnUi(() => Call(panel, "OnDetailButtonClick", null, null));
+                ChatHistoryWindows.ChatHistoryWindow history = Window<ChatHistoryWindows.ChatHistoryWindow>();
+                ProgramHost.OnUi(() =>
+                {
+                    ChatItems.ChatListItem row = Field<ListBox>(history, "allListBox").ItemElements().OfType<ChatItems.ChatListItem>().Last();
+                    Assert.Equal(LocalRecord(image.GUID).SourceFileUrl, ((FileItems.FileItem)row.DataContext).contentImg);
+                    row.FindPresenterByName<Picture>("LzVpIRVXxI").RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "Click");
+                });
+                preview = Window<ImagePreview.ImagePreviewWindow>();
+                ProgramHost.OnUi(() => Assert.Equal(new[] { 1, 1 }, new[] { (int)Field<Picture>(preview, "imgX").Width.Value, (int)Field<Picture>(preview, "imgX").Height.Value }));
+            }
+        }
+
         /// <summary>The characters of a history row's message.</summary>
         private static string Text(FileItems.FileItem row)
         {
