@@ -65,6 +65,7 @@ namespace ChatServer
             this.RegisterAccount();
             this.RegisterGroups();
             this.RegisterFiles();
+            this.RegisterMessages();
         }
 
         public TalkBaseInfoTypes InfoTypes { get; private set; }
