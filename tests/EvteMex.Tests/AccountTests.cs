@@ -16,8 +16,6 @@ namespace EvteMex.Tests
     /// </summary>
     public class AccountTests : ProgramTest
     {
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         /// <summary>A user's click, press or tap on the element: its handlers and the commands bound to the event's name.</summary>
         private static void Raise(UIElement element, string eventName)
         {

@@ -26,8 +26,6 @@ namespace EvteMex.Tests
     /// </summary>
     public class ChatTests : ProgramTest
     {
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         /// <summary>The characters of a shown message, each emotion as "[n]".</summary>
         private static string Shown(ChatMessageBubble bubble)
         {

@@ -28,8 +28,6 @@ namespace EvteMex.Tests
     {
         private readonly string dir = Directory.CreateTempSubdirectory("files-test-").FullName;
 
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         public new void Dispose()
         {
             base.Dispose();

@@ -30,8 +30,6 @@ namespace EvteMex.Tests
         /// <summary>The windows earlier tests left open.</summary>
         private readonly HashSet<Window> earlier = new HashSet<Window>(CPF.Platform.Application.Windows);
 
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         private UserRecord Stored(string userID)
         {
             return this.server.Store.GetUser(userID);

@@ -25,8 +25,6 @@ namespace EvteMex.Tests
         /// <summary>The windows earlier tests left open.</summary>
         private readonly HashSet<Window> earlier = new HashSet<Window>(CPF.Platform.Application.Windows);
 
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         private GroupRecord Stored(string groupID)
         {
             return this.server.Store.GetGroup(groupID);

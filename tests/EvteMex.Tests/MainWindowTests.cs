@@ -19,13 +19,6 @@ namespace EvteMex.Tests
     /// </summary>
     public class MainWindowTests : ProgramTest
     {
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
-        private static CydebexUser User(string userID)
-        {
-            return AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
-        }
-
         private static void Click(UIElement element)
         {
             element.RaiseEvent(new RoutedEventArgs(element), "Click");

@@ -19,8 +19,6 @@ namespace EvteMex.Tests
     /// </summary>
     public class MessageActionsTests : ProgramTest
     {
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         private static ChatMessageRecord LocalRecord(string guid)
         {
             return AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(guid);

@@ -30,8 +30,6 @@ namespace EvteMex.Tests
     /// </summary>
     public class OrganizationAdminTests : ProgramTest
     {
-        private TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
-
         private static void Click(UIElement element)
         {
             element.RaiseEvent(new RoutedEventArgs(element), "Click");

@@ -30,6 +30,14 @@ namespace EvteMex.Tests
         protected Server server = new Server(ChatStore.Load(Path.Combine(AppContext.BaseDirectory, "data.json")));
         protected TalkHandlers talkHandlers;
 
+        protected TalkBaseInfoTypes Types { get { return this.talkHandlers.InfoTypes; } }
+
+        /// <summary>The user as the program's chat core holds it.</summary>
+        protected static CydebexUser User(string userID)
+        {
+            return AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
+        }
+
         protected ProgramTest()
         {
             this.talkHandlers = new TalkHandlers(this.server);
