@@ -115,6 +115,10 @@ namespace EvteMex.Tests
         [Fact]
         public void MessagesSentWhileAway_AreStoredAtLogin_AndNewOnesCountAsUnread()
         {
+            // Alice has used the program here before: her chat record file exists (without one the
+            // recent list is not filled from the records), made as InitializeUserSession names it.
+            System.IO.Directory.CreateDirectory(EvteMex.Flat.Linux.SystemSettings.SystemSettingsDir);
+            new SqliteChatRecordPersister2(EvteMex.Flat.Linux.SystemSettings.SystemSettingsDir + "10001" + Resources.StringDecryptor.GetStringAt(19630));
             using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
             {
                 ChatMessageRecord chat = bob.SendChat(this.Types, "10001", "while you were away", false);
