@@ -42,6 +42,16 @@ namespace EvteMex.Tests
             return friend.WaitFor<ChatMessageRecord>(this.Types.Chat, r => r.ContentString == text);
         }
 
+        /// <summary>A message from the friend, once its bubble shows and the local records hold it.</summary>
+        private ChatMessageBubble Heard(ChatPanel panel, Peer friend, string text, out ChatMessageRecord record)
+        {
+            ChatMessageRecord sent = friend.SendChat(this.Types, "10001", text, false);
+            ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, sent.GUID);
+            WaitFor(() => LocalRecord(sent.GUID) != null);
+            record = sent;
+            return bubble;
+        }
+
         /// <summary>Picks each target found by the forward window's search, and sends.</summary>
         private static void Forward(ForwardMsg dialog, params string[] targets)
         {
@@ -70,9 +80,8 @@ namespace EvteMex.Tests
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
                 ChatPanel panel = OpenChat(main, "10002");
-                ChatMessageRecord hello = bob.SendChat(this.Types, "10001", "pass it on", false);
-                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, hello.GUID);
-                WaitFor(() => LocalRecord(hello.GUID) != null);
+                ChatMessageRecord hello;
+                ChatMessageBubble bubble = Heard(panel, bob, "pass it on", out hello);
                 ProgramHost.OnUi(() => bubble.ExecuteThirdAction());
                 Forward(Window<ForwardMsg>(), "10003", "G001");
                 Assert.Equal("pass it on", carol.WaitFor<ChatMessageRecord>(this.Types.Chat).ContentString);
@@ -100,9 +109,8 @@ namespace EvteMex.Tests
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
                 ChatPanel panel = OpenChat(main, "10002");
-                ChatMessageRecord hello = bob.SendChat(this.Types, "10001", "delete me", false);
-                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, hello.GUID);
-                WaitFor(() => LocalRecord(hello.GUID) != null);
+                ChatMessageRecord hello;
+                ChatMessageBubble bubble = Heard(panel, bob, "delete me", out hello);
                 ProgramHost.OnUi(() => bubble.ExecutePrimaryAction());
                 DeleteMsgPrompt prompt = Window<DeleteMsgPrompt>();
                 // The prompt's delete button binds its command to a hidden event name: its handler is called.
@@ -145,9 +153,8 @@ namespace EvteMex.Tests
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
                 ChatPanel panel = OpenChat(main, "10002");
-                ChatMessageRecord question = bob.SendChat(this.Types, "10001", "lunch?", false);
-                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, question.GUID);
-                WaitFor(() => LocalRecord(question.GUID) != null);
+                ChatMessageRecord question;
+                ChatMessageBubble bubble = Heard(panel, bob, "lunch?", out question);
                 ProgramHost.OnUi(() => bubble.ExecuteFourthAction());
                 // The quote shows above the input, with the quoted message's items.
                 ProgramHost.OnUi(() =>
@@ -175,9 +182,8 @@ namespace EvteMex.Tests
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
                 ChatPanel panel = OpenChat(main, "10002");
-                ChatMessageRecord hello = bob.SendChat(this.Types, "10001", "copy me", false);
-                ChatMessageBubble bubble = Item<ChatMessageBubble>(panel, hello.GUID);
-                WaitFor(() => LocalRecord(hello.GUID) != null);
+                ChatMessageRecord hello;
+                ChatMessageBubble bubble = Heard(panel, bob, "copy me", out hello);
                 ProgramHost.OnUi(() => bubble.ExecuteSecondAction());
                 Assert.Equal("copy me", CPF.Input.Clipboard.GetData(CPF.Input.DataFormat.Text));
             }

@@ -102,12 +102,7 @@ namespace EvteMex.Tests
 
         protected static void WaitFor(Func<bool> condition)
         {
-            DateTime deadline = DateTime.UtcNow + ProgramHost.Timeout;
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out.");
-                Thread.Sleep(20);
-            }
+            Peer.WaitUntil(condition);
         }
 
         /// <summary>Waits until the main window is shown and the user's contacts are loaded from the server.</summary>
