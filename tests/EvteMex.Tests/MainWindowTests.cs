@@ -137,7 +137,8 @@ namespace EvteMex.Tests
                     main.SetMessageHistory(recent);
                     main.OnlineStatusDot = main.FindPresenterByName<CPF.Shapes.Ellipse>("PART_messageIndicator");
                 });
-                Assert.True((bool)Call(main, "LoadUnreadMessages"));
+                // On the UI thread, as the window's start calls it: the recent list it refreshes is changed there.
+                Assert.True(ProgramHost.Invoke(() => (bool)Call(main, "LoadUnreadMessages")));
                 WaitFor(() => ProgramHost.Invoke(() => recent.GetTopItemIds(10).OrderBy(id => id).SequenceEqual(new[] { "10002", "G001" })));
 
                 bob.SendChat(this.Types, "10001", "are you there?", false);
