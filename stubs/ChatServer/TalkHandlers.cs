@@ -39,7 +39,7 @@ namespace ChatServer
             server.Register(t.GetContactsRTData, (s, body) => this.Serialize(this.GetContactsRTData(s.UserID)));
             server.Register(t.GetMyGroups, (s, body) => this.Serialize(this.server.Store.Groups.Where(g => g.Members.Contains(s.UserID)).Select(this.ToGroup).ToList()));
             server.Register(t.GetSomeGroups, (s, body) => this.Serialize(this.Deserialize<List<string>>(body).Select(this.server.Store.GetGroup).Where(g => g != null).Select(this.ToGroup).ToList()));
-            server.Register(t.GetAllGroupIDs, (s, body) => this.Serialize(this.server.Store.Groups.Where(g => g.Members.Contains(s.UserID)).Select(g => g.GroupID).ToList()));
+            server.Register(t.GetAllGroupIDs, (s, body) => this.Serialize(this.server.Store.Groups.Select(g => g.GroupID).ToList()));
             server.Register(t.GetGroup, (s, body) => this.Serialize(this.ToGroup(this.server.Store.GetGroup(Encoding.UTF8.GetString(body)))));
             server.Register(t.GetOrganization, (s, body) => this.Serialize(this.GetOrganization(BitConverter.ToInt32(body, 0))));
             server.Register(t.GetOfflineMessage, (s, body) => this.Serialize(this.TakeOfflineMessages(s.UserID)));

@@ -329,35 +329,52 @@ namespace EvteMex.Tests
         }
 
         [Fact]
-        public void Join_AskedFromTheGroupPage_TheRequestReachesTheCreator()
+        public void Join_TheSearchFindsUsersAndGroupsBeyondTheContacts_AndTheFoundGroupsCreatorGetsTheRequest()
         {
-            // A group of Dave's friend Bob that Dave is not in, on this test's own server (a group's creator must be known to the asker).
-            this.server.Store.Groups.Add(new GroupRecord { GroupID = "G002", Name = "Sales chat", CreatorID = "10002", Announce = "", Members = new List<string> { "10002", "10003" } });
-            using (Peer bob = this.Member("10002", "bob123"))
+            // Dave, whose one contact is Bob, sees the organisation on this test's server: the search lists its users.
+            this.server.Store.GetUser("10004").OrgEnabled = true;
+            using (Peer alice = this.Member("10001", "alice123"))
             {
                 MainWindow main = LogIn("10004", "dave123", "10002");
                 ProgramHost.OnUi(() =>
                 {
-                    // A group found by the search shows on the group page as the search list's pick shows it; the panel's
-                    // button, bound to a hidden event name, offers to join a group the user is not in.
-                    ChatInfo.Views.ChatInfoPanel panel = ShowGroupInfo(main, AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G002", false));
-                    Assert.Equal(Resources.StringDecryptor.GetStringAt(45952), Field<Button>(panel, "sendButton").Content);
-                    Call(panel, "SendButton_Click", null, null);
+                    // The search box and the friend list are found by hidden names: the window gets its tree's own.
+                    main.InputTextBox = main.FindPresenterByName<TextBox>("PART_searchTextBox");
+                    main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                    UserListViews.UserListControl results = main.FindPresenterByName<UserListViews.UserListControl>(Resources.StringDecryptor.GetStringAt(17766));
+                    main.InputTextBox.Text = "10003";
+                    // The box's key command is bound to a hidden event name: its handler runs the search.
+                    Call(main, "OnKeyDown", main.InputTextBox, new CPF.Input.KeyEventArgs(CPF.Input.Keys.Enter));
+                    Assert.Equal(new[] { "Carol" }, results.MemberListBox.Items.Cast<MemberItem>().Select(m => m.Name));
+
+                    // On the group page: a group Dave is not in, made by Alice, who is no contact of his either.
+                    main.SetCurrentViewState(Resources.StringDecryptor.GetStringAt(14714));
+                    main.InputTextBox.Text = "Proj";
+                    Call(main, "OnKeyDown", main.InputTextBox, new CPF.Input.KeyEventArgs(CPF.Input.Keys.Enter));
+                    MemberItem found = results.MemberListBox.Items.Cast<MemberItem>().Single();
+                    Assert.Equal(new object[] { "G001", "Alice", "搜索群没加入" }, new object[] { found.UserID, found.Phone, found.Tag });
+
+                    // Picking it shows it in the group page's panel (a hidden name: the window gets its tree's own), whose
+                    // button, bound to a hidden event name, offers to join.
+                    main.SentNotices = main.FindPresenterByName<ChatInfo.Views.ChatInfoPanel>("PART_LoadingRightGrid");
+                    results.MemberListBox.ItemElements().Single().RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+                    Assert.Equal(Resources.StringDecryptor.GetStringAt(45952), Field<Button>(main.SentNotices, "sendButton").Content);
+                    Call(main.SentNotices, "SendButton_Click", null, null);
                 });
                 GroupJoinDialogs.GroupJoinDialog dialog = this.Shown<GroupJoinDialogs.GroupJoinDialog>();
                 ProgramHost.OnUi(() =>
                 {
-                    Assert.Equal(new[] { "Sales chat", "Bob" }, new[] { "lb_Name", "tb_Mastername" }.Select(f => Field<TextBox>(dialog, f).Text));
+                    Assert.Equal(new[] { "Project team", "Alice" }, new[] { "lb_Name", "tb_Mastername" }.Select(f => Field<TextBox>(dialog, f).Text));
                     Field<TextBox>(dialog, "tb_title").Text = "Dave from sales";
                     Button ask = dialog.Find<Button>().Single(b => b.Content as string == "修改");
                     ask.RaiseEvent(new RoutedEventArgs(ask), "Click");
                     Assert.True(dialog.IsClosed);
                 });
 
-                RequestAddGroupContract request = bob.WaitFor<RequestAddGroupContract>(this.Types.RequestAddGroup);
-                Assert.Equal(new[] { "10004", "G002", "Dave from sales" }, new[] { request.RequesterID, request.GroupID, request.Comment });
+                RequestAddGroupContract request = alice.WaitFor<RequestAddGroupContract>(this.Types.RequestAddGroup);
+                Assert.Equal(new[] { "10004", "G001", "Dave from sales" }, new[] { request.RequesterID, request.GroupID, request.Comment });
                 AddGroupRequest kept = Field<List<AddGroupRequest>>(this.talkHandlers, "groupRequests").Single();
-                Assert.Equal(new object[] { "10004", "G002", "10002", (int)RequsetType.N }, new object[] { kept.RequesterID, kept.GroupID, kept.AccepterID, kept.State });
+                Assert.Equal(new object[] { "10004", "G001", "10001", (int)RequsetType.N }, new object[] { kept.RequesterID, kept.GroupID, kept.AccepterID, kept.State });
             }
         }
 

@@ -108,7 +108,7 @@ namespace EvteMex.Tests
         /// <summary>Waits until the main window is shown and the user's contacts are loaded from the server.</summary>
         protected static void WaitForMainWindow(string contactID)
         {
-            WaitFor(() => global::Login.LoginWindow.mainWin != null && AppServices.GetChatContext().GetTalkDirectory().GetUser(contactID) != null);
+            WaitFor(() => global::Login.LoginWindow.mainWin != null && AppServices.GetChatContext().GetTalkDirectory().ContainsUser(contactID));
             ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
         }
 

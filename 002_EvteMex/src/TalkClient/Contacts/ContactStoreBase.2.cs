@@ -166,9 +166,10 @@ namespace TalkClient.Contacts
 			}
 		}
 
+		/// <summary>A user for any ID: its callers read the user of a search result or a new friend, whom the store may not hold yet.</summary>
 		public TUser GetUser(string userID)
 		{
-			return this.userManager.Get(userID);
+			return this.GetOrLoadUser(userID);
 		}
 
 		public TUser GetOrLoadUser(string userID)
