@@ -22,12 +22,16 @@ namespace ESBasic.ObjectManagement.Managers
             }
         }
 
+        /// <summary>The key's object; default for a key it does not hold, null among them.</summary>
         public TObject Get(TPKey key)
         {
             lock (this.locker)
             {
-                TObject obj;
-                this.objectDictionary.TryGetValue(key, out obj);
+                TObject obj = default(TObject);
+                if (key != null)
+                {
+                    this.objectDictionary.TryGetValue(key, out obj);
+                }
                 return obj;
             }
         }

@@ -56,6 +56,8 @@ namespace EvteMex.Tests
         public void NetworkDisk_NewFolder_Upload_Rename_Download_Delete()
         {
             MainWindow main = LogIn("10001", "alice123", "10003");
+            // A chat is open, as the program mostly has one: its file viewer also hears every transfer of the engine.
+            OpenChat(main, "10003");
             NetworkDiskBrowserControl disk = OpenDisk(main);
             string folder = Resources.StringDecryptor.GetStringAt(39540);
             ProgramHost.OnUi(() => Field<Button>(disk, "newFolderButton").PerformClick());
@@ -66,14 +68,14 @@ namespace EvteMex.Tests
 
             // The upload button's file dialog answers that nothing was chosen: the test carries on with the upload it makes of the chosen file.
             string sent = Path.Combine(this.dir, "budget.xls");
-            File.WriteAllBytes(sent, Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray());
+            File.WriteAllBytes(sent, Enumerable.Range(0, 3000000).Select(i => (byte)(i * 7)).ToArray());
             Field<INDiskOutter>(main, "NetworkDiskGateway").Upload(Field<string>(disk, "ownerUserID"), disk.NetDiskID, sent, disk.CurrentDirectoryPath + "budget.xls");
             string kept = this.talkHandlers.DiskPath("10001", folder + "/budget.xls");
-            WaitFor(() => File.Exists(kept) && new FileInfo(kept).Length == 40000);
+            WaitFor(() => File.Exists(kept) && new FileInfo(kept).Length == 3000000);
             Assert.Equal(File.ReadAllBytes(sent), File.ReadAllBytes(kept));
             // The control reloads after an upload only through its transfer list, whose filter compares the owner with a hidden string: the test refreshes.
             ProgramHost.OnUi(() => Field<Button>(disk, "refreshButton").PerformClick());
-            Assert.Equal(40000, Listed(disk, "budget.xls").Size);
+            Assert.Equal(3000000, Listed(disk, "budget.xls").Size);
 
             // Rename (the item's menu, on items never made: the test calls its handler) through NameEditDialog.
             ProgramHost.OnUi(() => Call(disk, "RenameItem", Listed(disk, "budget.xls")));
@@ -96,7 +98,7 @@ namespace EvteMex.Tests
                 Field<Button>(picker, "confirmButton").PerformClick();
             });
             string saved = Path.Combine(this.dir, "budget-2.xls");
-            WaitFor(() => File.Exists(saved) && new FileInfo(saved).Length == 40000);
+            WaitFor(() => File.Exists(saved) && new FileInfo(saved).Length == 3000000);
             Assert.Equal(File.ReadAllBytes(sent), File.ReadAllBytes(saved));
 
             // Delete the selected file (the list box's items are bound through hidden names: the test binds them), after a yes.
