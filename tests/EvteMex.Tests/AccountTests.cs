@@ -191,19 +191,22 @@ namespace EvteMex.Tests
         [Fact]
         public void Settings_ExitOnClose_IsSaved_AndClosingTheMainWindowThenOnlyHidesIt()
         {
-            SystemSettings.Singleton.ExitWhenCloseMainForm = true; // as an earlier settings save left it
             MainWindow main = LogIn("10001", "alice123", "10003");
+            Func<bool> savedExit = () => Newtonsoft.Json.JsonConvert.DeserializeObject<SystemSettings>(System.IO.File.ReadAllText(SystemSettings.SystemSettingsDir + "SystemSettings.json")).ExitWhenCloseMainForm;
             ProgramHost.OnUi(() =>
             {
                 SystemSetUP settings = OpenFromMenu<SystemSetUP>(main, "系统设置");
                 Raise(settings.FindPresenterByName<TextBlock>("myAccount"), "MouseDown");
                 Grid page = settings.FindPresenterByName<Grid>("emailsetup");
                 Assert.Equal(Visibility.Visible, page.Visibility);
-                settings.FindPresenterByName<RadioButton>("rbStart").IsChecked = true;
+                // Each of the two options of one group, chosen by a click and saved.
+                settings.FindPresenterByName<RadioButton>("rbMenuStart").PerformClick();
                 Raise(ButtonIn(page, "保存"), "Click");
+                Assert.True(savedExit());
+                settings.FindPresenterByName<RadioButton>("rbStart").PerformClick();
+                Raise(ButtonIn(page, "保存"), "Click");
+                Assert.False(savedExit());
             });
-            SystemSettings saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SystemSettings>(System.IO.File.ReadAllText(SystemSettings.SystemSettingsDir + "SystemSettings.json"));
-            Assert.False(saved.ExitWhenCloseMainForm);
             ProgramHost.OnUi(() =>
             {
                 main.Close();

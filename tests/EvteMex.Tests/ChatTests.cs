@@ -41,17 +41,20 @@ namespace EvteMex.Tests
                 ChatPanel panel = OpenChat(main, "10002");
                 ProgramHost.OnUi(() =>
                 {
-                    Type(panel.GetInputBox(), "hi");
                     // The emotion button's command is bound to a hidden event name; the gallery it shows meets its lookup by the same hidden name.
-                    Press(Field<Gallery2.ImageGallery>(panel, "emojiGallery").wrapPanel.Children.First());
+                    UIElementCollection emotions = Field<Gallery2.ImageGallery>(panel, "emojiGallery").wrapPanel.Children;
+                    Type(panel.GetInputBox(), "hi");
+                    Press(emotions[0]);
+                    Type(panel.GetInputBox(), "ok");
+                    Press(emotions[1]);
                     PressEnter(panel.GetInputBox());
                 });
                 ChatMessageRecord sent = bob.WaitFor<ChatMessageRecord>(this.Types.Chat);
-                Assert.Equal("hi ", sent.ContentString);
-                Assert.Equal(new Dictionary<uint, uint> { { 2, 0 } }, sent.GetEmotionDic());
+                Assert.Equal("hi ok ", sent.ContentString);
+                Assert.Equal(new Dictionary<uint, uint> { { 2, 0 }, { 5, 1 } }, sent.GetEmotionDic());
                 ProgramHost.OnUi(() =>
                 {
-                    Assert.Equal("hi[0]", Shown(Item<ChatMessageBubble>(panel, sent.GUID)));
+                    Assert.Equal("hi[0]ok[1]", Shown(Item<ChatMessageBubble>(panel, sent.GUID)));
                     Assert.Equal("", panel.GetInputBox().Text);
                 });
 

@@ -351,7 +351,9 @@ namespace EvteMex.Tests
                 main.ShowUserInfoMenu("10003", new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), new Button());
                 EvteMex.Flat.Linux.Controls.Templates.UserInfoMenu card = Field<EvteMex.Flat.Linux.Controls.Templates.UserInfoMenu>(main, "UserInfoPopup");
                 List<string> texts = card.Find<TextBlock>().Select(t => t.Text).ToList();
-                Assert.Equal(new[] { "Carol", "10003", "13800138000", "Manager", "Head office/Sales" }, texts.Where(t => new[] { "Carol", "10003", "13800138000", "Manager", "Head office/Sales" }.Contains(t)));
+                Assert.Equal(new[] { "Carol", "10003", "13800138000" }, texts.Where(t => new[] { "Carol", "10003", "13800138000" }.Contains(t)));
+                // The card's organisation part: each label, and the value beside it.
+                Assert.Equal(new[] { "所属组织:", "Head office/Sales", "职位:", "Manager" }, card.FindPresenterByName<Grid>("orgInfo").Children.Cast<TextBlock>().Select(t => t.Text));
 
                 // The organisation view opens the profile window for a user of its tree so.
                 UserProfileDialogs.UserProfileWindow profile = new UserProfileDialogs.UserProfileWindow(AppServices.GetChatContext().GetTalkDirectory().GetUser("10003"), null);

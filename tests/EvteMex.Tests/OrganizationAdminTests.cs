@@ -264,6 +264,7 @@ namespace EvteMex.Tests
         [Fact]
         public void EditingAUser_ChangesItOnTheServer_AndTheContactsSeeIt()
         {
+            this.server.Store.GetUser("10003").Phone = "13900002222"; // Carol has bound a phone
             using (Peer bob = new Peer(this.server.Port, "10002", "bob123"))
             {
                 MainWindow2 admin = OpenAdminWindow();
@@ -279,7 +280,7 @@ namespace EvteMex.Tests
 
                 bob.WaitFor<ChangeUserBaseInfoContract>(this.Types.UserBaseInfoChanged, c => c.UserID == "10003" && c.Name == "Caroline");
                 UserRecord carol = this.server.Store.GetUser("10003");
-                Assert.Equal(new[] { "Caroline", "Manager", "0102" }, new[] { carol.Name, carol.Position, carol.OrgID });
+                Assert.Equal(new[] { "Caroline", "Manager", "0102", "13900002222" }, new[] { carol.Name, carol.Position, carol.OrgID, carol.Phone });
                 Assert.True(CanLogOn(this.server.Port, "10003", "carol123"));
                 ProgramHost.OnUi(() => Assert.Equal("Caroline", Row(Field<DataGrid>(users, "userGrid"), "datagrid2", "10003")["datagrid3"]));
             }

@@ -416,6 +416,8 @@ namespace ChatMentionInput {
 		internal void InsertEmoji(int index) {
 			int insertIndex = (int)(CaretIndex.Count == 0 ? 0U : CaretIndex[0]);
 			Document.Children.Insert(insertIndex, CreateEmojiElement(index));
+			CaretIndex.Clear();
+			CaretIndex.Add((uint)(insertIndex + 1));
 		}
 		internal App.Imaging.Cache.ImageCacheState ExportContent() {
 			Dictionary<int, int> emojiIndexes = new Dictionary<int, int>();

@@ -570,7 +570,7 @@ namespace UserProfileDialogs
 
             if (Phone.Length > 0)
             {
-                if (!Utilities.UiResources.IsMatchingPattern(Phone))
+                if (!Utilities.UiResources.IsPhoneNumber(Phone))
                 {
                     Dialogs3.Notifier.ShowMessage("绑定手机号码无效!");
                     phoneTextBox.ScrollToEnd();

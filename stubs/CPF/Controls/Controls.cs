@@ -174,8 +174,24 @@ namespace CPF.Controls
     {
     }
 
+    /// <summary>A click checks it; once checked, the others of its GroupName in its tree are unchecked.</summary>
     public class RadioButton : ToggleButton
     {
+        public RadioButton()
+        {
+            Click += (s, e) => IsChecked = true;
+            Checked += (s, e) =>
+            {
+                if (string.IsNullOrEmpty(GroupName)) return;
+                UIElement top = this;
+                while (top.Parent != null) top = top.Parent;
+                foreach (RadioButton other in top.Find<RadioButton>())
+                {
+                    if (other != this && other.GroupName == GroupName) other.IsChecked = false;
+                }
+            };
+        }
+
         public string GroupName { get { return GetValue<string>(); } set { SetValue(value); } }
     }
 

@@ -171,7 +171,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
             Text = "所属组织:"});
             __templateResult9.Add<TextBlock>(new TextBlock() {
              FontSize = 12 ,
-             MarginLeft = 86 ,  Text = user.Position});
+             MarginLeft = 86 ,  Text = orgFullName});
             __templateResult9.Add<TextBlock>(new TextBlock() {
             Foreground = Drawing.Color.FromRgb(153, 153, 153),
              FontSize = 12 ,
@@ -184,7 +184,7 @@ namespace EvteMex.Flat.Linux.Controls.Templates
              MarginTop = 48 ,
              Height = 16 ,
              Width = 150 ,
-            TextTrimming = Drawing.TextTrimming.WordEllipsis,  Text = orgFullName});
+            TextTrimming = Drawing.TextTrimming.WordEllipsis,  Text = user.Position});
             __templateResult5.Add<Grid>(__templateResult8);
             var __templateResult10 = new Picture() {
             ToolTip = editToolTip,
