@@ -338,19 +338,12 @@ namespace EvteMex.Tests
                 MainWindow main = LogIn("10004", "dave123", "10002");
                 ProgramHost.OnUi(() =>
                 {
-                    // The search box and the friend list are found by hidden names: the window gets its tree's own.
-                    main.InputTextBox = main.FindPresenterByName<TextBox>("PART_searchTextBox");
-                    main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
-                    UserListViews.UserListControl results = main.FindPresenterByName<UserListViews.UserListControl>(Resources.StringDecryptor.GetStringAt(17766));
-                    main.InputTextBox.Text = "10003";
-                    // The box's key command is bound to a hidden event name: its handler runs the search.
-                    Call(main, "OnKeyDown", main.InputTextBox, new CPF.Input.KeyEventArgs(CPF.Input.Keys.Enter));
+                    UserListViews.UserListControl results = Search(main, "10003");
                     Assert.Equal(new[] { "Carol" }, results.MemberListBox.Items.Cast<MemberItem>().Select(m => m.Name));
 
                     // On the group page: a group Dave is not in, made by Alice, who is no contact of his either.
                     main.SetCurrentViewState(Resources.StringDecryptor.GetStringAt(14714));
-                    main.InputTextBox.Text = "Proj";
-                    Call(main, "OnKeyDown", main.InputTextBox, new CPF.Input.KeyEventArgs(CPF.Input.Keys.Enter));
+                    Search(main, "Proj");
                     MemberItem found = results.MemberListBox.Items.Cast<MemberItem>().Single();
                     Assert.Equal(new object[] { "G001", "Alice", "搜索群没加入" }, new object[] { found.UserID, found.Phone, found.Tag });
 

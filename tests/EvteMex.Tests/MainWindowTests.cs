@@ -4,7 +4,6 @@ using System.Linq;
 using Client2;
 using CPF;
 using CPF.Controls;
-using CPF.Input;
 using EvteMex.Flat.Linux.Views;
 using TalkBase;
 using Xunit;
@@ -88,26 +87,18 @@ namespace EvteMex.Tests
             MainWindow main = LogIn("10001", "alice123", "10003");
             ProgramHost.OnUi(() =>
             {
-                // The search box and the friend list are found by hidden names: the window gets its tree's own.
-                main.InputTextBox = main.FindPresenterByName<TextBox>("PART_searchTextBox");
-                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
-                main.InputTextBox.Text = " Car ";
-                // The box's key command is bound to a hidden event name: its handler runs the search.
-                Call(main, "OnKeyDown", main.InputTextBox, new KeyEventArgs(Keys.Enter));
-                UserListViews.UserListControl results = main.FindPresenterByName<UserListViews.UserListControl>(Resources.StringDecryptor.GetStringAt(17766));
+                UserListViews.UserListControl results = Search(main, " Car ");
                 Assert.Equal(new[] { "10003" }, results.MemberListBox.Items.Cast<Contacts.MemberItem>().Select(m => m.UserID));
 
                 main.SetCurrentViewState(Resources.StringDecryptor.GetStringAt(14714));
-                main.InputTextBox.Text = "Proj";
-                Call(main, "OnKeyDown", main.InputTextBox, new KeyEventArgs(Keys.Enter));
+                Search(main, "Proj");
                 Contacts.MemberItem group = results.MemberListBox.Items.Cast<Contacts.MemberItem>().Single();
                 Assert.Equal("G001", group.UserID);
                 Assert.Equal("Alice", group.Phone);
                 Assert.Equal("3", group.OrgFullName);
 
                 // An empty keyword clears the results.
-                main.InputTextBox.Text = "  ";
-                Call(main, "OnKeyDown", main.InputTextBox, new KeyEventArgs(Keys.Enter));
+                Search(main, "  ");
                 Assert.Empty(results.MemberListBox.Items);
             });
         }

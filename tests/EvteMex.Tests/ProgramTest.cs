@@ -124,6 +124,18 @@ namespace EvteMex.Tests
             return global::Login.LoginWindow.mainWin;
         }
 
+        /// <summary>Runs the main window's search for the text and returns the list that shows what it found.</summary>
+        private protected static UserListViews.UserListControl Search(MainWindow main, string text)
+        {
+            // The search box and the friend list are found by hidden names: the window gets its tree's own.
+            main.InputTextBox = main.FindPresenterByName<TextBox>("PART_searchTextBox");
+            main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+            main.InputTextBox.Text = text;
+            // The box's key command is bound to a hidden event name: its handler runs the search.
+            Call(main, "OnKeyDown", main.InputTextBox, new KeyEventArgs(Keys.Enter));
+            return main.FindPresenterByName<UserListViews.UserListControl>(Resources.StringDecryptor.GetStringAt(17766));
+        }
+
         /// <summary>Calls a method of the program that only a hidden binding or name reaches.</summary>
         protected static object Call(object target, string method, params object[] args)
         {
