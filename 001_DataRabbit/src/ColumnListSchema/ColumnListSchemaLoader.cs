@@ -24,9 +24,11 @@ namespace ColumnListSchema
 
         public override DataSchema GetDataSchema<ObjectType>(string entityName)
         {
-            // The cache is keyed by entity type only, so a later call with a different entityName
-            // for the same type still returns the first table's schema.
-            if (dataSchemaManager.Contains(typeof(ObjectType)))
+            // The caches here and in the base class are keyed by entity type only, so they hold just
+            // the schema of the type's default table; a different entityName is always read afresh.
+            string defaultName = ESBasic.Helpers.TypeHelper.GetClassSimpleName(typeof(ObjectType));
+            bool useCache = entityName == null || entityName == defaultName;
+            if (useCache && dataSchemaManager.Contains(typeof(ObjectType)))
             {
                 return dataSchemaManager.Get(typeof(ObjectType));
             }
@@ -54,9 +56,12 @@ namespace ColumnListSchema
 
 
             // If no column is marked as key, autoPropertyName stays null and hasSet false.
-            DataSchema ds = base.GetDataSchema<ObjectType>(autoPropertyName, hasSet, tableFields);
-            // Add runs only after a cache miss, so each type is queried once per loader.
-            dataSchemaManager.Add(typeof(ObjectType), ds);
+            DataSchema ds = useCache ? base.GetDataSchema<ObjectType>(autoPropertyName, hasSet, tableFields) : DataSchemaHelper.DistillSchema(typeof(ObjectType), autoPropertyName, hasSet, tableFields);
+            // Add runs only after a cache miss, so each type's default table is queried once per loader.
+            if (useCache)
+            {
+                dataSchemaManager.Add(typeof(ObjectType), ds);
+            }
             return ds;
         }
 
