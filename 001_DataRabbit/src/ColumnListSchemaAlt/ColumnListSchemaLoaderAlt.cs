@@ -32,9 +32,11 @@ namespace ColumnListSchemaAlt
         /// </summary>
         public override DataSchema GetDataSchema<TEntityType>(string entityName)
         {
-            // The cache is keyed by type alone, so the table name chosen on the first call sticks
-            // for that type.
-            if (dataSchemaManager.Contains(typeof(TEntityType)))
+            // The caches here and in the base class are keyed by type alone, so they hold only the
+            // schema of the type's default table; another entityName is read and built afresh.
+            string defaultName = ESBasic.Helpers.TypeHelper.GetClassSimpleName(typeof(TEntityType));
+            bool useCache = entityName == null || entityName == defaultName;
+            if (useCache && dataSchemaManager.Contains(typeof(TEntityType)))
             {
                 return dataSchemaManager.Get(typeof(TEntityType));
             }
@@ -62,9 +64,12 @@ namespace ColumnListSchemaAlt
 
 
             // A table with no key column passes a null name and false here.
-            DataSchema ds = base.GetDataSchema<TEntityType>(autoPropertyName, hasSet, tableFields);
-            // The schema is stored only on a cache miss, so the column query runs once per type.
-            dataSchemaManager.Add(typeof(TEntityType), ds);
+            DataSchema ds = useCache ? base.GetDataSchema<TEntityType>(autoPropertyName, hasSet, tableFields) : DataSchemaHelper.DistillSchema(typeof(TEntityType), autoPropertyName, hasSet, tableFields);
+            // Only the default table's schema is stored, so that query runs once per type.
+            if (useCache)
+            {
+                dataSchemaManager.Add(typeof(TEntityType), ds);
+            }
             return ds;
         }
 
