@@ -166,9 +166,12 @@ namespace DataRabbit.DBAccessing
         public object Clone()
         {
             // The copy passes only name, type, length, key and null flags to the constructor;
-            // SqlDbType, AutoIncreased and IsTimestamp are not copied here. Tag is shared by
+            // SqlDbType, AutoIncreased and IsTimestamp are copied afterwards. Tag is shared by
             // reference, not duplicated.
             ColumnSchema a = new ColumnSchema(this.columnName, this.columnType, this.maxLength, this.isPrimaryKey, this.allowNull);
+            a.SqlDbType = this.sqlDbType;
+            a.AutoIncreased = this.autoIncreased;
+            a.IsTimestamp = this.isTimestamp;
             a.Comment = this.comment;
             a.Tag = this.tag;
             return a;
