@@ -102,8 +102,8 @@ namespace DataRabbit
 
                 foreach (TEntity entity in collection)
                 {
-                    // A null property value resets the running extreme, so later values replace it
-                    // rather than being compared.
+                    // A null property value is skipped, as SQL max and min skip it; max stays null
+                    // only while every value so far is null.
                     if (max == null)
                     {
                         max = (IComparable)propertyQuicker.GetPropertyValue(entity, aggregateQuery.ColumnName);
@@ -111,7 +111,7 @@ namespace DataRabbit
                     else
                     {
                         IComparable value = (IComparable)propertyQuicker.GetPropertyValue(entity, aggregateQuery.ColumnName);
-                        if (value.CompareTo(max) > 0)
+                        if (value != null && value.CompareTo(max) > 0)
                         {
                             max = value;
                         }
@@ -133,7 +133,7 @@ namespace DataRabbit
                     else
                     {
                         IComparable value = (IComparable)propertyQuicker.GetPropertyValue(entity, aggregateQuery.ColumnName);
-                        if (value.CompareTo(min) < 0)
+                        if (value != null && value.CompareTo(min) < 0)
                         {
                             min = value;
                         }
