@@ -108,7 +108,12 @@ namespace ProviderRegistry
             {
                 object[] args = new object[]
                 {
-                    new DataConfiguration()
+                    new DataConfiguration(),
+                    false,
+                    false,
+                    null,
+                    null,
+                    null
                 };
                 DataAccessContext dataBaseClient = (DataAccessContext)Activator.CreateInstance(current, args);
                 ProviderRegistry.RegisterProvider(dataBaseClient.DataBaseType, current);
