@@ -526,7 +526,7 @@ namespace App.ChatFileTransfer
                         downloader.Cancel();
                     }
 
-                    cancelRequested?.Invoke(this, Transfer.ProjectID, Transfer.IsSender);
+                    cancelRequested?.Invoke(this, Transfer?.ProjectID, Transfer != null ? Transfer.IsSender : IsSender);
                 }
             }
             catch (Exception ex)
@@ -600,7 +600,10 @@ namespace App.ChatFileTransfer
                         SecondaryActionText = "";
                         PrimaryActionText = StringDecryptor.GetStringAt(1718);
                         primaryTextSize = TextMeasurer.MeasureText(PrimaryActionText, UiResources.BodyFont, 0);
-                        openRequested?.Invoke(this, Transfer.ProjectID, Transfer.IsSender, savePath);
+                        if (Transfer != null)
+                        {
+                            openRequested?.Invoke(this, Transfer.ProjectID, Transfer.IsSender, savePath);
+                        }
                         // The item starts its own HTTP download only when there is no transfer
                         // project. Otherwise the subscriber is responsible for the download.
                         if (Transfer == null)
@@ -911,7 +914,11 @@ namespace App.ChatFileTransfer
             ChatMessageRecord forwardRecord = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
 
             // The forwarded text is built from the file name and attributed to the speaker of the
-            // original record. This fails if that record no longer exists.
+            // original record; a missing record means nothing is shared.
+            if (forwardRecord == null)
+            {
+                return;
+            }
             ChatInputRecord pMsg = new ChatInputRecord(messageId, forwardRecord.SpeakerID, StringDecryptor.GetStringAt(31334) + FileName + StringDecryptor.GetStringAt(29308));
             LoginWindow.mainWin.ShowGroupNotification(LoginWindow.mainWin.PendingMessage, pMsg);
         }
