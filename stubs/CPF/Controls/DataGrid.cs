@@ -53,6 +53,8 @@ namespace CPF.Controls
         public UIElementTemplate<DataGridColumnTemplate> HeaderTemplate { get { return GetValue<UIElementTemplate<DataGridColumnTemplate>>(); } set { SetValue(value); } }
         public object Header { get { return GetValue<object>(); } set { SetValue(value); } }
         public object Tag { get { return GetValue<object>(); } set { SetValue(value); } }
+        [PropertyMetadata(true)]
+        public bool CanUserResize { get { return GetValue<bool>(); } set { SetValue(value); } }
         public DataGrid DataGridOwner { get; internal set; }
     }
 

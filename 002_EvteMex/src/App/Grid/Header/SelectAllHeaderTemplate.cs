@@ -71,7 +71,7 @@ namespace App.Grid.Header
                 Background = null,
                 Bindings =
                 {
-                    {"Visibility",nameof(Column),Column,BindingMode.OneWay,(a)=>(bool)a?Visibility.Visible:Visibility.Collapsed}
+                    {"Visibility",nameof(DataGridColumn.CanUserResize),Column,BindingMode.OneWay,(a)=>(bool)a?Visibility.Visible:Visibility.Collapsed}
                 }
             });
             Commands.Add("MouseDown", (a, b) => (a as UIElement).CaptureMouse());
