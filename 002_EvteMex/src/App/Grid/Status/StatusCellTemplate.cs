@@ -37,7 +37,7 @@ namespace App.Grid.Status
                     TextTrimming = TextTrimming.CharacterEllipsis,
                     Commands =
                     {
-                        { "Initialized", (a, b) => IntialText(a, (CPFPropertyChangedEventArgs)b) }
+                        { "PropertyChanged", (a, b) => IntialText(a, (CPFPropertyChangedEventArgs)b) }
                     }
                 }
             });
