@@ -210,7 +210,7 @@ namespace App.OrganizationModels
                 this.headImage = value;
                 if (this.propertyChanged != null)
                 {
-                    this.propertyChanged(this, new PropertyChangedEventArgs("HeadImage"));
+                    this.propertyChanged(this, new PropertyChangedEventArgs("HeadImg"));
                 }
             }
         }
