@@ -207,7 +207,7 @@ namespace App.Requests
             // The first 'f' pattern gives the full date with a short time, in the current culture.
             this.lblTime.Text = request.CreateTime.GetDateTimeFormats('f')[0];
             this.lblWhich.Text = newFriend.DisplayName;
-            this.lblMsg.Text = this.isrequesterme ? "对方请求加您为好友" : request.Comment2;
+            this.lblMsg.Text = this.isrequesterme ? "您请求加对方为好友" : request.Comment2;
 
             // Both the requester and the receiver see the same item, so isrequesterme decides
             // whether the buttons or only the status label are shown.
@@ -233,7 +233,7 @@ namespace App.Requests
             this.picUser.Source = AvatarCache.GetUserHeadImage(newUserToGroup);
             this.lblTime.Text = request.CreateTime.GetDateTimeFormats('f')[0];
             this.lblWhich.Text = this.isrequesterme ? "您邀请您加入了群聊" + grp.Name : newUserToGroup.DisplayName + "邀请您加入了群聊" + grp.Name;
-            this.lblMsg.Text = this.isrequesterme ? "对方请求加您为好友" : request.Comment2;
+            this.lblMsg.Text = this.isrequesterme ? "您邀请对方加入群聊" : request.Comment2;
             RefreshTips(this.isrequesterme, (RequsetType)request.State);
         }
 
