@@ -56,7 +56,7 @@ namespace AppResources {
                 Stream resourceStream = null;
                 // The stream is only set if the callback runs. Any failure inside
                 // ReadResourceStream is logged there and leaves this null.
-                ReadResourceStream(resourcePath, (Stream str) => { resourceStream = str; });
+                ReadResourceStream(name, (Stream str) => { resourceStream = str; });
                 return resourceStream;
             } catch (Exception ex) {
                 AvatarCache.LogCaller(ex);
