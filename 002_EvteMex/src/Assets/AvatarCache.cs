@@ -97,13 +97,12 @@ namespace Assets
                 List<string> fileNames = new List<string>();
                 foreach (var file in files)
                 {
-                    // Names are lowercased before both the extension test and the later load, so
-                    // on a case-sensitive file system a file named with capitals is looked up
-                    // under its lowercased name.
+                    // Names are lowercased only for the extension test; the original name is
+                    // kept for the later load.
                     string fname = file.ToLower();
                     if (fname.EndsWith(".png") || fname.EndsWith(".jpg") || fname.EndsWith(".jpeg") || fname.EndsWith(".bmp") || fname.EndsWith(".gif"))
                     {
-                        fileNames.Add(fname);
+                        fileNames.Add(file);
                     }
                 }
                 // Shorter names sort first, so "10.png" follows "9.png" instead of landing between
