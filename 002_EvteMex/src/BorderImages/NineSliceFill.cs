@@ -79,8 +79,8 @@ namespace BorderImages
                 // left between the borders; otherwise only the corners appear.
                 if (rect.Height - t.Vertical > 0 && img.Height - t.Vertical > 0)
                 {
-                    // The left and right strips sample from one pixel below t.Top.
-                    dc.DrawImage(img, new Rect(0, 0 + t.Top, t.Left, rect.Height - t.Vertical), new Rect(0, t.Top + 1, t.Left, img.Height - t.Vertical));
+                    // The left and right strips sample from t.Top.
+                    dc.DrawImage(img, new Rect(0, 0 + t.Top, t.Left, rect.Height - t.Vertical), new Rect(0, t.Top, t.Left, img.Height - t.Vertical));
                 }
 
                 if (rect.Width - t.Horizontal > 0 && img.Width - t.Horizontal > 0)
@@ -90,7 +90,7 @@ namespace BorderImages
 
                 if (rect.Height - t.Vertical > 0 && img.Height - t.Vertical > 0)
                 {
-                    dc.DrawImage(img, new Rect(rect.Width - t.Right, t.Top, t.Right, rect.Height - t.Vertical), new Rect(img.Width - t.Right, t.Top + 1, t.Right, img.Height - t.Vertical));
+                    dc.DrawImage(img, new Rect(rect.Width - t.Right, t.Top, t.Right, rect.Height - t.Vertical), new Rect(img.Width - t.Right, t.Top, t.Right, img.Height - t.Vertical));
                 }
 
                 if (rect.Width - t.Horizontal > 0 && img.Width - t.Horizontal > 0)
