@@ -210,7 +210,6 @@ namespace ChatClient
         public override void ReceiveTextMessage(string userid, string groupid, byte[] buff, DateTime? occurreTime, string guid, bool notifyMsg = true)
         {
             TalkBase.ChatMessageRecord chatrecord = OnChatRecordReceived(userid, buff);
-            chatRecordPersister.InsertChatMessageRecord(chatrecord);
             if ((object)TextMessageReceived != null) {
                 TextMessageReceived(userid, groupid, buff, occurreTime, guid, notifyMsg);
             }
@@ -307,6 +306,9 @@ namespace ChatClient
         public override void ReceiveTransferedMultiMedia(TalkBase.MultiMediaChatMessageTransferedContract chatRequest)
         {
             TalkBase.ChatMessageRecord record = chatRecordPersister.GetChatMessageRecord4GUID(chatRequest.TransferedGuid);
+            if (record == null) {
+                return;
+            }
             TalkBase.IUnit unit = contactStore.FindUnitAndLoad(chatRequest.AccepterID);
             TalkBase.ChatMessageRecord recordForSelf = new TalkBase.ChatMessageRecord(contactStore.GetSelf().ID, chatRequest.AccepterID, unit.UnitType == UnitType.Group, record.ChatMessageType, record.SourceFileUrl, record.ThumbnailUrl);
             OnChatRecordReceived(contactStore.GetSelf().ID, recordForSelf);
@@ -1657,7 +1659,7 @@ namespace ChatClient
         public void RefreshUser(string userId)
         {
             bool needupload = !contactStore.ContainsUser(userId);
-            if (!needupload) {
+            if (needupload) {
                 contactStore.GetUser(userId);
                 return;
             }
