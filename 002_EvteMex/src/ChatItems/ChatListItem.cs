@@ -40,10 +40,11 @@ namespace ChatItems
         {
             // Loads the whole bitmap just to read its height; the caller caps the result at 100 to
             // match the picture's MaxHeight.
-            var picture = new  CPF.Drawing.Bitmap((CPF.Drawing.Image)fileUrl);
-
-           int pictureheight =  picture.Height;
-            return pictureheight;
+            using (var picture = new  CPF.Drawing.Bitmap((CPF.Drawing.Image)fileUrl))
+            {
+                int pictureheight =  picture.Height;
+                return pictureheight;
+            }
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
