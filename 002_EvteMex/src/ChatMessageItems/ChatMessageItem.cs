@@ -37,11 +37,11 @@ namespace ChatMessageItems
                 int num3 = this.GetImageHeight(dataContext.contentImg);
                 if (num3 >= 100)
                 {
-                    num2 = 100;
+                    num = 100;
                 }
                 else
                 {
-                    num2 = num3;
+                    num = num3;
                 }
             }
             base.Children.Add(new Grid
@@ -179,8 +179,10 @@ namespace ChatMessageItems
         [MethodImpl(MethodImplOptions.NoInlining)]
         private int GetImageHeight(string imagePath)
         {
-            Bitmap bitmap = new Bitmap((Image) imagePath);
-            return bitmap.Height;
+            using (Bitmap bitmap = new Bitmap((Image) imagePath))
+            {
+                return bitmap.Height;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
