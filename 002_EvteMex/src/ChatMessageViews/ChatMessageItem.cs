@@ -129,9 +129,16 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 			}
 			else
 			{
-				// A local source is copied directly; File.Copy throws if savePath already exists,
-				// and in this async void method that exception is not caught here.
-				File.Copy(record.SourceFileUrl, savePath);
+				// A local source is copied directly; when savePath already exists or the source is
+				// missing, the user is told why nothing was saved.
+				try
+				{
+					File.Copy(record.SourceFileUrl, savePath);
+				}
+				catch (IOException ex)
+				{
+					Utilities.UiResources.ShowMessage(ex.Message);
+				}
 			}
 		}
 	}
@@ -140,8 +147,11 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 	{
 		string text = Resources.StringDecryptor.GetStringAt(1012);
 		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
-		// This assumes the record exists; unlike the other record lookups there is no null check
-		// before SpeakerID is read.
+		// Like the other record lookups, a missing record means nothing is shared.
+		if (chatMessageRecord == null)
+		{
+			return;
+		}
 		ChatRecords.ChatInputRecord chatInputRecord = new ChatRecords.ChatInputRecord(this.messageId, chatMessageRecord.SpeakerID, text);
 		Login.LoginWindow.mainWin.ShowGroupNotification(this.Caption(), chatInputRecord);
 	}
