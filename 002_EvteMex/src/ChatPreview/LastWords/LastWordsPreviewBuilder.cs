@@ -51,12 +51,12 @@ namespace ChatPreview.LastWords
                     if (item.IsUser)
                     {
                         Login.LoginWindow.mainWin.OpenUserChat(jsr, false);
-                        // When the contact has no open chat session the preview is empty, although
-                        // the summary above has already been refreshed.
+                        // When the contact has no open chat session the preview is the photo label,
+                        // and no file panel is touched.
                         bool flag = ChatRegistry.ChatSessionCache.HasChatSession(item.ID);
                         if (!flag)
                         {
-                            return "";
+                            return re;
                         }
                         ChatSessions.ChatSession f = ChatRegistry.ChatSessionCache.FindChatSession(item.ID);
                         if (f != null && f.GetChatPanel() != null)
