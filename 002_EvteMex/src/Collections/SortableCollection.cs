@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 namespace Collections
@@ -90,8 +92,8 @@ namespace Collections
 		{
 			foreach (T s in collection)
 			{
-				// Writes to Items directly, so no change notice is raised for the added elements.
-				Items.Add(s);
+				// Add raises the change notice for each added element.
+				Add(s);
 			}
 		}
 
@@ -140,9 +142,11 @@ namespace Collections
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Sort(Comparison<T> comparison)
 		{
-			// Items is sorted in place, bypassing the notifying methods, so no change notice is
-			// raised; an empty list gives right = -1 and the call does nothing.
+			// Items is sorted in place, bypassing the notifying methods, so a reset notice is
+			// raised afterwards; an empty list gives right = -1 and the call does nothing.
 			SortableCollection<T>.QuickSort(Items, 0, Items.Count - 1, comparison);
+			OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		/// <param name="items"></param>
