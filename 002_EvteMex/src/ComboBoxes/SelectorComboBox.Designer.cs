@@ -57,7 +57,7 @@ namespace ComboBoxes
 			DropDownPanel.MarginBottom   = 1;
 			DropDownPanel.MinHeight 	 = 20;
 			DropDownPanel.MaxWidth 		 = 500;
-			DropDownPanel[nameof(Width)] = (BindingDescribe)((object)this, nameof(Width), new Func<object, object>(e => (FloatField)((CPF.Drawing.Size)e).Width));
+			DropDownPanel[nameof(Width)] = (BindingDescribe)((object)this, nameof(Width), new Func<object, object>(e => (FloatField)e));
 			
 			var itemsPanel =  this.ItemsPanel.CreateElement();
 			itemsPanel.Name = "Panel";
