@@ -266,7 +266,7 @@ namespace Dialogs
         private void mytextinput(object sender, CPF.Input.TextInputEventArgs e)
         {
             //使用正则表达式来判断是否输入非法字符
-            string pattern = "[^\"'><;%]+";
+            string pattern = "[\"'><;%]+";
             if (Regex.Match(e.Text, pattern).Success)
             {
                 e.Handled = true;
