@@ -28,7 +28,7 @@ namespace EvteMex.Flat.Linux.Controls
             
 
             } }, itemsHost } });
-            if (this.IsExpanded)
+            if (this.IsExpanded && itemsHost.Parent == null)
             {
                 this.FindPresenterByName<Panel>("presenter").Children.Add(itemsHost);
             }
