@@ -503,8 +503,11 @@ namespace EvteMex.Flat.Linux.Controls
 			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(operatorID);
 			CydebexUser cydebexUser2 = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
 			string text = ((((UserBase)cydebexUser).ID == AppServices.GetChatContext().AccountId()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
-			string text2 = (isOperatorReject ? string.Format(StringDecryptor.GetStringAt(13148), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID) : string.Format(StringDecryptor.GetStringAt(36790), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID, text));
-			filePanel.AddSystemTip(text2);
+			if (cydebexUser2 != null)
+			{
+				string text2 = (isOperatorReject ? string.Format(StringDecryptor.GetStringAt(13148), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID) : string.Format(StringDecryptor.GetStringAt(36790), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID, text));
+				filePanel.AddSystemTip(text2);
+			}
 		}
 
 		/// <summary>
