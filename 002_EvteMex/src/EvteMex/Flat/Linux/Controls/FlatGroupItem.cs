@@ -27,7 +27,7 @@ namespace EvteMex.Flat.Linux.Controls
             root.PresenterFor = this;
             root.MarginLeft = 0f;
             root.MinWidth = 999;
-            root["IsVisible"] = new ValueTuple<object, string, Func<object, object>>(this, "IsExpanded", p => (bool)p ? Visibility.Visible : Visibility.Collapsed);
+            root["Visibility"] = new ValueTuple<object, string, Func<object, object>>(this, "IsExpanded", p => (bool)p ? Visibility.Visible : Visibility.Collapsed);
 
             this.Children.Add(new StackPanel()
             {
@@ -76,7 +76,7 @@ namespace EvteMex.Flat.Linux.Controls
                     root
                 }
             });
-            if (this.IsExpanded) this.FindPresenterByName<Panel>("PART_HeadPanel").Children.Add(root);
+            if (this.IsExpanded && root.Parent == null) this.FindPresenterByName<Panel>("PART_HeadPanel").Children.Add(root);
         }
 
         [PropertyChanged("IsExpanded")]
