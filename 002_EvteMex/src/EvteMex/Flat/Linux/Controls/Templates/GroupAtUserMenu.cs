@@ -210,13 +210,15 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         }
         public void TopButtonEnter()
         {
-            this.topButton.Source = "res://EvteMex.Flat.Linux/search_group_cross_over.png";
+            if (this.topButton != null)
+                this.topButton.Source = "res://EvteMex.Flat.Linux/search_group_cross_over.png";
         }
 
         public void TopButtonLeave()
         {
 
-            this.topButton.Source = "res://EvteMex.Flat.Linux/search_group_cross.png";
+            if (this.topButton != null)
+                this.topButton.Source = "res://EvteMex.Flat.Linux/search_group_cross.png";
         }
         /// <summary>
         /// check true adds the account's user; false removes the first item whose ID matches, and
