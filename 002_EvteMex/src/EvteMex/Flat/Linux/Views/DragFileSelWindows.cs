@@ -26,7 +26,6 @@ namespace EvteMex.Flat.Linux.Views
             // DialogResult starts as null. Only OK sets it to true, so cancel, the close button
             // and any other close all leave it null.
             base.DialogResult = null;
-            this.InitializeComponent();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)] protected override void InitializeComponent()
