@@ -561,18 +561,25 @@ namespace EvteMex.Flat.Linux.Views
                 disabledConfirmButton.Visibility = Visibility.Visible;
             }
 
-            SelectedMembers = new Collection<MemberItem>();
+            var visibleItems = candidateListBox.Items;
+            var keptMembers = new Collection<MemberItem>();
+            foreach (MemberItem kept in SelectedMembers)
+            {
+                // Picks hidden by the current search are kept, since the list box cannot report them.
+                if (visibleItems == null || visibleItems.IndexOf(kept) < 0)
+                    keptMembers.Add(kept);
+            }
+            SelectedMembers = keptMembers;
             foreach (MemberItem selUser in selection)
             {
                 // Selected items are matched back to AllCandidates by ID, so SelectedMembers holds
                 // the instances from AllCandidates and not whatever the list box returned.
                 var selUserBdd = AllCandidates.Find(f => f.ID == selUser.ID);
-                // If any selected item is the creator or has no match, the method returns at once.
-                // SelectedMembers then keeps only the items added so far, and the right-hand list
-                // and the count text are not updated for this click.
+                // A selected item that is the creator or has no match is skipped, and the
+                // remaining picks are still added.
                 if (selUserBdd == null || selUserBdd.ID == creatorId)
                 {
-                    return;
+                    continue;
                 }
                 // Inserting at 0 reverses the selection order. Picking A, B, C in that order shows
                 // C, B, A.
@@ -590,6 +597,7 @@ namespace EvteMex.Flat.Linux.Views
             }
             else
             {
+                disabledConfirmButton.Visibility = Visibility.Collapsed;
                 // The count text is built as prefix + count + suffix. For example, 3 picks show
                 // the "participating_in_discussions2" text, then "3", then the "people" text.
                 selectedCountText.Text = (string) Translations["participating_in_discussions2"] + SelectedMembers.Count.ToString() + (string) Translations["people"];
