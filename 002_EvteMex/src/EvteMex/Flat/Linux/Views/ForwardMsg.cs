@@ -627,6 +627,7 @@ namespace EvteMex.Flat.Linux.Views {
                             var isUser = item.IsUser;
                             if (isUser) {
                                 var itemI = this.userResultList.Items;
+                                if (itemI == null) continue;
                                 foreach (ChatSummary temp1 in itemI) {
                                     if (item.ID == temp1.ID) {
                                         int idx = this.searchUserItems.IndexOf(temp1);
@@ -636,6 +637,7 @@ namespace EvteMex.Flat.Linux.Views {
                                 }
                             } else {
                                 var itemg = this.groupResultList.Items;
+                                if (itemg == null) continue;
                                 foreach (ChatSummary temp1 in itemg) {
                                     if (item.ID == temp1.ID) {
                                         int idx = this.searchGroupItems.IndexOf(temp1);
@@ -847,7 +849,7 @@ namespace EvteMex.Flat.Linux.Views {
             }
 
 
-            if (this.friendListModel.FriendListModelList != null) {
+            if (this.friendListModel != null && this.friendListModel.FriendListModelList != null) {
                 var friendModels = this.friendListModel.FriendListModelList;
                 foreach (var model in friendModels) {
                     var users = model.UserList;
@@ -916,7 +918,7 @@ namespace EvteMex.Flat.Linux.Views {
 
 
                 this.catalogs.Sort(this.catalogComparison);
-                this.RefreshFriendTree();
+                CPF.Threading.Dispatcher.MainThread.BeginInvoke(() => this.RefreshFriendTree());
 
             } catch (Exception ex) {
                 AvatarCache.LogCaller(ex);
