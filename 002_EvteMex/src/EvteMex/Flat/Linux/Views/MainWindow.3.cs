@@ -221,8 +221,8 @@ namespace EvteMex.Flat.Linux.Views
             CydebexGroup group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(myID, true);
 
             bool isUserObject = user != null;
-            // An empty MemberItem is the fallback when no user is found. In that case the
-            // group-box branch looks up the ID of this empty item, not myID.
+            // An empty MemberItem is the fallback when no user is found; the group-box branch
+            // then uses the group found for myID.
             MemberItem loginTime = new MemberItem();
 
             if (isUserObject)
@@ -249,13 +249,12 @@ namespace EvteMex.Flat.Linux.Views
             }
             else
             {
-                FlatChatGroupBox findResult = ChatSessionCache.FindGroupBox(((UserBase)loginTime).ID);
+                FlatChatGroupBox findResult = ChatSessionCache.FindGroupBox(myID);
 
-                if (findResult != null && findResult.IsInitialized)
+                if (findResult != null && findResult.IsInitialized && group != null)
                 {
-                    // This sets Name as the text but measures DisplayName for the width.
-                    findResult.nameBlock.Text = ((UserBase)loginTime).Name;
-                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
+                    findResult.nameBlock.Text = ((GroupBase)group).DisplayName;
+                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((GroupBase)group).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
                 }
             }
 
