@@ -61,17 +61,20 @@ namespace EvteMex.Flat.Linux.Views
                 var timer = new Timer();
                 timer.Interval = 1000;
                 // Ticks show 9 down to 1 and close on the tenth tick, about ten seconds after
-                // start. Elapsed fires off the UI thread, and after Close the same tick still sets
-                // the text to 0 and decrements.
+                // start. Elapsed fires off the UI thread, so each tick is posted to the UI thread;
+                // after Close the same tick still sets the text to 0 and decrements.
                 timer.Elapsed += (_s, _e) =>
                 {
-                    if (sec == 0)
+                    CPF.Threading.Dispatcher.MainThread.BeginInvoke(() =>
                     {
-                        timer.Stop();
-                        Close();
-                    }
-                    secText.Text = sec.ToString();
-                    sec--;
+                        if (sec == 0)
+                        {
+                            timer.Stop();
+                            Close();
+                        }
+                        secText.Text = sec.ToString();
+                        sec--;
+                    });
                 };
                 timer.Start();
             }
