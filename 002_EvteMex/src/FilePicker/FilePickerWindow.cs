@@ -579,10 +579,10 @@ internal class FilePickerWindow : Window
     public Task<string> SelectSavePathAsync(Window owner, string fileName)
     {
         mode = PickerMode.SaveFile;
-        // Stored before Show so InitializeComponent can copy it into the name box.
+        // Stored before ShowDialog so InitializeComponent can copy it into the name box.
         defaultFileName = fileName;
 
-        base.Show();
+        base.ShowDialog(owner);
 
         return pathResult.Task;
     }
