@@ -964,7 +964,7 @@ namespace FileTransferChat
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnFileTransStarted(ITransferingProject project)
 		{
-			HandleFileTransStarted(project);
+			uiDispatcher.ActionOnUI<ITransferingProject>(HandleFileTransStarted, project);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -1219,14 +1219,20 @@ namespace FileTransferChat
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void OnFileTransCompleted(ITransferingProject e)
 		{
+			uiDispatcher.ActionOnUI<ITransferingProject>(HandleFileTransCompleted, e);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void HandleFileTransCompleted(ITransferingProject e)
+		{
 			TransferingProject Project = (TransferingProject)e;
 			App.ChatFileTransfer.FileMessageItem item = GetItemByProject(Project);
 
 			if (item != null)
 			{
 				// Subscribers run before ResetState, so they still see the item in its
-				// transferring state. Unlike the disrupted, paused and resumed handlers, this runs
-				// on whatever thread raises the event, not through uiDispatcher.
+				// transferring state. Like the started handler, this runs through uiDispatcher,
+				// so the item that the started handler adds is there.
 				transferCompleted(Project);
 				
 				item.ResetState();
