@@ -417,10 +417,11 @@ namespace FileTransferUi
 				this.acceptButton.Visibility = CPF.Visibility.Hidden;
 				this.progressBar.Maximum = 1000.0;
 				// transferred * 1000 over totalSize gives tenths of a percent: 512 KB of 2048 KB
-				// is 524288 * 1000 / 2097152 = 250. A totalSize of zero throws here, which is why
-				// the constructor starts it at 1 and not 0. The product can overflow ulong only
+				// is 524288 * 1000 / 2097152 = 250. A totalSize of zero shows 0 rather than
+				// dividing; the constructor starts it at 1. The product can overflow ulong only
 				// for totals above about 18 PB.
-				this.progressBar.Value = (int)(this.transferred * 1000UL / this.totalSize);
+				ulong total = this.totalSize;
+				this.progressBar.Value = (total == 0UL) ? 0 : (int)(this.transferred * 1000UL / total);
 				DateTime dateTime = DateTime.Now;
 				TimeSpan timeSpan = dateTime - this.lastSpeedTime;
 				if (timeSpan.TotalSeconds >= 1.0)
@@ -474,12 +475,12 @@ namespace FileTransferUi
 		public async void PickSavePathAsync(string title, string defaultName)
 		{
 			// Only off Windows does a folder project open a folder picker. The project name is
-			// then appended directly to the chosen folder, with no separator added. On Windows a
+			// then combined with the chosen folder as a path. On Windows a
 			// folder still goes through the save-file dialog.
 			bool pickFolder = !RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && this.project.IsFolder;
 			Task<string> dialog = pickFolder ? global::AppResources.ResourceDialogs.ShowFolderDialog(this.ownerWindow, title) : global::AppResources.ResourceDialogs.ShowSaveFileDialog(this.ownerWindow, title, defaultName);
 			await dialog.ConfigureAwait(true);
-			string path = pickFolder ? dialog.Result + defaultName : dialog.Result;
+			string path = (pickFolder && !string.IsNullOrEmpty(dialog.Result)) ? global::System.IO.Path.Combine(dialog.Result, defaultName) : dialog.Result;
 			global::Assets.AvatarCache.GetLogger().LogWithTime(global::Resources.StringDecryptor.GetStringAt(51892) + path);
 			// An empty or null result, as when the dialog is closed, posts nothing, so the buttons
 			// stay as they are.
