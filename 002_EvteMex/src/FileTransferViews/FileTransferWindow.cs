@@ -57,8 +57,7 @@ namespace FileTransferViews
                 ClipToBounds = true,
                 Background = (ViewFill)Color.White,
                 MarginRight = 0f,
-                Width = 672f,
-                Height = 672f,
+                Size = SizeField.Fill,
                 Children =
                 {
                     new Grid()
