@@ -891,6 +891,8 @@ namespace FriendTree
                     Notifier.ShowMessage(StringDecryptor.GetStringAt(37576));
                     return;
                 }
+                if (String.IsNullOrEmpty(newName) || CatalogExists(newName))
+                    return;
                 CatalogItem catalog = GetCatalogByName(oldName);
                 if (catalog != null)
                 {
@@ -1042,7 +1044,7 @@ namespace FriendTree
                     return;
                 CydebexUser currentUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
                 // The current catalog comes from the user's stored catalog map, not from the tree.
-                string oldCatalog = currentUser.GetFriendCatalog(selected.ID);
+                string oldCatalog = currentUser.GetFriendCatalog(selected.ID) ?? "默认分组";
                 ItemPickerDialog picker = new ItemPickerDialog(oldCatalog, currentUser.GetFriendCatalogList());
                 if (Convert.ToBoolean(await ControlExtensions.ShowDialogCentered(picker, (Window)Root)))
                 {
