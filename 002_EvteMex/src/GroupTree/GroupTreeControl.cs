@@ -201,9 +201,17 @@ namespace GroupTree
                 }
                 else
                 {
-                    // This only rebinds the local variable; the stored group object and the tree
-                    // are left as they were.
-                    oldGroup = newGroup;
+                    // Puts the new group object in place of the stored one in its catalogue, then
+                    // rebuilds the tree.
+                    foreach (GroupModel catalog in this.groupCatalogueManager.GetAll())
+                    {
+                        int index = catalog.GroupList.IndexOf(oldGroup);
+                        if (index >= 0)
+                        {
+                            catalog.GroupList[index] = newGroup;
+                        }
+                    }
+                    this.TestAndShowGroupList();
                 }
             }
         }
