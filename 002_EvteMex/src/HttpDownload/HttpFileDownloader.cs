@@ -37,7 +37,8 @@ namespace HttpDownload
         private HttpDownloaderState state;
         /// <summary>
         /// Taken from the response Content-Length; an unknown length of -1 turns into
-        /// ulong.MaxValue after the cast.
+        /// ulong.MaxValue after the cast, until a background download completes with the count
+        /// received.
         /// </summary>
         private ulong contentLength;  //file length
 
@@ -195,7 +196,7 @@ namespace HttpDownload
                 }
                 // A stream that ends early returns null but leaves the partial file on disk,
                 // unlike the exception path, which deletes it.
-                if (num < contentLength)
+                if (num < contentLength && httpWebResponse.ContentLength >= 0)
                 {
                     this.ReleaseResources();
                     return null;
@@ -269,9 +270,10 @@ namespace HttpDownload
                 }
                 // A short count here covers both a user cancel and an early end of stream; both
                 // are reported as cancelled, and the partial file stays.
-                if (num < contentLength)
+                if (num < contentLength && (stopped || httpWebResponse.ContentLength >= 0))
                 {
                     this.state = HttpDownloaderState.Cancelled;
+                    stopped = true;
                     this.ReleaseResources();
                     if (this.Error != null)
                     {
@@ -283,7 +285,12 @@ namespace HttpDownload
                 else
                 {
                     fileStream.Flush();
+                    if (httpWebResponse.ContentLength < 0)
+                    {
+                        contentLength = num;
+                    }
                     this.state = HttpDownloaderState.Completed;
+                    stopped = true;
                     this.ReleaseResources();
                     if (this.Completed != null)
                     {
@@ -296,6 +303,7 @@ namespace HttpDownload
                 // Exceptions, including a failed request or write, delete the partial file and
                 // pass only the message text to Error; State is left as it was.
                 this.ReleaseResources();
+                stopped = true;
                 if (File.Exists(localFileName))
                 {
                     File.Delete(localFileName);
