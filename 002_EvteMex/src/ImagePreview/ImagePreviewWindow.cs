@@ -109,7 +109,7 @@ namespace ImagePreview
                 CloseButtonIcon = this.FindPresenterByName<Picture>("img_close");
                 if (_iamge == null)
                 {
-                    imgX = picture;
+                    imgX.Source = picture.Source;
                 }
                 else
                 {
