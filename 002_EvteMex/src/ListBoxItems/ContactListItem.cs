@@ -22,7 +22,7 @@ namespace ListBoxItems
         Bindings = {{"Text","房间名称",null,global::CPF.BindingMode.OneWay,null,null,null,null}}});
             this.Children.Add(new global::CPF.Controls.TextBlock() {
                                                                         Name="TextBlockDelete",PresenterFor=this.Parent,Width=20,Height=20,MarginRight=6,
-                                                                        FontSize=12,Visibility=global::CPF.Visibility.Visible,Text="xf014",Commands = { { "Click", "DeleteContact", (Func<UIElement, UIElement>)null, new object[] { this.DataContext } } }});
+                                                                        FontSize=12,Visibility=global::CPF.Visibility.Visible,Text="\uf014",Commands = { { "Click", "DeleteContact", (Func<UIElement, UIElement>)null, new object[] { this.DataContext } } }});
             Triggers.Add(new global::CPF.Styling.Trigger() { 
                 Property = "IsMouseOver", PropertyConditions = (e) => (bool)e && !IsSelected, Setters = { {"Background","#fbfcfd" } }
             });
