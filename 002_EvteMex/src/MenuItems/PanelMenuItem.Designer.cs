@@ -40,6 +40,7 @@ namespace MenuItems
 					iconPresenter
 				}
 			});
+			this.PopupPanel.Children.Add(itemsPanel);
 			
 			MarginLeft 				= 0;
 			MarginRight 			= 0;
