@@ -124,8 +124,8 @@ namespace MessageDialogs
                     this.btnNo.Content = Resources.StringDecryptor.GetStringAt(20772);
                     break;
                 case DialogKind.retryCancel:
-                    // retryCancel also shows one visible button, btnCancel, which maps to Yes.
-                    this.btnNo.Visibility = CPF.Visibility.Collapsed;
+                    // retryCancel shows both buttons. btnCancel maps to Yes and btnNo to Cancel.
+                    this.btnNo.Visibility = CPF.Visibility.Visible;
                     this.btnCancel.Content = Resources.StringDecryptor.GetStringAt(20766);
                     break;
                 case DialogKind.yesNo:
