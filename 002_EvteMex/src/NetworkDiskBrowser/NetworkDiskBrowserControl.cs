@@ -613,9 +613,8 @@ namespace NetworkDiskBrowser
             {
                 dir = Resources.StringDecryptor.GetStringAt(52522);
             }
-            // Because of ConfigureAwait(false), the rest of this method may run on a thread other
-            // than the UI thread.
-            string path = await AppResources.ResourceDialogs.ShowSaveFileDialog(ownerWindow, dir, fileOrDirName).ConfigureAwait(false);
+            // The rest of this method continues on the UI thread.
+            string path = await AppResources.ResourceDialogs.ShowSaveFileDialog(ownerWindow, dir, fileOrDirName);
             if (string.IsNullOrEmpty(path)) return;
 
             // Asks before overwriting an existing file or folder at the chosen destination. Any
@@ -637,35 +636,42 @@ namespace NetworkDiskBrowser
 
         async void DeleteSelected()
         {
-            // Same guard as download. Deletion works only on a selected item inside a real folder.
-            if (((showingDriveList || IsPersonalDisk) && (currentDirectoryPath == null)) || (fileListBox.SelectedValue == null)) return;
-
-            FileItem tag = fileListBox.SelectedValue as FileItem;
-
-            string tips = string.Format(Resources.StringDecryptor.GetStringAt(52448), tag.IsFile ? Resources.StringDecryptor.GetStringAt(8740) : Resources.StringDecryptor.GetStringAt(52484), tag.Name);
-            if (await Dialogs3.Notifier.ConfirmAsync(tips) != ConfirmResult.Yes) return;
-
-            if (pendingEntry != null && currentDirectoryPath == pendingEntry.GetName() && tag.Name == pendingEntry.GetPath())
+            try
             {
-                pendingEntry = null;
+                // Same guard as download. Deletion works only on a selected item inside a real folder.
+                if (((showingDriveList || IsPersonalDisk) && (currentDirectoryPath == null)) || (fileListBox.SelectedValue == null)) return;
+
+                FileItem tag = fileListBox.SelectedValue as FileItem;
+
+                string tips = string.Format(Resources.StringDecryptor.GetStringAt(52448), tag.IsFile ? Resources.StringDecryptor.GetStringAt(8740) : Resources.StringDecryptor.GetStringAt(52484), tag.Name);
+                if (await Dialogs3.Notifier.ConfirmAsync(tips) != ConfirmResult.Yes) return;
+
+                if (pendingEntry != null && currentDirectoryPath == pendingEntry.GetName() && tag.Name == pendingEntry.GetPath())
+                {
+                    pendingEntry = null;
+                }
+
+                List<string> fileList = new List<string>();
+                List<string> folderList = new List<string>();
+
+                if (tag.IsFile) fileList.Add(tag.Name);
+                else folderList.Add(tag.Name);
+
+                // Only the single selected item is sent, in either the file list or the folder list.
+                OperationResult or = ndiskOutter.Delete(ownerUserID, netDiskID, currentDirectoryPath, fileList, folderList);
+                if (!or.Succeed)
+                {
+                    Dialogs3.Notifier.ShowMessage(or.ErrorMessage);
+                }
+
+                // The list is reloaded whether or not the delete succeeded, so the view shows the
+                // server's actual state.
+                LoadDirectory(currentDirectoryPath, true);
             }
-
-            List<string> fileList = new List<string>();
-            List<string> folderList = new List<string>();
-
-            if (tag.IsFile) fileList.Add(tag.Name);
-            else folderList.Add(tag.Name);
-
-            // Only the single selected item is sent, in either the file list or the folder list.
-            OperationResult or = ndiskOutter.Delete(ownerUserID, netDiskID, currentDirectoryPath, fileList, folderList);
-            if (!or.Succeed)
+            catch (Exception ex)
             {
-                Dialogs3.Notifier.ShowMessage(or.ErrorMessage);
+                Dialogs3.Notifier.ShowMessage(ex.Message);
             }
-
-            // The list is reloaded whether or not the delete succeeded, so the view shows the
-            // server's actual state.
-            LoadDirectory(currentDirectoryPath, true);
         }
 
         void OnTransferDisruptted(string name, bool isUpload, FileTransDisrupttedType disrupttedType, string cause)
