@@ -255,11 +255,11 @@ namespace OrgTree {
                 }
                 ContactModel userNode=new ContactModel(new MemberItem((CydebexUser)user));
                 orgNode.OrgModelList.Add(userNode);
-                // The member is recorded in the lookup only if the department already had members
-                // when the tree was loaded.
-                if(usersByOrg.Get(user.OrgID)!=null){
-                    usersByOrg.Get(user.OrgID).Add(userNode);
+                // The member is recorded in the lookup, creating the department's list if needed.
+                if(!usersByOrg.Contains(user.OrgID)){
+                    usersByOrg.Add(user.OrgID,new List<ContactModel>());
                 }
+                usersByOrg.Get(user.OrgID).Add(userNode);
             }
             return true;
         }
