@@ -191,7 +191,7 @@ namespace Registration
 
         private void EMailOneEventInput(object sender, TextInputEventArgs e)
         {
-            string pattern = @"[^\w]";
+            string pattern = @"[^\w@.\-+]";
             if (Regex.Match(e.Text, pattern).Success)
             {
                 e.Handled = true;
