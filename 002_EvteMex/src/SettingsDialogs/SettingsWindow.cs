@@ -98,7 +98,7 @@ namespace SettingsDialogs
                         },
                         Commands =
                         {
-                            { "MouseLeave", (e, g) => { DragMove(); } }
+                            { "MouseDown", (e, g) => { DragMove(); } }
                         }
                     },
                     #endregion
