@@ -96,12 +96,15 @@ namespace TalkBridge
         }
 
         /// <summary>
-        /// No null check is made here, unlike the rename and remove handlers, so a catalog-added
-        /// notice needs a friend list to be present.
+        /// Like the rename and remove handlers, a catalog-added notice is skipped when there is
+        /// no friend list.
         /// </summary>
         private void HandleCatalogAdded(string catalogName)
         {
-            friendList.AddCatalog(catalogName, true,true);
+            if (friendList != null)
+            {
+                friendList.AddCatalog(catalogName, true,true);
+            }
         }
 
         private void OnFriendCatalogMoved(string friendID, string oldCatalog, string newCatalog)
@@ -110,11 +113,14 @@ namespace TalkBridge
         }
 
         /// <summary>
-        /// Needs a friend list to be present, because there is no null check.
+        /// Does nothing when there is no friend list.
         /// </summary>
         private void HandleFriendCatalogMoved(string friendID, string oldCatalog,string newCatalog)
         { 
-            friendList.MoveUserToCatalog(friendID,oldCatalog,newCatalog);
+            if (friendList != null)
+            {
+                friendList.MoveUserToCatalog(friendID,oldCatalog,newCatalog);
+            }
         }
         private void OnOrgRefreshed()
         {
@@ -342,9 +348,11 @@ namespace TalkBridge
             { }
             else if (unit.UnitType == TalkBase.UnitType.Group)
             {
-                // No null check is made here, so a group comment notice needs a group tree to be
-                // present.
-                groupTree.UpdateComment((TalkBase.IGroup)unit);
+                // A group comment notice is skipped when there is no group tree.
+                if (groupTree != null)
+                {
+                    groupTree.UpdateComment((TalkBase.IGroup)unit);
+                }
             }
             else
             {
