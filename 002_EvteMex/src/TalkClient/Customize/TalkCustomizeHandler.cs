@@ -548,7 +548,7 @@ namespace TalkClient.Customize
                         if (this.unhandledMessageManager != null)
                         {
                             this.client.OnChatRecordReceived(offlineMessage.SourceUserID, offlineMessage.Information);
-                            this.unhandledMessageManager.PushOrgMessage(offlineMessage.SourceUserID, offlineMessage.GroupID, informationType, info, offlineMessage.Tag);
+                            this.unhandledMessageManager.PushOrgMessage(offlineMessage.SourceUserID, offlineMessage.GroupID, informationType, offlineMessage.Information, offlineMessage.Tag);
                         }
                         else
                         {
