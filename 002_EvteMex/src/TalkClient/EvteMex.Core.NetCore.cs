@@ -106,6 +106,7 @@ namespace TalkClient
             catch (System.Exception ee)
             {
                 this.logger.Log(ee, "在启动的过程中发生了错误。", (ESBasic.Loggers.ErrorLevel)1);
+                throw;
             }
         }
         #region
