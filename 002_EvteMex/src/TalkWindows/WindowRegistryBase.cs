@@ -179,7 +179,7 @@ namespace TalkWindows
 		public CPF.Controls.Window OpenWindow(string id, string text, List<string> items)
 		{
 			// Each call replaces the slot without closing the previous window. The older window's
-			// Closing handler still nulls the slot, which can clear a newer window's reference.
+			// Closing handler clears the slot only while the slot still holds that window.
 			taggedWindow = CreateTaggedWindow(id, text, items);
 			// The Tag holds the id so GetOpenWindow can match it later.
 			taggedWindow.Tag =  id;
@@ -190,7 +190,8 @@ namespace TalkWindows
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnTaggedWindowClosing(object sender, CPF.Controls.ClosingEventArgs args)
 		{
-			taggedWindow = null;
+			if (ReferenceEquals(sender, taggedWindow))
+				taggedWindow = null;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -228,7 +229,8 @@ namespace TalkWindows
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnSessionWindowClosing(object sender, CPF.Controls.ClosingEventArgs args)
 		{
-			sessionWindow = null;
+			if (ReferenceEquals(sender, sessionWindow))
+				sessionWindow = null;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
