@@ -28,10 +28,9 @@ namespace TextUtilities
                     strActSize = MeasureText(tempStr, font);
                     if (strActSize.Width >= width)
                     {
-                        // Drops two characters to make room for the ellipsis; this needs at least
-                        // two characters here, so a first character already at or past the width
-                        // fails.
-                        tempStr = tempStr.Substring(0, tempStr.Length - 2);
+                        // Drops up to two characters to make room for the ellipsis; a first
+                        // character already at or past the width leaves only the ellipsis.
+                        tempStr = tempStr.Substring(0, Math.Max(0, tempStr.Length - 2));
                         tempStr += "...";
                         return tempStr;
                     }
