@@ -21,10 +21,13 @@ namespace Ui.GridCells.Actions
         {
             base.OnInitialized();
 
-            // Only the first line of the tag is shown on the button; a null tag throws here,
-            // unlike the later property-changed handler, which checks for null.
-            string index = UiResources.SplitLines(btnSub.Tag.ToString())[0];
-            this.btnSub.Content = index;
+            // Only the first line of the tag is shown on the button; a null tag is skipped here,
+            // like the later property-changed handler, which checks for null.
+            if (btnSub.Tag != null)
+            {
+                string index = UiResources.SplitLines(btnSub.Tag.ToString())[0];
+                this.btnSub.Content = index;
+            }
 
             string codeName = this.Cell.Column.Binding.SourcePropertyName;
             if (codeName == StringDecryptor.GetStringAt(47740))
