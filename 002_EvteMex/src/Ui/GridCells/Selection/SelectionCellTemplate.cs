@@ -111,6 +111,7 @@ namespace Ui.GridCells.Selection
                     }
                     currwntRow.IsSelected = false;
 
+                    findText();
                     if(type == 0)
                     {
                         // Removal breaks right after the first match, since changing the
