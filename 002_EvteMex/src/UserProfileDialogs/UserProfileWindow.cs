@@ -511,7 +511,7 @@ namespace UserProfileDialogs
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FilterPasswordInput(object sender, CPF.Input.TextInputEventArgs args)
         {
-            string pattern = "[^|]+$";
+            string pattern = "[|]";
 
             if (Regex.Match(args.Text, pattern).Success)
             {
