@@ -336,7 +336,7 @@ namespace Utilities
                     AM = "下午";
                 }
 
-                var time = date.ToString("tt");
+                var time = date.ToString("tt hh:mm");
                 // "tt" can be empty or not Chinese in some cultures, so the Chinese marker is
                 // prefixed when it is missing.
                 if (time.Contains(AM) == false)
