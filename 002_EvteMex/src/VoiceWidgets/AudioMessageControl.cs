@@ -318,11 +318,11 @@ namespace VoiceWidgets
                 {
                     // The play area is 22x22, offset 27 px right for the sender's side or 3 to 6
                     // px for the other side, to cover the icon.
-                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 0x1b), (float) (this.GetCountPosition().Y + 0x18), (float) 0x16, (float) 0x16);
+                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 0x1b), (float) this.GetCountPosition().Y, (float) 0x16, (float) 0x16);
                 }
                 else
                 {
-                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 6f), (float) (this.GetCountPosition().Y + 0x18), (float) 0x16, (float) 0x16);
+                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 6f), (float) this.GetCountPosition().Y, (float) 0x16, (float) 0x16);
                 }
             }
             else
@@ -330,11 +330,11 @@ namespace VoiceWidgets
                 this.SetBounds(new Rect(this.GetCountPosition().X, this.GetCountPosition().Y, 50f, 27f));
                 if (this.GetIsSelf())
                 {
-                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 0x1b), (float) (this.GetCountPosition().Y + 7f), (float) 0x16, (float) 0x16);
+                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 0x1b), (float) this.GetCountPosition().Y, (float) 0x16, (float) 0x16);
                 }
                 else
                 {
-                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 3f), (float) (this.GetCountPosition().Y + 7f), (float) 0x16, (float) 0x16);
+                    this.PlayButtonBounds = new Rect((float) (this.GetCountPosition().X + 3f), (float) this.GetCountPosition().Y, (float) 0x16, (float) 0x16);
                 }
             }
         }
