@@ -33,9 +33,10 @@ namespace DefinitionParsingSchema
         /// </summary>
         public override DataSchema GetDataSchema<TEntityType>(string entityName)
         {
-            // Cached per type only; a different entityName on a later call for the same type does
-            // not requery.
-            if (dataSchemaManager.Contains(typeof(TEntityType)))
+            // The caches here and in the base class are keyed by type only, so they hold just the
+            // schema of the type's default table; a different entityName is always read afresh.
+            bool useCache = entityName == null || entityName == ESBasic.Helpers.TypeHelper.GetClassSimpleName(typeof(TEntityType));
+            if (useCache && dataSchemaManager.Contains(typeof(TEntityType)))
             {
                 return dataSchemaManager.Get(typeof(TEntityType));
             }
@@ -66,6 +67,11 @@ namespace DefinitionParsingSchema
 
 
             // No field list is passed here, unlike the column list loaders.
+            if (!useCache)
+            {
+                return DataSchemaHelper.DistillSchema(typeof(TEntityType), autoPropertyName, hasSet, null);
+            }
+
             DataSchema dataSchema = base.GetDataSchema<TEntityType>(autoPropertyName, hasSet, null);
             dataSchemaManager.Add(typeof(TEntityType), dataSchema);
             return dataSchema;
