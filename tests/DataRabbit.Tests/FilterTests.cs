@@ -74,5 +74,13 @@ namespace DataRabbit.Tests
             Assert.True(tree.Predicate(group, Quicker));
             Assert.False(tree.Predicate(group.GetRange(1, 2), Quicker));
         }
+
+        [Fact]
+        public void GroupMaxAndMinSkipNullValues()
+        {
+            List<Person> group = new List<Person> { new Person { Name = "bob" }, new Person { Name = null }, new Person { Name = "anna" } };
+            Assert.True(new SingleGroupFilterTree(AggregateQueryType.Max, "Name", "bob", ComparisonOperators.Equal).Predicate(group, Quicker));
+            Assert.True(new SingleGroupFilterTree(AggregateQueryType.Min, "Name", "anna", ComparisonOperators.Equal).Predicate(group, Quicker));
+        }
     }
 }

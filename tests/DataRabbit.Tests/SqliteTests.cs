@@ -48,6 +48,31 @@ namespace DataRabbit.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void CustomTableOfAnEntityGetsItsOwnKey()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "rabbit_" + Guid.NewGuid().ToString("N") + ".db");
+            TransactionScopeFactory factory = new TransactionScopeFactory();
+            factory.DataConfiguration = new SqliteDataConfiguration { DataBaseName = file };
+            factory.Initialize();
+            try
+            {
+                factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatRecord (Id integer primary key autoincrement, Speaker text, Content text)");
+                factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatArchive (Speaker text primary key, Id integer, Content text)");
+                factory.NewTransactionScope().NewOrmAccesser<ChatRecord>().Insert(new ChatRecord { Id = 1, Speaker = "anna", Content = "a" });
+
+                IOrmAccesser<ChatRecord> archive = factory.NewTransactionScope().NewOrmAccesser<ChatRecord>("ChatArchive");
+                archive.Insert(new ChatRecord { Id = 7, Speaker = "bob", Content = "b" });
+                Assert.Equal(7, archive.GetOne("bob").Id);
+                Assert.Equal("anna", factory.NewTransactionScope().NewOrmAccesser<ChatRecord>().GetOne(1).Speaker);
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(file);
+            }
+        }
     }
 
     public class ChatRecord
