@@ -132,7 +132,7 @@ namespace PasswordDialogs
                         },
                         Commands=
                         {
-                            ["MouseMove"]=new Action<CpfObject, object>((e,f)=>DragMove()),
+                            ["MouseDown"]=new Action<CpfObject, object>((e,f)=>DragMove()),
                         }
                     },
                     new Panel
@@ -263,7 +263,7 @@ namespace PasswordDialogs
 
         private void PasswordTextBox_TextInput(object sender, TextInputEventArgs args)
         {
-            var pattern = @"[A-Za-z0-9]+";
+            var pattern = @"[^A-Za-z0-9]";
             if (Regex.Match(args.Text, pattern).Success)
             {
                 args.Handled = true;
