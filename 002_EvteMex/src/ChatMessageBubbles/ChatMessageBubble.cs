@@ -185,6 +185,8 @@ namespace ChatMessageBubbles
         public void ExecuteFourthAction()
         {
             TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            if (tcRecord == null)
+                return;
             if (tcRecord.IsSnapchat2)
                 Dialogs3.Notifier.ShowMessage("阅后即焚的消息不能转发");
             ChatRecords.ChatInputRecord inputRecord = new ChatRecords.ChatInputRecord(messageGuid, tcRecord.SpeakerID, "");
