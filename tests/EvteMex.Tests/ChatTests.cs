@@ -306,6 +306,22 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void OrganisationChat_KeptWhileAway_IsStoredAndShownAsTheUnitsLastWords()
+        {
+            LogIn("10001", "alice123", "10003");
+            // The server keeps an organisation chat for a user who is away; after a relogon the main window asks for what waited (OnLogonResponse).
+            ChatMessageRecord all = new ChatMessageRecord("10003", "01", new ChatBoxContent2("while you were away"), true);
+            Field<Dictionary<string, List<OfflineMessage>>>(this.talkHandlers, "offlineMessages")["10001"] = new List<OfflineMessage>
+            {
+                new OfflineMessage { SourceUserID = "10003", GroupID = "01", InformationType = this.Types.OrgChat, Information = Serialize(all), Tag = "10003,01", TimeTransfer = DateTime.Now }
+            };
+            AppServices.GetChatContext().Session().RequestOfflineMessages();
+            WaitFor(() => LocalRecord(all.GUID) != null);
+            IUnit unit = (IUnit)AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().Get("01");
+            WaitFor(() => unit.LastWordsRecord != null && unit.LastWordsRecord.ChatContentString == "while you were away");
+        }
+
+        [Fact]
         public void NotDisturbAndTopChat_AreKeptByTheServer_ForTheNextLogin()
         {
             LogIn("10001", "alice123", "10003");

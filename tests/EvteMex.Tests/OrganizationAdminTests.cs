@@ -287,6 +287,28 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void EditingAUser_APasswordTypedTwice_BecomesItsPassword()
+        {
+            MainWindow2 admin = OpenAdminWindow();
+            UserListView users = admin.GetGuestPresenter();
+            ProgramHost.OnUi(() => users.OnDetailClick(new Button { Tag = Row(Field<DataGrid>(users, "userGrid"), "datagrid2", "10003")["datagrid9"] }, LeftButton()));
+            UserProfileDialogs.UserProfileWindow dialog = Shown<UserProfileDialogs.UserProfileWindow>();
+            ProgramHost.OnUi(() =>
+            {
+                foreach (string box in new[] { "P16", "P16S" })
+                {
+                    foreach (char c in "carol456")
+                    {
+                        Call(dialog.FindPresenterByName<Controls.PlaceholderTextBox>(box), "OnTextInput", new TextInputEventArgs(c.ToString()));
+                    }
+                }
+                Click(dialog.Find<Button>().Single(b => b.Content as string == "确认"));
+            });
+            WaitFor(() => CanLogOn(this.server.Port, "10003", "carol456"));
+            Assert.False(CanLogOn(this.server.Port, "10003", "carol123"));
+        }
+
+        [Fact]
         public void DisablingAUser_StopsItsLogon_AndEnablingLetsItBackIn()
         {
             using (Peer carol = new Peer(this.server.Port, "10003", "carol123"))
