@@ -32,7 +32,7 @@ namespace TreeViewItems2
             e.PresenterFor = this;
             e.MarginLeft = 0f;
             e.MinWidth = 188f;
-            e["IsVisible"] = new ValueTuple<object, string, Func<object, object>>(this, "$IsExpanded", o => (bool)o ? Visibility.Visible : Visibility.Collapsed);
+            e["Visibility"] = new ValueTuple<object, string, Func<object, object>>(this, "$IsExpanded", o => (bool)o ? Visibility.Visible : Visibility.Collapsed);
             this.Children.Add(new StackPanel
             {
                 MarginLeft = 0f,
