@@ -144,6 +144,19 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void ChangePassword_TypedLettersAndDigitsGoIn_AndTheForbiddenCharactersAreRefused()
+        {
+            MainWindow main = LogIn("10003", "carol123", "10001");
+            ProgramHost.OnUi(() =>
+            {
+                Dialogs.ChangePasswordDialog dialog = OpenFromMenu<Dialogs.ChangePasswordDialog>(main, "修改密码");
+                global::Controls.PlaceholderTextBox box = dialog.FindPresenterByName<global::Controls.PlaceholderTextBox>("tb_RetypePassword");
+                foreach (char c in "carol'4<56") Call(box, "OnTextInput", new CPF.Input.TextInputEventArgs(c.ToString()));
+                Assert.Equal("carol456", box.Text);
+            });
+        }
+
+        [Fact]
         public void ChangePassword_WithAWrongOldPassword_IsRefused()
         {
             ChangePassword(LogIn("10003", "carol123", "10001"), "carol999", "carol456", "carol456");
