@@ -203,6 +203,7 @@ namespace EvteMex.Tests
             using (Peer bob = this.Member("10002", "bob123"))
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
+                OpenChat(main, "G001");
                 ProgramHost.OnUi(() =>
                 {
                     // The admin's group list, in the organisation window that the main window's menu opens (the menu button's command is a
@@ -225,6 +226,8 @@ namespace EvteMex.Tests
                 ChangeGroupInfoContract renamed = bob.WaitFor<ChangeGroupInfoContract>(this.Types.GroupInfoChanged);
                 Assert.Equal(new[] { "G001", "Release team", "Welcome to the team.", "10001" }, new[] { renamed.GroupID, renamed.GroupName, renamed.Announce, renamed.OperatorID });
                 Assert.Equal("Release team", this.Stored("G001").Name);
+                // The open group chat shows the new name (MainWindow.RefreshUserDisplay).
+                WaitFor(() => ProgramHost.Invoke(() => main.GetGroupChatBoxes().Get("G001").nameBlock.Text) == "Release team");
 
                 ProgramHost.OnUi(() =>
                 {
