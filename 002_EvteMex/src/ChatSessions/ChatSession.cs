@@ -42,7 +42,7 @@ namespace ChatSessions
         /// <summary>
         /// The line under the name: organisation and position.
         /// </summary>
-        internal TextBlock pov9rwhSpQ;
+        internal TextBlock orgNameBlock;
 
         internal string userId;
 
@@ -109,7 +109,7 @@ namespace ChatSessions
                 Tag = user.ID,
                 Margin = StringDecryptor.GetStringAt(36598)
             };
-            pov9rwhSpQ = new TextBlock
+            orgNameBlock = new TextBlock
             {
                 Text = new MemberItem(user).OrgFullName,
                 MarginTop = 24f
@@ -138,7 +138,7 @@ namespace ChatSessions
             };
             ((CpfObject)grid2).Attacheds.Add<int>(Grid.RowIndex, 0);
             ((Panel)grid2).Children.Add(nameBlock);
-            ((Panel)grid2).Children.Add(pov9rwhSpQ);
+            ((Panel)grid2).Children.Add(orgNameBlock);
             ((Panel)grid).Children.Add(grid2);
             ((CpfObject)chatPanel).Attacheds.Add<int>(Grid.RowIndex, 1);
             ((Panel)grid).Children.Add(chatPanel);

@@ -31,8 +31,8 @@ namespace EvteMex.Flat.Linux.Views
             // The session whose ID matches the current one from AppServices is never changed here.
             if (form != null && sessionID != AppServices.GetChatContext().AccountId())
             {
-                if (form.pov9rwhSpQ != null)
-                    form.pov9rwhSpQ.Visibility = ControlExtensions.ToVisibility(show);
+                if (form.orgNameBlock != null)
+                    form.orgNameBlock.Visibility = ControlExtensions.ToVisibility(show);
             }
         }
 
@@ -241,7 +241,7 @@ namespace EvteMex.Flat.Linux.Views
                     if (!string.IsNullOrEmpty(((UserBase)loginTime).Position.Trim()))
                         orgName += StringDecryptor.GetStringAt(18334) + ((UserBase)loginTime).Position;
 
-                    findResult.pov9rwhSpQ.Text = orgName;
+                    findResult.orgNameBlock.Text = orgName;
                     // The label is sized to the measured width of the display name at size 18, so
                     // long names are not clipped.
                     findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
