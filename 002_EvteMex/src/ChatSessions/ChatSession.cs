@@ -271,7 +271,7 @@ namespace ChatSessions
         /// <summary>
         /// The user has put the current user on the blacklist: the panel refuses further sends.
         /// </summary>
-        internal void LkR9IM5uho()
+        internal void BlockSending()
         {
             if (chatPanel != null)
             {

@@ -25,7 +25,7 @@ namespace ChatStart
 			bool isFriend = resourceCenter.GetTalkDirectory().GetSelf().GetAllFriendList().Contains(user.ID);
 			if (isFriend)
 			{
-				// For a blacklisted friend, the open session, if there is one, has LkR9IM5uho
+				// For a blacklisted friend, the open session, if there is one, has BlockSending
 				// called on it, which blocks sending there. A friend who is not blacklisted only gets a notice, and no chat is
 				// started either way.
 				if (resourceCenter.Session().IsInBlackList(user.UserID))
@@ -33,7 +33,7 @@ namespace ChatStart
 					if (ChatSessionCache.HasChatSession(user.ID))
 					{
 						ChatSession session = ChatSessionCache.FindChatSession(user.ID);
-						session.LkR9IM5uho();
+						session.BlockSending();
 					}
 				}
 				else
