@@ -88,39 +88,39 @@ namespace EvteMex.Flat.Linux.Views
             #region IF_UseNewRecordShareFeature
             // The holder keeps the record so its GUID-matching predicates can be passed to Find
             // below.
-            var internalUnwapper = new ChatMessageHolder();
-            internalUnwapper.TargetRecord = record;
+            var holder = new ChatMessageHolder();
+            holder.TargetRecord = record;
             // The cached session item may be a one-to-one chat session or a group box. Each branch
             // below handles one of the two shapes, and an unknown session ID adds nothing.
-            object _currFormTabBarOrForm = ChatSessionCache.FindSessionItem(sessionID);
-            if (_currFormTabBarOrForm != null)
+            object sessionItem = ChatSessionCache.FindSessionItem(sessionID);
+            if (sessionItem != null)
             {
-                ChatSession form_SSO = _currFormTabBarOrForm as ChatSession;
-                FlatChatGroupBox cmmScFrm = _currFormTabBarOrForm as FlatChatGroupBox;
-                if (form_SSO != null && form_SSO.GetChatPanel() != null)
+                ChatSession session = sessionItem as ChatSession;
+                FlatChatGroupBox groupBox = sessionItem as FlatChatGroupBox;
+                if (session != null && session.GetChatPanel() != null)
                 {
                     // A record whose GUID is already in the list is dropped, so delivering the
                     // same record twice never adds it twice.
-                    ChatMessageRecord matchResult_form_SSO = form_SSO.GetChatPanel().messageRecords.Find(internalUnwapper.MatchesRecordGuid);
-                    if (matchResult_form_SSO != null)
+                    ChatMessageRecord existing = session.GetChatPanel().messageRecords.Find(holder.MatchesRecordGuid);
+                    if (existing != null)
                     {
                         // This returns from the whole method, so the group branch below is skipped
                         // as well.
                         return;
                     }
-                    form_SSO.GetChatPanel().messageRecords.Add(internalUnwapper.TargetRecord);
+                    session.GetChatPanel().messageRecords.Add(holder.TargetRecord);
                 }
 
-                if (cmmScFrm != null && cmmScFrm.filePanel != null)
+                if (groupBox != null && groupBox.filePanel != null)
                 {
                     // The group box matches with its own predicate and keeps the same rule, at
                     // most one entry per GUID.
-                    ChatMessageRecord matchResult_cmmScFrm = cmmScFrm.filePanel.messageRecords.Find(internalUnwapper.MatchesRecordGuidAlt);
-                    if (matchResult_cmmScFrm != null)
+                    ChatMessageRecord existing = groupBox.filePanel.messageRecords.Find(holder.MatchesRecordGuidAlt);
+                    if (existing != null)
                     {
                         return;
                     }
-                    cmmScFrm.filePanel.messageRecords.Add(internalUnwapper.TargetRecord);
+                    groupBox.filePanel.messageRecords.Add(holder.TargetRecord);
                 }
             }
             #endregion
