@@ -223,28 +223,28 @@ namespace EvteMex.Flat.Linux.Views
             bool isUserObject = user != null;
             // An empty MemberItem is the fallback when no user is found; the group-box branch
             // then uses the group found for myID.
-            MemberItem loginTime = new MemberItem();
+            MemberItem member = new MemberItem();
 
             if (isUserObject)
             {
-                loginTime = new MemberItem(user);
+                member = new MemberItem(user);
 
-                ChatSession findResult = ChatSessionCache.FindChatSession(((UserBase)loginTime).ID);
+                ChatSession findResult = ChatSessionCache.FindChatSession(((UserBase)member).ID);
 
                 if (findResult != null && findResult.IsInitialized)
                 {
-                    findResult.nameBlock.Text = ((UserBase)loginTime).DisplayName;
-                    string orgName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(((UserBase)loginTime).OrgID);
+                    findResult.nameBlock.Text = ((UserBase)member).DisplayName;
+                    string orgName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(((UserBase)member).OrgID);
 
                     // Position is trimmed before the check, so a position made only of whitespace
                     // adds no separator. Position must not be null here.
-                    if (!string.IsNullOrEmpty(((UserBase)loginTime).Position.Trim()))
-                        orgName += StringDecryptor.GetStringAt(18334) + ((UserBase)loginTime).Position;
+                    if (!string.IsNullOrEmpty(((UserBase)member).Position.Trim()))
+                        orgName += StringDecryptor.GetStringAt(18334) + ((UserBase)member).Position;
 
                     findResult.orgNameBlock.Text = orgName;
                     // The label is sized to the measured width of the display name at size 18, so
                     // long names are not clipped.
-                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)loginTime).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
+                    findResult.nameBlock.Width = TextMeasurer.MeasureText(((UserBase)member).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
                 }
             }
             else
@@ -261,12 +261,12 @@ namespace EvteMex.Flat.Linux.Views
             // Each panel is refreshed only when it is currently showing this ID.
             if (ConversationListView.CreateTimeLabel.Text == myID)
             {
-                ConversationListView.ShowUser(loginTime);
+                ConversationListView.ShowUser(member);
             }
 
             if (ReceivedNotices.CreateTimeLabel.Text == myID)
             {
-                ReceivedNotices.ShowUser(loginTime);
+                ReceivedNotices.ShowUser(member);
             }
 
             // This panel compares its Tag instead of its Text; the Tag is empty until the panel
