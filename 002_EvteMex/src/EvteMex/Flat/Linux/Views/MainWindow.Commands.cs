@@ -141,11 +141,11 @@ namespace EvteMex.Flat.Linux.Views
 			{
 				Items = new UIElement[]
 				{
-					new FlatMenuItem { Header = "在线", Commands = { { "Click", SetStatusOption2 } } },
-					new FlatMenuItem { Header = "离开", Commands = { { "Click", SetStatusOption3 } } },
-					new FlatMenuItem { Header = "忙碌", Commands = { { "Click", SetStatusOption4 } } },
-					new FlatMenuItem { Header = "请勿打扰", Commands = { { "Click", SetStatusOption5 } } },
-					new FlatMenuItem { Header = "隐身", Commands = { { "Click", SetStatusOption7 } } },
+					new FlatMenuItem { Header = "在线", Commands = { { "Click", SetStatusOnline } } },
+					new FlatMenuItem { Header = "离开", Commands = { { "Click", SetStatusLeave } } },
+					new FlatMenuItem { Header = "忙碌", Commands = { { "Click", SetStatusBusy } } },
+					new FlatMenuItem { Header = "请勿打扰", Commands = { { "Click", SetStatusNotDisturb } } },
+					new FlatMenuItem { Header = "隐身", Commands = { { "Click", SetStatusHide } } },
 					new FlatMenuItem { Header = "系统设置", Commands = { { "Click", MenuHandlerCache.OpenSettingsHandler ?? (MenuHandlerCache.OpenSettingsHandler = MenuHandlerCache.Instance.OpenSystemSettings) } } },
 					new FlatMenuItem { Header = "修改密码", Commands = { { "Click", MenuHandlerCache.OpenAboutHandler ?? (MenuHandlerCache.OpenAboutHandler = MenuHandlerCache.Instance.OpenAboutDialog) } } },
 					new FlatMenuItem { Header = "组织管理", Commands = { { "Click", ShowContactDialog } } },
@@ -296,27 +296,27 @@ namespace EvteMex.Flat.Linux.Views
 			ToggleWindowState();
 		}
 
-		private void SetStatusOption2(CpfObject e, object g)
+		private void SetStatusOnline(CpfObject e, object g)
 		{
 			ApplyMyStatus(UserStatus.Online);
 		}
 
-		private void SetStatusOption3(CpfObject e, object g)
+		private void SetStatusLeave(CpfObject e, object g)
 		{
 			ApplyMyStatus(UserStatus.Leave);
 		}
 
-		private void SetStatusOption4(CpfObject e, object g)
+		private void SetStatusBusy(CpfObject e, object g)
 		{
 			ApplyMyStatus(UserStatus.Busy);
 		}
 
-		private void SetStatusOption5(CpfObject e, object g)
+		private void SetStatusNotDisturb(CpfObject e, object g)
 		{
 			ApplyMyStatus(UserStatus.NotDisturb);
 		}
 
-		private void SetStatusOption7(CpfObject e, object g)
+		private void SetStatusHide(CpfObject e, object g)
 		{
 			ApplyMyStatus(UserStatus.Hide);
 		}
