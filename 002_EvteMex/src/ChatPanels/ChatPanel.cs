@@ -944,10 +944,10 @@ namespace ChatPanels
         /// Removes the message, the ChatInputRowPanel directly after it, and an emphasized TextItem
         /// directly before it. Last words are recomputed only when the deleted item was the newest.
         /// </summary>
-        internal void DeleteMsg(ChatControlBase cydebexChat)
+        internal void DeleteMsg(ChatControlBase item)
         {
             GuidMatcher matcher = new GuidMatcher();
-            int num = this.GetMessageList().IndexOf(cydebexChat);
+            int num = this.GetMessageList().IndexOf(item);
             // Measured before any removal, because the list shrinks below.
             bool flag = num == this.GetMessageList().Count - 1;
             if (this.GetMessageList().Count > num + 1)
@@ -958,7 +958,7 @@ namespace ChatPanels
                     this.GetMessageList().Remove(rowPanel);
                 }
             }
-            this.GetMessageList().Remove(cydebexChat);
+            this.GetMessageList().Remove(item);
             // Removing later entries does not shift earlier ones, so the preceding item is still
             // at num - 1.
             if (this.GetMessageList().Count > num - 1 && num > 0)

@@ -304,17 +304,17 @@ namespace FriendTree
         /// <summary>
         /// 根据User对象添加对应联系人
         /// </summary>
-        /// <param name="cydebexUserP"></param>
-        private void AddUser(CydebexUser cydebexUserP)
+        /// <param name="user"></param>
+        private void AddUser(CydebexUser user)
         {
             // Takes the same lock as AddUserToCatalog. The lock is re-entrant on the same thread,
             // so the nested lock does not deadlock.
             lock (lockerObj)
             {
-                if (cydebexUserP == null)
+                if (user == null)
                     return;
                 // Single adds refresh the tree at once, unlike the batch in LoadFriends.
-                AddUserToCatalog(new MemberItem(cydebexUserP), true);
+                AddUserToCatalog(new MemberItem(user), true);
             }
         }
 
@@ -384,12 +384,12 @@ namespace FriendTree
                             {
                                 // The entry is replaced with a new MemberItem rather than updated
                                 // in place, so the tree sees a new item at that index.
-                                MemberItem cydebexUserNew = new MemberItem(cydebexUser);
+                                MemberItem newMember = new MemberItem(cydebexUser);
                                 // The current user keeps the online-device signature after every
                                 // update, the same as in LoadFriends.
-                                if (cydebexUserNew.ID == AppServices.GetChatContext().AccountId())
-                                    cydebexUserNew.Signature = UiResources.GetOnlineDeviceTypes();
-                                item.UserList[i] = cydebexUserNew;
+                                if (newMember.ID == AppServices.GetChatContext().AccountId())
+                                    newMember.Signature = UiResources.GetOnlineDeviceTypes();
+                                item.UserList[i] = newMember;
                                 list = item.UserList;
                                 break;
                             }
@@ -440,23 +440,23 @@ namespace FriendTree
         /// <summary>
         /// 联系人状态变更
         /// </summary>
-        /// <param name="cydebexUserP">指定的联系人</param>
-        internal void OnUserStatusChanged(IUnit cydebexUserP)
+        /// <param name="user">指定的联系人</param>
+        internal void OnUserStatusChanged(IUnit user)
         {
-            UpdateUser(cydebexUserP);
+            UpdateUser(user);
         }
 
         /// <summary>
         /// 获取列中包含联系人的联系人列表
         /// </summary>
-        /// <param name="cydebexUserP">联系人</param>
+        /// <param name="user">联系人</param>
         /// <returns>联系人信息</returns>
-        private Collection<MemberItem> GetListByUser(IUser cydebexUserP)
+        private Collection<MemberItem> GetListByUser(IUser user)
         {
             try
             {
                 // A friend with no catalog is placed in "默认分组".
-                string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(cydebexUserP.ID) ?? "默认分组";
+                string catalogName = AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalog(user.ID) ?? "默认分组";
 
                 // Returns null both for an empty catalog name and for a name with no catalog in
                 // the list.

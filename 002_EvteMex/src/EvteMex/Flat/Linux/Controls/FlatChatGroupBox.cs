@@ -482,14 +482,14 @@ namespace EvteMex.Flat.Linux.Controls
 				return;
 			}
 			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(operatorID);
-			CydebexUser cydebexUser2 = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
+			CydebexUser affectedUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
 			// When the operator is the current user, a fixed string replaces the operator's
 			// display name.
 			string text = ((((UserBase)cydebexUser).ID == AppServices.GetChatContext().AccountId()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
 			// If the affected user is not in the cache, no tip is added.
-			if (cydebexUser2 != null)
+			if (affectedUser != null)
 			{
-				string text2 = (isGroupOperator ? string.Format(StringDecryptor.GetStringAt(13078), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID) : string.Format(StringDecryptor.GetStringAt(36744), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID, text));
+				string text2 = (isGroupOperator ? string.Format(StringDecryptor.GetStringAt(13078), ((UserBase)affectedUser).DisplayName, ((UserBase)affectedUser).UserID) : string.Format(StringDecryptor.GetStringAt(36744), ((UserBase)affectedUser).DisplayName, ((UserBase)affectedUser).UserID, text));
 				filePanel.AddSystemTip(text2);
 			}
 		}
@@ -501,11 +501,11 @@ namespace EvteMex.Flat.Linux.Controls
 				return;
 			}
 			CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(operatorID);
-			CydebexUser cydebexUser2 = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
+			CydebexUser affectedUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(userID);
 			string text = ((((UserBase)cydebexUser).ID == AppServices.GetChatContext().AccountId()) ? StringDecryptor.GetStringAt(36738) : ((UserBase)cydebexUser).DisplayName);
-			if (cydebexUser2 != null)
+			if (affectedUser != null)
 			{
-				string text2 = (isOperatorReject ? string.Format(StringDecryptor.GetStringAt(13148), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID) : string.Format(StringDecryptor.GetStringAt(36790), ((UserBase)cydebexUser2).DisplayName, ((UserBase)cydebexUser2).UserID, text));
+				string text2 = (isOperatorReject ? string.Format(StringDecryptor.GetStringAt(13148), ((UserBase)affectedUser).DisplayName, ((UserBase)affectedUser).UserID) : string.Format(StringDecryptor.GetStringAt(36790), ((UserBase)affectedUser).DisplayName, ((UserBase)affectedUser).UserID, text));
 				filePanel.AddSystemTip(text2);
 			}
 		}

@@ -322,13 +322,13 @@ namespace EvteMex.Flat.Linux.Views
                 this.friendListBox.Visibility = Visibility.Collapsed;
                 // Search results hold copies of the matching members, so their indexes have
                 // nothing to do with allMembers and selection must be matched again by ID below.
-                foreach (MemberItem cydebex in this.allMembers)
+                foreach (MemberItem member in this.allMembers)
                 {
                     // Contains is case sensitive and matches any part of the ID, display name or
                     // name.
-                    if (cydebex.ID.Contains(client) || cydebex.DisplayName.Contains(client) || cydebex.Name.Contains(client))
+                    if (member.ID.Contains(client) || member.DisplayName.Contains(client) || member.Name.Contains(client))
                     {
-                        this.searchResults.Add(new MemberItem(cydebex));
+                        this.searchResults.Add(new MemberItem(member));
                     }
                 }
                 // Clearing the selection before swapping Items keeps old indexes from being
@@ -418,13 +418,13 @@ namespace EvteMex.Flat.Linux.Views
             // The current user is taken out of the contact list because SureBtnDown always adds
             // the creator as a member.
             List<CydebexUser> list = LoginWindow.mainWin.GetSession().GetAllUsers();
-            CydebexUser cydebex = list.Find(delegate(CydebexUser user)
+            CydebexUser currentUser = list.Find(delegate(CydebexUser user)
             {
                 return (user.ID == AppServices.GetChatContext().AccountId());
             });
             // If the user is not in the list, Find returns null and Remove leaves the list
             // unchanged.
-            list.Remove(cydebex);
+            list.Remove(currentUser);
             foreach (CydebexUser mod in list)
             {
                 this.allMembers.Add(new MemberItem(mod));
@@ -458,9 +458,9 @@ namespace EvteMex.Flat.Linux.Views
                         List<string> list = new List<string>();
                         // The creator always comes first in the member list.
                         list.Add(AppServices.GetRapidPassiveEngine().CurrentUserID);
-                        foreach (MemberItem cydebex in this.selectedMembers)
+                        foreach (MemberItem member in this.selectedMembers)
                         {
-                            list.Add(cydebex.ID);
+                            list.Add(member.ID);
                         }
                         // initialMemberId starts as an empty string from the constructor, and is
                         // only added when set and not the creator.
@@ -579,22 +579,22 @@ namespace EvteMex.Flat.Linux.Views
         {
             Button btn = ((Button)(e));
             // Members are matched by the ID stored in the button's Tag.
-            foreach (MemberItem cydebex in this.selectedMembers)
+            foreach (MemberItem member in this.selectedMembers)
             {
-                if ((cydebex.ID == ((object)(btn.Tag)).ToString()))
+                if ((member.ID == ((object)(btn.Tag)).ToString()))
                 {
                     // The loop breaks right after Remove, because continuing to enumerate a
                     // changed collection would throw.
-                    this.selectedMembers.Remove(cydebex);
+                    this.selectedMembers.Remove(member);
                     // IndexOf finds the member only when it is the same instance held in
                     // allMembers; otherwise it gives -1.
-                    int index = this.allMembers.IndexOf(cydebex);
+                    int index = this.allMembers.IndexOf(member);
                     this.friendListBox.SelectedIndexs.Remove(index);
                     // Search results hold copies, so the matching row there is found by ID rather
                     // than by reference.
                     MemberItem item = this.searchResults.Find(delegate(MemberItem candidate)
                     {
-                        return (candidate.ID == cydebex.ID);
+                        return (candidate.ID == member.ID);
                     });
                     if ((item != null))
                     {
@@ -655,14 +655,14 @@ namespace EvteMex.Flat.Linux.Views
             // The row's DataContext is a copy made by the search, not the instance in allMembers.
             MemberItem tag = ((MemberItem)(e.DataContext));
             // The lookup is by ID, so ticking the same contact twice never adds it twice.
-            MemberItem cydebex = this.selectedMembers.Find(delegate(MemberItem candidate)
+            MemberItem existing = this.selectedMembers.Find(delegate(MemberItem candidate)
             {
                 return (candidate.ID == tag.ID);
             });
             bool flag = ((bool)(item.IsSelected));
             if (flag)
             {
-                if ((cydebex == null))
+                if ((existing == null))
                 {
                     // Newly chosen members are inserted at the front, so the most recent pick
                     // shows at the top.
@@ -671,9 +671,9 @@ namespace EvteMex.Flat.Linux.Views
             }
             else
             {
-                if ((cydebex != null))
+                if ((existing != null))
                 {
-                    this.selectedMembers.Remove(cydebex);
+                    this.selectedMembers.Remove(existing);
                 }
             }
             // The list is reassigned after each change so the right-hand list and the count stay

@@ -34,17 +34,17 @@ namespace EvteMex.Flat.Linux.Views
         /// Popup card for one member, built from the given member; the constructor reads caches and
         /// the phone lookup before InitializeComponent binds the fields.
         /// </summary>
-        internal PersonalData(MemberItem _cydebex)
+        internal PersonalData(MemberItem member)
         {
             this.LostFocus += talk_personaldata_LostFocus;
-            this.user = _cydebex;
+            this.user = member;
             time = System.DateTime.Now.ToString("yyyyMMdd");
-            org = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(_cydebex.OrgID);//转换成单位全称
+            org = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(member.OrgID);//转换成单位全称
             // Overwrites the phone on the passed member object itself, so the caller's item
             // carries the fetched value afterwards.
             user.Phone = ApiClient.GetInstance().QueryText(user.ID);
-            isFried = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(_cydebex.ID);
-            isMe = (_cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID);
+            isFried = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(member.ID);
+            isMe = (member.ID == AppServices.GetRapidPassiveEngine().CurrentUserID);
             // Friends and the current user get the remove-style icons; everyone else gets the
             // blacklist icons. The click action in addOrRemove branches on the same test, not on
             // the tooltip text.

@@ -38,17 +38,17 @@ namespace EvteMex.Flat.Linux.Controls.Templates
         /// Any failure here is swallowed, leaving the fields null; InitializeComponent then reads
         /// user and the resource names.
         /// </summary>
-        internal UserInfoMenu(MemberItem _cydebex)
+        internal UserInfoMenu(MemberItem member)
         {
             try
             {
-                user = _cydebex;
+                user = member;
                 time = DateTime.Now.ToString("yyyy-MM-dd");
                 orgFullName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(user.OrgID);
-                _cydebex.Phone = _cydebex.Phone;
+                member.Phone = member.Phone;
 
-                isFriend = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(_cydebex.ID);
-                isMe = _cydebex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID;
+                isFriend = AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(member.ID);
+                isMe = member.ID == AppServices.GetRapidPassiveEngine().CurrentUserID;
 
                 // Friends and the current user get the edit icon set; DelClick uses the same test
                 // to choose its action.
