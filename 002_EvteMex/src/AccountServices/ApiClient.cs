@@ -50,7 +50,7 @@ namespace AccountServices
         {
             EvteMex.SendSmsCodeContract contract = new EvteMex.SendSmsCodeContract(smsType, phoneTo);
 
-            byte[] result = engine.CustomizeOutter.Query(10, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.SendSmsCodeContract>(contract));
+            byte[] result = engine.CustomizeOutter.Query(EvteMex.BusinessInfoTypes.SendSmsCode, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.SendSmsCodeContract>(contract));
             return System.BitConverter.ToBoolean(result, 0);
         }
 
@@ -59,7 +59,7 @@ namespace AccountServices
         /// </summary>
         public string QueryText(string key)
         {
-            byte[] result = engine.CustomizeOutter.Query(22, Encoding.UTF8.GetBytes(key));
+            byte[] result = engine.CustomizeOutter.Query(EvteMex.BusinessInfoTypes.QueryText, Encoding.UTF8.GetBytes(key));
             if (result == null) return string.Empty;
 
             return Encoding.UTF8.GetString(result);
@@ -72,7 +72,7 @@ namespace AccountServices
         {
             EvteMex.ChangePhoneContract contract = new EvteMex.ChangePhoneContract(phone, clientValidateCode);
 
-            byte[] result = engine.CustomizeOutter.Query(23, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.ChangePhoneContract>(contract));
+            byte[] result = engine.CustomizeOutter.Query(EvteMex.BusinessInfoTypes.ChangePhone, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.ChangePhoneContract>(contract));
             return (TalkBase.ChangePhoneResult)System.BitConverter.ToInt32(result, 0);
         }
 
@@ -90,7 +90,7 @@ namespace AccountServices
             contract.Signature = signature;
             contract.Position = position;
 
-            byte[] result = engine.CustomizeOutter.Query(2031, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.ChangeUserInfo4Admin>(contract));
+            byte[] result = engine.CustomizeOutter.Query(EvteMex.BusinessInfoTypes.ChangeUserInfo4Admin, ESPlus.Serialization.CompactPropertySerializer.Default.Serialize<EvteMex.ChangeUserInfo4Admin>(contract));
             return ESPlus.Serialization.CompactPropertySerializer.Default.Deserialize<TalkBase.ReturnResultContract>(result, 0);
         }
     }
