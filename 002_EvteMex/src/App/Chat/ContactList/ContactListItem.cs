@@ -15,22 +15,22 @@ namespace App.Chat.ContactList {
         /// shown as the local device, and non-friends are labelled as temporary contacts.
         /// </summary>
         protected override void OnInitialized() {
-            TextBlock Type = this.FindPresenterByName<TextBlock>("Signature");
+            TextBlock signatureBlock = this.FindPresenterByName<TextBlock>("Signature");
             base.OnInitialized();
-            MemberItem getIndex = (MemberItem)this.DataContext;
+            MemberItem member = (MemberItem)this.DataContext;
 
-            if (getIndex.Tag == "friend") {
-                Type.Visibility = Visibility.Visible;//如果是好友分组
+            if (member.Tag == "friend") {
+                signatureBlock.Visibility = Visibility.Visible;//如果是好友分组
 
-                if (getIndex.ID == AppServices.GetRapidPassiveEngine().CurrentUserID) {
-                    Picture Item = this.FindPresenterByName<Picture>("PART_Head");
-                    Item.Source = "res://EvteMex.Flat.Linux/Resources/Head/QQ.jpg";
-                    TextBlock Name = this.FindPresenterByName<TextBlock>("PART_Name");
-                    Name.Text = "我的电脑";
+                if (member.ID == AppServices.GetRapidPassiveEngine().CurrentUserID) {
+                    Picture headPicture = this.FindPresenterByName<Picture>("PART_Head");
+                    headPicture.Source = "res://EvteMex.Flat.Linux/Resources/Head/QQ.jpg";
+                    TextBlock nameBlock = this.FindPresenterByName<TextBlock>("PART_Name");
+                    nameBlock.Text = "我的电脑";
                 } else {
-                    if (!AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(getIndex.ID)) {
-                        TextBlock Name = this.FindPresenterByName<TextBlock>("Signature");
-                        Name.Text = "临时好友";
+                    if (!AppServices.GetChatContext().GetTalkDirectory().GetSelf().IsFriend(member.ID)) {
+                        TextBlock signatureLabel = this.FindPresenterByName<TextBlock>("Signature");
+                        signatureLabel.Text = "临时好友";
                     }
                 }
             }
