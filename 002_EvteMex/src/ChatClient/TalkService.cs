@@ -214,7 +214,7 @@ namespace ChatClient
                 TextMessageReceived(userid, groupid, buff, occurreTime, guid, notifyMsg);
             }
             TalkBase.LastWordsRecord lw = new TalkBase.LastWordsRecord(chatrecord);
-            TalkBase.IUnit unit = (TalkBase.IUnit)contactStore.GetOrganizationManager().Get(groupid);
+            TalkBase.IUnit unit = contactStore.GetOrganizationManager().Get(groupid);
             if ((object)unit != null) {
                 unit.LastWordsRecord = lw;
                 if ((object)LastWordsRecordReceived != null) {
@@ -1103,7 +1103,7 @@ namespace ChatClient
             rapidPassiveEngine.SendMessage(null, infoTypes.OrgChat, outPutBuffRec, orgID, false, null);
             chatRecordPersister.InsertChatMessageRecord(cmr);
             TalkBase.LastWordsRecord lw = new TalkBase.LastWordsRecord(rapidPassiveEngine.CurrentUserID, orgID, true, cmr.GetTextWithPicPlaceholder("[图片]"));
-            TalkBase.IUnit unit = (TalkBase.IUnit)contactStore.GetOrganizationManager().Get(orgID);
+            TalkBase.IUnit unit = contactStore.GetOrganizationManager().Get(orgID);
             if ((object)unit != null)
             {
                 unit.LastWordsRecord = lw;
@@ -1426,7 +1426,7 @@ namespace ChatClient
         public TalkBase.IGroup GetGroup(string groupId)
         {
             byte[] buff = rapidPassiveEngine.CustomizeOutter.Query(infoTypes.GetGroup, Encoding.UTF8.GetBytes(groupId));
-            return (TalkBase.IGroup)CompactPropertySerializer.Default.Deserialize<TGroup>(buff, 0);
+            return CompactPropertySerializer.Default.Deserialize<TGroup>(buff, 0);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -1759,7 +1759,7 @@ namespace ChatClient
             var contract = new TalkBase.SetNotDisturbOrTopChatContract(open, friendId);
             rapidPassiveEngine.SendMessage(null, infoTypes.NotDisturb,
                 CompactPropertySerializer.Default.Serialize(contract), null, true, null);
-            ((TalkBase.UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).SetNotDisturb(open, friendId);
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().SetNotDisturb(open, friendId);
         }
 
 
@@ -1781,7 +1781,7 @@ namespace ChatClient
             var contract = new TalkBase.SetNotDisturbOrTopChatContract(open, friendId);
             rapidPassiveEngine.SendMessage(null, infoTypes.TopChat,
                 CompactPropertySerializer.Default.Serialize(contract), null, true, null);
-            ((TalkBase.UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).SetTopChat(open, friendId);
+            Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().SetTopChat(open, friendId);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

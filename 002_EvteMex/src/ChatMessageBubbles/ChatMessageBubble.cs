@@ -117,7 +117,7 @@ namespace ChatMessageBubbles
             MeasureContent(items, user.GetIsOnline(), user.GetLastSeen(), host);
             messageGuid = guid;
             highlightBrush = new SolidColorBrush(Color.FromRgb(239, 239, 239));
-            TalkBase.ChatMessageRecord record= ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(guid);
+            TalkBase.ChatMessageRecord record= Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(guid);
                 YOffset = 100;
             headImage = user.HeadImg;
             SenderName = user.DisplayName;
@@ -156,7 +156,7 @@ namespace ChatMessageBubbles
         }
         public void ExecuteThirdAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageGuid);
             TalkBase.ChatBoxContent2 chatBoxContent = new TalkBase.ChatBoxContent2(tcRecord.ContentString, tcRecord.GetEmotionDic());
             EvteMex.Flat.Linux.Views.ForwardMsg forwardWindow = new EvteMex.Flat.Linux.Views.ForwardMsg(chatBoxContent, Caption(), messageGuid);
             forwardWindow.ShowDialog(null);
@@ -184,7 +184,7 @@ namespace ChatMessageBubbles
 
         public void ExecuteFourthAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageGuid);
             if (tcRecord == null)
                 return;
             if (tcRecord.IsSnapchat2)
@@ -199,7 +199,7 @@ namespace ChatMessageBubbles
 
         public void ExecuteSecondAction()
         {
-            TalkBase.ChatMessageRecord tcRecord = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord tcRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageGuid);
             if (tcRecord == null)
                 Utilities.UiResources.ShowMessage("时间过久，清除无法复制。", "提示");
             else
@@ -480,7 +480,7 @@ namespace ChatMessageBubbles
 
         public void OnMouseDown(CPF.Drawing.Point e)
         {
-            TalkBase.ChatMessageRecord record = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            TalkBase.ChatMessageRecord record = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageGuid);
             // A missing record stops all mouse handling, both click actions and the context menu.
             if (record == null)
             {

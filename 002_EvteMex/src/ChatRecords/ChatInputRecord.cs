@@ -55,7 +55,7 @@ namespace ChatRecords
             // Re-reads the type from stored chat history on every call and caches it; when no
             // stored record matches this record's ID, the last cached value is kept, which is 0
             // until one is found.
-            this._messageType = ((TalkBase.IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(this.GetRecordGuid())?.ChatMessageType ?? this._messageType;
+            this._messageType = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.GetRecordGuid())?.ChatMessageType ?? this._messageType;
             return this._messageType;
         }
 

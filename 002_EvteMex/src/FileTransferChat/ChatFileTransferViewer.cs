@@ -1357,8 +1357,8 @@ namespace FileTransferChat
 
         private void OnFileDownloaded(string chatMsgId, string fileUrl, ulong fileLength)
         {
-            ((IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).UpdateRecordSourceFileUrl(chatMsgId, fileUrl);
-            ((IChatRecordPersister)Client2.AppServices.GetChatContext().ChatRecordPersister()).UpdateRecordSourceFileSize(chatMsgId, fileLength);
+            Client2.AppServices.GetChatContext().ChatRecordPersister().UpdateRecordSourceFileUrl(chatMsgId, fileUrl);
+            Client2.AppServices.GetChatContext().ChatRecordPersister().UpdateRecordSourceFileSize(chatMsgId, fileLength);
         }
 
         /// <summary>

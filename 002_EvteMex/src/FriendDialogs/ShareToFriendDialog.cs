@@ -92,7 +92,7 @@ namespace FriendDialogs
                 tb_me.Text = friend;
                 tb_name = FindPresenterByName<TextBox>("tb_name");
                 cb_fre = FindPresenterByName<ComboBox>("cb_fre");
-                List<string> catalogList = ((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).GetFriendCatalogList();
+                List<string> catalogList = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetFriendCatalogList();
                 catalogList.Remove("黑名单");
                 cb_fre.Items = catalogList;
                 cb_fre.SelectedIndex = 0;
@@ -135,7 +135,7 @@ namespace FriendDialogs
             {
                 // Someone already on any friend list gets a notice, no request is sent and the
                 // dialog stays open.
-                if (((UserBase)Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf()).GetAllFriendList().Contains(friend))
+                if (Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf().GetAllFriendList().Contains(friend))
                 {
                     Dialogs3.Notifier.ShowMessage("他是你的好友！"); return;
                 }

@@ -53,7 +53,7 @@ namespace FriendRequestDialogs
             // there resolve against the MemberItem.
             this.DataContext = this.user;
             this.InitializeComponent();
-            SetCommentName(((UserBase)this.user).CommentName);
+            SetCommentName(this.user.CommentName);
             useFromStrangeList = g;
             txtCreate.Text = user.CreateTime.ToLongDateString().ToString();
 

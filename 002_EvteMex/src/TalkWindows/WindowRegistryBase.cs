@@ -120,7 +120,7 @@ namespace TalkWindows
 		public string GetUserName(string id)
 		{
 			// An unknown id yields an empty name rather than null.
-			TalkBase.IUnit unit = (TalkBase.IUnit)directory.GetTalkDirectory().GetOrLoadUser(id);
+			TalkBase.IUnit unit = directory.GetTalkDirectory().GetOrLoadUser(id);
 			if (unit == null)
 			{
 				return "";

@@ -166,7 +166,7 @@ namespace UserListViews
 			MainWindow mainWindow = LoginWindow.mainWin;
 			if (mainWindow.GetCurrentViewState() == StringDecryptor.GetStringAt(14654))
 			{
-				ChatSummary chatSummary = new ChatSummary((CydebexUser)memberItem);
+				ChatSummary chatSummary = new ChatSummary(memberItem);
 				IUnit unit = AppServices.GetChatContext().GetTalkDirectory().FindUnit(memberItem.ID);
 				mainWindow.InputTextBox.Focusable = false;
 				mainWindow.GetContactGrid().Visibility = Visibility.Collapsed;
@@ -226,7 +226,7 @@ namespace UserListViews
 				.IsUser)
 			{
 				selectedUserId = memberItem.ID;
-				UserBase currentUser = (UserBase)AppServices.GetChatContext().GetTalkDirectory().GetSelf();
+				UserBase currentUser = AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 				bool flag = currentUser.IsFriend(memberItem.ID);
 				// Exactly one of add or remove is shown, chosen by whether the current user
 				// already has this person as a friend.

@@ -700,7 +700,7 @@ namespace UserManagement
                     {
                         // The state is matched by its enum name as text, so renaming that enum
                         // member changes which branch runs.
-                        if (((UserBase)item).UserState.ToString() == "OffLine")
+                        if (item.UserState.ToString() == "OffLine")
                         {
                             dr[6] = "启用";
                             // isUserState becomes the first part of the column-8 tag, and

@@ -200,7 +200,7 @@ namespace UserProfileDialogs
 
                 TopOffset = 8,
                 Name = @"edt_uni_id",
-                Text = ((TalkBase.UserBase)this.user).ID,
+                Text = this.user.ID,
                 PresenterFor = this,
                 Classes = @"TextBox",
                 FontFamily = StringDecryptor.GetStringAt(1692),
@@ -228,7 +228,7 @@ namespace UserProfileDialogs
                 TopOffset = 8,
                 Name = @"edt_uni_name",
                 PresenterFor = this,
-                Text = ((TalkBase.UserBase)this.user).Name,
+                Text = this.user.Name,
                 Classes = @"TextBox",
                 FontFamily = StringDecryptor.GetStringAt(1692),
                 FontStyle = CPF.Drawing.FontStyles.Regular,
@@ -256,7 +256,7 @@ namespace UserProfileDialogs
                 TopOffset = 8,
                 Name = @"edt_uni_signature",
                 PresenterFor = this,
-                Text = ((TalkBase.UserBase)this.user).Signature,
+                Text = this.user.Signature,
                 Classes = @"TextBox",
                 FontFamily = StringDecryptor.GetStringAt(1692),
                 FontStyle = CPF.Drawing.FontStyles.Regular,
@@ -345,7 +345,7 @@ namespace UserProfileDialogs
                 AcceptsReturn = false,
                 TopOffset = 8,
                 MaxLength = 15,
-                Text = ((TalkBase.UserBase)this.user).Phone,
+                Text = this.user.Phone,
                 Classes = @"TextBox",
                 FontFamily = StringDecryptor.GetStringAt(1692),
                 FontStyle = CPF.Drawing.FontStyles.Regular,
@@ -378,7 +378,7 @@ namespace UserProfileDialogs
                 AcceptsReturn = false,
                 TopOffset = 8,
                 MaxLength = 15,
-                Text = ((TalkBase.UserBase)this.user).Position,
+                Text = this.user.Position,
                 Classes = @"TextBox",
                 FontFamily = StringDecryptor.GetStringAt(1692),
                 FontStyle = CPF.Drawing.FontStyles.Regular,
@@ -476,7 +476,7 @@ namespace UserProfileDialogs
             base.OnInitialized();
 
             // 头像初始化
-            var item = new Contacts.MemberItem((CydebexUser)this.user);
+            var item = new Contacts.MemberItem(this.user);
 
             this.headPicture.Source = item.HeadImage;
 
@@ -600,12 +600,12 @@ namespace UserProfileDialogs
                 // 调用服务消息发送方法
                 AccountServices.ApiClient.GetInstance().UpdateUserInfo(
 
-                    ((TalkBase.UserBase)this.user).ID,
+                    this.user.ID,
                     nameTextBox.Text.Trim(),
                     signatureTextBox.Text.Trim(),
 
                     oldPassword,
-                    ((TalkBase.UserBase)this.user).OrgID,
+                    this.user.OrgID,
 
                     Phone,
                     user_post);
@@ -614,23 +614,23 @@ namespace UserProfileDialogs
                 List<string> l = null;
 
                 // 双击保存的是自已的信息
-                if (((TalkBase.UserBase)this.user).ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
+                if (this.user.ID == Client2.AppServices.GetRapidPassiveEngine().CurrentUserID)
                 {
                     CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetSelf();
 
-                    ((TalkBase.UserBase)u2).Phone = Phone;
+                    u2.Phone = Phone;
                 }
                 else
                 {
-                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(((TalkBase.UserBase)this.user).ID);
+                    CydebexUser u2 = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(this.user.ID);
 
-                    ((TalkBase.UserBase)u2).Phone = Phone;
+                    u2.Phone = Phone;
                 }
 
                 Dialogs3.Notifier.ShowMessage("个人信息设置保存成功!");
                 this.DialogResult = true;
                 l = new List<string>();
-                l.Add(((TalkBase.UserBase)this.user).ID);
+                l.Add(this.user.ID);
                 Login.LoginWindow.mainWin.GetCurrentUserProfile().GetNavigationPresenter().ReplaceUsers(l); // 刷新没有加载的头像,存于list
 
                 // 通知刷新头像

@@ -574,7 +574,7 @@ namespace App.ChatFileTransfer
                 {
                     // Downloads are allowed only while the message record exists and is at most 7
                     // days older than today's midnight.
-                    ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+                    ChatMessageRecord record = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageId);
                     if (record == null)
                     {
                         UiResources.ShowMessage(StringDecryptor.GetStringAt(31150), StringDecryptor.GetStringAt(1522));
@@ -659,7 +659,7 @@ namespace App.ChatFileTransfer
 
         public void OnMouseDown(Point e)
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(Title());
+            ChatMessageRecord record = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(Title());
             // A non-interactive item shows a context menu and returns, so clicks on the action
             // labels and the avatar are not handled.
             if (!IsInteractive)
@@ -705,7 +705,7 @@ namespace App.ChatFileTransfer
 
             if (new Rect(ActionButtonLocation.X, ActionButtonLocation.Y, 32f, 32f).Contains(e))
             {
-                ChatMessageRecord msg = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+                ChatMessageRecord msg = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageId);
                 // A click on the avatar opens the speaker's summary only when the record exists
                 // and the contact manager allows that speaker.
                 if (msg == null || !LoginWindow.mainWin.GetSession().CanViewUser(msg.SpeakerID))
@@ -910,8 +910,8 @@ namespace App.ChatFileTransfer
 
         public void ExecuteFourthAction()
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
-            ChatMessageRecord forwardRecord = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord record = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord forwardRecord = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageId);
 
             // The forwarded text is built from the file name and attributed to the speaker of the
             // original record; a missing record means nothing is shared.
@@ -932,7 +932,7 @@ namespace App.ChatFileTransfer
         /// </summary>
         public void ExecuteThirdAction()
         {
-            ChatMessageRecord record = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageId);
+            ChatMessageRecord record = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageId);
 
             // The local user is passed in as the sender, so forwarded copies are drawn as outgoing
             // items.

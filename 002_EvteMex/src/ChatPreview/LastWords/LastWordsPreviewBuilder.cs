@@ -101,7 +101,7 @@ namespace ChatPreview.LastWords
                     return re;
                 }
                 EvteMex.CydebexUser user = Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(u.ID);
-                return (string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], u.ID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : ((UserBase)user).DisplayName, re));
+                return (string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], u.ID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : user.DisplayName, re));
             }
             catch (Exception ero)
             {

@@ -431,7 +431,7 @@ namespace Messaging.Chat
                 if (this.iPoint.X <= e.X && this.iPoint.X + 32 >= e.X &&
                     this.iPoint.Y <= e.Y && this.iPoint.Y + 32 >= e.Y)
                 {//判断是不是点击的头像区域
-                    TalkBase.ChatMessageRecord chatRecord = ((TalkBase.IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(this._GUID);
+                    TalkBase.ChatMessageRecord chatRecord = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this._GUID);
                     // Nothing happens when the message record is missing or its speaker is not in
                     // the friend list; the null test that follows can therefore never be false.
                     if(chatRecord == null || !LoginWindow.mainWin.GetSession().CanViewUser(chatRecord.SpeakerID))

@@ -59,7 +59,7 @@ namespace EvteMex.Flat.Linux.Controls
 
 		internal string GetGroupId()
 		{
-			return ((GroupBase)group).ID;
+			return group.ID;
 		}
 
 		public event Action<IGroup> DeleteGroupClicked;
@@ -88,7 +88,7 @@ namespace EvteMex.Flat.Linux.Controls
 			if (group != null)
 			{
 				// isCreator is true only when the current user created the group.
-				isCreator = AppServices.GetChatContext().AccountId() == ((GroupBase)group).CreatorID;
+				isCreator = AppServices.GetChatContext().AccountId() == group.CreatorID;
 			}
 		}
 
@@ -140,8 +140,8 @@ namespace EvteMex.Flat.Linux.Controls
 				FontSize = 18f,
 				MaxWidth = 280,
 				TextTrimming = TextTrimming.CharacterEllipsis,
-				Text = ((GroupBase)group).DisplayName,
-				Tag = ((GroupBase)group).ID,
+				Text = group.DisplayName,
+				Tag = group.ID,
 				Margin = StringDecryptor.GetStringAt(36598)
 			});
 			children2.Add(grid2);
@@ -222,7 +222,7 @@ namespace EvteMex.Flat.Linux.Controls
 				}
 				SendingFileParas sendingFileParas = new SendingFileParas(20480, 0);
 				string paraString = Guid.NewGuid().ToString();
-				AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, filePath, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
+				AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, filePath, Comment4OfflineFile.BuildComment(group.ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
 			}
 			catch (Exception ex)
 			{
@@ -285,12 +285,12 @@ namespace EvteMex.Flat.Linux.Controls
 				{
 					SendingFileParas sendingFileParas = new SendingFileParas(20480, 0);
 					paraString = Guid.NewGuid().ToString();
-					AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, text, Comment4OfflineFile.BuildComment(((GroupBase)group).ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
+					AppServices.GetChatContext().RapidEngine().FileOutter.BeginSendFile(null, text, Comment4OfflineFile.BuildComment(group.ID, AppServices.GetChatContext().AccountId(), paraString), sendingFileParas, out string _);
 					LastWordsRecord lastWordsRecord = new LastWordsRecord(AppServices.GetRapidPassiveEngine().CurrentUserID, ((GroupBase)group).ID, false, StringDecryptor.GetStringAt(52));
-					CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(((GroupBase)group).ID);
+					CydebexUser cydebexUser = AppServices.GetChatContext().GetTalkDirectory().GetUser(group.ID);
 					if (cydebexUser != null)
 					{
-						((UserBase)cydebexUser).LastWordsRecord = lastWordsRecord;
+						cydebexUser.LastWordsRecord = lastWordsRecord;
 						DelegateRunner.RunAction1<IUnit>(UpdateRecentChat, cydebexUser);
 					}
 				}
@@ -384,12 +384,12 @@ namespace EvteMex.Flat.Linux.Controls
 			if (NetServer.IsServerUser(transferingProject.DestUserID))
 			{
 				string text = Comment4OfflineFile.ParseUserID(transferingProject.Comment);
-				if (text == ((GroupBase)group).ID)
+				if (text == group.ID)
 				{
 					return true;
 				}
 			}
-			else if (transferingProject.DestUserID == ((GroupBase)group).ID)
+			else if (transferingProject.DestUserID == group.ID)
 			{
 				return true;
 			}
@@ -440,7 +440,7 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				// On rename, the group is fetched again from the cache and rebound, so the data
 				// context shows the new name.
-				group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(((GroupBase)group).ID, false);
+				group = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(group.ID, false);
 				BindDataContext();
 			}
 			else if (changedType == GroupChangedType.Dissolve)
@@ -450,13 +450,13 @@ namespace EvteMex.Flat.Linux.Controls
 				// content.
 				Notifier.ShowMessage(StringDecryptor.GetStringAt(36686) + ((GroupBase)group).Name + StringDecryptor.GetStringAt(36700));
 				GetMainWindow().ClearChatContent();
-				GetMainWindow().RefreshUserDisplay(((GroupBase)group).ID);
-				GetMainWindow().RemoveRecentContact(((GroupBase)group).ID);
+				GetMainWindow().RefreshUserDisplay(group.ID);
+				GetMainWindow().RemoveRecentContact(group.ID);
 			}
 			else if (changedType == GroupChangedType.DissolveByAdministrator)
 			{
 				Notifier.ShowMessage(((GroupBase)group).Name + StringDecryptor.GetStringAt(36714));
-				GetMainWindow().RefreshUserDisplay(((GroupBase)group).ID);
+				GetMainWindow().RefreshUserDisplay(group.ID);
 				GetMainWindow().ClearChatContent();
 			}
 			else if (changedType == GroupChangedType.MemberInvite)
@@ -521,14 +521,14 @@ namespace EvteMex.Flat.Linux.Controls
 			{
 				GetMainWindow().SessionMap = new Dictionary<string, ChatHistoryWindow>();
 			}
-			else if (GetMainWindow().SessionMap.ContainsKey(((GroupBase)group).ID))
+			else if (GetMainWindow().SessionMap.ContainsKey(group.ID))
 			{
-				ChatHistoryWindow chatHistoryWindow = GetMainWindow().SessionMap[((GroupBase)group).ID];
+				ChatHistoryWindow chatHistoryWindow = GetMainWindow().SessionMap[group.ID];
 				((UIElement)chatHistoryWindow).Focus();
 				return;
 			}
-			chatHistoryWindow2 = new ChatHistoryWindow(((GroupBase)group).ID, isPrivate: false);
-			GetMainWindow().SessionMap.Add(((GroupBase)group).ID, chatHistoryWindow2);
+			chatHistoryWindow2 = new ChatHistoryWindow(group.ID, isPrivate: false);
+			GetMainWindow().SessionMap.Add(group.ID, chatHistoryWindow2);
 			ControlExtensions.ShowTopmost(chatHistoryWindow2);
 			chatHistoryWindow2.ScrollToBottom();
 		}

@@ -229,16 +229,16 @@ namespace EvteMex.Flat.Linux.Views
             {
                 member = new MemberItem(user);
 
-                ChatSession findResult = ChatSessionCache.FindChatSession(((UserBase)member).ID);
+                ChatSession findResult = ChatSessionCache.FindChatSession(member.ID);
 
                 if (findResult != null && findResult.IsInitialized)
                 {
-                    findResult.nameBlock.Text = ((UserBase)member).DisplayName;
-                    string orgName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(((UserBase)member).OrgID);
+                    findResult.nameBlock.Text = member.DisplayName;
+                    string orgName = AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().GetOrgFullName(member.OrgID);
 
                     // Position is trimmed before the check, so a position made only of whitespace
                     // adds no separator. Position must not be null here.
-                    if (!string.IsNullOrEmpty(((UserBase)member).Position.Trim()))
+                    if (!string.IsNullOrEmpty(member.Position.Trim()))
                         orgName += StringDecryptor.GetStringAt(18334) + ((UserBase)member).Position;
 
                     findResult.orgNameBlock.Text = orgName;
@@ -253,7 +253,7 @@ namespace EvteMex.Flat.Linux.Views
 
                 if (findResult != null && findResult.IsInitialized && group != null)
                 {
-                    findResult.nameBlock.Text = ((GroupBase)group).DisplayName;
+                    findResult.nameBlock.Text = group.DisplayName;
                     findResult.nameBlock.Width = TextMeasurer.MeasureText(((GroupBase)group).DisplayName, new Font(StringDecryptor.GetStringAt(1692), 18, FontStyles.Regular), 0).Width;
                 }
             }

@@ -34,7 +34,7 @@ namespace EvteMex.Flat.Linux.Views
         {
             friendID = friendId;
             messageGuid = _uid;
-            var value = ((IChatRecordPersister)AppServices.GetChatContext().ChatRecordPersister()).GetChatMessageRecord4GUID(messageGuid);
+            var value = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(messageGuid);
             // The countdown and read receipt depend on this flag, so it must be set before
             // OnInitialized and InitializeComponent run.
             if (value.SpeakerID != AppServices.GetRapidPassiveEngine().CurrentUserID) isReceived = true;
