@@ -307,14 +307,12 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 		// Recomputed from the last drawn avatar position so a click before Draw still uses a
 		// consistent hit area.
 		this.avatarBounds = new Rect(this.avatarPosition.X, this.avatarPosition.Y, 32f, 32f);
-		bool flag = this.avatarBounds.Contains(point);
-		if (flag)
+		if (this.avatarBounds.Contains(point))
 		{
 			TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 			// Avatar clicks are ignored when the record is missing or the speaker fails the lookup
 			// check.
-			bool flag2 = chatMessageRecord == null || !Login.LoginWindow.mainWin.GetSession().CanViewUser(chatMessageRecord.SpeakerID);
-			if (flag2)
+			if (chatMessageRecord == null || !Login.LoginWindow.mainWin.GetSession().CanViewUser(chatMessageRecord.SpeakerID))
 			{
 				return;
 			}
@@ -332,8 +330,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 
 	public void OnMouseMove(Point point)
 	{
-		bool flag = this.Bounds().Contains(point);
-		if (flag)
+		if (this.Bounds().Contains(point))
 		{
 			this.host.Cursor = CursorTypes.CursorKind.Hand;
 		}
@@ -348,8 +345,7 @@ internal class ChatMessageItem : DrawableSurface.ChatControlBase, StatusNotifica
 		TalkBase.ChatMessageRecord chatMessageRecord = Client2.AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
 		// Only local files go to the clipboard as a file list; web sources and missing records are
 		// skipped.
-		bool flag = chatMessageRecord == null || Utilities.UiResources.IsWebUrl(chatMessageRecord.SourceFileUrl);
-		if (!flag)
+		if (!(chatMessageRecord == null || Utilities.UiResources.IsWebUrl(chatMessageRecord.SourceFileUrl)))
 		{
 			string[] value = new string[]
 			{

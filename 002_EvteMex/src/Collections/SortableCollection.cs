@@ -37,8 +37,7 @@ namespace Collections
 		{
 			foreach (T s in Items)
 			{
-				bool flag = match(s);
-				if (flag)
+				if (match(s))
 				{
 					return true;
 				}
@@ -54,8 +53,7 @@ namespace Collections
 		{
 			foreach (T s in Items)
 			{
-				bool flag = match(s);
-				if (flag)
+				if (match(s))
 				{
 					return s;
 				}
@@ -75,8 +73,7 @@ namespace Collections
 			ObservableCollection<T> observableCollection = new ObservableCollection<T>();
 			foreach (T t in Items)
 			{
-				bool flag = match(t);
-				if (flag)
+				if (match(t))
 				{
 					observableCollection.Add(t);
 				}
@@ -105,8 +102,7 @@ namespace Collections
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void InsertSorted(T item, Comparison<T> comparison)
 		{
-			bool flag = Count == 0;
-			if (flag)
+			if (Count == 0)
 			{
 				// An empty list takes the item directly without calling comparison.
 				Add(item);
@@ -118,8 +114,7 @@ namespace Collections
 				{
 					// Inserts before the first element that compares greater or equal, so an equal
 					// item lands ahead of existing equals; the scan is linear in Count.
-					bool flag3 = comparison(base[i], item) >= 0;
-					if (flag3)
+					if (comparison(base[i], item) >= 0)
 					{
 						// InsertItem raises the change notice, as Add does in the other branches.
 						InsertItem(i, item);
@@ -127,8 +122,7 @@ namespace Collections
 						break;
 					}
 				}
-				bool flag4 = !flag2;
-				if (flag4)
+				if (!flag2)
 				{
 					Add(item);
 				}
@@ -156,8 +150,7 @@ namespace Collections
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void QuickSort(IList<T> items, int left, int right, Comparison<T> comparison)
 		{
-			bool flag = left < right;
-			if (flag)
+			if (left < right)
 			{
 				// The left element is the pivot; already sorted input makes the recursion depth
 				// linear in the range size.
@@ -170,8 +163,7 @@ namespace Collections
 					{
 						// Elements at or below the pivot move to the left hole; greater ones stay
 						// right, so equal elements may change order.
-						bool flag2 = comparison(items[j], y) <= 0;
-						if (flag2)
+						if (comparison(items[j], y) <= 0)
 						{
 							items[i] = items[j];
 							i++;
@@ -181,8 +173,7 @@ namespace Collections
 					}
 					while (i < j)
 					{
-						bool flag3 = comparison(items[i], y) > 0;
-						if (flag3)
+						if (comparison(items[i], y) > 0)
 						{
 							items[j] = items[i];
 							j--;

@@ -53,8 +53,7 @@ namespace ChatPreview.LastWords
                         Login.LoginWindow.mainWin.OpenUserChat(jsr, false);
                         // When the contact has no open chat session the preview is the photo label,
                         // and no file panel is touched.
-                        bool flag = ChatRegistry.ChatSessionCache.HasChatSession(item.ID);
-                        if (!flag)
+                        if (!ChatRegistry.ChatSessionCache.HasChatSession(item.ID))
                         {
                             return re;
                         }

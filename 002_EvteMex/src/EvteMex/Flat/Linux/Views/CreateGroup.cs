@@ -314,8 +314,7 @@ namespace EvteMex.Flat.Linux.Views
             // in InitializeComponent.
             TextBox tb = ((TextBox)(e));
             String client = tb.Text;
-            bool flag = !(String.IsNullOrEmpty(tb.Text.Trim()));
-            if (flag)
+            if (!(String.IsNullOrEmpty(tb.Text.Trim())))
             {
                 this.searchResults = new Collection<MemberItem>();
                 this.searchListBox.Visibility = Visibility.Visible;
@@ -659,8 +658,7 @@ namespace EvteMex.Flat.Linux.Views
             {
                 return (candidate.ID == tag.ID);
             });
-            bool flag = ((bool)(item.IsSelected));
-            if (flag)
+            if ((bool)(item.IsSelected))
             {
                 if ((existing == null))
                 {

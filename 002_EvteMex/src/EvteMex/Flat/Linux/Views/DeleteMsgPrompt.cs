@@ -155,8 +155,7 @@ namespace EvteMex.Flat.Linux.Views
             // A target with a one-to-one chat session has its message removed from that session's
             // chat panel. Any other target id is looked up as a group box, and the message is
             // removed from that box's file panel.
-            bool flag = ChatSessionCache.HasChatSession(this.chatContent.Caption());
-            if (flag)
+            if (ChatSessionCache.HasChatSession(this.chatContent.Caption()))
             {
                 ChatSession session = ChatSessionCache.FindChatSession(this.chatContent.Caption());
                 session.GetChatPanel().DeleteMsg(this.chatContent);
