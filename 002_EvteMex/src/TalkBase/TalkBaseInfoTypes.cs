@@ -17,7 +17,7 @@ namespace TalkBase
             this.Chat = key++;
             this.GroupChat = key++;
             this.OrgChat = key++;
-            this.GetOrganization = key++; // 1003 from 1000: OrganizationView.LoadOrganizations asks for it by that number
+            this.GetOrganization = key++; // 1003 from 1000
             this.ImageMessage = key++;
             this.GroupImageMessage = key++;
             this.AudioMessage = key++;

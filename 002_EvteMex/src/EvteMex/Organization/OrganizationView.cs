@@ -1072,7 +1072,7 @@ namespace EvteMex.Organization
                 Client2.AppServices.
                 GetRapidPassiveEngine().
                 CustomizeOutter.
-                Query(0x3eB, 
+                Query(Client2.AppServices.GetChatContext().GetInfoType().GetOrganization, 
                 BitConverter.
                 GetBytes(-1));
 
