@@ -106,6 +106,9 @@ namespace EvteMex.Tests
             this.server.Stop();
             WaitFor(() => !AppServices.GetRapidPassiveEngine().Connected);
             Thread.Sleep(200);
+            // Added after the main window's relogon handler, this one runs when that handler is done.
+            ManualResetEventSlim relogged = new ManualResetEventSlim();
+            AppServices.GetRapidPassiveEngine().RelogonCompleted += response => relogged.Set();
 
             // A new server on the same port: the engine logs on again and the relogon handler sends the status chosen at login.
             int port = this.server.Port;
@@ -119,6 +122,7 @@ namespace EvteMex.Tests
             }
             Assert.True(this.server.IsOnline("10001"));
             ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
+            Assert.True(relogged.Wait(ProgramHost.Timeout));
         }
     }
 }
