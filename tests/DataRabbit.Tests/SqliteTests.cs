@@ -11,8 +11,8 @@ namespace DataRabbit.Tests
 {
     public class SqliteTests
     {
-        [Fact]
-        public void EntitiesAreWrittenReadAndRolledBackInAFile()
+        /// <summary>Runs a test against a new SQLite file that holds the ChatRecord table, and deletes the file afterwards.</summary>
+        private static void InANewFile(Action<TransactionScopeFactory> test)
         {
             string file = Path.Combine(Path.GetTempPath(), "rabbit_" + Guid.NewGuid().ToString("N") + ".db");
             TransactionScopeFactory factory = new TransactionScopeFactory();
@@ -21,6 +21,20 @@ namespace DataRabbit.Tests
             try
             {
                 factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatRecord (Id integer primary key autoincrement, Speaker text, Content text)");
+                test(factory);
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void EntitiesAreWrittenReadAndRolledBackInAFile()
+        {
+            InANewFile(factory =>
+            {
                 using (TransactionScope scope = factory.NewTransactionScope(true))
                 {
                     IOrmAccesser<ChatRecord> records = scope.NewOrmAccesser<ChatRecord>();
@@ -41,24 +55,14 @@ namespace DataRabbit.Tests
                 ChatRecord[] page = reader.GetPage(2, 1, "Id", true, out count);
                 Assert.Equal(3, count);
                 Assert.Equal(3, Assert.Single(page).Id);
-            }
-            finally
-            {
-                SqliteConnection.ClearAllPools();
-                File.Delete(file);
-            }
+            });
         }
 
         [Fact]
         public void CustomTableOfAnEntityGetsItsOwnKey()
         {
-            string file = Path.Combine(Path.GetTempPath(), "rabbit_" + Guid.NewGuid().ToString("N") + ".db");
-            TransactionScopeFactory factory = new TransactionScopeFactory();
-            factory.DataConfiguration = new SqliteDataConfiguration { DataBaseName = file };
-            factory.Initialize();
-            try
+            InANewFile(factory =>
             {
-                factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatRecord (Id integer primary key autoincrement, Speaker text, Content text)");
                 factory.NewTransactionScope().NewRelationAccesser().DoCommand("create table ChatArchive (Speaker text primary key, Id integer, Content text)");
                 factory.NewTransactionScope().NewOrmAccesser<ChatRecord>().Insert(new ChatRecord { Id = 1, Speaker = "anna", Content = "a" });
 
@@ -66,12 +70,7 @@ namespace DataRabbit.Tests
                 archive.Insert(new ChatRecord { Id = 7, Speaker = "bob", Content = "b" });
                 Assert.Equal(7, archive.GetOne("bob").Id);
                 Assert.Equal("anna", factory.NewTransactionScope().NewOrmAccesser<ChatRecord>().GetOne(1).Speaker);
-            }
-            finally
-            {
-                SqliteConnection.ClearAllPools();
-                File.Delete(file);
-            }
+            });
         }
     }
 
