@@ -72,6 +72,23 @@ namespace DataRabbit.Tests
                 Assert.Equal("anna", factory.NewTransactionScope().NewOrmAccesser<ChatRecord>().GetOne(1).Speaker);
             });
         }
+
+        [Fact]
+        public void ThreadsAskingForTheSameTablesShareOneAccesserEach()
+        {
+            InANewFile(factory =>
+            {
+                DataRabbit.DBAccessing.Relation.ITableAccesser[] last = new DataRabbit.DBAccessing.Relation.ITableAccesser[8];
+                System.Threading.Tasks.Parallel.For(0, 8, t =>
+                {
+                    for (int i = 0; i < 2000; i++)
+                    {
+                        last[t] = factory.NewTransactionScope().NewTableAccesser("Table" + i);
+                    }
+                });
+                Assert.All(last, a => Assert.Same(last[0], a));
+            });
+        }
     }
 
     public class ChatRecord

@@ -148,14 +148,15 @@ namespace AccessorBase
             // Names are upper-cased as the cache key, so "Orders" and "ORDERS" share one accessor;
             // the accessor itself keeps the caller's casing.
             string key = tableName.ToUpper();
-            // No lock here, so concurrent first calls for the same name can make Add throw on a
-            // duplicate key.
-            if (!this.tableAccessPool.ContainsKey(key))
+            lock (this.lockObj)
             {
-                ITableAccesser value = new TableAccesser(this.dbClient, tableName, trans);
-                this.tableAccessPool.Add(key, value);
+                if (!this.tableAccessPool.ContainsKey(key))
+                {
+                    ITableAccesser value = new TableAccesser(this.dbClient, tableName, trans);
+                    this.tableAccessPool.Add(key, value);
+                }
+                return this.tableAccessPool[key];
             }
-            return this.tableAccessPool[key];
         }
 
         public ITableAccesser GetTableAccesser(Type oType, IDbTransaction trans)
