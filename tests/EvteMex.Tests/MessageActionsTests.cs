@@ -303,6 +303,21 @@ namespace EvteMex.Tests
                 });
                 preview = Window<ImagePreview.ImagePreviewWindow>();
                 ProgramHost.OnUi(() => Assert.Equal(new[] { 1, 1 }, new[] { (int)Field<Picture>(preview, "imgX").Width.Value, (int)Field<Picture>(preview, "imgX").Height.Value }));
+
+                // The Pictures tab shows the pictures of the newest second; scrolled up at the top, those of the second before.
+                ISqliteChatRecordPersister records = AppServices.GetChatContext().ChatRecordPersister();
+                records.GetChatRecordPage4Type(1, "10001", "10002", int.MaxValue, 0, null).Content.Where(r => r.GUID != image.GUID).ToList().ForEach(r => records.DeleteChatRecord4GUID(r.GUID));
+                DateTime shownAt = LocalRecord(image.GUID).OccureTime;
+                records.InsertChatMessageRecord(new ChatMessageRecord("10002", "10001", false, 1, LocalRecord(image.GUID).SourceFileUrl, null) { OccureTime = shownAt.AddSeconds(-10) });
+                ProgramHost.OnUi(() =>
+                {
+                    history.FindPresenterByName<TextBlock>("PictureTextBlock").RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "Click");
+                    Assert.Equal(CPF.Visibility.Visible, Field<Grid>(history, "pictureScrollGrid").Visibility);
+                    Field<ScrollViewer>(history, "pictureScrollViewer").RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
+                    Assert.Equal(new[] { shownAt, shownAt.AddSeconds(-10) }.Select(t => t.ToString("yyyy-MM-dd HH:mm:ss")), Field<WrapPanel>(history, "picturePanel").Children.OfType<TextBlock>().Select(t => t.Text));
+                    history.FindPresenterByName<TextBlock>("FileTextBlock").RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "Click");
+                    Assert.Equal(CPF.Visibility.Visible, Field<Grid>(history, "fileScrollGrid").Visibility);
+                });
             }
         }
 
@@ -339,8 +354,15 @@ namespace EvteMex.Tests
                 ChatPanel panel = OpenChat(main, "10002");
                 WaitFor(() => panel.GetMessageList().Any(i => i.Title() == late[9]));
                 Assert.Equal(all.Skip(2), panel.GetMessageList().Select(i => i.Title()).Where(all.Contains));
-                ProgramHost.OnUi(() => panel.GetChatScroll().RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel"));
+                // The older page keeps the reading place (the stand-in lays nothing out: the content is said to be taller);
+                // nothing scrolls to the end after it. Past the last page, a new message scrolls to the end again.
+                System.Threading.Thread.Sleep(300);
+                ScrollViewer chatScroll = ProgramHost.Invoke(() => panel.GetChatScroll());
+                ProgramHost.OnUi(() => chatScroll.ExtentHeight = 1000);
+                ProgramHost.OnUi(() => chatScroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel"));
                 Assert.Equal(all, panel.GetMessageList().Select(i => i.Title()).Where(all.Contains));
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(0f, ProgramHost.Invoke(() => chatScroll.VerticalOffset));
 
                 // The history button's command is bound to a hidden event name: its handler opens the window.
                 ProgramHost.OnUi(() => Call(panel, "OnDetailButtonClick", null, null));
@@ -368,6 +390,10 @@ namespace EvteMex.Tests
                     search.Text = "";
                     Assert.Equal(22, rows.Items.Count);
                 });
+
+                ProgramHost.OnUi(() => chatScroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel"));
+                bob.SendChat(this.Types, "10001", "later", false);
+                WaitFor(() => ProgramHost.Invoke(() => chatScroll.VerticalOffset) == 1000f);
             }
         }
     }

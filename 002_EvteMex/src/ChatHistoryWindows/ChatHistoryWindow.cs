@@ -335,9 +335,9 @@ namespace ChatHistoryWindows
         /// </summary>
         void LoadModelImageByTime()
         {
-            // After the first load, a pictureLoadPage below 1 means paging has stopped (0 for
-            // fewer than 10 pictures loaded, -1 after an uneven count), so nothing more is loaded.
-            if (picturesLoaded && pictureLoadPage < 1)
+            // After the first load, a pictureLoadPage of -1 means every picture is loaded, so
+            // nothing more is loaded.
+            if (picturesLoaded && pictureLoadPage < 0)
                 return;
             TalkBase.ChatRecordPage e = null;
 
@@ -953,10 +953,10 @@ namespace ChatHistoryWindows
             List<ChatMessageRecord> records = page.Content;
             records.Reverse();
 
-            // Records are walked in reverse page order. The first record whose second differs from
-            // pictureTime ends the group and becomes the next group's time; that record is not
-            // added.
-            foreach (var item in records)
+            // Records are walked in reverse page order, past the ones of this page already loaded.
+            // The first record whose second differs from pictureTime ends the group and becomes
+            // the next group's time; that record is not added.
+            foreach (var item in records.GetRange(loadedPictureCount % 10, records.Count - loadedPictureCount % 10))
             {
                 if (pictureTime.ToString("yyyy-MM-dd HH:mm:ss") != item.OccureTime.ToString("yyyy-MM-dd HH:mm:ss"))
                 {
@@ -980,15 +980,11 @@ namespace ChatHistoryWindows
             }
 
             //计算下次加载次数
-            if (loadedPictureCount < 10)
-                pictureLoadPage = 0;
-            else if (loadedPictureCount % 10 == 0)
-            {
-                pictureLoadPage = loadedPictureCount / 10;
-            }
+            if (loadedPictureCount >= totalPictureCount)
+                pictureLoadPage = -1;
             else
             {
-                pictureLoadPage = -1;
+                pictureLoadPage = loadedPictureCount / 10;
             }
 
             // When a full page was consumed and is still within the same second, the next page is
@@ -1146,7 +1142,7 @@ namespace ChatHistoryWindows
                                 return;
                             if (pictureScrollViewer.VerticalOffset == 0)
                             {
-                                if (picturesLoaded && pictureLoadPage > 0)
+                                if (picturesLoaded && pictureLoadPage >= 0)
                                 {
                                     previousExtentHeight = (int)pictureScrollViewer.ExtentHeight;
 
@@ -1345,16 +1341,14 @@ namespace ChatHistoryWindows
                         SwitchTab("AllTextBlock", this.allScrollGrid);
                         break;
                     }
-                case "FileTextBlock":
+                case "PictureTextBlock":
                     {
                         clearSearchButton.Focus();
                         if (tb.Name == currentTabTextName)
                             return;
-                        // The "FileTextBlock" label opens the picture grid and loads pictures; the
-                        // default case below opens the file grid. The tab names and grids are
-                        // crossed, so the name stored in currentTabTextName does not match the
-                        // label that was clicked.
-                        SwitchTab("FileTextBlock", this.pictureScrollGrid);
+                        // The "PictureTextBlock" label opens the picture grid and loads pictures;
+                        // the default case below opens the file grid.
+                        SwitchTab("PictureTextBlock", this.pictureScrollGrid);
                         if (!picturesLoaded)
                         {
                             pictureScrollViewer.MouseWheel += ScrollViewer_MouseWheel;
@@ -1372,11 +1366,9 @@ namespace ChatHistoryWindows
                         clearSearchButton.Focus();
                         if (tb.Name == currentTabTextName)
                             return;
-                        // This case is reached by the "PictureTextBlock" label (and any other
-                        // name) and shows the file grid with "PictureTextBlock" as the current tab
-                        // name, so clicking the picture label a second time returns early at the
-                        // check above.
-                        SwitchTab("PictureTextBlock", this.fileScrollGrid);
+                        // This case is reached by the "FileTextBlock" label (and any other name)
+                        // and shows the file grid.
+                        SwitchTab("FileTextBlock", this.fileScrollGrid);
                         if (!filesLoaded)
                         {
                             fileScrollViewer.MouseWheel += ScrollViewer_MouseWheel;
@@ -1460,7 +1452,7 @@ namespace ChatHistoryWindows
                     // A throwaway list is passed so that the paged file list survives the search.
                     ConverCofFileListAndAdd(records, new List<FileItem>());
 
-                    SwitchTab("PictureTextBlock", this.fileScrollGrid);
+                    SwitchTab("FileTextBlock", this.fileScrollGrid);
                 }
             }
 

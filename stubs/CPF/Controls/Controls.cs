@@ -124,11 +124,17 @@ namespace CPF.Controls
             set
             {
                 UIElement old = GetValue<object>() as UIElement;
-                if (old != null) Children.Remove(old);
+                if (old != null) old.Parent.Children.Remove(old);
                 SetValue(value);
                 UIElement e = value as UIElement;
-                if (e != null) Children.Add(e);
+                if (e != null) PlaceContent(e);
             }
+        }
+
+        /// <summary>Where the template puts the content: here, among the control's children.</summary>
+        protected virtual void PlaceContent(UIElement content)
+        {
+            Children.Add(content);
         }
     }
 
@@ -281,18 +287,28 @@ namespace CPF.Controls
         public void ScrollToEnd() { }
 
         public void ScrollToTop() { }
+
+        /// <summary>CPF's template: a grid holding the content and, second, the vertical scroll bar.</summary>
+        protected override void PlaceContent(UIElement content)
+        {
+            if (Children.Count == 0)
+            {
+                Children.Add(new Grid { Children = { new ScrollBar() } });
+            }
+            GetChildren()[0].Children.Insert(0, content);
+        }
     }
 
     /// <summary>
     /// The part of a text box that shows its text. It holds the caret, a Line, in the layers the
-    /// callers walk down to it (text layer, line, caret panel); nothing measures the text, so the
+    /// callers walk down to it (the scroll viewer's grid, this view, text layer, line); nothing measures the text, so the
     /// caret stays at the view's origin.
     /// </summary>
     public class TextBoxView : UIElement
     {
         public TextBoxView()
         {
-            Children.Add(new Panel { Children = { new Panel { Children = { new Panel { Children = { new CPF.Shapes.Line() } } } } } });
+            Children.Add(new Panel { Children = { new Panel { Children = { new CPF.Shapes.Line() } } } });
         }
     }
 

@@ -243,13 +243,10 @@ namespace CPF.Controls
             MakeItemsHost();
         }
 
-        /// <summary>CPF's list box template: a scroll viewer holding a grid of the items panel and a scroll bar.</summary>
+        /// <summary>CPF's list box template: a scroll viewer holding the items panel.</summary>
         protected override void PlaceItemsHost(Panel host)
         {
-            Grid grid = new Grid();
-            grid.Children.Add(host);
-            grid.Children.Add(new ScrollBar());
-            Children.Add(new ScrollViewer { Content = grid });
+            Children.Add(new ScrollViewer { Content = host });
         }
 
         public SelectionMode SelectionMode { get { return GetValue<SelectionMode>(); } set { SetValue(value); } }
