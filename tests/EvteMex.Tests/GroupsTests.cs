@@ -244,6 +244,16 @@ namespace EvteMex.Tests
                 bob.WaitFor<ChangeGroupInfoContract>(this.Types.GroupInfoChanged, c => c.Announce == "Ship on Friday." && c.GroupName == "Release team");
                 Assert.Equal("Ship on Friday.", this.Stored("G001").Announce);
                 Assert.Equal("Ship on Friday.", AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false).Announce);
+
+                // The group page's name box, left after an edit, renames the group too (its ID is in the label's Tag).
+                ProgramHost.OnUi(() =>
+                {
+                    ChatInfo.Views.ChatInfoPanel panel = ShowGroupInfo(main, AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup("G001", false));
+                    Field<TextBox>(panel, "commentBox").Text = "Ship team";
+                    Call(panel, "CommentBox_LostFocus", null, null);
+                });
+                bob.WaitFor<ChangeGroupInfoContract>(this.Types.GroupInfoChanged, c => c.GroupName == "Ship team");
+                Assert.Equal("Ship team", this.Stored("G001").Name);
             }
         }
 

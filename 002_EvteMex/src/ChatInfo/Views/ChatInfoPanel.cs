@@ -423,9 +423,9 @@ namespace ChatInfo.Views
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CommentBox_LostFocus(object sender, CPF.RoutedEventArgs args)
         {
-            // The id is read from the label's Text. ShowUser puts the member ID there, while
-            // ShowGroup puts the formatted creation time there and the ID in Tag.
-            string id = this.CreateTimeLabel.Text;
+            // The id is read from the label's Tag, where ShowUser and ShowGroup both put it (the
+            // Text holds a group's formatted creation time).
+            string id = this.CreateTimeLabel.Tag.ToString();
             string newName = this.commentBox.Text.Trim();
             string commentName = newName;
             this.commentBorder.Visibility = CPF.Visibility.Visible;
