@@ -1124,7 +1124,11 @@ namespace ChatPanels
             string builderGUID = string.Empty;
             builderGUID = (this.voiceInput != null) ? this.voiceInput.GetSessionGuid() : this.groupBox.GetGroupId();
             this.chatContent.GetRenderer().AddChatMessage(isMine, guid, content, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, quote, this.isSnapchat, true);
-            this.ScheduleScrollToEnd();
+            // Within a batch only DisplayMessage's own call schedules the scroll.
+            if (!this.isBatchLoading)
+            {
+                this.ScheduleScrollToEnd();
+            }
         }
 
         /// <summary>
@@ -1553,7 +1557,10 @@ namespace ChatPanels
                     this.unreadText.Text = string.Format(StringDecryptor.GetStringAt(34484), this.unreadCount);
                     this.newMessageGrid.Visibility = Visibility.Visible;
                 }
-                this.ScheduleScrollToEnd();
+                if (!this.isBatchLoading)
+                {
+                    this.ScheduleScrollToEnd();
+                }
             }
         }
 
@@ -1766,6 +1773,7 @@ namespace ChatPanels
                 List<ChatMessageRecord> content = chatRecordPage.Content;
                 if (content.Count < 1)
                 {
+                    this.isBatchLoading = false;
                     if (this.GetMessageList().Count > 0 && !this.noMoreHistory)
                     {
                         this.chatContent.GetRenderer().AddSystemMessage(StringDecryptor.GetStringAt(34540), true);
