@@ -134,9 +134,9 @@ namespace ChatMentionInput {
 				// cached under the character offset i, so paste can put the image back at that
 				// spot.
 				if (chars[i] == '<' && html.Length > i + 3 && html.Substring(i, 3) != "<p>") {
-					int start = html.IndexOf("<name ");
-					int end = html.IndexOf("\"></name>");
-					if (end != -1) {
+					int start = html.IndexOf("<name ", i);
+					int end = html.IndexOf("\"></name>", i);
+					if (start == i && end != -1) {
 						string tag = html.Substring(start, (end - start) + 2);
 						int length = tag.LastIndexOf('"') - tag.LastIndexOf('=');
 						string imageName = tag.Substring(tag.LastIndexOf('=') + 1, length - 1);
@@ -352,8 +352,8 @@ namespace ChatMentionInput {
 			char[] chars = text.ToCharArray();
 			int position = 0;
 			for (int i = chars.Length - 1; i >= 0; i--) {
-				string imageName = Login.LoginWindow.mainWin.IdToNameIndex.Get(position);
-				if (Login.LoginWindow.mainWin.IdToNameIndex.Get(position) != null) {
+				string imageName = Login.LoginWindow.mainWin.IdToNameIndex.Get(i);
+				if (Login.LoginWindow.mainWin.IdToNameIndex.Get(i) != null) {
 					// The emoji index is the number before the first space in the cached name,
 					// minus one. For example, "05 x" gives 4. A name without a space makes IndexOf
 					// return -1 and Substring throw.
