@@ -148,19 +148,24 @@ namespace EvteMex.Tests
         }
 
         /// <summary>
-        /// Presses the side panel's quit or delete button and answers yes (the question's yes button is bound to a hidden event
-        /// name: its handler is called). The button's handler goes on, before the answer, to TogglePanels, which stops at the
-        /// footer grid, a hidden name; the question it asked first goes on once answered.
+        /// Presses the side panel's quit or delete button and answers the question (its yes and no buttons are bound to hidden event
+        /// names: their handlers are called). The panels close through the footer grid, a hidden name: the test gives the window one,
+        /// shown, and tells whether it was closed. After a yes the handler stops first at the chat container, a hidden name.
         /// </summary>
-        private void QuitOrDelete(EvteMex.Flat.Linux.Controls.GroupDetails details, string text)
+        private bool QuitOrDelete(EvteMex.Flat.Linux.Controls.GroupDetails details, string text, bool yes = true)
         {
+            Grid footer = new Grid { Visibility = Visibility.Visible };
+            MainWindow.FooterGrid = footer;
             ProgramHost.OnUi(() =>
             {
                 Button button = details.Find<Button>().Single(b => b.Content as string == text);
-                Assert.IsType<NullReferenceException>(Record.Exception(() => button.RaiseEvent(new RoutedEventArgs(button), "Click")));
+                button.RaiseEvent(new RoutedEventArgs(button), "Click");
             });
             MessageDialogs.MessageDialog confirm = this.Shown<MessageDialogs.MessageDialog>(d => Field<object>(d, "dialogKind").ToString() == "yesNo");
-            ProgramHost.OnUi(() => Call(confirm, "CancelButton_Click"));
+            ProgramHost.OnUi(() => Call(confirm, yes ? "CancelButton_Click" : "NoButton_Click"));
+            bool closed = ProgramHost.Invoke(() => footer.Visibility == Visibility.Collapsed);
+            MainWindow.FooterGrid = null;
+            return closed;
         }
 
         [Fact]
@@ -257,6 +262,32 @@ namespace EvteMex.Tests
             }
         }
 
+        [Fact]
+        public void AdminGroupList_ItsPageButtonsGoToTheFirstPreviousNextAndLastPage()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                this.server.Store.Groups.Add(new GroupRecord { GroupID = "G2" + i.ToString("00"), Name = "Team " + i, CreatorID = "10002", Members = { "10002" } });
+            }
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            ProgramHost.OnUi(() =>
+            {
+                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                Call(main, "ToggleFlatMenu", null, null);
+                MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
+                item.RaiseEvent(new RoutedEventArgs(item), "Click");
+                GroupViews.GroupListView groups = main.GetCurrentUserProfile().GetSettingsHost();
+                groups.LoadGroups(null);
+                // 21 groups, ten a page: pages 0 to 2. The buttons are told apart by their names (their tooltips: 首页, 末页, 上一页, 下一页).
+                Func<string, string> press = name =>
+                {
+                    groups.Find<Button>().Single(b => b.Name == name).RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseLeftButtonUp");
+                    return Field<TextBlock>(groups, "pageLabel").Text;
+                };
+                Assert.Equal(new[] { "总计3页", "总计2页", "总计1页", "总计2页" }, new[] { press("down"), press("previous_page"), press("up"), press("next_page") });
+            });
+        }
+
         /// <summary>
         /// Opens the member dialog from the group's info window (its add and remove pictures are bound to hidden event names: their
         /// handlers are called), picks the member and confirms. The dialog lists the users through the main window's friend list,
@@ -316,6 +347,9 @@ namespace EvteMex.Tests
             using (Peer bob = this.Member("10002", "bob123"))
             {
                 MainWindow main = LogIn("10001", "alice123", "10003");
+                // Answered no, nothing changes and the panels stay.
+                Assert.False(this.QuitOrDelete(OpenDetails(main, "G001"), "退出群组", false));
+                Assert.Equal(new[] { "10001", "10002", "10003" }, this.Stored("G001").Members);
                 this.QuitOrDelete(OpenDetails(main, "G001"), "退出群组");
 
                 Peer.WaitUntil(() => bob.Received.Any(r => r.Item2 == this.Types.SomeoneQuitGroup && Encoding.UTF8.GetString(r.Item3) == "10001"));

@@ -377,7 +377,7 @@ namespace GroupViews
                     currentPage = 0;
                     ChangePage();
                     break;
-                case "down":
+                case "previous_page":
                     if (currentPage == 0)
                     {
                         UiResources.ShowMessage("当前页码已经是首页", "提示");
@@ -389,7 +389,7 @@ namespace GroupViews
                         ChangePage();
                     }
                     break;
-                case "previous_page":
+                case "next_page":
                     if (currentPage == lastPage)
                     {
                         UiResources.ShowMessage("当前页码已经是末页", "提示");
@@ -401,7 +401,7 @@ namespace GroupViews
                         ChangePage();
                     }
                     break;
-                case "next_page":
+                case "down":
                     if (currentPage == lastPage)
                     {
                         UiResources.ShowMessage("当前页码已经是末页", "提示");

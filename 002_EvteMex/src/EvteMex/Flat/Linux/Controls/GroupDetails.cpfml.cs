@@ -886,31 +886,34 @@ namespace EvteMex.Flat.Linux.Controls
             ((UIElement) this.__CheckMoreThan13Members).Visibility = Visibility.Collapsed;
         }
 
-        private void DeleteOrQuitGroup()
+        private async void DeleteOrQuitGroup()
         {
+            bool left;
             if (this.IsOwner)
             {
-                this.ConfirmQuitGroup();
+                left = await this.ConfirmQuitGroup();
             }
             else
             {
-                this.ConfirmDeleteGroup();
+                left = await this.ConfirmDeleteGroup();
             }
-            // ConfirmQuitGroup and ConfirmDeleteGroup are async void and return at their first
-            // await. The contact removal and panel toggle below therefore run before the user
-            // answers the dialog.
-            this.__MainWindow.RemoveRecentContact(this._groupId);
-            this.__MainWindow.TogglePanels();
+            // The contact removal and panel toggle follow only a confirmed quit or delete.
+            if (left)
+            {
+                this.__MainWindow.RemoveRecentContact(this._groupId);
+                this.__MainWindow.TogglePanels();
+            }
         }
 
-        private async void  ConfirmQuitGroup()
+        /// <summary>True when the user confirmed and the group was left.</summary>
+        private async Task<bool> ConfirmQuitGroup()
         {
             try
             {
                 // A locked user gets no dialog and no message; the action simply ends.
                 if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.Locked)
                 {
-                    return;
+                    return false;
                 }
                 Task<ConfirmResult> confirmTask = Notifier.ConfirmAsync(this.__MainWindow, String.Format("您确认要退出群{0}吗?", this._group.Name));
                 if (await confirmTask == ConfirmResult.Yes)
@@ -928,6 +931,7 @@ namespace EvteMex.Flat.Linux.Controls
                     mainWindow.HideClosedChat(this._group.ID, false);
                     Notifier.ShowMessage(String.Format("你退出了群聊{0}", this._group.Name));
                     mainWindow.RefreshUserDisplay(this._group.ID);
+                    return true;
                 }
             }
             catch (Exception ex)
@@ -935,15 +939,17 @@ namespace EvteMex.Flat.Linux.Controls
                 Notifier.ShowMessage(StringDecryptor.GetStringAt(52748));
                 AvatarCache.GetLogger().Log(ex, StringDecryptor.GetStringAt(52782), ErrorLevel.Standard);
             }
+            return false;
         }
 
-        private async void  ConfirmDeleteGroup()
+        /// <summary>True when the user confirmed and the group was deleted.</summary>
+        private async Task<bool> ConfirmDeleteGroup()
         {
             try
             {
                 if (AppServices.GetChatContext().GetTalkDirectory().GetSelf().UserStatus == UserStatus.Locked)
                 {
-                    return;
+                    return false;
                 }
                 CydebexGroup cydebexGroup = AppServices.GetChatContext().GetTalkDirectory().GetOrLoadGroup(this._group.ID, true);
                 // Deletion goes ahead only when the freshly fetched group exists, has members and
@@ -979,6 +985,7 @@ namespace EvteMex.Flat.Linux.Controls
                             mainWindow.HideClosedChat(this._group.ID, false);
                             Notifier.ShowMessage(String.Format("您删除了群{0}", cydebexGroup.Name));
                             mainWindow.RefreshUserDisplay(this._group.ID);
+                            return true;
                         }
                     }
                 }
@@ -987,6 +994,7 @@ namespace EvteMex.Flat.Linux.Controls
             {
                 Notifier.ShowMessage(StringDecryptor.GetStringAt(52902) + ex.Message);
             }
+            return false;
         }
 
         private void OnClearSearchClick(CpfObject sender, Object parameter)
