@@ -1373,8 +1373,7 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
         /// </summary>
         private void CopyToClipboard()
         {
-            // Selections below 18 px in either direction show a message and close the window. This
-            // threshold also keeps the inset bitmap at least 1x1 or larger.
+            // Selections below 18 px in either direction show a message and close the window.
             if (GetSelectionRect().Width < 18 || GetSelectionRect().Height < 18)
             {
                 UiResources.ShowMessage(StringDecryptor.GetStringAt(28382), StringDecryptor.GetStringAt(1522));
@@ -1382,15 +1381,14 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
             }
             else
             {
-                // The saved image leaves out 10 px on every side of the selection, so it is 20 px
-                // smaller in each direction. For example, a 200x100 selection gives a 180x80
-                // bitmap taken from (X+10, Y+10).
-                Bitmap bit = new Bitmap((int)GetSelectionRect().Width - 20, (int)GetSelectionRect().Height - 20);
+                // The saved image is the selection itself. For example, a 200x100 selection gives a
+                // 200x100 bitmap taken from (X, Y).
+                Bitmap bit = new Bitmap((int)GetSelectionRect().Width, (int)GetSelectionRect().Height);
                 DrawingContext g1 = DrawingContext.FromBitmap(bit);
                 // The pixels come from a fresh screenshot, not from this control's rendering, so
                 // the drawn shapes are not part of the result.
                 Bitmap img = screen.Screen.Screenshot();
-                g1.DrawImage(img, new Rect(0, 0, bit.Width, bit.Height), new Rect(GetSelectionRect().X + 10, GetSelectionRect().Y + 10, bit.Width, bit.Height), 1f);
+                g1.DrawImage(img, new Rect(0, 0, bit.Width, bit.Height), new Rect(GetSelectionRect().X, GetSelectionRect().Y, bit.Width, bit.Height), 1f);
                 g1.Dispose();
                 screen.cutBit = bit;
                 screen.DialogResult = StringDecryptor.GetStringAt(26650);
@@ -1677,7 +1675,7 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
             else if (computeIcpnName == StringDecryptor.GetStringAt(28422))
             {
                 var captureRect = GetSelectionRect();
-                // Saving follows the same 18 px minimum and 10 px inset as finishing the capture.
+                // Saving follows the same 18 px minimum as finishing the capture.
                 if (captureRect.Width < 18 || captureRect.Height < 18)
                 {
                     //截图小于18不允许截图
@@ -1703,11 +1701,11 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                 // turned off.
                 if (string.IsNullOrEmpty(filePath))
                     return;
-                Bitmap bit = new Bitmap((int)GetSelectionRect().Width - 20, (int)GetSelectionRect().Height - 20);
+                Bitmap bit = new Bitmap((int)GetSelectionRect().Width, (int)GetSelectionRect().Height);
                 // 左上角所在的坐标点
                 DrawingContext g1 = DrawingContext.FromBitmap(bit);
                 Bitmap img = screen.Screen.Screenshot();
-                g1.DrawImage(img, new Rect(0, 0, bit.Width, bit.Height), new Rect(GetSelectionRect().X + 10, GetSelectionRect().Y + 10, bit.Width, bit.Height), 1f);
+                g1.DrawImage(img, new Rect(0, 0, bit.Width, bit.Height), new Rect(GetSelectionRect().X, GetSelectionRect().Y, bit.Width, bit.Height), 1f);
                 g1.Dispose();
                 ControlExtensions.SaveToFile(bit, filePath);
                 screen.DialogResult = StringDecryptor.GetStringAt(26666);
