@@ -919,13 +919,17 @@ namespace UserManagement
                         await Task.Run(() =>
                         {
                             Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.IsHidden);
-                            UiResources.ShowMessage(userId + "已启用", "提示");
-                            List<string> ids = new List<string>();
-                            ids.Add(userId);
-                            // The local row is reloaded and the navigation presenter is told about
-                            // the same single ID, so both views show the new state.
-                            this.ReloadUsersByIds(ids);
-                            this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
+                            // The views are updated on the UI thread.
+                            DelegateRunner.RunAction(() =>
+                            {
+                                UiResources.ShowMessage(userId + "已启用", "提示");
+                                List<string> ids = new List<string>();
+                                ids.Add(userId);
+                                // The local row is reloaded and the navigation presenter is told
+                                // about the same single ID, so both views show the new state.
+                                this.ReloadUsersByIds(ids);
+                                this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
+                            });
                         }).ConfigureAwait(true);
                     }
                 }
@@ -937,11 +941,14 @@ namespace UserManagement
                         await Task.Run(() =>
                         {
                             Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Normal);
-                            UiResources.ShowMessage(userId + "已禁用", "提示");
-                            List<string> ids = new List<string>();
-                            ids.Add(userId);
-                            this.ReloadUsersByIds(ids);
-                            this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
+                            DelegateRunner.RunAction(() =>
+                            {
+                                UiResources.ShowMessage(userId + "已禁用", "提示");
+                                List<string> ids = new List<string>();
+                                ids.Add(userId);
+                                this.ReloadUsersByIds(ids);
+                                this.Contacts.GetNavigationPresenter().ReplaceUsers(ids);
+                            });
                         }).ConfigureAwait(true);
                     }
                 }
