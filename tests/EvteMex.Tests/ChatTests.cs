@@ -319,6 +319,13 @@ namespace EvteMex.Tests
             WaitFor(() => LocalRecord(all.GUID) != null);
             IUnit unit = (IUnit)AppServices.GetChatContext().GetTalkDirectory().GetOrganizationManager().Get("01");
             WaitFor(() => unit.LastWordsRecord != null && unit.LastWordsRecord.ChatContentString == "while you were away");
+
+            // A friend's voice message as last words: the list shows its label, and the open chat a notice with the speaker.
+            ChatPanel panel = OpenChat(global::Login.LoginWindow.mainWin, "10002");
+            IUnit bob = AppServices.GetChatContext().GetTalkDirectory().GetUser("10002");
+            bob.LastWordsRecord = new LastWordsRecord(new ChatMessageRecord("10002", "10001", false, 3, "voice.amr", null));
+            Assert.Equal("[图片]", ProgramHost.Invoke(() => MainWindow.GetSharedResourceSet().FormatUnitName(bob)));
+            ProgramHost.OnUi(() => Assert.Equal("Bob: [图片]", ((TextItem)panel.GetChatContent().GetRenderer().GetItems().Last()).Text));
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace ChatPreview.LastWords
                 else if (item.LastWordsRecord.ChatMessageType == 3L)
                 {
                     re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendPhoto"];
+                    // The notice names the speaker and the label, as a group's last words do.
+                    string notice = string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], item.LastWordsRecord.SpeakerID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(item.LastWordsRecord.SpeakerID).DisplayName, re);
                     ChatInfo.Views.ChatInfoPanel kmgr = new ChatInfo.Views.ChatInfoPanel();
                     ChatRecords2.ChatSummary jsr = kmgr.ToListItem(item);
                     if (item.IsUser)
@@ -61,7 +63,7 @@ namespace ChatPreview.LastWords
                         if (f != null && f.GetChatPanel() != null)
                         {
                             FileTransferChat.ChatFileTransferViewer sd = f.GetChatPanel().GetChatContent().GetRenderer();
-                            AppendNoticeOnce(sd);
+                            AppendNoticeOnce(sd, notice);
                         }
                     }
                     else
@@ -71,7 +73,7 @@ namespace ChatPreview.LastWords
                         if (cg != null && cg.filePanel != null)
                         {
                             FileTransferChat.ChatFileTransferViewer sd = cg.filePanel.GetChatContent().GetRenderer();
-                            AppendNoticeOnce(sd);
+                            AppendNoticeOnce(sd, notice);
                         }
                     }
                 }
@@ -109,7 +111,7 @@ namespace ChatPreview.LastWords
             }
         }
 
-        private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e)
+        private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e, string notice)
         {
             TextItem se = null;
 
@@ -120,11 +122,11 @@ namespace ChatPreview.LastWords
                 se = e.GetItems()[e.GetItems().Count - 1] as TextItem;
             }
 
-            // The comparison uses the raw format string, which is also the text added below, so a
-            // repeat photo message leaves the panel unchanged.
-            if (se == null || se.Text != (string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"])
+            // The comparison uses the notice, which is also the text added below, so a repeat
+            // photo message leaves the panel unchanged.
+            if (se == null || se.Text != notice)
             {
-                e.AddSystemMessage((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], false);
+                e.AddSystemMessage(notice, false);
             }
         }
     }
