@@ -1124,11 +1124,7 @@ namespace ChatPanels
             string builderGUID = string.Empty;
             builderGUID = (this.voiceInput != null) ? this.voiceInput.GetSessionGuid() : this.groupBox.GetGroupId();
             this.chatContent.GetRenderer().AddChatMessage(isMine, guid, content, time, AvatarCache.GetHeadImage(user), user.DisplayName, builderGUID, quote, this.isSnapchat, true);
-            // Within a batch only DisplayMessage's own call schedules the scroll.
-            if (!this.isBatchLoading)
-            {
-                this.ScheduleScrollToEnd();
-            }
+            this.ScheduleScrollToEnd();
         }
 
         /// <summary>
@@ -1557,10 +1553,7 @@ namespace ChatPanels
                     this.unreadText.Text = string.Format(StringDecryptor.GetStringAt(34484), this.unreadCount);
                     this.newMessageGrid.Visibility = Visibility.Visible;
                 }
-                if (!this.isBatchLoading)
-                {
-                    this.ScheduleScrollToEnd();
-                }
+                this.ScheduleScrollToEnd();
             }
         }
 
@@ -1840,6 +1833,12 @@ namespace ChatPanels
         /// </summary>
         internal void ScheduleScrollToEnd()
         {
+            // Nothing scrolls while a page of records is being loaded, so an older page keeps the
+            // reading position.
+            if (this.isBatchLoading)
+            {
+                return;
+            }
             Task.Factory.StartNew(new Action(this.ScrollToEndDelayed));
         }
 
