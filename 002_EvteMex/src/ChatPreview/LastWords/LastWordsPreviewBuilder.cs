@@ -46,8 +46,6 @@ namespace ChatPreview.LastWords
                 else if (item.LastWordsRecord.ChatMessageType == 3L)
                 {
                     re = (string)CydebexTranslation.Translations["Label_ChatMessage_SendPhoto"];
-                    // The notice names the speaker and the label, as a group's last words do.
-                    string notice = string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], item.LastWordsRecord.SpeakerID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(item.LastWordsRecord.SpeakerID).DisplayName, re);
                     ChatInfo.Views.ChatInfoPanel kmgr = new ChatInfo.Views.ChatInfoPanel();
                     ChatRecords2.ChatSummary jsr = kmgr.ToListItem(item);
                     if (item.IsUser)
@@ -63,7 +61,7 @@ namespace ChatPreview.LastWords
                         if (f != null && f.GetChatPanel() != null)
                         {
                             FileTransferChat.ChatFileTransferViewer sd = f.GetChatPanel().GetChatContent().GetRenderer();
-                            AppendNoticeOnce(sd, notice);
+                            AppendNoticeOnce(sd, item.LastWordsRecord.SpeakerID, re);
                         }
                     }
                     else
@@ -73,7 +71,7 @@ namespace ChatPreview.LastWords
                         if (cg != null && cg.filePanel != null)
                         {
                             FileTransferChat.ChatFileTransferViewer sd = cg.filePanel.GetChatContent().GetRenderer();
-                            AppendNoticeOnce(sd, notice);
+                            AppendNoticeOnce(sd, item.LastWordsRecord.SpeakerID, re);
                         }
                     }
                 }
@@ -111,8 +109,10 @@ namespace ChatPreview.LastWords
             }
         }
 
-        private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e, string notice)
+        private void AppendNoticeOnce(FileTransferChat.ChatFileTransferViewer e, string speakerID, string label)
         {
+            // The notice names the speaker and the label, as a group's last words do.
+            string notice = string.Format((string)CydebexTranslation.Translations["Label_ctInfo_LastwordsFormat"], speakerID == m_Client.AccountId() ? (string)CydebexTranslation.Translations["Label_ctInfo_ChatMessage_SelfName"] : Client2.AppServices.GetChatContext().GetTalkDirectory().GetUser(speakerID).DisplayName, label);
             TextItem se = null;
 
             // Only the last item is checked: the notice is added again whenever anything else was
