@@ -952,11 +952,12 @@ namespace ChatHistoryWindows
 
             List<ChatMessageRecord> records = page.Content;
             records.Reverse();
+            records.RemoveRange(0, loadedPictureCount % 10);
 
-            // Records are walked in reverse page order, past the ones of this page already loaded.
-            // The first record whose second differs from pictureTime ends the group and becomes
-            // the next group's time; that record is not added.
-            foreach (var item in records.GetRange(loadedPictureCount % 10, records.Count - loadedPictureCount % 10))
+            // Records are walked in reverse page order, past the ones of this page already loaded
+            // (removed above). The first record whose second differs from pictureTime ends the
+            // group and becomes the next group's time; that record is not added.
+            foreach (var item in records)
             {
                 if (pictureTime.ToString("yyyy-MM-dd HH:mm:ss") != item.OccureTime.ToString("yyyy-MM-dd HH:mm:ss"))
                 {
