@@ -387,6 +387,10 @@ namespace EvteMex.Tests
                 ChatPanel panel = OpenChat(main, "10002");
                 ProgramHost.OnUi(() => PressEnter(panel.GetInputBox()));
                 Assert.True(panel.lastInputEmpty);
+                // The send button's click then shows the prompt for a second (its command is bound to a hidden event name).
+                ProgramHost.OnUi(() => Call(panel, "OnSendButtonClick", new Button(), null));
+                Assert.True(ProgramHost.Invoke(() => Field<ContextMenu>(panel, "emptyPrompt").IsOpen));
+                WaitFor(() => !ProgramHost.Invoke(() => Field<ContextMenu>(panel, "emptyPrompt").IsOpen));
                 ProgramHost.OnUi(() =>
                 {
                     Type(panel.GetInputBox(), "x");

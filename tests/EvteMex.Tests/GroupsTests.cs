@@ -125,6 +125,25 @@ namespace EvteMex.Tests
             Assert.Null(this.Stored("G100"));
         }
 
+        [Fact]
+        public void Create_AMemberPickedThroughTheSearchAndRemoved_StaysOut()
+        {
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            CreateGroup dialog = OpenCreateGroup(main, "G100");
+            ProgramHost.OnUi(() =>
+            {
+                ListBox friends = Field<ListBox>(dialog, "friendListBox");
+                friends.RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+                // The search box and the result rows' selection are hidden names: their handlers are called.
+                Call(dialog, "OnSearchTextChanged", new TextBox { Text = "Bob" }, EventArgs.Empty);
+                Call(dialog, "OnSearchItemSelected", new ListBoxItem { DataContext = Field<Collection<MemberItem>>(dialog, "searchResults").Single(), IsSelected = true }, null);
+                Call(dialog, "OnSearchTextChanged", new TextBox { Text = "" }, EventArgs.Empty);
+                dialog.OnRemoveMemberClick(new Button { Tag = "10002" }, null);
+                friends.RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+                Assert.Empty(Field<Collection<MemberItem>>(dialog, "selectedMembers"));
+            });
+        }
+
         /// <summary>
         /// Opens the group's chat and its side panel. The group name's click (OnOpenDetailsClick) stops at the chat panel, a hidden
         /// name, and GroupDetsils at ChatContainer and at its extra entries' images (hidden paths): the panel is made as they make
@@ -184,6 +203,10 @@ namespace EvteMex.Tests
 
                 ChatInfo.Views.ChatInfoPanel panel = ShowGroupInfo(main, group);
                 Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice", "3" }, new[] { "nameText", "signatureText", "phoneText", "orgText" }.Select(f => Field<TextBlock>(panel, f).Text));
+                // A friend shown after the group gets the user's labels and mode back.
+                panel.ShowUser(new MemberItem(AppServices.GetChatContext().GetTalkDirectory().GetUser("10002")));
+                Assert.False(Field<bool>(panel, "isGroup"));
+                Assert.Equal(Resources.StringDecryptor.GetStringAt(45516), Field<TextBlock>(panel, "commentLabel").Text);
             });
 
             EvteMex.Flat.Linux.Controls.GroupDetails details = OpenDetails(main, "G001");
@@ -192,6 +215,35 @@ namespace EvteMex.Tests
                 Assert.Equal(new[] { "Project team", "Welcome to the team.", "Alice" }, new[] { "__CreateName", "__AnnouceTextBlock", "__GroupChatTextBlock" }.Select(f => Field<TextBlock>(details, f).Text));
                 Assert.Equal(new[] { "10001", "10002", "10003" }, Field<App.Layout.WrapListBox>(details, "__ShowMemberList").Items.Cast<MemberItem>().Select(m => m.ID));
             });
+        }
+
+        [Fact]
+        public void Details_AnAnnouncementSetInTheSidePanel_StaysWhenTheOwnerRenamesTheGroup()
+        {
+            this.Stored("G001").Announce = "";
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            EvteMex.Flat.Linux.Controls.GroupDetails details = OpenDetails(main, "G001");
+            // The announcement's click is bound to a hidden event name, and so is the dialog's edit button.
+            ProgramHost.OnUi(() =>
+            {
+                Assert.Equal("暂未设置", Field<TextBlock>(details, "__AnnouceTextBlock").Text);
+                Call(details, "OnAnnounceClick", null, null);
+            });
+            EditGroupAnnouce announce = this.Shown<EditGroupAnnouce>();
+            ProgramHost.OnUi(() =>
+            {
+                Field<TextBox>(announce, "txtAnnouce").Text = "Ship on Friday.";
+                Field<Button>(announce, "btn_Del").RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseUp");
+            });
+            WaitFor(() => this.Stored("G001").Announce == "Ship on Friday.");
+            // The name box, left after an edit, sends the name with the announcement shown.
+            ProgramHost.OnUi(() =>
+            {
+                Field<TextBox>(details, "__EditNameTextBox").Text = "Release team";
+                Call(details, "EditGroupNameLostFocus");
+            });
+            WaitFor(() => this.Stored("G001").Name == "Release team");
+            Assert.Equal("Ship on Friday.", this.Stored("G001").Announce);
         }
 
         /// <summary>The group page's detail panel is found by a hidden name: the window gets its tree's own and shows the group in it.</summary>
@@ -263,7 +315,7 @@ namespace EvteMex.Tests
         }
 
         [Fact]
-        public void AdminGroupList_ItsPageButtonsGoToTheFirstPreviousNextAndLastPage()
+        public void AdminGroupList_ItsPageButtonsGoToTheFirstPreviousNextAndLastPage_AndItsRefreshReloadsIt()
         {
             for (int i = 0; i < 20; i++)
             {
@@ -285,6 +337,13 @@ namespace EvteMex.Tests
                     return Field<TextBlock>(groups, "pageLabel").Text;
                 };
                 Assert.Equal(new[] { "总计3页", "总计2页", "总计1页", "总计2页" }, new[] { press("down"), press("previous_page"), press("up"), press("next_page") });
+                press("down");
+                // Refreshed from the last page after 15 of the groups are gone: one page is left.
+                this.server.Store.Groups.RemoveRange(6, 15);
+                Button refresh = groups.Find<Button>().Single(b => b.Content as string == "刷新列表");
+                refresh.RaiseEvent(new RoutedEventArgs(refresh), "Click");
+                Assert.Equal("总计1页", Field<TextBlock>(groups, "pageLabel").Text);
+                Assert.Equal(6, Field<DataGrid>(groups, "groupGrid").Items.Count);
             });
         }
 

@@ -378,6 +378,8 @@ namespace EvteMex.Tests
                     scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
                     scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
                     Assert.Equal(texts(0, 22), rows.Items.Cast<FileItems.FileItem>().Select(Text));
+                    // A text with a line break is shown on two lines.
+                    Assert.Equal(2, ((List<CPF.Documents.Block>)Call(history, "BuildTextBlocks", "two\nlines", new Dictionary<uint, uint>())).Count);
                 });
                 Assert.All(early, g => Assert.NotNull(LocalRecord(g)));
 

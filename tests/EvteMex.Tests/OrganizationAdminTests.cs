@@ -336,6 +336,32 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void TheUserListsRowButton_DisablesAndEnablesLikeTheOrganisationView()
+        {
+            MainWindow2 admin = OpenAdminWindow();
+            UserListView users = admin.GetGuestPresenter();
+            object tag = null;
+            ProgramHost.OnUi(() =>
+            {
+                // The state column says what the row's button changes from; the stand-in grid makes no cells, so the handler gets a
+                // button with the row's value.
+                IDictionary<string, object> row = Row(Field<DataGrid>(users, "userGrid"), "datagrid2", "10003");
+                Assert.Equal("启用", row["datagrid7"]);
+                tag = row["datagrid9"];
+                _ = users.OnActionButtonClickAsync(new Button { Tag = tag }, LeftButton());
+            });
+            AnswerYes("确定禁用用户10003");
+            WaitFor(() => this.server.Store.GetUser("10003").State == UserState.Inactive);
+            Assert.False(CanLogOn(this.server.Port, "10003", "carol123"));
+
+            // The value a row offering to enable carries.
+            ProgramHost.OnUi(() => _ = users.OnActionButtonClickAsync(new Button { Tag = "未启用|10003" }, LeftButton()));
+            AnswerYes("确定启用用户10003");
+            WaitFor(() => this.server.Store.GetUser("10003").State == UserState.Activated);
+            Assert.True(CanLogOn(this.server.Port, "10003", "carol123"));
+        }
+
+        [Fact]
         public void DeletingAUser_StopsItsLogon()
         {
             MainWindow2 admin = OpenAdminWindow();

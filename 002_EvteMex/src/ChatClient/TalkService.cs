@@ -1090,7 +1090,7 @@ namespace ChatClient
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void SendOrgChatMessage(string orgID, TalkBase.ChatBoxContent2 content, string atMemberIds = null)
+        public TalkBase.ChatMessageRecord SendOrgChatMessage(string orgID, TalkBase.ChatBoxContent2 content, string atMemberIds = null)
         {
             TalkBase.ChatMessageRecord cmr = new TalkBase.ChatMessageRecord(contactStore.GetSelf().ID, orgID, content, true);
 
@@ -1112,7 +1112,7 @@ namespace ChatClient
                     LastWordsRecordReceived(unit);
                 }
             }
-
+            return cmr;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -1506,10 +1506,9 @@ namespace ChatHistoryWindows
             foreach (var item in chars)
             {
                 string charText = item.ToString();
-                // Only a newline position can carry an emotion. A newline with no entry in dic is
-                // dropped here, so line breaks in the text are never emitted as breaks; newline
-                // items are never created.
-                if (charText == "\n")
+                // Only a newline position can carry an emotion. A newline with no entry in dic is a
+                // line break: it becomes a newline item below.
+                if (charText == "\n" && dic.ContainsKey(index))
                 {
                     if (!dic.ContainsKey(index))
                     {

@@ -1366,7 +1366,7 @@ namespace ChatPanels
                     }
                     else
                     {
-                        AppServices.GetChatContext().Session().SendOrgChatMessage(this.currentUnit.ID, content, null);
+                        sendRequest.Record = AppServices.GetChatContext().Session().SendOrgChatMessage(this.currentUnit.ID, content, null);
                     }
                     // Before history has loaded, the message is sent but not added to this view or
                     // to the main form.
@@ -2068,9 +2068,10 @@ namespace ChatPanels
 
         /// <summary>
         /// The prompt is created once and opened for one second only when the last SendInput found
-        /// empty input. SendInput runs from the pressed handler, which sets lastInputEmpty.
+        /// empty input. SendInput runs from the pressed handler, which sets lastInputEmpty. The
+        /// second is awaited, so the UI thread goes on and shows the prompt meanwhile.
         /// </summary>
-        private void OnSendButtonClick(CpfObject sender, object args)
+        private async void OnSendButtonClick(CpfObject sender, object args)
         {
             Button button = (Button)((object)sender);
             if (this.emptyPrompt == null)
@@ -2084,7 +2085,7 @@ namespace ChatPanels
             if (!this.emptyPrompt.IsOpen && this.lastInputEmpty)
             {
                 this.emptyPrompt.IsOpen = true;
-                System.Threading.Thread.Sleep(1000);
+                await Task.Delay(1000);
                 this.emptyPrompt.IsOpen = false;
             }
         }

@@ -89,7 +89,7 @@ namespace GroupViews
                                         Width=99,
                                         Height=34,
                                         Content="刷新列表",
-                                        Commands={{"Click","JfCYyeL0rpn"}}
+                                        Commands={{"Click","RefreshListButtonClick"}}
                                     },
 
                                     new Button
@@ -323,6 +323,9 @@ namespace GroupViews
             lastPage = allGroups.Count / 10;
             if (allGroups.Count % 10 == 0 && allGroups.Count >= 10)
                 lastPage--;
+            // A shorter list than before keeps the page within it.
+            if (currentPage > lastPage)
+                currentPage = lastPage;
             int rowCount = 0;
             if (allGroups.Count > 10)
             {
@@ -622,6 +625,15 @@ namespace GroupViews
         private void JfCYyeL0rpn(CpfObject sender, object e)
         {
             OnPageButtonClick(sender, (MouseEventArgs)e);
+        }
+
+        /// <summary>
+        /// Reloads the groups from the server, staying on the page shown.
+        /// </summary>
+        private void RefreshListButtonClick(CpfObject sender, object e)
+        {
+            LoadGroups(null);
+            RefreshPageLabel();
         }
 
         private void PreviousPageButtonUp(CpfObject sender, object e)

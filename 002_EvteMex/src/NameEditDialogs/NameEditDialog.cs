@@ -216,6 +216,8 @@ namespace NameEditDialogs
             if (!base.DesignMode)
             {
                 nameTextBox = FindPresenterByName<CPF.Controls.TextBox>("Path");
+                // The box exists only from here on: the name to edit is selected now.
+                ControlExtensions.SelectAllText(nameTextBox);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

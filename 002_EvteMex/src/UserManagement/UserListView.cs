@@ -702,7 +702,7 @@ namespace UserManagement
                         // member changes which branch runs.
                         if (item.UserState.ToString() == "OffLine")
                         {
-                            dr[6] = "启用";
+                            dr[6] = "未启用";
                             // isUserState becomes the first part of the column-8 tag, and
                             // OnActionButtonClickAsync compares it to decide between enabling and
                             // disabling.
@@ -710,7 +710,7 @@ namespace UserManagement
                         }
                         else
                         {
-                            dr[6] = "未启用";
+                            dr[6] = "启用";
                             isUserState = "notHaveLiuuser";
                         }
                     }
@@ -842,14 +842,21 @@ namespace UserManagement
                     }
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.GetChatContext().Session().ChangeUserState(SelectedUsers[i].ID, UserState.IsHidden);
-                        UiResources.ShowMessage(SelectedUsers[i].ID + "已被删除", "提示");
-                        deletedIds.Add(SelectedUsers[i].ID);
-                        if (i == SelectedUsers.Count - 1)
+                        string id = SelectedUsers[i].ID;
+                        bool last = i == SelectedUsers.Count - 1;
+                        Client2.AppServices.GetChatContext().Session().ChangeUserState(id, UserState.IsHidden);
+                        deletedIds.Add(id);
+                        // The views are updated on the UI thread, with this user's own ID and
+                        // place, since i moves on.
+                        DelegateRunner.RunAction(() =>
                         {
-                            this.Contacts.GetNavigationPresenter().ReplaceUsers(deletedIds);
-                            this.ReloadUsersByIds(deletedIds);
-                        }
+                            UiResources.ShowMessage(id + "已被删除", "提示");
+                            if (last)
+                            {
+                                this.Contacts.GetNavigationPresenter().ReplaceUsers(deletedIds);
+                                this.ReloadUsersByIds(deletedIds);
+                            }
+                        });
                     }).ConfigureAwait(true);
                 }
             }
@@ -918,7 +925,7 @@ namespace UserManagement
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.IsHidden);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Activated);
                             // The views are updated on the UI thread.
                             DelegateRunner.RunAction(() =>
                             {
@@ -940,7 +947,7 @@ namespace UserManagement
                     {
                         await Task.Run(() =>
                         {
-                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Normal);
+                            Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Inactive);
                             DelegateRunner.RunAction(() =>
                             {
                                 UiResources.ShowMessage(userId + "已禁用", "提示");

@@ -537,6 +537,13 @@ namespace ChatInfo.Views
             // Friend remarks are limited to 10 characters. The group branch below raises this to
             // 20, matching ShowGroup.
             this.commentBox.MaxLength = ((uint)(10));
+            // A group shown before leaves its labels and mode: the user labels the layout starts
+            // with come back, and the group branch below sets the group ones again.
+            this.isGroup = false;
+            this.idLabel.Text = Resources.StringDecryptor.GetStringAt(14214);
+            this.commentLabel.Text = Resources.StringDecryptor.GetStringAt(45516);
+            this.phoneLabel.Text = Resources.StringDecryptor.GetStringAt(45696);
+            this.orgLabel.Text = Resources.StringDecryptor.GetStringAt(45748);
             if ((this.Visibility == CPF.Visibility.Collapsed))
             {
                 this.Visibility = CPF.Visibility.Visible;

@@ -882,19 +882,22 @@ namespace EvteMex.Organization
 
                     if (result == DialogResults.ConfirmResult.Yes)
                     {
-                        // The service call, the list replacement and the guest presenter update
-                        // all run inside one Task.Run. ConfigureAwait(true) brings the
-                        // continuation back to the captured context before the finally block
-                        // resets the cursor.
+                        // The service call runs inside Task.Run; the message, the list
+                        // replacement and the guest presenter update are posted to the UI
+                        // thread. ConfigureAwait(true) brings the continuation back to the
+                        // captured context before the finally block resets the cursor.
                         await Task.Run(() =>
                         {
                             Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Activated);
-                            UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53108), "提示");
+                            DelegateRunner.RunAction(() =>
+                            {
+                                UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53108), "提示");
 
-                            List<string> idList = new List<string>();
-                            idList.Add(userId);
-                            this.ReplaceUsers(idList);
-                            this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
+                                List<string> idList = new List<string>();
+                                idList.Add(userId);
+                                this.ReplaceUsers(idList);
+                                this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
+                            });
                         }).ConfigureAwait(true);
                     }
                 }
@@ -908,12 +911,15 @@ namespace EvteMex.Organization
                         await Task.Run(() =>
                         {
                             Client2.AppServices.GetChatContext().Session().ChangeUserState(userId, UserState.Inactive);
-                            UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53124), "提示");
+                            DelegateRunner.RunAction(() =>
+                            {
+                                UiResources.ShowMessage(userId + StringDecryptor.GetStringAt(53124), "提示");
 
-                            List<string> idList = new List<string>();
-                            idList.Add(userId);
-                            this.ReplaceUsers(idList);
-                            this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
+                                List<string> idList = new List<string>();
+                                idList.Add(userId);
+                                this.ReplaceUsers(idList);
+                                this.Context.GetGuestPresenter().ReloadUsersByIds(idList);
+                            });
                         }).ConfigureAwait(true);
                     }
                 }
@@ -989,19 +995,25 @@ namespace EvteMex.Organization
                     }
 
                     // Each task is awaited before the loop moves on, so the captured index cannot
-                    // change while the lambda runs. ReplaceUsers and the guest presenter update
+                    // change while the lambda runs; the views are updated on the UI thread, with
+                    // this user's own ID and place. ReplaceUsers and the guest presenter update
                     // run once, on the final index, with every ID activated up to that point.
                     await Task.Run(() =>
                     {
-                        Client2.AppServices.GetChatContext().Session().ChangeUserState(SelectedUsers[index].ID, UserState.Activated);
-                        UiResources.ShowMessage(SelectedUsers[index].ID + StringDecryptor.GetStringAt(53138), "提示");
-                        userIds.Add(SelectedUsers[index].ID);
-
-                        if (index == SelectedUsers.Count - 1)
+                        string id = SelectedUsers[index].ID;
+                        bool last = index == SelectedUsers.Count - 1;
+                        Client2.AppServices.GetChatContext().Session().ChangeUserState(id, UserState.Activated);
+                        userIds.Add(id);
+                        DelegateRunner.RunAction(() =>
                         {
-                            this.ReplaceUsers(userIds);
-                            this.Context.GetGuestPresenter().ReloadUsersByIds(userIds);
-                        }
+                            UiResources.ShowMessage(id + StringDecryptor.GetStringAt(53138), "提示");
+
+                            if (last)
+                            {
+                                this.ReplaceUsers(userIds);
+                                this.Context.GetGuestPresenter().ReloadUsersByIds(userIds);
+                            }
+                        });
                     }).ConfigureAwait(true);
                 }
             }

@@ -514,8 +514,8 @@ namespace EvteMex.Flat.Linux.Controls
         }
 
         /// <summary>
-        /// Only an edit that was actually made replaces the shown announcement. A cancelled dialog
-        /// keeps the old text.
+        /// Only an edit that was actually made replaces the shown announcement, which is then no
+        /// longer the placeholder. A cancelled dialog keeps the old text.
         /// </summary>
         private void OnAnnounceEditorClosing(Object sender, ClosingEventArgs args)
         {
@@ -523,6 +523,7 @@ namespace EvteMex.Flat.Linux.Controls
             if (editGroupAnnouce.IsEdit)
             {
                 this.__AnnouceTextBlock.Text = editGroupAnnouce.GetAnnounceText();
+                this._announceEmpty = false;
             }
         }
 
@@ -638,14 +639,14 @@ namespace EvteMex.Flat.Linux.Controls
 
         /// <summary>
         /// _timerTicks starts at 1, so the toggles are read on the second Elapsed event, about 20
-        /// ms after start, and the timer is then stopped. Elapsed runs on a thread-pool thread, not
-        /// the UI thread.
+        /// ms after start, and the timer is then stopped. Elapsed runs on a thread-pool thread, so
+        /// the toggles are set on the UI thread.
         /// </summary>
         private void OnInitTimerElapsed(Object sender, ElapsedEventArgs args)
         {
             if (this._timerTicks == 2)
             {
-                this.RefreshToggleStates();
+                Invocation.DelegateRunner.RunAction(this.RefreshToggleStates);
                 this._initTimer.Stop();
             }
             this._timerTicks++;

@@ -549,7 +549,9 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                     }
                 }
 
-                if (e.RightButton == MouseButtonState.Pressed)
+                // In drawing mode the right release decides (OnMouseUp), so only a press before any
+                // region exists closes the window.
+                if (e.RightButton == MouseButtonState.Pressed && !GetIsDrawing())
                 {
                     screen.Close();
                 }
@@ -1693,10 +1695,10 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                 pic.Source = StringDecryptor.GetStringAt(51702);
                 currPageName = StringDecryptor.GetStringAt(28422);
                 hideOldToolbar();
-                // ConfigureAwait(false) means that the code after the dialog may run off the UI
-                // thread. The file name is the current tick count, so repeated saves get different
+                // ConfigureAwait(true) keeps the code after the dialog, which draws, saves and
+                // closes the window, on the UI thread. The file name is the current tick count, so repeated saves get different
                 // default names.
-                string filePath = await ResourceDialogs.ShowSaveFileDialog((Window)this.Root, StringDecryptor.GetStringAt(30586), DateTime.Now.Ticks.ToString() + StringDecryptor.GetStringAt(912)).ConfigureAwait(false);
+                string filePath = await ResourceDialogs.ShowSaveFileDialog((Window)this.Root, StringDecryptor.GetStringAt(30586), DateTime.Now.Ticks.ToString() + StringDecryptor.GetStringAt(912)).ConfigureAwait(true);
                 // A cancelled dialog leaves the overlay open, with the border drawing already
                 // turned off.
                 if (string.IsNullOrEmpty(filePath))

@@ -585,9 +585,9 @@ namespace EvteMex.Flat.Linux.Views
                     // The loop breaks right after Remove, because continuing to enumerate a
                     // changed collection would throw.
                     this.selectedMembers.Remove(member);
-                    // IndexOf finds the member only when it is the same instance held in
-                    // allMembers; otherwise it gives -1.
-                    int index = this.allMembers.IndexOf(member);
+                    // A member chosen through the search list is a copy, so its contact row is
+                    // found by ID too.
+                    int index = this.allMembers.IndexOf(this.allMembers.Find(candidate => candidate.ID == member.ID));
                     this.friendListBox.SelectedIndexs.Remove(index);
                     // Search results hold copies, so the matching row there is found by ID rather
                     // than by reference.

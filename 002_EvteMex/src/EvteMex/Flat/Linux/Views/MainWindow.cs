@@ -372,11 +372,10 @@ public partial class MainWindow : Window, ContactDisplay.IContactDisplayProvider
             var userChatBox = user as ChatSessions.ChatSession;
             var groupChatBox = user as FlatChatGroupBox;
             // && binds tighter than ||, so a one-to-one chat box passes on every drag-over event,
-            // while a group chat box passes only until IsDragOverChatBox is set; that flag is
-            // cleared only by OnDragLeave.
+            // while a group chat box passes only until IsDragOverChatBox is set, once the drag is
+            // over the chat box; that flag is cleared only by OnDragLeave.
             if (userChatBox != null || groupChatBox != null && IsDragOverChatBox == false)
             {
-                IsDragOverChatBox = true;
                 var point = e.Location;
                 // The drop point is in window coordinates, so the widths of the drop-target and
                 // sidebar columns and the header height are subtracted to map it into the chat
@@ -386,6 +385,7 @@ public partial class MainWindow : Window, ContactDisplay.IContactDisplayProvider
                 var y = point.Y - HeaderGrid.ActualSize.Height;
                 if (x > 0 && x < user.ActualSize.Width && y > 0 && y < user.ActualSize.Height)
                 {
+                    IsDragOverChatBox = true;
                     List<string> filePath = (List<string>)e.Data.GetData(DataFormat.FileNames);
                     // IsFileDropped keeps a repeated drag-over from sending the same file again
                     // while the drag is still over the window. It is reset only in OnDragLeave, so
