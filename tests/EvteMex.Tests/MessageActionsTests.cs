@@ -378,8 +378,10 @@ namespace EvteMex.Tests
                     scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
                     scroll.RaiseEvent(new CPF.Input.MouseWheelEventArgs(new CPF.Drawing.Vector(0, 1)), "MouseWheel");
                     Assert.Equal(texts(0, 22), rows.Items.Cast<FileItems.FileItem>().Select(Text));
-                    // A text with a line break is shown on two lines.
+                    // A text with a line break is shown on two lines, and an emotion (its placeholder, as the input exports it) as a picture.
                     Assert.Equal(2, ((List<CPF.Documents.Block>)Call(history, "BuildTextBlocks", "two\nlines", new Dictionary<uint, uint>())).Count);
+                    List<CPF.Documents.Block> smile = (List<CPF.Documents.Block>)Call(history, "BuildTextBlocks", "a b", new Dictionary<uint, uint> { { 1, 3 } });
+                    Assert.Single(((CPF.Documents.Block)smile.Single().Children[0]).Children.OfType<CPF.Documents.InlineUIContainer>());
                 });
                 Assert.All(early, g => Assert.NotNull(LocalRecord(g)));
 

@@ -1506,9 +1506,9 @@ namespace ChatHistoryWindows
             foreach (var item in chars)
             {
                 string charText = item.ToString();
-                // Only a newline position can carry an emotion. A newline with no entry in dic is a
-                // line break: it becomes a newline item below.
-                if (charText == "\n" && dic.ContainsKey(index))
+                // A position in dic carries an emotion (the input exports it as a placeholder
+                // character). Every other character, a newline included, becomes a text item below.
+                if (dic.ContainsKey(index))
                 {
                     if (!dic.ContainsKey(index))
                     {
