@@ -1510,14 +1510,6 @@ namespace ChatHistoryWindows
                 // character). Every other character, a newline included, becomes a text item below.
                 if (dic.ContainsKey(index))
                 {
-                    if (!dic.ContainsKey(index))
-                    {
-                        // The index counts every character, including those skipped, so it stays
-                        // aligned with the position keys in dic.
-                        index++;
-                        continue;
-                    }
-
                     string emotionName = string.Empty;
                     // Values below 9 get an "[em_" prefix with a one-based number; larger values
                     // use the bare one-based number. For example, 3 becomes "[em_4" and 12 becomes

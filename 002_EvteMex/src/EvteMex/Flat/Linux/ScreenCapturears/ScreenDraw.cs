@@ -1696,8 +1696,8 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                 currPageName = StringDecryptor.GetStringAt(28422);
                 hideOldToolbar();
                 // ConfigureAwait(true) keeps the code after the dialog, which draws, saves and
-                // closes the window, on the UI thread. The file name is the current tick count, so repeated saves get different
-                // default names.
+                // closes the window, on the UI thread. The file name is the current tick count, so
+                // repeated saves get different default names.
                 string filePath = await ResourceDialogs.ShowSaveFileDialog((Window)this.Root, StringDecryptor.GetStringAt(30586), DateTime.Now.Ticks.ToString() + StringDecryptor.GetStringAt(912)).ConfigureAwait(true);
                 // A cancelled dialog leaves the overlay open, with the border drawing already
                 // turned off.
