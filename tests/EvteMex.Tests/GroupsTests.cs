@@ -347,6 +347,46 @@ namespace EvteMex.Tests
             });
         }
 
+        [Fact]
+        public void AdminGroupList_AGroupPickedOnAPage_StaysPickedAcrossPages_AndABatchDeleteTakesItOnce()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                this.server.Store.Groups.Add(new GroupRecord { GroupID = "G2" + i.ToString("00"), Name = "Team " + i, CreatorID = "10002", Members = { "10002" } });
+            }
+            MainWindow main = LogIn("10001", "alice123", "10003");
+            GroupViews.GroupListView groups = null;
+            string picked = null;
+            ProgramHost.OnUi(() =>
+            {
+                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                Call(main, "ToggleFlatMenu", null, null);
+                MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
+                item.RaiseEvent(new RoutedEventArgs(item), "Click");
+                groups = main.GetCurrentUserProfile().GetSettingsHost();
+            });
+            // The window loads the groups on a thread of its own: the first page is picked from once that load is done.
+            DataGrid grid = ProgramHost.Invoke(() => Field<DataGrid>(groups, "groupGrid"));
+            WaitFor(() => ProgramHost.Invoke(() => grid.Items?.Count == 10));
+            ProgramHost.OnUi(() =>
+            {
+                picked = Field<List<CydebexGroup>>(groups, "pageGroups")[1].ID;
+                grid.SelectedIndexs.Add(1);
+                foreach (string name in new[] { "next_page", "next_page", "up" })
+                {
+                    groups.Find<Button>().Single(b => b.Name == name).RaiseEvent(new CPF.Input.MouseButtonEventArgs(CPF.Input.MouseButton.Left), "MouseLeftButtonUp");
+                }
+                Assert.Equal(new[] { 1 }, grid.SelectedIndexs.ToArray());
+            });
+
+            // Nothing binds DelGroupsAsync: the test calls it, once with the group picked and once with nothing picked.
+            ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync")).Wait();
+            WaitFor(() => this.Stored(picked) == null);
+            Assert.Equal(20, this.server.Store.Groups.Count);
+            ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync")).Wait();
+            this.Shown<MessageDialogs.MessageDialog>(d => d.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738))?.Text == "请至少勾选一个消除项");
+        }
+
         /// <summary>
         /// Opens the member dialog from the group's info window (its add and remove pictures are bound to hidden event names: their
         /// handlers are called), picks the member and confirms. The dialog lists the users through the main window's friend list,

@@ -220,6 +220,37 @@ namespace EvteMex.Tests
         }
 
         [Fact]
+        public void TheOrganisationList_ItsPagesFollowTheUsersAddedAndRemoved()
+        {
+            for (int i = 5; i <= 10; i++)
+            {
+                this.server.Store.Users.Add(new UserRecord { UserID = "100" + i.ToString("00"), Name = "User " + i, Password = "x", OrgID = "01", OrgEnabled = true });
+            }
+            MainWindow2 admin = OpenAdminWindow();
+            OrganizationView view = admin.GetNavigationPresenter();
+            this.server.Store.Users.Add(new UserRecord { UserID = "10011", Name = "User 11", Password = "x", OrgID = "01", OrgEnabled = true });
+            ProgramHost.OnUi(() =>
+            {
+                DataGrid grid = Field<DataGrid>(view, "dataGridView");
+                // The grid's Items binding names a hidden property: the rows are read from the view's list.
+                Func<string[]> ids = () => ((System.Collections.IList)Call(view, "get_OrgData")).Cast<IDictionary<string, object>>().Select(r => (string)r["属性2"]).ToArray();
+                // Nothing raises the user-added event that the bridge hands on to AddUserById, and nothing calls RemoveUsersByIds: the test calls both.
+                // The eleventh user opens a second page.
+                view.AddUserById("10011");
+                Button next = view.Find<Button>().Single(b => b.Name == "right");
+                next.RaiseEvent(new MouseButtonEventArgs(MouseButton.Left), "Click");
+                Assert.Equal(new[] { "10011" }, ids());
+                // Removed from that page, nine are left: the list goes back to the first page.
+                view.RemoveUsersByIds(new List<string> { "10011", "10010" });
+                Assert.Equal(9, ids().Length);
+                // The last row selected and a user removed: eight rows.
+                grid.SelectedIndexs.Add(8);
+                view.RemoveUsersByIds(new List<string> { "10009" });
+                Assert.Equal(8, ids().Length);
+            });
+        }
+
+        [Fact]
         public void AddingAUser_RegistersItInTheAdminsUnit_AndTheUserLogsOn()
         {
             MainWindow2 admin = OpenAdminWindow();

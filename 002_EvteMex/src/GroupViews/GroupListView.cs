@@ -423,10 +423,9 @@ namespace GroupViews
         {
             // The select-all checkbox is cleared because the selection is rebuilt for each page.
             Login.LoginWindow.mainWin.GetCurrentUserProfile().autoSaveCheck.IsChecked = false;//取消全选
-            // SelectedGroups is reset and then refilled from the grid's selected rows. This runs
-            // while pageGroups still holds the old page, so those indexes are resolved against the
-            // rows the user was looking at.
-            SelectedGroups = new List<CydebexGroup>();
+            // SelectedGroups keeps the groups chosen on other pages and takes the grid's selected
+            // rows. This runs while pageGroups still holds the old page, so those indexes are
+            // resolved against the rows the user was looking at.
             selectedRowIndexes = new List<int>();
             RefreshPageLabel();
             for (int i = 0; i < groupGrid.SelectedIndexs.Count; i++)
@@ -514,7 +513,10 @@ namespace GroupViews
                 // hold groups collected during paging.
                 foreach (var item in a)
                 {
-                    SelectedGroups.Add(pageGroups[item]);
+                    if (!SelectedGroups.Contains(pageGroups[item]))
+                    {
+                        SelectedGroups.Add(pageGroups[item]);
+                    }
                 }
                 // Nothing is deleted and no request is made when no group is selected.
                 if (SelectedGroups.Count <= 0)
@@ -537,7 +539,9 @@ namespace GroupViews
                         }
                     }).ConfigureAwait(true);
                 }
-                // The list is reloaded from the session after all deletes are done.
+                // The list is reloaded from the session after all deletes are done, with nothing
+                // selected.
+                SelectedGroups = new List<CydebexGroup>();
                 LoadGroups(null);
             }
             catch (Exception ex)

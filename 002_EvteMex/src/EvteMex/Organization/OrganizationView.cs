@@ -563,6 +563,20 @@ namespace EvteMex.Organization
             new List
             <int>();
 
+            // Users may have been added or removed since the last count, so the last page is
+            // computed again, and the page shown stays within the list.
+            this.PageCount1 = this.oraUserList.Count / 10;
+
+            if ((this.oraUserList.Count % 10 == 0) && (this.oraUserList.Count >= 10))
+            {
+                this.PageCount1 -= 1;
+            }
+
+            if (this.CurrentPageIndex1 > this.PageCount1)
+            {
+                this.CurrentPageIndex1 = this.PageCount1;
+            }
+
             this.
             pageLablel.Text = 
             "第" + (this.CurrentPageIndex1 + 1).ToString() + "页";
@@ -1385,6 +1399,10 @@ namespace EvteMex.Organization
         void    
         RemoveUsersByIds(List<string> idList)
         {
+            // A page list that is oraUserList itself is copied first, so RefreshPage still reads
+            // the selection against the page being left.
+            this.OraUserList0 = new List<CydebexUser>(this.OraUserList0);
+
             foreach (var id in 
                      idList)
             {

@@ -650,6 +650,8 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                     // is non-empty, the overlay switches to drawing mode and places the toolbar.
                     Rect stauts = MouseMoveCordinates(posMouse);
                     SetSelectionRect(stauts);
+                    // The first resize starts from the normalized selection, as after a resize.
+                    selectRectTemp = ConvertToPositiveRectangle(selectRectTemp);
 
                     if (!(GetSelectionRect().IsEmpty))
                     {
@@ -669,8 +671,11 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                             SetUpDrawText(posMouse);
                         }
                         // The start and current points are zeroed after a stroke so that the
-                        // preview in DrawLine no longer draws the finished shape.
+                        // preview in DrawLine no longer draws the finished shape. The freehand
+                        // points go too, also when no stroke was recorded, so the next stroke
+                        // starts on its own.
                         mouseStartPos = mouseCurrentPos = new CPF.Drawing.Point(0, 0);
+                        pointList.Clear();
                     }
                     else if (GetActiveSizeGrip() != SizeGrip.None)
                     {
@@ -1030,7 +1035,7 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                     break;
                 case DrawStyle.Line:
                     // A freehand line needs at least two points. A click without movement leaves
-                    // one point in pointList, and that point is not cleared here.
+                    // one point in pointList, which the release in OnMouseUp clears.
                     if (pointList.Count < 2)
                     {
                         return;
@@ -1265,8 +1270,8 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
                     break;
             }
             // When an edge or corner is dragged, the rectangle is rebuilt from the four edges.
-            // Dragging the left edge past the right edge gives a negative width here, and that
-            // width is passed on as it is.
+            // Dragging the left edge past the right edge gives a negative width here. It is kept
+            // for the next step, and the selection gets the normalized rectangle.
             if (!moved)
             {
                 rect.X = left;
@@ -1278,6 +1283,7 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
             // from this point.
             mouseStartPos = point;
             selectRectTemp = rect;
+            rect = ConvertToPositiveRectangle(rect);
             SetSelectionRect(new Rect(rect.X, rect.Y, rect.Width, rect.Height));
         }
 
@@ -1299,8 +1305,8 @@ namespace EvteMex.Flat.Linux.ScreenCapturears
         private Rect MouseMoveCordinates(CPF.Drawing.Point point)
         {
             // The raw rectangle keeps the drag direction, so its width or height may be negative
-            // while the user drags up or left. ResizeSelection later starts from this field, not
-            // from the normalized selection.
+            // while the user drags up or left. The release that fixes the region normalizes this
+            // field before ResizeSelection starts from it.
             selectRectTemp = System.Drawing.Rectangle.FromLTRB((int)mouseStartPos.X, (int)mouseStartPos.Y, (int)point.X, (int)point.Y);
             System.Drawing.Rectangle rect = ConvertToPositiveRectangle(selectRectTemp);
             return new Rect(rect.X, rect.Y, rect.Width, rect.Height);

@@ -738,8 +738,9 @@ namespace EvteMex.Flat.Linux.Views {
 
                 var sourceMsg = AppServices.GetChatContext().ChatRecordPersister().GetChatMessageRecord4GUID(this.messageId);
                 // The source record's ChatMessageType decides how the copy is drawn locally: 1 as
-                // an image, 2 as a file item, 4 as a user card. Any other type is forwarded to the
-                // server but not drawn in any open panel.
+                // an image, 2 as a file item, 4 as a user card (the card ID is the record's
+                // content, as sent). Any other type is forwarded to the server but not drawn in
+                // any open panel.
                 if (sourceMsg.ChatMessageType == 1) {
                     // When SourceFileUrl is a web URL, the thumbnail URL is loaded instead;
                     // otherwise the local source path is used.
@@ -771,7 +772,7 @@ namespace EvteMex.Flat.Linux.Views {
                     foreach (string targetId in recipientList) {
                         ChatPanel tar = this.FindChatPanel(targetId);
                         if (tar != null) {
-                            tar.AddUserMessage(true, currentUser.ID, this.cardId, DateTime.Now, sourceMsg.GUID);
+                            tar.AddUserMessage(true, currentUser.ID, sourceMsg.ContentString, DateTime.Now, sourceMsg.GUID);
                         }
                     }
                 }
