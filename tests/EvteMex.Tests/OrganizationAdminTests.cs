@@ -235,11 +235,16 @@ namespace EvteMex.Tests
                 // The grid's Items binding names a hidden property: the rows are read from the view's list.
                 Func<string[]> ids = () => ((System.Collections.IList)Call(view, "get_OrgData")).Cast<IDictionary<string, object>>().Select(r => (string)r["属性2"]).ToArray();
                 // Nothing raises the user-added event that the bridge hands on to AddUserById, and nothing calls RemoveUsersByIds: the test calls both.
-                // The eleventh user opens a second page.
+                // The eleventh user opens a second page, in both lists.
                 view.AddUserById("10011");
                 Button next = view.Find<Button>().Single(b => b.Name == "right");
                 next.RaiseEvent(new MouseButtonEventArgs(MouseButton.Left), "Click");
                 Assert.Equal(new[] { "10011" }, ids());
+                UserListView users = admin.GetGuestPresenter();
+                users.AddUserById("10011");
+                next = users.Find<Button>().Single(b => b.Name == "next");
+                next.RaiseEvent(new MouseButtonEventArgs(MouseButton.Left), "Click");
+                Assert.Equal(new[] { "10011" }, Field<DataGrid>(users, "userGrid").Items.Cast<IDictionary<string, object>>().Select(r => (string)r["datagrid2"]));
                 // Removed from that page, nine are left: the list goes back to the first page.
                 view.RemoveUsersByIds(new List<string> { "10011", "10010" });
                 Assert.Equal(9, ids().Length);

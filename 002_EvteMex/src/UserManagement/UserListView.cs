@@ -595,9 +595,14 @@ namespace UserManagement
         {
             ((ToggleButton)LoginWindow.mainWin.GetCurrentUserProfile().showHintsCheck).IsChecked = false;
             // Selections are tied to the previous page's rows, so they are dropped whenever the
-            // page content changes. lastPageIndex is not recomputed here and keeps the value from
-            // the last LoadUsers call.
+            // page content changes. lastPageIndex is computed again, as in LoadUsers, because a
+            // user may have been added since.
             SelectedUsers = new List<CydebexUser>();
+            lastPageIndex = allUsers.Count / 10;
+            if ((allUsers.Count % 10 == 0) && !(allUsers.Count < 10))
+            {
+                lastPageIndex--;
+            }
             checkedRows = new List<int>();
             SetPageNumber(false);
             var temp = userGrid.SelectedIndexs;
