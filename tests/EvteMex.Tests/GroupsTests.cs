@@ -380,10 +380,12 @@ namespace EvteMex.Tests
             });
 
             // Nothing binds DelGroupsAsync: the test calls it, once with the group picked and once with nothing picked.
-            ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync")).Wait();
+            System.Threading.Tasks.Task deleting = ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync"));
+            WaitFor(() => deleting.IsCompleted);
             WaitFor(() => this.Stored(picked) == null);
             Assert.Equal(20, this.server.Store.Groups.Count);
-            ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync")).Wait();
+            deleting = ProgramHost.Invoke(() => (System.Threading.Tasks.Task)Call(groups, "DelGroupsAsync"));
+            WaitFor(() => deleting.IsCompleted);
             this.Shown<MessageDialogs.MessageDialog>(d => d.FindPresenterByName<TextBlock>(Resources.StringDecryptor.GetStringAt(20738))?.Text == "请至少勾选一个消除项");
         }
 
