@@ -321,14 +321,9 @@ namespace EvteMex.Tests
             {
                 this.server.Store.Groups.Add(new GroupRecord { GroupID = "G2" + i.ToString("00"), Name = "Team " + i, CreatorID = "10002", Members = { "10002" } });
             }
-            MainWindow main = LogIn("10001", "alice123", "10003");
+            GroupViews.GroupListView groups = OpenAdminWindow().GetSettingsHost();
             ProgramHost.OnUi(() =>
             {
-                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
-                Call(main, "ToggleFlatMenu", null, null);
-                MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
-                item.RaiseEvent(new RoutedEventArgs(item), "Click");
-                GroupViews.GroupListView groups = main.GetCurrentUserProfile().GetSettingsHost();
                 groups.LoadGroups(null);
                 // 21 groups, ten a page: pages 0 to 2. The buttons are told apart by their names (their tooltips: 首页, 末页, 上一页, 下一页).
                 Func<string, string> press = name =>
@@ -354,17 +349,8 @@ namespace EvteMex.Tests
             {
                 this.server.Store.Groups.Add(new GroupRecord { GroupID = "G2" + i.ToString("00"), Name = "Team " + i, CreatorID = "10002", Members = { "10002" } });
             }
-            MainWindow main = LogIn("10001", "alice123", "10003");
-            GroupViews.GroupListView groups = null;
+            GroupViews.GroupListView groups = OpenAdminWindow().GetSettingsHost();
             string picked = null;
-            ProgramHost.OnUi(() =>
-            {
-                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
-                Call(main, "ToggleFlatMenu", null, null);
-                MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
-                item.RaiseEvent(new RoutedEventArgs(item), "Click");
-                groups = main.GetCurrentUserProfile().GetSettingsHost();
-            });
             // The window loads the groups on a thread of its own: the first page is picked from once that load is done.
             DataGrid grid = ProgramHost.Invoke(() => Field<DataGrid>(groups, "groupGrid"));
             WaitFor(() => ProgramHost.Invoke(() => grid.Items?.Count == 10));

@@ -80,23 +80,6 @@ namespace EvteMex.Tests
             }
         }
 
-        /// <summary>Logs the admin in and opens the organisation window as its menu item does.</summary>
-        private MainWindow2 OpenAdminWindow()
-        {
-            MainWindow main = LogIn("10001", "alice123", "10003");
-            MainWindow2 admin = null;
-            ProgramHost.OnUi(() =>
-            {
-                // The main window finds its friend list (which lists the users for the admin's views) by a hidden name: it gets its tree's own.
-                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
-                // The menu button's command is bound to a hidden event name: its handler opens the menu.
-                Call(main, "ToggleFlatMenu", null, null);
-                Click(Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理"));
-                admin = main.GetCurrentUserProfile();
-            });
-            return admin;
-        }
-
         /// <summary>Selects the department in the admin's tree and clicks the item of the tree's context menu.</summary>
         private static void OnDepartment(OrganizationView view, string orgID, string menuItem)
         {

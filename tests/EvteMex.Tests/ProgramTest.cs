@@ -112,6 +112,24 @@ namespace EvteMex.Tests
             ProgramHost.OnUi(() => Assert.Equal(Visibility.Visible, global::Login.LoginWindow.mainWin.Visibility));
         }
 
+        /// <summary>Logs the admin in and opens the organisation window as its menu item does.</summary>
+        private protected AppShell.MainWindow2 OpenAdminWindow()
+        {
+            EvteMex.Flat.Linux.Views.MainWindow main = LogIn("10001", "alice123", "10003");
+            AppShell.MainWindow2 admin = null;
+            ProgramHost.OnUi(() =>
+            {
+                // The main window finds its friend list (which lists the users for the admin's views) by a hidden name: it gets its tree's own.
+                main.SetSession(main.FindPresenterByName<FriendTree.FriendListControl>("DefaultBorder"));
+                // The menu button's command is bound to a hidden event name: its handler opens the menu.
+                Call(main, "ToggleFlatMenu", null, null);
+                MenuItem item = Field<ContextMenu>(main, "MessageContextMenu").Items.OfType<MenuItem>().Single(i => (string)i.Header == "组织管理");
+                item.RaiseEvent(new RoutedEventArgs(item), "Click");
+                admin = main.GetCurrentUserProfile();
+            });
+            return admin;
+        }
+
         /// <summary>Starts the program, logs the user in and waits until the main window has the user's contacts.</summary>
         private protected EvteMex.Flat.Linux.Views.MainWindow LogIn(string userID, string password, string contactID)
         {
